@@ -1,0 +1,37 @@
+using FogProModule.Project.ObjectDialog;
+using Evdania.IO;
+
+namespace FogProModule.MenuItems;
+
+/// <summary>
+/// Button to open the attribute of a feature of a feature class
+/// </summary>
+internal class AttributeTableObjectDialogButton : Button
+{
+    /// <inheritdoc />
+    protected override async void OnClick()
+    {
+        try
+        {
+            if (FrameworkApplication.Panes.ActivePane is ITablePane tablePane)
+            {
+                var selection = tablePane.MapMember;
+                var oid = tablePane.ActiveObjectID;
+                // ActiveObjectID is null or -1 when no row is active, and the dialog only opens
+                // for a real row of a map member.
+                if (oid is not null && oid != -1 && selection is not null)
+                {
+                    // Errors are shown to the user and logged, because an async void handler would
+                    // otherwise lose them.
+                    var nonModalObjectDialog = new OperationNonModalObjectDialog(ProjectRepository.Instance.CurrentProject);
+                    await nonModalObjectDialog.ShowObjektdialogForOid(selection, oid.Value);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message);
+            Logger.Log.Message(ex);
+        }
+    }
+}

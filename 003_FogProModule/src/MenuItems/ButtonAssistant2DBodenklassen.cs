@@ -1,0 +1,72 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
+using FogProModule.Common.UI;
+using FogProModule.Common.UI.ViewModels;
+using FogProModule.Common.UI.Views;
+using FogProModule.Project.ExtranOperations;
+using FogProModule.Project;
+using FogProModule.Properties;
+using Process2D.Base.DataObject.Mann_2D;
+using Process2D.Base.DataObject;
+using Process2D.Base;
+using System;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using Evdania.Base.FileCreation;
+using Evdania.Extran.Data.DataObjects;
+using Evdania.Gis.Base;
+using Evdania.HE_Editor.Core;
+using Evdania.IO;
+using Evdania.Extran.Data.DataObjects.TypeCatalogues;
+using ArcGIS.Desktop.Framework;
+using Evdania.Gis.Interfaces;
+using Evdania.Gis.Interfaces.Enum;
+using Evdania.Gis.Interfaces.DataLayerManagement.BaseDataLayer;
+using NetTopologySuite.IO.GeoJSON4STJSON;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Core.Geometry;
+using System.Windows.Media.Animation;
+using NetTopologySuite.Index.HPRtree;
+using System.Net.NetworkInformation;
+using Microsoft.Win32;
+
+namespace FogProModule.MenuItems
+{
+    /// <summary>
+    /// Menu button that creates 2D soil classes after a confirmation dialog.
+    /// </summary>
+    internal class ButtonAssistant2DBodenklassen : Button
+    {
+        protected override async void OnClick()
+        {
+            // Unlike the other buttons, this one does not check ActionAllowed before starting.
+            OkCancelHelpViewModel viewModel = 
+                new OkCancelHelpViewModel(Resources.Assistent2DBodenklassen, 
+                    Resources.Erzeugung2DBodenklassenNachGalmevik)
+                {
+                    HelpCommand = new HelpCommand("9716")
+                };
+
+            // The dialog is shown outside the try block, so an exception while showing it is
+            // neither displayed nor logged here.
+            new OkCancelHelpView(viewModel, Resources.Erstellen).ShowDialog();
+
+            if (viewModel.DialogResult != true)
+            {
+                return;
+            }
+
+            try
+            {
+                FogProModule.Project.ExtranOperations.OperationAssistant2DBodenklassen operation =
+                    new FogProModule.Project.ExtranOperations.OperationAssistant2DBodenklassen(ProjectRepository.Instance
+                        .CurrentProject);
+                await operation.Execute();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                Logger.Log.Message(ex);
+            }
+        }
+    }
+}

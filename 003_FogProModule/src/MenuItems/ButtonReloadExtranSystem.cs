@@ -1,0 +1,51 @@
+using System.Windows;
+
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
+
+using Evdania.IO.Logger;
+
+using FogProModule.Project;
+using FogProModule.Properties;
+
+namespace FogProModule.MenuItems
+{
+  internal class ButtonReloadExtranSystem : Button
+  {
+    #region Overrides
+
+    /// <summary>
+    /// Called when the button is clicked
+    /// </summary>
+    protected override async void OnClick()
+    {
+      try
+      {
+        string log = Resources.ObjektmodellWirdNeuGeladen;
+        // Pending edits in the Pro project add a note to the question before the user has to
+        // decide.
+        if (ProjectRepository.Instance.CurrentProject.ArcGISProProject.HasEdits)
+        {
+          log += Environment.NewLine + Resources.InfoObjektmodellNeuLadenAenderungenSpeichern;
+        }
+
+        log += Environment.NewLine;
+        log += Resources.FrageAktionDurchführen;
+
+        // Only Yes reloads. No or closing the box leaves the object model as it is.
+        if (MessageBox.Show(log, Resources.Frage, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+          return;
+
+        await ProjectRepository.Instance.CurrentProject.ReloadExtranSystem();
+      }
+      catch (Exception ex)
+      {
+        MessageBox.Show(ex.Message);
+        Log.Message(ex);
+      }
+    }
+
+    #endregion Overrides
+  }
+}

@@ -1,0 +1,10 @@
+namespace FogProModule.ModelGeneration
+{
+    /// <summary>
+    /// Adds network nodes to a model export.
+    /// </summary>
+    internal interface INodeExporter
+    {
+        void AddNodes();
+    }
+}

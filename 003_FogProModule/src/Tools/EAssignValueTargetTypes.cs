@@ -1,0 +1,11 @@
+namespace FogProModule.Tools
+{
+    internal enum EAssignValueTargetTypes
+    {
+        None,
+        Deckelhoehe,
+        Gelaendehoehe,
+        Sohlhoehe,
+        Haltungssohle
+    }
+}

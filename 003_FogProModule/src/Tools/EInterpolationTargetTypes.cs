@@ -1,0 +1,11 @@
+namespace FogProModule.Tools
+{
+    public enum EInterpolationTargetTypes
+    {
+        None,
+        Schachtsohle,
+        Deckelhoehe,
+        Haltungssohle,
+        Haltungsscheitel
+    }
+}

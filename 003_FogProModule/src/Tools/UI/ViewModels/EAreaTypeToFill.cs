@@ -1,0 +1,8 @@
+namespace FogProModule.Tools.UI.ViewModels
+{
+    public enum EAreaTypeToFill
+    {
+        Einzugsflaeche,
+        Modellgrenze
+    }
+}

@@ -1,0 +1,8 @@
+namespace FogProModule.Tools.UI.ViewModels
+{
+    public enum EGeneralizationType
+    {
+        AggregateBuildings,
+        RepairBreaklineTopology
+    }
+}

@@ -1,0 +1,9 @@
+namespace FogProModule.Topology
+{
+    public enum TopologyRuleType
+    {
+        None,
+        AreaNoOverlap,
+        AreaNoGap,
+    }
+}

@@ -1,0 +1,8 @@
+namespace FogProModule.Visualization2D
+{
+    public enum EControlSectionResultType
+    {
+        Runoff,
+        RunoffVolume
+    }
+}

@@ -1,0 +1,10 @@
+namespace Thiessen
+{
+	/// <summary>
+	/// Builds result polygons from point input.
+	/// </summary>
+	public interface IThiessenPolygonBuilderForPoints
+	{
+		IThiessenResultPolygonsCollection BuildPolygons();
+	}
+}
