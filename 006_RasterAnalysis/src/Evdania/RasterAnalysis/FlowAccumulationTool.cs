@@ -78,7 +78,7 @@ namespace Evdania.RasterAnalysis
                     if (IsValidDirection(dir, out int offset))
                     {
                         int targetIdx = i + offset;
-                        if (IsWithinBounds(targetIdx))
+                        if (IsWithinBounds(i, targetIdx))
                         {
                             InDegree[targetIdx]++;
                         }
@@ -115,7 +115,7 @@ namespace Evdania.RasterAnalysis
                     {
                         int targetIdx = currentIdx + offset;
 
-                        if (IsWithinBounds(targetIdx))
+                        if (IsWithinBounds(currentIdx, targetIdx))
                         {
                             AccValues[targetIdx] += AccValues[currentIdx];
                             InDegree[targetIdx]--;
@@ -139,14 +139,13 @@ namespace Evdania.RasterAnalysis
                 return offset != 0;
             }
             
-            private bool IsWithinBounds(int targetIdx)
+            private bool IsWithinBounds(int sourceIdx, int targetIdx)
             {
-                // Only the flat index is checked here. A negative index gives a negative remainder
-                // and fails, but a horizontal step that wraps to the next row still passes,
-                // because column adjacency is not compared.
+                // A negative index gives a negative remainder and fails; a horizontal step off the
+                // left or right edge wraps to the next row, so column adjacency is compared too.
                 int tx = targetIdx % Width;
                 int ty = targetIdx / Width;
-                return tx >= 0 && tx < Width && ty >= 0 && ty < Height;
+                return tx >= 0 && tx < Width && ty >= 0 && ty < Height && System.Math.Abs(sourceIdx % Width - tx) <= 1;
             }
             
             private int[] InitializeOffsetLookup()
