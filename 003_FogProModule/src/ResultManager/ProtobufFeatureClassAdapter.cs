@@ -87,13 +87,13 @@ namespace FogProModule.ResultManager
                             case DataType.String:
                                 rowBuffer[i] = row.Values[i].StringValue;
                                 break;
-                            case DataType.Float:
+                            case DataType.Double:
                                 rowBuffer[i] = row.Values[i].DoubleValue;
                                 break;
-                            case DataType.Int:
+                            case DataType.Integer:
                                 rowBuffer[i] = row.Values[i].IntValue;
                                 break;
-                            case DataType.Bool:
+                            case DataType.Boolean:
                                 rowBuffer[i] = row.Values[i].BoolValue;
                                 break;
                             // Column types not listed leave this buffer value untouched.
@@ -132,13 +132,13 @@ namespace FogProModule.ResultManager
                     case DataType.String:
                         fType = FieldType.String;
                         break;
-                    case DataType.Int:
+                    case DataType.Integer:
                         fType = FieldType.Integer;
                         break;
-                    case DataType.Float:
+                    case DataType.Double:
                         fType = FieldType.Double;
                         break;
-                    case DataType.Bool:
+                    case DataType.Boolean:
                         // Booleans are stored in a small integer field, and unknown types fall
                         // back to string.
                         fType = FieldType.SmallInteger;

@@ -475,8 +475,8 @@ namespace C1.Win.TrueDBGrid.Excel
                 _sheet.Rows[capShift].Height = C1XLBook.PixelsToTwips(_split.ColumnCaptionHeight);
                 if (frozenColumnIndex != -1)
                 {
-                    // Uses the index of the last frozen column rather than a count.
-                    _sheet.Columns.Frozen = frozenColumnIndex;
+                    // The sheet counts frozen columns, so the last frozen index plus one.
+                    _sheet.Columns.Frozen = frozenColumnIndex + 1;
                 }
                 if (showCaption)
                 {
