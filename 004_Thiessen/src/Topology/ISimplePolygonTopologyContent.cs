@@ -1,0 +1,9 @@
+namespace Thiessen.Topology
+{
+    /// <summary>
+    /// Polygons and shared edges of a built topology.
+    /// </summary>
+    public interface ISimplePolygonTopologyContent
+    {
+    }
+}
