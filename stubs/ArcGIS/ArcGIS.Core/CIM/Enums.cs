@@ -1,0 +1,19 @@
+// Stands in for the esri field and geometry type enumerations in ArcGIS.Core.CIM of the ArcGIS Pro SDK.
+namespace ArcGIS.Core.CIM
+{
+    public enum esriFieldType
+    {
+        esriFieldTypeSmallInteger = 0,
+        esriFieldTypeInteger = 1,
+        esriFieldTypeDouble = 3,
+        esriFieldTypeString = 4,
+        esriFieldTypeDate = 5,
+        esriFieldTypeBlob = 8,
+        esriFieldTypeBigInteger = 13,
+    }
+
+    public enum esriGeometryType
+    {
+        esriGeometryPolygon = 4,
+    }
+}
