@@ -17,8 +17,6 @@ using Evdania.Extran.Database.Connector.Helper;
 
 using FogProModule.Project;
 using ArcGIS.Desktop.Core;
-using FogProModule.DrawingTools.UI.ViewModels;
-using FogProModule.DrawingTools.UI.Views;
 using Evdania.Business.Framework;
 using FogProModule.Project.ObjectDialog;
 using Evdania.Business.Framework.CommonValidation;

@@ -5,7 +5,6 @@ using FogProModule.Common;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.RasterProcessing;
 using FogProModule.ProxyInterfaces;
-using FogProModule.ProxyInterfaces.Common.Utils;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -9,7 +9,6 @@ using ArcGIS.Core.Geometry;
 using FogProModule.Common;
 using FogProModule.Common.GeometryUtils;
 using FogProModule.Common.ProgressBars;
-using FogProModule.FogPro;
 using FogProModule.Project.Mapping;
 using FogProModule.ProxyInterfaces;
 using FogProModule.Synchronization;

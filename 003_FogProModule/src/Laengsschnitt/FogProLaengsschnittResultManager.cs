@@ -1,6 +1,4 @@
 using Evdania.Gui.Controls;
-using FogProModule.ResultManager.Model.DataObjects;
-using FogProModule.ResultManager.Model.Import;
 using ArcGIS.Desktop.Framework;
 using FogProModule.ResultManager.UI.ViewModels;
 

@@ -9,7 +9,6 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using FogProModule.Common.ProgressBars;
 using FogProModule.ManualAssignment.UI.ViewModels;
-using FogProModule.Map;
 using FogProModule.ObjectDialog.ViewModels;
 using FogProModule.ObjectDialog.Views;
 using FogProModule.Project;

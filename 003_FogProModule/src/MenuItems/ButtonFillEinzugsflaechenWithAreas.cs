@@ -1,7 +1,6 @@
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 using FogProModule.Common.UI;
-using FogProModule.Common.UI.ViewModels;
 using FogProModule.Tools;
 using FogProModule.Tools.UI.Views;
 using Evdania.Extran.Data.DataObjects;

@@ -3,7 +3,6 @@ using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
 using FogProModule.Common;
 using FogProModule.Laengsschnitt;
-using FogProModule.GALMEVIKTools.UI.ViewModels;
 using FogProModule.GALMEVIKTools.UI.Views;
 using FogProModule.Project;
 using FogProModule.Properties;

@@ -7,7 +7,6 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using Evdania.IO.Logger;
 
 using FogProModule.DrawingTools;
-using FogProModule.DrawingTools.UI.ViewModels;
 using FogProModule.Project;
 
 namespace FogProModule.MenuItems

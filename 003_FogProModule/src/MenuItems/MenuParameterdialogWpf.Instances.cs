@@ -1,4 +1,3 @@
-using FogProModule.Common.Controls;
 using FogProModule.Project.ExtranOperations;
 using Evdania.Extran.Data.DataObjects;
 using System;

@@ -4,7 +4,6 @@ using ArcGIS.Desktop.Framework.Dialogs;
 using FogProModule.Project;
 using FogProModule.Project.ObjectDialog;
 using FogProModule.Properties;
-using FogProModule.WPF.ValueConverters;
 using System;
 using static ArcGIS.Desktop.Framework.Dialogs.MessageBox;
 

@@ -49,6 +49,24 @@ namespace FogProModule.Properties {
             }
         }
         
+        public static string Anzeigen {
+            get {
+                return ResourceManager.GetString("Anzeigen", resourceCulture);
+            }
+        }
+        
+        public static string LabelTextAuswahlErgebnistyp {
+            get {
+                return ResourceManager.GetString("LabelTextAuswahlErgebnistyp", resourceCulture);
+            }
+        }
+        
+        public static string Uhrzeit {
+            get {
+                return ResourceManager.GetString("Uhrzeit", resourceCulture);
+            }
+        }
+        
         public static string Abbrechen {
             get {
                 return ResourceManager.GetString("Abbrechen", resourceCulture);

@@ -1,8 +1,6 @@
-using FogProModule.Common.ExtranObjectProvider.Abstractions;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.RasterProcessing;
 using FogProModule.Common.SpatialIndex;
-using FogProModule.Common.Values;
 using FogProModule.GALMEVIKTools;
 using FogProModule.Project;
 using Evdania.Extran.Data.DataObjects;

@@ -11,7 +11,6 @@ using FogProModule.Common.ProgressBars;
 using FogProModule.Common.ScratchWorkspace;
 using FogProModule.Project;
 using FogProModule.Proxies;
-using FogProModule.Resources;
 
 namespace FogProModule.Tools;
 

@@ -9,7 +9,6 @@ using ArcGIS.Desktop.Mapping;
 using FogProModule.Common;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.ScratchWorkspace;
-using FogProModule.Extensions;
 using FogProModule.Project;
 using FogProModule.Properties;
 using FogProModule.Proxies;

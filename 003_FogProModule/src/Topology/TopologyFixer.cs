@@ -1,4 +1,3 @@
-using FogProModule.Conversion;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using ArcGIS.Desktop.Mapping;
 using FogProModule.Common.GeoprocessingMethods;
 using FogProModule.Common.GeometryUtils;
 using FogProModule.ProxyInterfaces;
-using FogProModule.LayerUpdates;
 using FogProModule.Project;
 using FogProModule.Properties;
 using FogProModule.Proxies;

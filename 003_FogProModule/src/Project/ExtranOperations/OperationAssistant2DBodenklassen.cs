@@ -1,4 +1,3 @@
-using FogProModule.Common.ExtranUIContextUtils;
 using Evdania.Extran.Data.DataObjects;
 using System.Collections.Generic;
 using Evdania.Basestructures;

@@ -1,6 +1,5 @@
 using ArcGIS.Desktop.Mapping;
 using Extran.Data;
-using FogProModule.ObjectDialog.Tools;
 using FogProModule.ObjectDialog.ViewModels;
 using FogProModule.ObjectDialog.Views;
 using Evdania.Business.Framework;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using ArcGIS.Desktop.Framework.Controls;
-using FogProModule.Common.Filter;
 using FogProModule.Topology.UI.ViewModels;
 
 namespace FogProModule.Topology.UI.Views;
