@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ArcGIS.Desktop.Core.Geoprocessing;
 
-namespace FogProModule.Geodatabase
+namespace FogProModule.Gdb
 {
     internal class GdbHelper
     {

@@ -1,7 +1,7 @@
 using FogProInterface;
 using FogProModule.Common.GeometryUtils;
 using FogProModule.Common.ProgressBars;
-using FogProModule.Geodatabase.TemplateGeneratation;
+using FogProModule.Gdb.TemplateGeneratation;
 using FogProModule.Project.Mapping;
 using FogProModule.ProxyInterfaces;
 using Evdania.Basestructures;

@@ -1,4 +1,4 @@
-using FogProModule.Geodatabase.TemplateGeneratation;
+using FogProModule.Gdb.TemplateGeneratation;
 using FogProModule.ProxyInterfaces;
 using Evdania.Business.Framework;
 using Evdania.Extran.Database;

@@ -1,5 +1,9 @@
 using FogProModule.Project.ObjectDialog;
 using Evdania.IO;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Mapping;
 
 namespace FogProModule.MenuItems;
 

@@ -2,6 +2,8 @@ using FogProModule.ImportExport.GIS;
 using FogProModule.Tools;
 using FogProModule.Tools.UI.ViewModels;
 using FogProModule.Tools.UI.Views;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
 
 namespace FogProModule.MenuItems;
 

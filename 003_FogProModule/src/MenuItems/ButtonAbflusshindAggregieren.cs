@@ -3,6 +3,8 @@ using FogProModule.Tools;
 using FogProModule.Tools.UI.ViewModels;
 using FogProModule.Tools.UI.Views;
 using Evdania.IO;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
 
 namespace FogProModule.MenuItems;
 

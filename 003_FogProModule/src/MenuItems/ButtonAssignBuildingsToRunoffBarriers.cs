@@ -3,6 +3,8 @@ using FogProModule.AssignmentTools.UI.ViewModels;
 using FogProModule.Common.UI;
 using FogProModule.Project.UI.Views;
 using Evdania.IO;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
 
 namespace FogProModule.MenuItems;
 

@@ -2,6 +2,9 @@ using FogProModule.Tools;
 using FogProModule.Tools.UI.ViewModels;
 using FogProModule.Tools.UI.Views;
 using Evdania.IO;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
 
 namespace FogProModule.MenuItems;
 

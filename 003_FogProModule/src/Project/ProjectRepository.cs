@@ -8,7 +8,7 @@ using ArcGIS.Desktop.Mapping;
 using FogProModule.Common;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Exceptions;
-using FogProModule.Geodatabase.TemplateGeneratation;
+using FogProModule.Gdb.TemplateGeneratation;
 using FogProModule.Project.ObjectDialog;
 using FogProModule.Project.UI.Views;
 using FogProModule.Project.UI.ViewModels;

@@ -21,7 +21,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using FogProModule.Visualization2D;
-using FogProModule.Geodatabase;
+using FogProModule.Gdb;
 using ArcGIS.Desktop.Internal.Mapping;
 
 namespace FogProModule.Project

@@ -14,7 +14,7 @@ using FogProModule.Common.GeoprocessingMethods;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.RasterProcessing;
 using FogProModule.Exceptions;
-using FogProModule.Geodatabase;
+using FogProModule.Gdb;
 using FogProModule.GALMEVIKTools;
 using FogProModule.Project;
 using FogProModule.Properties;

@@ -3,6 +3,7 @@ using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using Geometry = NetTopologySuite.Geometries.Geometry;
 using Polygon = ArcGIS.Core.Geometry.Polygon;
+using GeometryType = ArcGIS.Core.Geometry.GeometryType;
 
 namespace FogProModule.Common.GeometryUtils
 {

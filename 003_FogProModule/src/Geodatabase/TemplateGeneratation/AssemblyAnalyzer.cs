@@ -8,7 +8,7 @@ using Evdania.Extran.Database;
 using NetTopologySuite.Geometries;
 using ArcGIS.Core.CIM;
 
-namespace FogProModule.Geodatabase.TemplateGeneratation
+namespace FogProModule.Gdb.TemplateGeneratation
 {
     /// <summary>
     /// Uses reflection to collect the classes and properties marked with DBModelAttribute and turns

@@ -14,7 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ArcGIS.Desktop.Core.Geoprocessing;
 
-namespace FogProModule.Geodatabase.TemplateGeneratation
+namespace FogProModule.Gdb.TemplateGeneratation
 {
     /// <summary>
     /// Creates the model file geodatabase and builds or extends its tables from TableInfo

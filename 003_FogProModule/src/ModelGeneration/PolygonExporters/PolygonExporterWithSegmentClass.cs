@@ -1,3 +1,5 @@
+using SpatialReference = ArcGIS.Core.Geometry.SpatialReference;
+
 namespace FogProModule.ModelGeneration.PolygonExporters;
 
 /// <summary>
