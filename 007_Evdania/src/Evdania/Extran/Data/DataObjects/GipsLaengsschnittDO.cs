@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using System.Linq;
+using Evdania.Business.Framework;
+
+namespace Evdania.Extran.Data.DataObjects
+{
+    /// <summary>
+    /// A longitudinal section: a path through the network; its parts are stored in the table
+    /// GipsLaengsschnittTeil (Nummer, Knoten, Kante).
+    /// </summary>
+    [DBModel("GipsLaengsschnitt")]
+    public class GipsLaengsschnittDO : ParameterDO
+    {
+        private GipsLaengsschnittPfad _pfad = new GipsLaengsschnittPfad();
+
+        public GipsLaengsschnittPfad Pfad
+        {
+            get => _pfad;
+            set => Set(ref _pfad, value ?? new GipsLaengsschnittPfad());
+        }
+
+        /// <summary>The nodes of the path, in order, as far as they exist in the system.</summary>
+        public List<KnotenDO> KnotenRefs => Pfad.Knotenliste.Select(n => EvdaniaSystem?.GetByName<KnotenDO>(n)).Where(k => k != null).ToList();
+
+        /// <summary>The edges of the path, in order, as far as they exist in the system.</summary>
+        public List<KanteDO> KantenRefs => Pfad.Kantenliste.Select(n => EvdaniaSystem?.GetByName<KanteDO>(n)).Where(k => k != null).ToList();
+    }
+
+    /// <summary>One part of a longitudinal section path as stored in the database.</summary>
+    [DBModel("GipsLaengsschnittTeil")]
+    public class GipsLaengsschnittTeilDO
+    {
+        [DBModel("int")]
+        public int Id { get; set; }
+        [DBModel("int")]
+        public int Nummer { get; set; }
+        [DBModel("string")]
+        public string Knoten { get; set; }
+        [DBModel("string")]
+        public string Kante { get; set; }
+    }
+
+    /// <summary>
+    /// A path through the network: Knotenliste has one entry more than Kantenliste, and edge i
+    /// joins node i and node i + 1.
+    /// </summary>
+    public class GipsLaengsschnittPfad
+    {
+        public List<string> Knotenliste { get; } = new List<string>();
+
+        public List<string> Kantenliste { get; } = new List<string>();
+
+        public bool Empty => Kantenliste.Count == 0;
+
+        public int CountLinks => Kantenliste.Count;
+
+        public string FirstNode => Knotenliste.FirstOrDefault();
+
+        public string LastNode => Knotenliste.LastOrDefault();
+
+        /// <summary>Starts the path with one edge from knoten to endKnoten.</summary>
+        public void AddFirstLink(string knoten, string kante, string endKnoten)
+        {
+            Knotenliste.Clear();
+            Kantenliste.Clear();
+            Knotenliste.Add(knoten);
+            Knotenliste.Add(endKnoten);
+            Kantenliste.Add(kante);
+        }
+
+        /// <summary>
+        /// Adds an edge: at the start (vorne) from knoten to the current first node, else at the
+        /// end from the current last node to knoten.
+        /// </summary>
+        public void AddLink(bool vorne, string knoten, string kante)
+        {
+            if (vorne)
+            {
+                Knotenliste.Insert(0, knoten);
+                Kantenliste.Insert(0, kante);
+            }
+            else
+            {
+                Knotenliste.Add(knoten);
+                Kantenliste.Add(kante);
+            }
+        }
+
+        /// <summary>
+        /// Link i: the node at its start, the edge and the relation ("+" along the path). False if
+        /// there is no link i.
+        /// </summary>
+        public bool GetLink(int index, ref string knoten, ref string kante, ref string relation)
+        {
+            if (index < 0 || index >= Kantenliste.Count)
+            {
+                return false;
+            }
+            knoten = Knotenliste[index];
+            kante = Kantenliste[index];
+            relation = "+";
+            return true;
+        }
+    }
+
+    /// <summary>One row of a value table (table Tabelleninhalte): the table's Id, its position and the pair.</summary>
+    [DBModel("Tabelleninhalte")]
+    public class TabelleninhaltDO
+    {
+        [DBModel("int")]
+        public int Id { get; set; }
+
+        [DBModel("int")]
+        public int Reihenfolge { get; set; }
+
+        [DBModel("double")]
+        public double KeyWert { get; set; }
+
+        [DBModel("double")]
+        public double Wert { get; set; }
+
+        [DBModel("string")]
+        public string Kommentar { get; set; }
+    }
+
+    /// <summary>The drawing settings of longitudinal sections.</summary>
+    [DBModel("EvdaniaLaengsschnittKonfiguration")]
+    public class EvdaniaLaengsschnittKonfigurationDO : ParameterDO
+    {
+        [DBModel("string")]
+        public string Schriftart { get; set; } = "Arial";
+    }
+}

@@ -1,0 +1,26 @@
+using System.IO;
+
+namespace Evdania.IO.Files
+{
+    public static class FileHelper
+    {
+        /// <summary>Creates the folder the file is to be written to, if it is missing.</summary>
+        public static void EnsureDirectoryOf(string filePath)
+        {
+            string directory = Path.GetDirectoryName(Path.GetFullPath(filePath));
+            if (!string.IsNullOrEmpty(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+        }
+
+        /// <summary>Deletes the file if it exists.</summary>
+        public static void DeleteIfExists(string filePath)
+        {
+            if (File.Exists(filePath))
+            {
+                File.Delete(filePath);
+            }
+        }
+    }
+}
