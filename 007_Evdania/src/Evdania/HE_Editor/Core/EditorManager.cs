@@ -35,6 +35,9 @@ namespace Evdania.HE_Editor.Core
 
         public IFogProExportProvider FogProExportProvider { get; set; }
 
+        /// <summary>What the program does around the simulations the editor starts.</summary>
+        public IEvdaniaSimulationCustomActions SimulationCustomActions { get; set; }
+
         /// <summary>Custom actions of the object dialogs (set by the program).</summary>
         public object ObjectDialogCustomActionsFactory { get; set; }
 
