@@ -115,7 +115,7 @@ namespace FogProModule.AssignmentLines {
                 long oid = rowCursor.Current.GetObjectID();
                 oidsToDelete.Add(oid);
             }
-            _ = editOperation.Delete(_featureClass, oidsToDelete);
+            editOperation.Delete(_featureClass, oidsToDelete);
 
             // Deleted ids are unregistered and their change events unsubscribed.
             foreach (int idToDelete in _assignmentLinesToDelete) {

@@ -34,7 +34,7 @@ namespace FogProModule.DrawingTools
                 return;
             }
 
-            var manhole = aiv.ExtranSystem.CreateEntity<SchachtDO>();
+            var manhole = _project.ExtranSystem.CreateEntity<SchachtDO>();
             manhole.XKoordinate = mapPoint.X;
             manhole.YKoordinate = mapPoint.Y;
             // The name is generated after the coordinates are set, so the new manhole is complete

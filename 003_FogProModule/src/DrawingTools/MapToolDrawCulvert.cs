@@ -6,9 +6,9 @@ using ArcGIS.Desktop.Mapping;
 using Evdania.Business.Framework;
 using Evdania.IO.Logger;
 using Evdania.Extran.Data.DataObjects;
-using Evdania.Extran.Data.DataObjectsEnums;
 
 using FogProModule.DrawingTools.UI.ViewModels;
+using FogProModule.MenuItems;
 using FogProModule.Project;
 
 namespace FogProModule.DrawingTools

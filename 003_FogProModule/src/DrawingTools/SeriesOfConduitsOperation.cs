@@ -75,7 +75,7 @@ namespace FogProModule.DrawingTools
             {
                 if (position == NodePosition.Start || position == NodePosition.End)
                 {
-                    var strokeOutlet = aiv.ExtranSystem.CreateEntity<AuslassDO>();
+                    var strokeOutlet = _project.ExtranSystem.CreateEntity<AuslassDO>();
                     strokeOutlet.Kopplung2D = true;
                     if (invertElevation != null)
                     {
@@ -99,13 +99,13 @@ namespace FogProModule.DrawingTools
                 }
                 else
                 {
-                    xy = aiv.ExtranSystem.CreateEntity<SchachtDO>();
+                    xy = _project.ExtranSystem.CreateEntity<SchachtDO>();
                     xy.Kanalart = _viewModel.SelectedConduitType;
                 }
             }
             else
             {
-                xy = aiv.ExtranSystem.CreateEntity<SchachtDO>();
+                xy = _project.ExtranSystem.CreateEntity<SchachtDO>();
                 xy.Kanalart = _viewModel.SelectedConduitType;
             }
             xy!.XKoordinate = point.X;
@@ -121,7 +121,7 @@ namespace FogProModule.DrawingTools
 
         private void CreateConduit(KnotenDO fromManhole, KnotenDO toManhole, double? fromInvertElevation, double? toInvertElevation)
         {
-            var pipe = aiv.ExtranSystem.CreateEntity<RohrDO>();
+            var pipe = _project.ExtranSystem.CreateEntity<RohrDO>();
             pipe.SchachtObenRef = fromManhole;
             pipe.SchachtUntenRef = toManhole;
             pipe.NewName();

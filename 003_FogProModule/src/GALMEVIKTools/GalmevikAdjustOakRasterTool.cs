@@ -188,7 +188,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 			using RasterDataset rasterDataset = GetInputRaster(scenario, iTimestep);
 			using Raster raster = rasterDataset.CreateFullRaster();
 
-			FogProRasterProperties properties = raster.GetRasterProperties();
+			FogProRasterProperties properties = RasterDatasetHelper.GetRasterProperties(raster);
 			double rasterXMin = properties.Extent.XMin;
 			double rasterCellWidth = properties.Extent.Width / properties.Width;
 			double rasterYMax = properties.Extent.YMax;
@@ -292,7 +292,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 		using RasterDataset rasterDataset = GetInputRaster(_scenarios[0], 0);
 		using Raster raster = rasterDataset.CreateFullRaster();
 
-		FogProRasterProperties properties = raster.GetRasterProperties();
+		FogProRasterProperties properties = RasterDatasetHelper.GetRasterProperties(raster);
 		var rasterXMin = properties.Extent.XMin;
 		var rasterCellWidth = properties.Extent.Width / properties.Width;
 		var rasterYMax = properties.Extent.YMax;
@@ -392,7 +392,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 		RasterReader reader = new();
 		var rasterValues = reader.ReadRaster<int>(inputRaster, o => Convert.ToInt32(o));
 
-		FogProRasterProperties properties = inputRaster.GetRasterProperties();
+		FogProRasterProperties properties = RasterDatasetHelper.GetRasterProperties(inputRaster);
 		object[,] values = new object[properties.Width, properties.Height];
 
 		int nCols = properties.Width;

@@ -9,12 +9,12 @@ using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using C1.Win.Input;
 using FogProModule.Common;
 using FogProModule.Common.GeoprocessingMethods;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.RasterProcessing;
 using FogProModule.Common.ScratchWorkspace;
+using FogProModule.Exceptions;
 using FogProModule.GALMEVIKTools.UI.ViewModels;
 using FogProModule.GALMEVIKTools.UI.Views;
 using FogProModule.Project;
@@ -157,7 +157,7 @@ namespace FogProModule.GALMEVIKTools
         }
         private async Task ExecuteInWorkerThreadAsync()
         {
-            using RootProgressor mainProgressor = new RootProgressor("OAK Raster zuschneiden", showWarnings: false);
+            using RootProgressor mainProgressor = new RootProgressor("OAK Raster zuschneiden", false);
             // The scratch geodatabase is opened before the queued work starts.
             await InitScratchWorkspace();
 

@@ -125,7 +125,7 @@ namespace FogProModule.GALMEVIKTools
 
         private async Task ExecuteInner()
         {
-            using RootProgressor mainProgressor = new RootProgressor("Regenreihen erstellen", showWarnings: false);
+            using RootProgressor mainProgressor = new RootProgressor("Regenreihen erstellen", false);
             // One progress share per scenario, each further split in two inside
             // CreateRainSeriesForScenario.
             mainProgressor.PrepareSimpleTaskSharing(_rainSeriesNameByScenario.Count);

@@ -30,11 +30,11 @@ namespace FogProModule.GALMEVIKTools
         private static readonly Dictionary<EOakScenario, string> PrefixByScenario =
             new Dictionary<EOakScenario, string>
             {
-                {EOakScenario.SelUv, OAK_SEL_UV},
-                {EOakScenario.AusUv, OAK_AUS_UV},
-                {EOakScenario.SelV, OAK_SEL_V},
-                {EOakScenario.AusV, OAK_AUS_V},
-                {EOakScenario.ExtV, OAK_EXT_V},
+                {EOakScenario.UnverschlaemmtSelten, OAK_SEL_UV},
+                {EOakScenario.UnverschlaemmtAussergewoehnlich, OAK_AUS_UV},
+                {EOakScenario.VerschlaemmtSelten, OAK_SEL_V},
+                {EOakScenario.VerschlaemmtAussergewoehnlich, OAK_AUS_V},
+                {EOakScenario.VerschlaemmtExtrem, OAK_EXT_V},
             };
 
         private readonly string _directoryPath;

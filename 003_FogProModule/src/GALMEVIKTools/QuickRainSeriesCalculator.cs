@@ -89,7 +89,7 @@ internal class QuickRainSeriesCalculator
             // The ID is registered before the shape check, so cells with fewer than three points
             // keep an empty list and a zero series.
             mapping[id] = cellCoordinates;
-            Polygon polygon = (Polygon)((Feature)cursor.Current).GetShape();
+            Polygon polygon = (Polygon)((IFeature)cursor.Current).GetShape();
             ReadOnlyPointCollection pointCollection = polygon.Points;
 
             if (pointCollection.Count >= 3)

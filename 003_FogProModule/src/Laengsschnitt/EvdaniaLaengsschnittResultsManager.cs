@@ -10,7 +10,6 @@ using ArcGIS.Desktop.Mapping.Events;
 using FogProModule.Laengsschnitt.Drawing;
 using FogProModule.Project;
 using Evdania.IO.Logger;
-using Evdania.Laengsschnitt.Drawing;
 using GipsLaengsschnittDOWrapper = FogProModule.Laengsschnitt.Drawing.GipsLaengsschnittDOWrapper;
 
 namespace FogProModule.Laengsschnitt

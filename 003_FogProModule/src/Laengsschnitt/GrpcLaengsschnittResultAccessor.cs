@@ -3,7 +3,6 @@ using FogProModule.Laengsschnitt.Drawing;
 using Google.Protobuf.Collections;
 using Evdania.Extran.Data.DataObjects;
 using Evdania.ViewerSrv.Proto;
-using Syncfusion.Windows.Shared;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using FogProModule.Laengsschnitt.Drawing;
 using FogProModule.Laengsschnitt.Export;
 using FogProModule.Project;
-using FogProLaengsschnittOwner;
 using Evdania.Gui.Controls;
-using Evdania.Laengsschnitt.Drawing;
 
 namespace FogProModule.Laengsschnitt
 {

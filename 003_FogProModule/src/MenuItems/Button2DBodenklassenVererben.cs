@@ -4,6 +4,8 @@ using FogProModule.Tools.UI.ViewModels;
 using FogProModule.Tools.UI.Views;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
+using FogProModule.Project;
+using FogProModule.Properties;
 
 namespace FogProModule.MenuItems;
 

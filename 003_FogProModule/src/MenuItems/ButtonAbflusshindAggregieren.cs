@@ -5,6 +5,7 @@ using FogProModule.Tools.UI.Views;
 using Evdania.IO;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
+using FogProModule.Project;
 
 namespace FogProModule.MenuItems;
 

@@ -5,6 +5,9 @@ using FogProModule.Project.UI.Views;
 using Evdania.IO;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
+using FogProModule.Project;
+using FogProModule.Properties;
+using Application = System.Windows.Application;
 
 namespace FogProModule.MenuItems;
 

@@ -5,6 +5,8 @@ using Evdania.IO;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
+using FogProModule.Project;
+using Application = System.Windows.Application;
 
 namespace FogProModule.MenuItems;
 

@@ -15,11 +15,9 @@ using Evdania.Extran.Data.DataObjects;
 using Evdania.Gis.Base;
 using Evdania.HE_Editor.Core;
 using Evdania.HE_Editor.Core.Windows.Views;
-using Evdania.HE_Editor.Core.Windows.Wrapper;
 using Evdania.IO;
 using System;
 using System.Net.NetworkInformation;
-using Image = Evdania.HE_Editor.Core.Image;
 
 namespace FogProModule.MenuItems
 {

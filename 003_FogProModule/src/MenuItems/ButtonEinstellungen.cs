@@ -17,7 +17,6 @@ using Evdania.HE_Editor.Core.Windows.ViewModels;
 using Evdania.HE_Editor.Core;
 using FogProModule.Properties;
 using FogProModule.Project.ExtranOperations;
-using Evdania.HE_Editor.Core.Windows.Wrapper;
 
 
 namespace FogProModule.MenuItems

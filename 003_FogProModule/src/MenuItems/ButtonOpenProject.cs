@@ -50,7 +50,7 @@ namespace FogProModule.MenuItems
 
       try
       {
-        await Project.OpenAsync(path);
+        await ArcGIS.Desktop.Core.Project.OpenAsync(path);
       }
       catch (Exception ex)
       {

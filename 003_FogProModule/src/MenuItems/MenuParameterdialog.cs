@@ -10,9 +10,7 @@ using ArcGIS.Core.Geometry;
 using FogProModule.Common;
 using Evdania.IO.Logger;
 using Evdania.Gui.Controls;
-using Evdania.HE_Editor.Core.ObjektFilter;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using Evdania.HE_Editor.Core.LateralView;
 
 namespace FogProModule.MenuItems
 {

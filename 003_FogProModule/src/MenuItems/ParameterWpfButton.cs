@@ -18,7 +18,7 @@ namespace FogProModule.MenuItems
     /// </summary>
     internal abstract class ParameterWpfButton<T> : Button where T : EvdaniaObjektDO
     {
-        private ObjectDialog _dialog;
+        private Window _dialog;
 
         protected virtual System.Threading.Tasks.Task PreAction() => System.Threading.Tasks.Task.CompletedTask;
 

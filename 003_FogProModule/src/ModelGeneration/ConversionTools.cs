@@ -27,10 +27,10 @@ namespace FogProModule.ModelGeneration
         }
 
         /// <summary>
-        /// Fixed n decimals with an invariant dot, e.g. (3.14159, 2) gives "3.14" and n = 0 gives
-        /// "3".
+        /// Fixed n decimals (three unless given) with an invariant dot, e.g. (3.14159, 2) gives
+        /// "3.14" and n = 0 gives "3".
         /// </summary>
-        public static string FormatDouble(double d, uint n)
+        public static string FormatDouble(double d, uint n = 3)
         {
             string format = "0";
             if (n > 0) { format += "."; }

@@ -31,7 +31,6 @@ using Evdania.Gis.Services;
 using Evdania.Gis.Services.EntityExtension;
 using Evdania.Gui.Controls;
 using Evdania.Gui.Forms;
-using Evdania.Gui.Wpf.Windows;
 using Evdania.HE_Editor.Core;
 using Evdania.HE_Editor.Core.Properties;
 using Evdania.HE_Editor.Core.Windows.ViewModels;

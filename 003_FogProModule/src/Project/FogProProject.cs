@@ -33,7 +33,6 @@ using FogProModule.Synchronization;
 using FogProModule.Topology;
 using FogProModule.Topology.UI.ViewModels;
 using FogProModule.Topology.UI.Views;
-using evdania.Gui.Wpf.ViewModels.Objects;
 using Evdania.Business.Framework;
 using Evdania.Extran.Data.DataObjects;
 using Evdania.Extran.Database;

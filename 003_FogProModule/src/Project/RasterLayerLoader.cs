@@ -75,8 +75,8 @@ namespace FogProModule.Project
                 {
                     // Create empty RasterDataset
                     RasterDataset templateRasterDataset = await ManagementRasterDataset.CreateRasterDataset(
-                        geodatabase: gdb,
-                        name: "Template",
+                        outputGdb: gdb,
+                        rasterName: "Template",
                         cellSize: hintergrundRaster.CellSize,
                         rasterPixelType: RasterPixelType.DOUBLE,
                         spatialReference: _spatialReference);

@@ -24,7 +24,7 @@ internal class GeodatabaseProxy : IGeodatabase
     /// Opens the dataset as a Table. FeatureClass derives from Table, so the feature class case
     /// must stay ahead of the table case.
     /// </summary>
-    public IDataset OpenDataset(string name)
+    public ITable OpenDataset(string name)
     {
         Table innerTable = _geodatabase.OpenDataset<Table>(name);
         return innerTable switch

@@ -15,7 +15,7 @@ namespace FogProModule.ProxyInterfaces
         /// </summary>
         /// <param name="name">The name.</param>
         /// <returns>The opened dataset.</returns>
-        IDataset OpenDataset(string name);
+        ITable OpenDataset(string name);
 
         /// <summary>
         /// Determines whether a name of a table is contained within the database.

@@ -15,9 +15,7 @@ using FogProModule.Project;
 using ArcGIS.Desktop.Mapping;
 using FogProModule.Properties;
 using ArcGIS.Core.CIM;
-using Process2D;
 using FogProModule.Common.GeometryUtils;
-using static Process2D.GeometryWithProperties;
 using Evdania.Extran.Data.DataObjects;
 
 namespace FogProModule.Tools;

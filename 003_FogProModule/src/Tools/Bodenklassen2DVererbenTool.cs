@@ -223,7 +223,7 @@ namespace FogProModule.Tools
                 {
                     var zuordnungAusEmpfehlung = zuordnung.SelectedBodenklasse;
                     if (zuordnungAusEmpfehlung != null
-                        && zuordnungAusEmpfehlung.OpType != Bodenklassen2DVererbenViewModel.EBodenklassenVererbenExtranOp.KeineBodenklasse)
+                        && zuordnungAusEmpfehlung.OpType != Bodenklassen2DVererbenViewModel.EBodenklassenVererbenExtranOp.None)
                     {
                         if (_project.ExtranSystem.GetById<FlaecheDO>(kvp.Key) is FlaecheDO flaeche)
                         {

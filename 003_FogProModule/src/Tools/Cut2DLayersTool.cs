@@ -136,7 +136,7 @@ namespace FogProModule.Tools
 
             // Each layer is clipped into its own freshly named scratch class, so outputs from
             // different layers never collide.
-            await AnalysisClip.ClipAsync(inputFeatureClass, featureClassForClipping, scratchWorkspace: _scratchWorkspace, outputFCName: clipFeatureClassName);
+            await AnalysisClip.ClipAsync(inputFeatureClass, featureClassForClipping, null, _scratchWorkspace, clipFeatureClassName);
 
             if (MultipartFeaturesTeilen)
             {

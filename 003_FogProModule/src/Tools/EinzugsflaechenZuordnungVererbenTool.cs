@@ -7,6 +7,7 @@ using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using FogProModule.Common;
+using GeoprocessingMethods = FogProModule.Common.GeoprocessingMethods;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.ScratchWorkspace;
 using FogProModule.Project;
@@ -40,7 +41,7 @@ internal class EinzugsflaechenZuordnungVererbenTool
 
     public async Task ExecuteAsync()
     {
-        RootProgressor mainProgressor = new RootProgressor(Properties.Resources.ZuordnungVererben, isSimpleTask: false);
+        RootProgressor mainProgressor = new RootProgressor(Properties.Resources.ZuordnungVererben, simple: false);
         try
         {
             // The outer await unwraps the task returned from the queued lambda. Without it,
@@ -128,15 +129,15 @@ internal class EinzugsflaechenZuordnungVererbenTool
     {
         p.PrepareSimpleTaskSharing(3);
         string name = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace!, null);
-        using FeatureClass fcRelevanteEinzelflaechen = await GeoprocessingMethods.AnalysisOverlay.GetSpatialJoinAsync(fcEinzelflaechen, fcEinzugsflaechenSelektion, _scratchWorkspace!, name, GeoprocessingMethods.JoinOperationType.OneToMany, push: false, GeoprocessingMethods.SpatialJoinMatchOptionType.Intersect, p.GetNextChild());
+        using FeatureClass fcRelevanteEinzelflaechen = await GeoprocessingMethods.AnalysisOverlay.GetSpatialJoinAsync(fcEinzelflaechen, fcEinzugsflaechenSelektion, _scratchWorkspace!, name, GeoprocessingMethods.JoinOperationType.OneToMany, keepAll: false, GeoprocessingMethods.SpatialJoinMatchOptionType.Intersect, p.GetNextChild());
 
         string nameErweitert = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace!, null);
-        using FeatureClass erweiterteEinzugsflaechen = await GeoprocessingMethods.AnalysisOverlay.GetSpatialJoinAsync(fcEinzugsflaechenAll, fcRelevanteEinzelflaechen, _scratchWorkspace!, nameErweitert, GeoprocessingMethods.JoinOperationType.OneToOne, push: false, GeoprocessingMethods.SpatialJoinMatchOptionType.Intersect, p.GetNextChild());
+        using FeatureClass erweiterteEinzugsflaechen = await GeoprocessingMethods.AnalysisOverlay.GetSpatialJoinAsync(fcEinzugsflaechenAll, fcRelevanteEinzelflaechen, _scratchWorkspace!, nameErweitert, GeoprocessingMethods.JoinOperationType.OneToOne, keepAll: false, GeoprocessingMethods.SpatialJoinMatchOptionType.Intersect, p.GetNextChild());
 
         string nameIntersection = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace!, null);
         // The intersect clips each area into pieces per catchment. These clipped shapes give the
         // areas compared in GetOverlapResults.
-        var fcEinzelflaechenPlusEinzugsflaechen = await GeoprocessingMethods.AnalysisOverlay.GetIntersectionAsync(fcRelevanteEinzelflaechen, erweiterteEinzugsflaechen, _scratchWorkspace!, nameIntersection, push: true, p.GetNextChild());
+        var fcEinzelflaechenPlusEinzugsflaechen = await GeoprocessingMethods.AnalysisOverlay.GetIntersectionAsync(fcRelevanteEinzelflaechen, erweiterteEinzugsflaechen, _scratchWorkspace!, nameIntersection, withAttributeData: true, p.GetNextChild());
         return fcEinzelflaechenPlusEinzugsflaechen;
     }
 

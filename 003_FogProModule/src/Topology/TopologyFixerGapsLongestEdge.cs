@@ -145,7 +145,7 @@ internal class TopologyFixerGapsLongestEdge
     {
         EdgeInfo edgeOfLongestLength = error.EdgeInfos.MaxBy(e => e.Length);
 
-        if (_strategy == EGapFixingStrategy.ToLongestEdge)
+        if (_strategy == EGapFixingStrategy.LongestEdge)
         {
             return edgeOfLongestLength;
         }

@@ -17,7 +17,7 @@ internal class TopologyFixerOverlapByPriority
     /// Only features of this one class are ever cut; errors that involve any other class are left
     /// unfixed.
     /// </summary>
-    private const string _flaecheFeatureClassName = nameof(Flaeche);
+    private const string _flaecheFeatureClassName = "Flaeche";
 
     private readonly List<TopologyError> _errors;
     private readonly Geodatabase _geodatabase;

@@ -1,6 +1,7 @@
 using ArcGIS.Core.Data;
 using FogProModule.Common;
 using FogProModule.Common.GeoprocessingMethods;
+using FogProModule.Conversion;
 using Evdania.Extran.Data.DataObjects;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Editing;
@@ -45,7 +46,7 @@ internal class TopologyOverlapFixerThiessen
     {
         var analysisFeatureClasses = await CreateFeatureClasses();
 
-        var resultFeatureClassName = ScratchWorkspace.NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
+        var resultFeatureClassName = Common.ScratchWorkspace.NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
         using var resultFeatureClass =
             await AnalysisOverlay.RemoveOverlapsAsync(analysisFeatureClasses, _scratchWorkspace, resultFeatureClassName);
 
@@ -82,7 +83,7 @@ internal class TopologyOverlapFixerThiessen
 
             using var origFeatureClass = _geodatabase.OpenDataset<FeatureClass>(featureClassName);
 
-            var newName = ScratchWorkspace.NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
+            var newName = Common.ScratchWorkspace.NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
             var queryIdList = QueryHelper.CreateIdInListQuery(ids);
             var newFeatureClass = await ConversionToGeodatabase.ExportFeatures(origFeatureClass, _scratchWorkspace, newName, queryIdList);
 

@@ -38,6 +38,9 @@ namespace ArcGIS.Desktop.Core
         /// <summary>The path of the project's .aprx file.</summary>
         public string URI { get; }
 
+        /// <summary>Whether the project file is write-protected.</summary>
+        public bool ReadOnly => File.Exists(URI) && (File.GetAttributes(URI) & FileAttributes.ReadOnly) != 0;
+
         public string HomeFolderPath => Path.GetDirectoryName(URI);
 
         public string DefaultGeodatabasePath => Path.Combine(HomeFolderPath, Name + ".gdb");

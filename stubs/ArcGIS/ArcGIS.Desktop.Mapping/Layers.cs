@@ -132,14 +132,33 @@ namespace ArcGIS.Desktop.Mapping
         /// <summary>The feature class the layer was made from (the stand-in's layers are never joined).</summary>
         public FeatureClass GetOriginFeatureClass() => GetFeatureClass();
 
-        public ArcGIS.Core.Geometry.GeometryType ShapeType
+        public ArcGIS.Core.CIM.esriGeometryType ShapeType
         {
             get
             {
                 using var definition = GetFeatureClass().GetDefinition();
-                return definition.GetShapeType();
+                return definition.GetShapeType() switch
+                {
+                    ArcGIS.Core.Geometry.GeometryType.Point => ArcGIS.Core.CIM.esriGeometryType.esriGeometryPoint,
+                    ArcGIS.Core.Geometry.GeometryType.Multipoint => ArcGIS.Core.CIM.esriGeometryType.esriGeometryMultipoint,
+                    ArcGIS.Core.Geometry.GeometryType.Polyline => ArcGIS.Core.CIM.esriGeometryType.esriGeometryPolyline,
+                    ArcGIS.Core.Geometry.GeometryType.Polygon => ArcGIS.Core.CIM.esriGeometryType.esriGeometryPolygon,
+                    ArcGIS.Core.Geometry.GeometryType.Multipatch => ArcGIS.Core.CIM.esriGeometryType.esriGeometryMultiPatch,
+                    _ => ArcGIS.Core.CIM.esriGeometryType.esriGeometryNull,
+                };
             }
         }
+
+        /// <summary>Whether the layer's table has the time fields the parameters name.</summary>
+        public bool CanSetTime(TimeParameters parameters)
+        {
+            if (parameters == null) return false;
+            using var definition = GetFeatureClass().GetDefinition();
+            return (parameters.StartTimeFieldName == null || definition.FindField(parameters.StartTimeFieldName) >= 0)
+                && (parameters.EndTimeFieldName == null || definition.FindField(parameters.EndTimeFieldName) >= 0);
+        }
+
+        public void SetTime(TimeParameters parameters) => SetTimeParameters(parameters);
 
         public CIMRenderer GetRenderer() => _renderer;
 

@@ -21,7 +21,7 @@ namespace FogProModule.ImportExport.HystemExtranModelDatabase
         private readonly FogProProject _project;
         private readonly ExtranSystem _extranSystem;
         private readonly SpatialReference _spatialReference;
-        private readonly Project _arcGISProject;
+        private readonly ArcGIS.Desktop.Core.Project _arcGISProject;
 
         public HystemExtranDatabaseExporter(FogProProject project)
         {

@@ -4,7 +4,6 @@ using FogProModule.Project.Mapping;
 using FogProModule.ProxyInterfaces;
 using FogProModule.Proxies;
 using FogProModule.Properties;
-using ExtranInterfaceEnums;
 using Evdania.Business.Framework;
 using Evdania.Extran.Data.DataObjects;
 

@@ -14,7 +14,6 @@ using Evdania.Basestructures;
 using Evdania.Extran.Data.DataObjects;
 using Evdania.Extran.Simulation;
 using Evdania.Gis.Base;
-using Evdania.Gis.Base.Entities;
 using netDxf;
 
 using Color = System.Windows.Media.Color;
@@ -909,6 +908,6 @@ internal abstract class BaseDrawer
     }
     protected double AdjustHeight(double height)
     {
-        return height * DrawingManager.Hoehenfaktor;
+        return (height - DrawingManager.Bezugshoehe) * DrawingManager.Hoehenfaktor;
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using FogPro.Components.Helpers;
 using FogProModule.Laengsschnitt.Visuals;
 using FogProModule.Properties;
 using Evdania.Extran.Data.DataObjects;

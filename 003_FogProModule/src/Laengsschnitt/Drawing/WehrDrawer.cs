@@ -4,7 +4,6 @@ using ArcGIS.Desktop.Framework.Contracts;
 using System.Windows.Media.Media3D;
 using System.Windows.Media;
 using FogProModule.Laengsschnitt.Visuals;
-using FogPro.Components.Helpers;
 using FogProModule.Properties;
 using Evdania.Extran.Data.DataObjects;
 

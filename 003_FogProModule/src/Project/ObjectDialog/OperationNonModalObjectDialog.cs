@@ -245,7 +245,7 @@ namespace FogProModule.Project.ObjectDialog
             {
                 // This depends on ToolBefore, which StartAssignment saved when it activated the
                 // tool.
-                FrameworkApplication.SetCurrentToolAsync(MenuItems.MapToolAssignmentFromObjectDialog.ToolBefore);
+                FrameworkApplication.SetCurrentToolAsync(DrawingTools.MapToolAssignmentFromObjectDialog.ToolBefore);
             }
         }
     }

@@ -14,6 +14,11 @@ namespace ArcGIS.Core.CIM
 
     public enum esriGeometryType
     {
+        esriGeometryNull = 0,
+        esriGeometryPoint = 1,
+        esriGeometryMultipoint = 2,
+        esriGeometryPolyline = 3,
         esriGeometryPolygon = 4,
+        esriGeometryMultiPatch = 9,
     }
 }

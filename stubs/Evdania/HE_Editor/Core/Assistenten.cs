@@ -44,4 +44,18 @@ namespace Evdania.HE_Editor.Core
         {
         }
     }
+
+    public class FrmPauschalKonzeptAssistent : ErsatzParameterdialog
+    {
+        public FrmPauschalKonzeptAssistent() : base("Assistent Pauschalkonzept")
+        {
+        }
+    }
+
+    public class FrmMehrfachzuweisung : ErsatzParameterdialog
+    {
+        public FrmMehrfachzuweisung() : base("Mehrfachzuweisung")
+        {
+        }
+    }
 }

@@ -18,7 +18,7 @@ internal partial class CreateNewProjectDialogView
 		this._viewModel = viewModel;
 		this._viewModel.CloseAction = new Action(base.Close);
 		base.DataContext = this._viewModel;
-		base.Title = Resources.NeuesProjektErstellen;
+		base.Title = Properties.Resources.NeuesProjektErstellen;
 	}
 
 	private readonly CreateNewProjectDialogViewModel _viewModel;

@@ -2,7 +2,7 @@ using FogProModule.Common.UI;
 using FogProModule.ImportExport.GIS;
 using FogProModule.Project;
 using Evdania.Extran.Data.DataObjects;
-using ActiproSoftware.Windows.Extensions;
+using FogProModule.Common.Collections;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
@@ -31,7 +31,7 @@ namespace FogProModule.Tools.UI.ViewModels
         [ObservableProperty]
         public string? selectedBodenklassenAttribut;
         [ObservableProperty]
-        public ObservableCollection<string>? candidatesBodenklassenAttributFromDataSource = new ObservableCollection<string>();
+        public RangeObservableCollection<string>? candidatesBodenklassenAttributFromDataSource = new RangeObservableCollection<string>();
 
 
         [ObservableProperty]
@@ -41,9 +41,9 @@ namespace FogProModule.Tools.UI.ViewModels
         [ObservableProperty]
         public ObservableCollection<AttributBodenklassenAssignment>? attributBodenklassenAssignments = new ObservableCollection<AttributBodenklassenAssignment>();
 
-        [ObservableProperty] public ObservableCollection<string> distinctAttributeValues = new ObservableCollection<string>();
+        [ObservableProperty] public RangeObservableCollection<string> distinctAttributeValues = new RangeObservableCollection<string>();
 
-        [ObservableProperty] public ObservableCollection<BodenklassenOp> bodenklassen = new ObservableCollection<BodenklassenOp>();
+        [ObservableProperty] public RangeObservableCollection<BodenklassenOp> bodenklassen = new RangeObservableCollection<BodenklassenOp>();
 
         internal Bodenklassen2DVererbenViewModel(FogProProject project, IFeatureClassProvider featureClassProvider)
         {

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Evdania.Business.Framework;
 using Evdania.Extran.Data.DataObjects;
+using Evdania.Gui.Controls;
 
 namespace Evdania.HE_Editor.Core
 {
@@ -44,7 +45,7 @@ namespace Evdania.HE_Editor.Core
         /// <summary>The list of open non-modal windows.</summary>
         public Fensterliste fensterListe { get; } = new Fensterliste();
 
-        public Icon Icon { get; set; } = SystemIcons.Application;
+        public Icon Icon { get; set; }
 
         /// <summary>Creates a dialog form by its full type name.</summary>
         public Func<string, Form> DialogFactory { get; set; }
@@ -174,9 +175,11 @@ namespace Evdania.HE_Editor.Core
     /// </summary>
     public class Fensterliste
     {
-        private readonly List<Form> _forms = new List<Form>();
+        // Held as objects, so that an empty list never loads Windows Forms (the list is asked on
+        // every project close, also where no window can be shown).
+        private readonly List<object> _forms = new List<object>();
 
-        public IReadOnlyList<Form> Fenster => _forms;
+        public IReadOnlyList<Form> Fenster => _forms.Cast<Form>().ToList();
 
         /// <summary>Shows the form non-modally and keeps it in the list until it closes.</summary>
         public void ShowFensterlistenDialog(Form form)
@@ -192,18 +195,28 @@ namespace Evdania.HE_Editor.Core
         /// <summary>True if every open window may be closed (none refuses its closing).</summary>
         public bool CanCloseAllWindows()
         {
-            foreach (Form form in _forms.ToList())
-            {
-                if (form is ICanClose canClose && !canClose.CanClose())
-                {
-                    return false;
-                }
-            }
-            return true;
+            return _forms.OfType<ICanClose>().All(canClose => canClose.CanClose());
         }
 
         /// <summary>Closes all windows; with validation each may refuse (then it stays open).</summary>
         public void CloseAllWindows(bool validate)
+        {
+            if (_forms.Count > 0)
+            {
+                CloseForms(validate, false, false);
+            }
+        }
+
+        /// <summary>Closes all windows without asking them; with dispose they are disposed too.</summary>
+        public void CloseAllWindowsNoValidation(bool dispose)
+        {
+            if (_forms.Count > 0)
+            {
+                CloseForms(false, dispose, true);
+            }
+        }
+
+        private void CloseForms(bool validate, bool dispose, bool clear)
         {
             foreach (Form form in _forms.ToList())
             {
@@ -212,21 +225,15 @@ namespace Evdania.HE_Editor.Core
                     continue;
                 }
                 form.Close();
-            }
-        }
-
-        /// <summary>Closes all windows without asking them; with dispose they are disposed too.</summary>
-        public void CloseAllWindowsNoValidation(bool dispose)
-        {
-            foreach (Form form in _forms.ToList())
-            {
-                form.Close();
                 if (dispose)
                 {
                     form.Dispose();
                 }
             }
-            _forms.Clear();
+            if (clear)
+            {
+                _forms.Clear();
+            }
         }
     }
 

@@ -50,6 +50,9 @@ namespace ArcGIS.Core.Data.Raster
         /// <summary>Same as <see cref="CreateFullRaster"/> here (the stand-in keeps no pyramids).</summary>
         public Raster CreateDefaultRaster() => CreateFullRaster();
 
+        /// <summary>The extent of the dataset's file.</summary>
+        public ArcGIS.Core.Geometry.Envelope GetExtent() => CreateFullRaster().GetExtent();
+
         public RasterDatasetDefinition GetDefinition() => new RasterDatasetDefinition(Name);
     }
 

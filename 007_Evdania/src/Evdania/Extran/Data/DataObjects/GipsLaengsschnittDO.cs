@@ -24,6 +24,39 @@ namespace Evdania.Extran.Data.DataObjects
 
         /// <summary>The edges of the path, in order, as far as they exist in the system.</summary>
         public List<KanteDO> KantenRefs => Pfad.Kantenliste.Select(n => EvdaniaSystem?.GetByName<KanteDO>(n)).Where(k => k != null).ToList();
+
+        /// <summary>Id of a section drawn behind this one, if any.</summary>
+        [DBModel("int?")]
+        public int? HintergrundLaengsschnittId { get; set; }
+
+        /// <summary>Shift of the background section at its left end.</summary>
+        [DBModel("double?")]
+        public double? HintergrundLSOffsetLinks { get; set; }
+
+        /// <summary>Shift of the background section at its right end.</summary>
+        [DBModel("double?")]
+        public double? HintergrundLSOffsetRechts { get; set; }
+
+        /// <summary>Draws the background section over its whole length rather than fitted to this one.</summary>
+        [DBModel("bool")]
+        public bool HgLSDrawVollLaenge { get; set; }
+
+        /// <summary>Shows the maximum water levels of the runs rather than one time step.</summary>
+        [DBModel("bool")]
+        public bool UseMaximum { get; set; }
+
+        /// <summary>The simulation runs shown, by their number.</summary>
+        public Dictionary<short, GipsLaengsschnittRechenlauf> Rechenlaeufe { get; set; } = new Dictionary<short, GipsLaengsschnittRechenlauf>();
+    }
+
+    /// <summary>A simulation run shown in a longitudinal section.</summary>
+    public class GipsLaengsschnittRechenlauf
+    {
+        /// <summary>The result database of the run.</summary>
+        public string Ergebnisdatenbank { get; set; }
+
+        /// <summary>Whether the run's values appear in the text band.</summary>
+        public bool Schriftband { get; set; }
     }
 
     /// <summary>One part of a longitudinal section path as stored in the database.</summary>
@@ -129,5 +162,36 @@ namespace Evdania.Extran.Data.DataObjects
     {
         [DBModel("string")]
         public string Schriftart { get; set; } = "Arial";
+
+        /// <summary>The columns of the text band below the section, separated by semicolons.</summary>
+        [DBModel("string")]
+        public string SchriftbandEintraege { get; set; }
+
+        /// <summary>Hatches the rows of the text band.</summary>
+        [DBModel("bool")]
+        public bool SchraffSchriftband { get; set; }
+
+        /// <summary>Opacity of the text band hatching taken away, in percent.</summary>
+        [DBModel("double")]
+        public double SchraffSchriftbandAlphaPcnt { get; set; }
+
+        /// <summary>Colour of the text band hatching (ARGB); none uses the default.</summary>
+        [DBModel("int?")]
+        public int? SchraffFarbeSchriftRGB { get; set; }
+
+        /// <summary>Elements shorter than this have their texts hidden.</summary>
+        [DBModel("double")]
+        public double LaengeTextVersteckt { get; set; }
+
+        /// <summary>Uses the simulation length of a pipe instead of its geometric length.</summary>
+        [DBModel("bool")]
+        public bool UseRohrSimLaenge { get; set; }
+
+        [DBModel("double")]
+        public double Texthoehe { get; set; } = 2.5;
+
+        /// <summary>Vertical exaggeration of the section.</summary>
+        [DBModel("double")]
+        public double Hoehenfaktor { get; set; } = 1.0;
     }
 }

@@ -27,38 +27,6 @@ namespace Evdania.Extran.Data.DataObjects
         List<IEvdaniaNetzansichtLSLink> ListIthwLinks { get; }
     }
 
-    public class NetzansichtLSLink : IEvdaniaNetzansichtLSLink
-    {
-        private readonly KanteDO _kante;
-
-        public NetzansichtLSLink(KanteDO kante)
-        {
-            _kante = kante;
-        }
-
-        public string Name => _kante.Name;
-        public string NameOben => _kante.SchachtOben;
-        public string NameUnten => _kante.SchachtUnten;
-    }
-
-    public class NetzansichtLSNode : IEvdaniaNetzansichtLSNode
-    {
-        private readonly KnotenDO _knoten;
-
-        public NetzansichtLSNode(KnotenDO knoten)
-        {
-            _knoten = knoten;
-        }
-
-        public string Name => _knoten.Name;
-
-        public List<IEvdaniaNetzansichtLSLink> ListIthwLinks =>
-            _knoten.ListRefs.OfType<KanteDO>()
-                .Where(k => ReferenceEquals(k.SchachtObenRef, _knoten) || ReferenceEquals(k.SchachtUntenRef, _knoten))
-                .Select(k => (IEvdaniaNetzansichtLSLink)new NetzansichtLSLink(k))
-                .ToList();
-    }
-
     /// <summary>
     /// The network view that a longitudinal section is taken from: it finds nodes and edges and
     /// shows the section.
@@ -93,18 +61,5 @@ namespace Evdania.Extran.Data.DataObjects
 
         /// <summary>The database table.</summary>
         public string TableName { get; }
-    }
-
-    /// <summary>The catalogue of the object types stored in the model database.</summary>
-    public class Katalogdefinition
-    {
-        public Katalogdefinition(IEnumerable<KatalogdefinitionTabelle> tabellen)
-        {
-            Tabelle = tabellen.ToList();
-        }
-
-        public List<KatalogdefinitionTabelle> Tabelle { get; }
-
-        public KatalogdefinitionTabelle GetTabelle(string name) => Tabelle.FirstOrDefault(t => t.Name == name);
     }
 }

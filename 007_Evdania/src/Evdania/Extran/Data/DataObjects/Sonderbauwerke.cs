@@ -98,12 +98,12 @@ namespace Evdania.Extran.Data.DataObjects
     }
 
     [DBModel("HRegler")]
-    public class HReglerDO : KanteSohleDO
+    public class HReglerDO : RohrDO
     {
     }
 
     [DBModel("QRegler")]
-    public class QReglerDO : KanteSohleDO
+    public class QReglerDO : RohrDO
     {
     }
 
