@@ -23,6 +23,21 @@ namespace Evdania.Tests
         }
 
         [Fact]
+        public void Add_AnObjectReadWithoutId_YieldsItsGivenIdToAnObjectReadLater()
+        {
+            ExtranSystem system = new ExtranSystem();
+            VariablenDO variable = new VariablenDO { Name = "HoehenbezugssystemNeu" };
+            system.Add(variable);
+            SchachtDO schacht = new SchachtDO { Id = variable.Id, Name = "S1" };
+
+            system.Add(schacht);
+
+            Assert.Same(schacht, system.GetById<SchachtDO>(schacht.Id));
+            Assert.NotEqual(schacht.Id, variable.Id);
+            Assert.Same(variable, system.GetByName<VariablenDO>("HoehenbezugssystemNeu"));
+        }
+
+        [Fact]
         public void Delete_ClearsEveryReferenceToTheRemovedObject()
         {
             TestModel model = new TestModel();

@@ -14,6 +14,8 @@ namespace Evdania.Extran.Data.DataObjects
     {
         private readonly List<BusinessEntity> _entities = new List<BusinessEntity>();
         private readonly Dictionary<int, BusinessEntity> _byId = new Dictionary<int, BusinessEntity>();
+        // Entities that came without an Id (e.g. rows written without one) and were given one here.
+        private readonly HashSet<BusinessEntity> _givenIds = new HashSet<BusinessEntity>();
         private bool _setReferences = true;
         private int _maxId;
 
@@ -59,7 +61,8 @@ namespace Evdania.Extran.Data.DataObjects
 
         /// <summary>
         /// Adds the entity. An entity without Id gets the next free one; an Id already held by
-        /// another entity is refused.
+        /// another entity is refused, unless that entity only got its Id here: it then moves on to
+        /// the next free Id.
         /// </summary>
         public virtual void Add(BusinessEntity entity)
         {
@@ -67,6 +70,7 @@ namespace Evdania.Extran.Data.DataObjects
             {
                 throw new ArgumentNullException(nameof(entity));
             }
+            BusinessEntity displaced = null;
             if (_byId.TryGetValue(entity.Id, out BusinessEntity existing))
             {
                 if (ReferenceEquals(existing, entity))
@@ -75,14 +79,24 @@ namespace Evdania.Extran.Data.DataObjects
                 }
                 if (entity.Id != 0)
                 {
-                    throw new InvalidOperationException($"Id {entity.Id} is already used by {existing.GetDisplayName()}.");
+                    if (!_givenIds.Contains(existing))
+                    {
+                        throw new InvalidOperationException($"Id {entity.Id} is already used by {existing.GetDisplayName()}.");
+                    }
+                    displaced = existing;
                 }
             }
             if (entity.Id <= 0)
             {
                 entity.Id = GetNextId();
+                _givenIds.Add(entity);
             }
             _maxId = Math.Max(_maxId, entity.Id);
+            if (displaced != null)
+            {
+                displaced.Id = GetNextId();
+                _byId[displaced.Id] = displaced;
+            }
             entity.EvdaniaSystem = this;
             _entities.Add(entity);
             _byId[entity.Id] = entity;
@@ -117,6 +131,7 @@ namespace Evdania.Extran.Data.DataObjects
             entity.RemoveAllReferences();
             _entities.Remove(entity);
             _byId.Remove(entity.Id);
+            _givenIds.Remove(entity);
         }
 
         public void DeleteAll<T>() where T : BusinessEntity

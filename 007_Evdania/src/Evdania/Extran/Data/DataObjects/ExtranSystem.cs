@@ -149,7 +149,7 @@ namespace Evdania.Extran.Data.DataObjects
 
         public string GetVariable(string name)
         {
-            return GetByName<VariablenDO>(name)?.Wert;
+            return GetByName<VariablenDO>(name)?.Inhalt;
         }
 
         public void SetVariable(string name, string value)
@@ -160,7 +160,7 @@ namespace Evdania.Extran.Data.DataObjects
                 variable = new VariablenDO { Name = name };
                 Add(variable);
             }
-            variable.Wert = value;
+            variable.Inhalt = value;
         }
 
         public void DeleteVariable(string name)

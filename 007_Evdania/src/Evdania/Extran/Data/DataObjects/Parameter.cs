@@ -187,13 +187,13 @@ namespace Evdania.Extran.Data.DataObjects
     [DBModel("EVDANIA$VARIABLEN")]
     public class VariablenDO : BusinessEntity
     {
-        private string _wert;
+        private string _inhalt;
 
         [DBModel("string")]
-        public string Wert
+        public string Inhalt
         {
-            get => _wert;
-            set => Set(ref _wert, value);
+            get => _inhalt;
+            set => Set(ref _inhalt, value);
         }
 
         public static string GetVariable(ExtranSystem system, string name) => system.GetVariable(name);
