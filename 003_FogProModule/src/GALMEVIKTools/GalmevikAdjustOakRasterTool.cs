@@ -54,7 +54,14 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 		var model = new AdjustOAKRasterViewModel(_project);
 		var view = new AdjustOAKRasterView(model);
 		view.ShowDialog();
+		await ExecuteAsync(model);
+	}
 
+	/// <summary>
+	/// Runs the tool with what the closed dialog left in its view model.
+	/// </summary>
+	internal async Task ExecuteAsync(AdjustOAKRasterViewModel model)
+	{
 		if (model.DialogResult != true) return;
 
 		_oakInputDirectory = model.InputDirectory;

@@ -47,6 +47,14 @@ namespace FogProModule.GALMEVIKTools
             await viewModel.UpdatePolygonLayersAsync();
             ClipOakRasterView dialog = new ClipOakRasterView(viewModel);
             dialog.ShowDialog();
+            await ExecuteAsync(viewModel);
+        }
+
+        /// <summary>
+        /// Runs the tool with what the closed dialog left in its view model.
+        /// </summary>
+        internal async Task ExecuteAsync(ClipOakRasterViewModel viewModel)
+        {
             // Anything other than a confirmed dialog (false or null) ends the tool without
             // touching the file system.
             if (viewModel.DialogResult != true)

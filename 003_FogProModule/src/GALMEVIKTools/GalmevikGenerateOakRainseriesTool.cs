@@ -46,6 +46,14 @@ namespace FogProModule.GALMEVIKTools
             
             GenerateRainSeriesView dialog = new GenerateRainSeriesView(viewModel);
             dialog.ShowDialog();
+            await ExecuteAsync(viewModel);
+        }
+
+        /// <summary>
+        /// Runs the tool with what the closed dialog left in its view model.
+        /// </summary>
+        internal async Task ExecuteAsync(GenerateRainseriesViewModel viewModel)
+        {
             if (viewModel.DialogResult != true)
             {
                 return;

@@ -47,18 +47,22 @@ internal class MapToolDrawSeriesOfConduits : MapTool
         SketchType = SketchGeometryType.Line;
         SketchOutputMode = SketchOutputMode.Map;
         UseSnapping = true;
+    }
 
+    #endregion
+
+    protected override Task OnToolActivateAsync(bool hasMapViewChanged)
+    {
         var project = ProjectRepository.Instance.CurrentProject;
-        _snapLayers = new HashSet<FeatureLayer>();
-        // Only snaps onto these four node layers become existing nodes. Snaps onto any other layer
-        // are ignored.
+        _snapLayers.Clear();
+        // Only snaps onto these four node layers of the current project become existing nodes.
+        // Snaps onto any other layer are ignored.
         _snapLayers.Add(project.FogProMap.GetFeatureLayerByClassName(nameof(SchachtDO)));
         _snapLayers.Add(project.FogProMap.GetFeatureLayerByClassName(nameof(AuslassDO)));
         _snapLayers.Add(project.FogProMap.GetFeatureLayerByClassName(nameof(SpeicherschachtDO)));
         _snapLayers.Add(project.FogProMap.GetFeatureLayerByClassName(nameof(VersickerungselementDO)));
+        return base.OnToolActivateAsync(hasMapViewChanged);
     }
-
-    #endregion
 
     protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
     {

@@ -25,10 +25,10 @@ namespace FogProModule.MenuItems
     internal class MapToolSplitConduitByNewManhole : MapTool
     {
         /// <summary>
-        /// Resolved once when the tool is constructed, so snap results are matched by reference
-        /// against the layer of the project current at that moment.
+        /// Resolved on each activation, so snap results are matched by reference against the layer
+        /// of the project current at that moment.
         /// </summary>
-        private readonly FeatureLayer _snapLayer;
+        private FeatureLayer _snapLayer;
 
         public MapToolSplitConduitByNewManhole()
         {
@@ -38,9 +38,13 @@ namespace FogProModule.MenuItems
             // Snapping is required: the conduit to split is taken only from SnappingResults, not
             // from the sketch geometry.
             UseSnapping = true;
+        }
 
+        protected override Task OnToolActivateAsync(bool hasMapViewChanged)
+        {
             var project = ProjectRepository.Instance.CurrentProject;
             _snapLayer = project.FogProMap.GetFeatureLayerByClassName("RohrDO");
+            return base.OnToolActivateAsync(hasMapViewChanged);
         }
 
         protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)

@@ -83,10 +83,7 @@ namespace FogProModule.MenuItems
     internal class MenuParameterDialoge_Segmentklasse : ParameterButton
     {
         protected override string ParameterDialogClassName => typeof(FrmSegmentklasse).FullName;
-        /// <summary>
-        /// Uses the same resource string as the rain series button.
-        /// </summary>
-        protected override string OperationName => Properties.Resources.Dialog_Regenreihe;
+        protected override string OperationName => Properties.Resources.Dialog_Segmentklasse;
 
     }
 

@@ -534,7 +534,7 @@ namespace FogProModule.Project
 
         public async Task CreateResultGeodatabaseAsync(IFogProProgressor progressor)
         {
-            await QueuedTaskProxy.Run(async () =>
+            await await QueuedTaskProxy.Run(async () =>
             {
                 await GdbHelper.CreateNewGeodatabase(ProjectDirectory, "Ergebnis.gdb", "Current");
             }, progressor);
@@ -1105,7 +1105,7 @@ namespace FogProModule.Project
 
         public async Task AfterExtranOperation(string operationName, IFogProProgressor progressor)
         {
-            await QueuedTaskProxy.Run(async () =>
+            await await QueuedTaskProxy.Run(async () =>
            {
                await _sychronizer.AfterExtranOperation(operationName, progressor);
            }, progressor);

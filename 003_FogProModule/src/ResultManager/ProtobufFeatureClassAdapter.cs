@@ -76,25 +76,28 @@ namespace FogProModule.ResultManager
                             continue;
                         }
 
+                        // Values go to the field made from the column's name: the feature class has
+                        // its object id and shape fields besides the columns.
+                        var field = ArcGISProDescriptorValidator.MakeDescriptorValid(_tableData.ColumnMetadata[i].Name);
                         // An unset protobuf value becomes a database null.
                         if (row.Values[i].ValueCase == Value.ValueOneofCase.None)
                         {
-                            rowBuffer[i] = DBNull.Value;
+                            rowBuffer[field] = DBNull.Value;
                             continue;
                         }
                         switch (_tableData.ColumnMetadata[i].Type)
                         {
                             case DataType.String:
-                                rowBuffer[i] = row.Values[i].StringValue;
+                                rowBuffer[field] = row.Values[i].StringValue;
                                 break;
                             case DataType.Double:
-                                rowBuffer[i] = row.Values[i].DoubleValue;
+                                rowBuffer[field] = row.Values[i].DoubleValue;
                                 break;
                             case DataType.Integer:
-                                rowBuffer[i] = row.Values[i].IntValue;
+                                rowBuffer[field] = row.Values[i].IntValue;
                                 break;
                             case DataType.Boolean:
-                                rowBuffer[i] = row.Values[i].BoolValue;
+                                rowBuffer[field] = row.Values[i].BoolValue;
                                 break;
                             // Column types not listed leave this buffer value untouched.
                             default:

@@ -35,7 +35,7 @@ namespace FogProModule.Tools
         {
             using var mainProgressor = new RootProgressor(Resources.BefestigungsgradAktualisieren, false);
 
-            await Proxies.QueuedTaskProxy.Run(async () =>
+            await await Proxies.QueuedTaskProxy.Run(async () =>
             {
                 await ExecuteInnerAsync(mainProgressor);
             }, mainProgressor);

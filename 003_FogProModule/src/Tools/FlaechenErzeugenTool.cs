@@ -32,7 +32,7 @@ namespace FogProModule.Tools
         {
             using var mainProgressor = new RootProgressor(Properties.Resources.FlaechenErzeugenTitle);
 
-            await QueuedTaskProxy.Run(async () =>
+            await await QueuedTaskProxy.Run(async () =>
             {
                 // Inner work is weighted ten to one against the after-operation step.
                 mainProgressor.PrepareWeightedTaskSharing([10, 1]);

@@ -65,6 +65,15 @@ namespace FogProModule.Visualization2D
             if (controlSection == null)
                 return;
 
+            await ShowResults(controlSection);
+        }
+
+        /// <summary>
+        /// The results window of one control section; apart from the search above, so that the
+        /// search needs none of the window's types.
+        /// </summary>
+        private static async Task ShowResults(KontrollquerschnittDO controlSection)
+        {
             var viewModel = new ControlSectionResultsViewModel(controlSection.Name);
             await viewModel.InitItemListAsync();
             var view = new ControlSectionResultsView(viewModel)

@@ -21,7 +21,10 @@ public class SampleDataExtractor
     /// </summary>
     private static string ProductDirectory => $"FOG Pro {Version.Major}.{Version.Minor}";
     
-    public static string InstallPath => @"C:\Program Files\Evdania\" + ProductDirectory + @"\";
+    /// <summary>
+    /// The archives ship beside the add-in's assembly.
+    /// </summary>
+    public static string InstallPath => AssemblyHelper.InstallationPath;
     
     public static string DestinationPath => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),

@@ -9,7 +9,11 @@ namespace ArcGIS.Core.Data
         {
             Datastore = datastore;
             Name = name;
+            // The dataset stays usable after its datastore is disposed, as in the host.
+            datastore?.Store?.Retain();
         }
+
+        private bool _disposed;
 
         internal Datastore Datastore { get; }
 
@@ -24,6 +28,11 @@ namespace ArcGIS.Core.Data
 
         public virtual void Dispose()
         {
+            if (!_disposed)
+            {
+                _disposed = true;
+                Datastore?.Store?.Release();
+            }
         }
     }
 

@@ -44,7 +44,8 @@ namespace ArcGIS.Core.Data
             filePath = Path.GetFullPath(filePath);
             lock (OpenStores)
             {
-                if (!OpenStores.TryGetValue(filePath, out var store))
+                // A store whose file was deleted is left to its holders; the path gets a new one.
+                if (!OpenStores.TryGetValue(filePath, out var store) || !File.Exists(filePath))
                 {
                     if (!create && !File.Exists(filePath))
                     {
@@ -73,15 +74,27 @@ namespace ArcGIS.Core.Data
             }
         }
 
+        /// <summary>One more holder of the open store (a dataset keeps its database open, as the host's do).</summary>
+        public void Retain()
+        {
+            lock (OpenStores)
+            {
+                _references++;
+            }
+        }
+
         public void Release()
         {
             lock (OpenStores)
             {
-                if (--_references > 0 || !OpenStores.TryGetValue(FilePath, out var open) || open != this)
+                if (--_references > 0)
                 {
                     return;
                 }
-                OpenStores.Remove(FilePath);
+                if (OpenStores.TryGetValue(FilePath, out var open) && open == this)
+                {
+                    OpenStores.Remove(FilePath);
+                }
                 Connection.Dispose();
             }
         }

@@ -36,7 +36,7 @@ namespace ArcGIS.Core.Data
                 return Read(queryFilter).Count;
             }
             var (where, parameters) = WhereSql(queryFilter, null);
-            string sql = "SELECT COUNT(*) FROM (" + Schema.SelectSql + ")" + where;
+            string sql = "SELECT COUNT(*) FROM (" + Schema.SelectSql + where + ")";
             return Convert.ToInt32(Store.Scalar(sql, parameters), CultureInfo.InvariantCulture);
         }
 

@@ -17,7 +17,8 @@ namespace Evdania.Gis.Services
 
         public string className { get; set; }
 
-        public bool hasGeometry { get; set; }
+        /// <summary>True unless the search found the object without a shape.</summary>
+        public bool hasGeometry { get; set; } = true;
 
         public override string ToString() => $"{LayerName}: {Name}";
     }

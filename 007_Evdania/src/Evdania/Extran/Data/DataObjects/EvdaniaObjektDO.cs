@@ -34,10 +34,12 @@ namespace Evdania.Extran.Data.DataObjects
             return (T)EntityCloner.Clone(this, system);
         }
 
-        /// <summary>A copy of the entity in the same system, not yet added.</summary>
+        /// <summary>A copy of the entity in the same system, not yet added: a new object without Id.</summary>
         public T Clone<T>() where T : BusinessEntity
         {
-            return (T)EntityCloner.Clone(this, EvdaniaSystem);
+            T copy = (T)EntityCloner.Clone(this, EvdaniaSystem);
+            copy.Id = 0;
+            return copy;
         }
 
         /// <summary>Gives the entity a new name that no entity of its kind has yet.</summary>

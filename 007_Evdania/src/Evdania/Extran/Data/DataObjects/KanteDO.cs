@@ -35,6 +35,7 @@ namespace Evdania.Extran.Data.DataObjects
             {
                 RememberBeforeNodeChange(true);
                 SetRefName(nameof(SchachtObenRef), value);
+                FollowNodes();
                 OnPropertyChanged();
             }
         }
@@ -47,6 +48,7 @@ namespace Evdania.Extran.Data.DataObjects
             {
                 RememberBeforeNodeChange(true);
                 SetRef(nameof(SchachtObenRef), value);
+                FollowNodes();
                 OnPropertyChanged(nameof(SchachtOben));
             }
         }
@@ -60,6 +62,7 @@ namespace Evdania.Extran.Data.DataObjects
             {
                 RememberBeforeNodeChange(false);
                 SetRefName(nameof(SchachtUntenRef), value);
+                FollowNodes();
                 OnPropertyChanged();
             }
         }
@@ -72,6 +75,7 @@ namespace Evdania.Extran.Data.DataObjects
             {
                 RememberBeforeNodeChange(false);
                 SetRef(nameof(SchachtUntenRef), value);
+                FollowNodes();
                 OnPropertyChanged(nameof(SchachtUnten));
             }
         }
@@ -96,6 +100,18 @@ namespace Evdania.Extran.Data.DataObjects
                 SchachtUntenOld = SchachtUnten;
             }
             WasHaltungMitKnick = Geometry != null && Geometry.NumPoints > 2;
+        }
+
+        /// <summary>
+        /// A straight (or not yet drawn) edge keeps running from node to node when a node changes;
+        /// a bent one keeps its vertices until its owner rebuilds it (see WasHaltungMitKnick).
+        /// </summary>
+        private void FollowNodes()
+        {
+            if (!WasHaltungMitKnick)
+            {
+                UpdateGeometry();
+            }
         }
 
         [DBModel("string")]

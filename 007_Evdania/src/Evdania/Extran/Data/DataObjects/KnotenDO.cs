@@ -155,6 +155,7 @@ namespace Evdania.Extran.Data.DataObjects
     {
         private double? _deckelhoehe0;
         private double? _oberflaeche;
+        private bool _druckdichterDeckel;
 
         [DBModel("double?")]
         public double? Deckelhoehe0
@@ -175,6 +176,14 @@ namespace Evdania.Extran.Data.DataObjects
         {
             get => _oberflaeche;
             set => Set(ref _oberflaeche, value);
+        }
+
+        /// <summary>The manhole has a pressure-tight cover.</summary>
+        [DBModel("bool")]
+        public bool DruckdichterDeckel
+        {
+            get => _druckdichterDeckel;
+            set => Set(ref _druckdichterDeckel, value);
         }
 
         public override double? GetDeckelhoehe() => Deckelhoehe0 ?? Gelaendehoehe0;
