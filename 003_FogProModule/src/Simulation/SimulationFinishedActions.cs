@@ -56,7 +56,7 @@ internal class SimulationFinishedActions
     catch (Exception exception)
     {
       Evdania.IO.Logger.Log.Message(exception);
-      MessageBox.Show(exception.Message, Resources.Fehler, MessageBoxButton.OK, MessageBoxImage.Error);
+      ArcGIS.Desktop.Framework.Dialogs.MessageBox.Show(exception.Message, Resources.Fehler, MessageBoxButton.OK, MessageBoxImage.Error);
     }
   }
 }

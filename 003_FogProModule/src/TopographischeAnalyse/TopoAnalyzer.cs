@@ -75,7 +75,8 @@ namespace FogProModule.TopographischeAnalyse
             // share further.
             mainProgressor.PrepareWeightedTaskSharing(4, 1);
             TopoAnalysisResults? results = null;
-            await QueuedTaskProxy.Run(async () =>
+            // The work is asynchronous: the outer task only starts it, so the inner task is awaited too.
+            await await QueuedTaskProxy.Run(async () =>
                 {
                     results = await InternalExecute(mainProgressor);
                 },

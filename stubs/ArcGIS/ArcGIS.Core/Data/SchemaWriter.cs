@@ -130,6 +130,7 @@ namespace ArcGIS.Core.Data
 
         private void WriteFields(string tableName, IReadOnlyList<FieldDescription> fields)
         {
+            Store.SchemaVersion++;
             for (int i = 0; i < fields.Count; i++)
             {
                 var f = fields[i];

@@ -17,6 +17,9 @@ namespace ArcGIS.Core.Data
 
         private int _references;
 
+        /// <summary>Counts the schema changes, so that tables opened before a change read their fields again.</summary>
+        internal int SchemaVersion { get; set; }
+
         private SqliteStore(string filePath)
         {
             FilePath = filePath;

@@ -11,12 +11,28 @@ namespace ArcGIS.Core.Data
 
     public class Table : Dataset
     {
+        private TableSchema _schema;
+        private int _schemaVersion;
+
         internal Table(Datastore datastore, TableSchema schema) : base(datastore, schema.Name)
         {
-            Schema = schema;
+            _schema = schema;
+            _schemaVersion = datastore.Store?.SchemaVersion ?? 0;
         }
 
-        internal TableSchema Schema { get; }
+        /// <summary>The table's schema; read again when the geodatabase's schema changed since (e.g. a field added by a tool).</summary>
+        internal TableSchema Schema
+        {
+            get
+            {
+                if (Datastore is Geodatabase geodatabase && geodatabase.Store != null && geodatabase.Store.SchemaVersion != _schemaVersion)
+                {
+                    _schemaVersion = geodatabase.Store.SchemaVersion;
+                    _schema = geodatabase.LoadSchema(_schema.Name) ?? _schema;
+                }
+                return _schema;
+            }
+        }
 
         internal SqliteStore Store => Datastore.Store;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Evdania.Business.Framework;
 using NetTopologySuite.Geometries;
@@ -15,7 +16,10 @@ namespace Evdania.Extran.Data.DataObjects
         {
             BusinessEntity copy = (BusinessEntity)Activator.CreateInstance(source.GetType());
             copy.EvdaniaSystem = target;
-            foreach (PropertyInfo property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            // Stored values come last, so a derived setter (Sohlhoehe writing 0 for an unknown
+            // Sohlhoehe0) cannot leave a value where the original has none.
+            foreach (PropertyInfo property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .OrderBy(p => p.IsDefined(typeof(DBModelAttribute), true)))
             {
                 if (!property.CanWrite || !property.CanRead || property.GetIndexParameters().Length > 0
                     || property.Name == nameof(BusinessEntity.EvdaniaSystem)
