@@ -1,0 +1,11 @@
+// Stands in for WPF's keyboard key enum (System.Windows.Input.Key) on Linux.
+namespace System.Windows.Input
+{
+    /// <summary>
+    /// The keys' numbers come from the callers, compiled against the real enum.
+    /// </summary>
+    public enum Key
+    {
+        None = 0
+    }
+}
