@@ -431,4 +431,52 @@ public class ProjectJobsTests
         Assert.Empty(_messages);
         await project.CheckIfSyncHasUnsynchronizedEdits();
     }
+
+    // H3: saves outside an edit operation (ApplyEdits, as other tools write): the first one after the
+    // model change's edit operation counts as that operation's, then they are judged in pairs; a pair
+    // that leaves the FogPro table empty is harmless, the next pair is warned about, and another pair
+    // within five seconds is not warned about again.
+    [Fact]
+    public async Task EditsSavedOutsideAnEditOperation_AreWarnedAbout()
+    {
+        var project = await MakeProjectAsync("Aussen");
+        using var manholes = project.FogProMap.GetCurrentFogProFeatureLayers()["SchachtDO"].GetFeatureClass();
+        Task Save(Action edit) => ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => ((Geodatabase)manholes.GetDatastore()).ApplyEdits(edit));
+        void Add(string name)
+        {
+            using var buffer = manholes.CreateRowBuffer();
+            buffer["Name"] = name;
+            manholes.CreateRow(buffer).Dispose();
+        }
+
+        await Save(() => Add("S4"));
+        await Save(() => manholes.DeleteRows(new QueryFilter { WhereClause = "Name = 'S1'" }));
+        await Save(() => manholes.DeleteRows(new QueryFilter()));
+        Assert.Empty(_messages);
+
+        foreach (var name in new[] { "S5", "S6", "S7", "S8" })
+        {
+            await Save(() => Add(name));
+        }
+        Assert.Equal(new[] { Resources.AenduerungAusserhalbEditOperation + Environment.NewLine + Environment.NewLine + Resources.AenduerungAusserhalbEditOperationAnweisung }, _messages);
+    }
+
+    // A7, A9: the buttons reach the maker's settings and multiple assignment windows, which cannot
+    // be shown here; the button reports that instead of letting it escape.
+    [Theory]
+    [InlineData("FogProModule_MenuItems_ButtonEinstellungen")]
+    [InlineData("FogProModule_MenuItems_ButtonMehrfachzuweisung")]
+    public async Task SettingsAndMultipleAssignment_ReachTheMakersWindow(string damlId)
+    {
+        var project = await MakeProjectAsync("Fenster");
+
+        Click(damlId);
+        for (int i = 0; i < 100 && _messages.Count == 0; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.Contains("System.Windows", Assert.Single(_messages));
+        Assert.Equal(3, project.ExtranSystem.GetCount<SchachtDO>());
+    }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Core;
@@ -49,12 +50,41 @@ namespace ArcGIS.Desktop.Editing
         private bool _executed;
         private string _abortMessage;
 
+        /// <summary>The edits of each open project since its last save, which the save reports.</summary>
+        private static readonly ConditionalWeakTable<Project, Changes> Unsaved = new ConditionalWeakTable<Project, Changes>();
+
+        /// <summary>Whether an operation applies its edits on this thread (its ApplyEdits are no saves of their own).</summary>
+        [ThreadStatic]
+        private static bool _applying;
+
         static EditOperation()
         {
-            Project.EditsSaved = project => EditCompletedEvent.PublishAsync(new EditCompletedEventArgs(EditCompletedType.Save, null,
-                SelectionSet.FromDictionary(new Dictionary<MapMember, List<long>>()),
-                SelectionSet.FromDictionary(new Dictionary<MapMember, List<long>>()),
-                SelectionSet.FromDictionary(new Dictionary<MapMember, List<long>>())));
+            Project.EditsSaved = project =>
+            {
+                var edits = Unsaved.GetOrCreateValue(project);
+                Unsaved.Remove(project);
+                return EditCompletedEvent.PublishAsync(new EditCompletedEventArgs(EditCompletedType.Save, null,
+                    edits.ToSelection(edits.Creates), edits.ToSelection(edits.Modifies), edits.ToSelection(edits.Deletes)));
+            };
+            Geodatabase.EditsApplied = OnEditsApplied;
+        }
+
+        /// <summary>Rows written by ApplyEdits outside an operation are saved at once: noted with the project's unsaved edits, which are then saved.</summary>
+        private static void OnEditsApplied(List<(Table Table, long ObjectId, Table.EditKind Kind)> edits)
+        {
+            var project = Project.Current;
+            if (_applying || project == null || edits.Count == 0)
+            {
+                return;
+            }
+            var changes = new Changes();
+            foreach (var (table, objectId, kind) in edits)
+            {
+                changes.Note(kind == Table.EditKind.Create ? changes.Creates : kind == Table.EditKind.Modify ? changes.Modifies : changes.Deletes, table, objectId);
+            }
+            Unsaved.GetOrCreateValue(project).Add(changes);
+            project.NoteEdits();
+            project.SaveEditsAsync().GetAwaiter().GetResult();
         }
 
         public string Name { get; set; }
@@ -203,6 +233,7 @@ namespace ArcGIS.Desktop.Editing
                 .GroupBy(g => g.Handle).Select(g => g.First()).ToList();
             try
             {
+                _applying = true;
                 InTransactions(geodatabases, 0, () =>
                 {
                     foreach (var step in _steps)
@@ -232,8 +263,16 @@ namespace ArcGIS.Desktop.Editing
                 ErrorMessage = e.Message;
                 return null;
             }
+            finally
+            {
+                _applying = false;
+            }
             IsSucceeded = true;
-            project?.NoteEdits();
+            if (project != null)
+            {
+                Unsaved.GetOrCreateValue(project).Add(changes);
+                project.NoteEdits();
+            }
             return EditCompletedEvent.PublishAsync(new EditCompletedEventArgs(EditCompletedType.Operation, this,
                 changes.ToSelection(changes.Creates), changes.ToSelection(changes.Modifies), changes.ToSelection(changes.Deletes)));
         }
@@ -342,6 +381,33 @@ namespace ArcGIS.Desktop.Editing
                 }
                 entry.Ids.Add(objectId);
             }
+
+            /// <summary>Adds later edits: a row made and then changed stays made; a row made and then deleted is gone.</summary>
+            public void Add(Changes later)
+            {
+                foreach (var (table, ids) in later.Creates.Values)
+                {
+                    ids.ForEach(id => Note(Creates, table, id));
+                }
+                foreach (var (table, ids) in later.Modifies.Values)
+                {
+                    ids.Where(id => !Holds(Creates, table, id) && !Holds(Modifies, table, id)).ToList().ForEach(id => Note(Modifies, table, id));
+                }
+                foreach (var (table, ids) in later.Deletes.Values)
+                {
+                    foreach (var id in ids)
+                    {
+                        Holds(Modifies, table, id, remove: true);
+                        if (!Holds(Creates, table, id, remove: true))
+                        {
+                            Note(Deletes, table, id);
+                        }
+                    }
+                }
+            }
+
+            private static bool Holds(Dictionary<string, (Table Table, List<long> Ids)> kind, Table table, long objectId, bool remove = false)
+                => kind.TryGetValue(RowSubscribers.KeyOf(table), out var entry) && (remove ? entry.Ids.Remove(objectId) : entry.Ids.Contains(objectId));
 
             /// <summary>The ids by the layers and standalone tables of the project's maps that show the tables.</summary>
             public SelectionSet ToSelection(Dictionary<string, (Table Table, List<long> Ids)> kind)

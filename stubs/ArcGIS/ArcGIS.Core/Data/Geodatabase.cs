@@ -109,8 +109,28 @@ namespace ArcGIS.Core.Data
             throw new InvalidOperationException("The dataset " + name + " is not a " + typeof(T).Name + ".");
         }
 
-        /// <summary>Runs the edits in one transaction; an exception rolls them all back.</summary>
-        public void ApplyEdits(Action action, bool useSingleTransaction = true) => Store.InTransaction(action);
+        /// <summary>Runs the edits in one transaction; an exception rolls them all back. The host is told of the rows the outermost one wrote, as it saves them.</summary>
+        public void ApplyEdits(Action action, bool useSingleTransaction = true)
+        {
+            if (Table.AppliedEdits != null)
+            {
+                Store.InTransaction(action);
+                return;
+            }
+            var edits = Table.AppliedEdits = new List<(Table, long, Table.EditKind)>();
+            try
+            {
+                Store.InTransaction(action);
+            }
+            finally
+            {
+                Table.AppliedEdits = null;
+            }
+            EditsApplied?.Invoke(edits);
+        }
+
+        /// <summary>Set by the editing part of the host: reports the rows an ApplyEdits wrote (made, changed, deleted).</summary>
+        internal static Action<List<(Table Table, long ObjectId, Table.EditKind Kind)>> EditsApplied { get; set; }
 
         internal string RasterFile(string name) => Path.Combine(_folder, name + RasterExtension);
 

@@ -207,6 +207,7 @@ namespace ArcGIS.Core.Data
                 Store.Execute(sql, parameters.ToArray());
                 objectId = Convert.ToInt64(Store.Scalar("SELECT last_insert_rowid()"), CultureInfo.InvariantCulture);
             }
+            AppliedEdits?.Add((this, objectId, EditKind.Create));
             return objectId;
         }
 
@@ -241,13 +242,26 @@ namespace ArcGIS.Core.Data
             }
             parameters.Add(("@rowid", row.ObjectId));
             Store.Execute("UPDATE " + SqliteStore.Quote(Schema.PhysicalTable) + " SET " + string.Join(", ", sets) + " WHERE rowid = @rowid", parameters.ToArray());
+            AppliedEdits?.Add((this, row.ObjectId, EditKind.Modify));
         }
 
         internal void DeleteRow(long objectId)
         {
             RequireWritable();
             Store.Execute("DELETE FROM " + SqliteStore.Quote(Schema.PhysicalTable) + " WHERE rowid = @rowid", ("@rowid", objectId));
+            AppliedEdits?.Add((this, objectId, EditKind.Delete));
         }
+
+        internal enum EditKind
+        {
+            Create,
+            Modify,
+            Delete,
+        }
+
+        /// <summary>The rows written on this thread while a Geodatabase.ApplyEdits runs (null outside one).</summary>
+        [ThreadStatic]
+        internal static List<(Table Table, long ObjectId, EditKind Kind)> AppliedEdits;
 
         private void RequireWritable()
         {

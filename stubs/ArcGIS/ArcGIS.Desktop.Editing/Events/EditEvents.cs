@@ -144,6 +144,9 @@ namespace ArcGIS.Desktop.Editing.Events
     {
         private static readonly List<(SubscriptionToken Token, Func<EditCompletedEventArgs, Task> Handler)> Subscribers = new List<(SubscriptionToken, Func<EditCompletedEventArgs, Task>)>();
 
+        /// <summary>Saves are reported from when anyone listens, before the first edit operation.</summary>
+        static EditCompletedEvent() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EditOperation).TypeHandle);
+
         public static SubscriptionToken Subscribe(Func<EditCompletedEventArgs, Task> action, bool keepSubscriberAlive = false)
         {
             var token = new SubscriptionToken();
