@@ -6,6 +6,10 @@ namespace System.Windows.Input
     /// </summary>
     public enum Key
     {
-        None = 0
+        None = 0,
+        Space = 18,
+        C = 46,
+        LeftShift = 116,
+        RightShift = 117
     }
 }

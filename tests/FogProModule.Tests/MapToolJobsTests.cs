@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Windows.Input;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework;
@@ -206,37 +207,6 @@ public class MapToolJobsTests
     }
 
     [Fact]
-    public async Task ManualAssigner_AssignsTheSelectedAreaToTheHitPipe()
-    {
-        var project = await MakeNetwork("Zuordnen");
-        FlaecheDO area = null;
-        await TestProject.ChangeModelAsync(project, system =>
-        {
-            area = system.CreateEntity<FlaecheDO>();
-            area.IstPolygonalflaeche = true;
-            area.Geometry = new GeometryFactory().CreateMultiPolygon(new[] { (NetTopologySuite.Geometries.Polygon)new GeometryFactory().ToGeometry(new NetTopologySuite.Geometries.Envelope(X0 + 50, X0 + 60, Y0 + 10, Y0 + 20)) });
-        });
-        var assigner = new ManualAssigner(project);
-        assigner.Show();
-        var pane = (ManualAssignmentViewModel)FrameworkApplication.DockPaneManager.Find("FogProModule_ManualAssignmentViewModel");
-        pane.SelectedSourceType = ESourceType.Einzelflaeche;
-        pane.SelectedActionType = EActionType.AddOrChangeAssignment;
-
-        await assigner.SelectSourcesAsync(Pt(X0 + 55, Y0 + 15), SelectionCombinationMethod.Add);
-        // No pipe under the target click: nothing is assigned.
-        Assert.False(await assigner.FindTargetAndAssignAsync(Pt(X0 + 55, Y0 + 40)));
-        Assert.Null(area.HaltungRef);
-
-        Assert.True(await assigner.FindTargetAndAssignAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 14, Y0 - 1, X0 + 16, Y0 + 1, SpatialRef)));
-        Assert.Same(Pipe(project, 1), area.HaltungRef);
-
-        pane.SelectedActionType = EActionType.DeleteAssignment;
-        Assert.True(assigner.IsDeleting);
-        await assigner.DeleteAssignmentsAsync();
-        Assert.Null(area.HaltungRef);
-    }
-
-    [Fact]
     public async Task PickCoordinate_FromTheObjectDialogSetsThePickedPointAndRestoresTheTool()
     {
         var project = await MakeNetwork("Koordinate");
@@ -303,6 +273,73 @@ public class MapToolJobsTests
         Assert.Contains("System.Windows.Forms", messages.Text);
     }
 
+    [Fact]
+    public async Task ManualAssignmentTool_CollectsSourcesSwitchesWithSpaceAndAssignsThemToTheTargetPipe()
+    {
+        var project = await MakeNetwork("ZuordnenWerkzeug");
+        var areas = await AddAreas(project, null);
+        await Use("FogProModule_MenuItems_MapToolManualAssignment");
+        var tool = (MapTool)FrameworkApplication.ActiveTool;
+        var pane = (ManualAssignmentViewModel)FrameworkApplication.DockPaneManager.Find("FogProModule_ManualAssignmentViewModel");
+        Assert.True(pane.IsVisible);
+        pane.SelectedSourceType = ESourceType.Einzelflaeche;
+        pane.SelectedActionType = EActionType.AddOrChangeAssignment;
+
+        // A click into the first area, then a rectangle over the second: both are sources.
+        await ClickAsync(Pt(X0 + 55, Y0 + 15));
+        await MapView.Active.CompleteSketchAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 69, Y0 + 9, X0 + 81, Y0 + 21, SpatialRef));
+        Assert.Equal(areas.Select(a => a.Id).ToHashSet(), await SelectedAreas(project));
+
+        // Space: the target comes next. A click beside every pipe keeps the sources and the phase.
+        await PressAsync(Key.Space);
+        Assert.Equal(Cursors.Pen, tool.ShownCursor);
+        await ClickAsync(Pt(X0 + 5, Y0 + 40));
+        Assert.Equal(2, (await SelectedAreas(project)).Count);
+        Assert.Equal(Cursors.Pen, tool.ShownCursor);
+
+        await MapView.Active.CompleteSketchAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 14, Y0 - 1, X0 + 16, Y0 + 1, SpatialRef));
+        Assert.All(areas, a => Assert.Same(Pipe(project, 1), a.HaltungRef));
+        Assert.Empty(await SelectedAreas(project));
+        Assert.Equal(Cursors.Cross, tool.ShownCursor);
+
+        // C drops the sources and goes back to them.
+        await ClickAsync(Pt(X0 + 55, Y0 + 15));
+        await PressAsync(Key.Space);
+        await PressAsync(Key.C);
+        Assert.Empty(await SelectedAreas(project));
+        Assert.Equal(Cursors.Cross, tool.ShownCursor);
+
+        // In deletion mode Space deletes the selected sources' assignment at once.
+        pane.SelectedActionType = EActionType.DeleteAssignment;
+        await ClickAsync(Pt(X0 + 55, Y0 + 15));
+        await PressAsync(Key.Space);
+        Assert.Null(areas[0].HaltungRef);
+        Assert.Same(Pipe(project, 1), areas[1].HaltungRef);
+        Assert.Empty(await SelectedAreas(project));
+    }
+
+    [Fact]
+    public async Task ManualAssignmentTool_ReassignsAllSourcesOfAPipeButNeverToATransportPipe()
+    {
+        var project = await MakeNetwork("Umhaengen");
+        var areas = await AddAreas(project, Pipe(project, 0));
+        await TestProject.ChangeModelAsync(project, _ => Pipe(project, 2).Transporthaltung = true);
+        await Use("FogProModule_MenuItems_MapToolManualAssignment");
+        var pane = (ManualAssignmentViewModel)FrameworkApplication.DockPaneManager.Find("FogProModule_ManualAssignmentViewModel");
+        pane.SelectedSourceType = ESourceType.Einzelflaeche;
+        pane.SelectedActionType = EActionType.ReassignAllAssignedToTarget;
+
+        // The sources are picked through the pipe they drain to.
+        await MapView.Active.CompleteSketchAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 4, Y0 - 1, X0 + 6, Y0 + 1, SpatialRef));
+        Assert.Equal(areas.Select(a => a.Id).ToHashSet(), await SelectedAreas(project));
+        await PressAsync(Key.Space);
+
+        await MapView.Active.CompleteSketchAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 24, Y0 - 1, X0 + 26, Y0 + 1, SpatialRef));
+        Assert.All(areas, a => Assert.Same(Pipe(project, 0), a.HaltungRef));
+        await MapView.Active.CompleteSketchAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 14, Y0 - 1, X0 + 16, Y0 + 1, SpatialRef));
+        Assert.All(areas, a => Assert.Same(Pipe(project, 1), a.HaltungRef));
+    }
+
     /// <summary>A project with manholes A-D (x = X0, X0+10, ...) and pipes A-B, B-C, C-D.</summary>
     private static async Task<FogProProject> MakeNetwork(string name)
     {
@@ -326,6 +363,26 @@ public class MapToolJobsTests
         });
         return project;
     }
+
+    /// <summary>Two square areas north of the pipes (x = X0+50 and X0+70), draining to the given pipe.</summary>
+    private static async Task<List<FlaecheDO>> AddAreas(FogProProject project, RohrDO pipe)
+    {
+        var areas = new List<FlaecheDO>();
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            foreach (var x in new[] { X0 + 50, X0 + 70 })
+            {
+                var area = system.CreateEntity<FlaecheDO>();
+                area.IstPolygonalflaeche = true;
+                area.Geometry = new GeometryFactory().CreateMultiPolygon(new[] { (NetTopologySuite.Geometries.Polygon)new GeometryFactory().ToGeometry(new NetTopologySuite.Geometries.Envelope(x, x + 10, Y0 + 10, Y0 + 20)) });
+                area.HaltungRef = pipe;
+                areas.Add(area);
+            }
+        });
+        return areas;
+    }
+
+    private static Task<HashSet<int>> SelectedAreas(FogProProject project) => project.FogProMap.GetSelectedIds(new List<string> { nameof(FlaecheDO) });
 
     /// <summary>The pipe that starts at the manhole with the given index.</summary>
     private static RohrDO Pipe(FogProProject project, int upper)
@@ -360,6 +417,15 @@ public class MapToolJobsTests
         await FrameworkApplication.SetCurrentToolAsync(HostTool);
         await FrameworkApplication.SetCurrentToolAsync(toolId);
     }
+
+    /// <summary>A plain click as the host hands it to a rectangle sketch tool: the mouse-up position and an empty sketch.</summary>
+    private static async Task ClickAsync(MapPoint point)
+    {
+        await MapView.Active.RaiseMouseUpAsync(new MapViewMouseButtonEventArgs(MapView.Active, MapView.Active.MapToClient(point), MouseButton.Left));
+        await MapView.Active.CompleteSketchAsync(MapPointBuilderEx.CreateMapPoint(SpatialRef));
+    }
+
+    private static Task PressAsync(Key key) => MapView.Active.RaiseKeyDownAsync(new MapViewKeyEventArgs(key));
 
     private static SpatialReference SpatialRef => MapView.Active.Map.SpatialReference;
 

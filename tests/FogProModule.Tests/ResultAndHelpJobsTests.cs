@@ -287,6 +287,11 @@ public class ResultAndHelpJobsTests
             var info = await manager.Client.GetOpenDatabasesInfo();
             Assert.Equal(new[] { database }, info.DatabaseInfos.Select(d => d.Datenbank));
             Assert.Equal("Lauf 1", manager.LastResultDatabases.GetUserProvidedName(database));
+
+            // The pane shows them, a tree per result type, under the name the user gave.
+            Click(Prefix + "ButtonResultManager");
+            var pane = (ResultManagerViewModel)FrameworkApplication.DockPaneManager.Find("FogProModule_ResultManagerUserControl");
+            Assert.Equal(new[] { "Lauf 1", "Lauf 1" }, pane.Structures.Select(s => s.MainNode.UserProvidedOrDisplayName));
         });
     }
 
@@ -381,5 +386,72 @@ public class ResultAndHelpJobsTests
         // result tables), a WPF window, which cannot be loaded here; the tool reports that.
         var messages = await Sketch(Prefix + "MapToolShowResults", Box(X0 - 1, Y0 + 21, X0 + 1, Y0 + 23));
         Assert.Contains("PresentationCore", Assert.Single(messages));
+    }
+
+    /// <summary>Runs a command of the pane as a click does and waits until it is done.</summary>
+    private static async Task Run(ICommand command)
+    {
+        command.Execute(null);
+        while (((AsyncCommandBase)command).IsExecuting)
+            await Task.Delay(10);
+    }
+
+    [Fact]
+    public async Task ResultPane_OpensADatabaseAsTrees_ShowsATable_AndClosesTheDatabase()
+    {
+        await WithServer("Ergebnisbaum", async (project, manager) =>
+        {
+            Click(Prefix + "ButtonResultManager");
+            var pane = (ResultManagerViewModel)FrameworkApplication.DockPaneManager.Find("FogProModule_ResultManagerUserControl");
+            // The file dialog is cancelled: nothing is opened.
+            await Run(pane.OpenDatabaseCommand);
+            Assert.Empty(pane.Structures);
+
+            // A file that is no result database is reported and not shown.
+            string noDatabase = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Kein.idbr");
+            File.WriteAllText(noDatabase, "kein Ergebnis");
+            var messages = new List<string>();
+            AnswerMessageBoxes(messages, "OK");
+            await pane.OpenDatabase(noDatabase);
+            AnswerMessageBoxes(null, null);
+            Assert.Equal(new[] { Resources.FehlerErgebnisLaden }, messages);
+            Assert.Empty(pane.Structures);
+
+            // One tree per result type, named after the file, a leaf per table; kept for the next start.
+            string database = CreateResultDatabase();
+            await pane.OpenDatabase(database);
+            Assert.Equal(new[] { "EXTRAN", "HYSTEM" }, pane.Structures.Select(s => s.ResultType));
+            var tree = pane.Structures[1].MainNode;
+            Assert.Equal("Lauf1", tree.UserProvidedOrDisplayName);
+            Assert.Equal(new[] { "LAU_MAX_EL", "LAU_MAX_S", "LAU_MAX_STRABLA", "Rohr", "Schacht", "Strassenablauf" }, tree.Nodes.Select(n => n.Name));
+            Assert.Equal(new[] { database }, manager.LastResultDatabases.LastDatabaseFiles.Keys);
+
+            // A leaf's menu opens its table in the server, with its database and result type made active.
+            var open = Assert.Single(tree.Nodes[4].ContextMenu.Items.Cast<System.Windows.Controls.MenuItem>());
+            Assert.Equal(Resources.Oeffnen, open.Header);
+            await Run(open.Command);
+            var info = await manager.Client.GetOpenDatabasesInfo();
+            Assert.Equal((database, "HYSTEM"), (info.ActiveDatabase, info.ActiveResultType));
+
+            // The database's menu closes its windows, then the database: in the server, in the pane and for the next start.
+            var menu = tree.ContextMenu.Items.Cast<System.Windows.Controls.MenuItem>().ToList();
+            Assert.Equal(new object[] { Resources.Schliessen, Resources.AlleFensterSchliessen }, menu.Select(m => m.Header));
+            await Run(menu[1].Command);
+            await Run(menu[0].Command);
+            Assert.Empty(pane.Structures);
+            Assert.Empty(pane.DatabaseList);
+            Assert.Empty((await manager.Client.GetOpenDatabasesInfo()).DatabaseInfos);
+            Assert.Empty(manager.LastResultDatabases.LastDatabaseFiles);
+        });
+    }
+
+    [Fact]
+    public void LicenceAssistant_GoesOnToTheLicenceManagersWindow()
+    {
+        _ = AddIn.Config;
+        // The refusing licence manager shows its assistant, a Windows Forms window, which cannot be loaded here.
+        var error = Assert.Throws<FileNotFoundException>(() => Click(Prefix + "MenuHelpDialoge_Lizenassistent"));
+        Assert.StartsWith("System.Windows.Forms,", error.FileName);
+        Assert.Equal(nameof(LizenzManager.StartAssistent), new System.Diagnostics.StackTrace(error).GetFrame(0).GetMethod().Name);
     }
 }
