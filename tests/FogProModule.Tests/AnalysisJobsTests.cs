@@ -15,6 +15,9 @@ using FogProModule.Common.ProgressBars;
 using FogProModule.Proxies;
 using FogProModule.Tools;
 using FogProModule.Tools.UI.ViewModels;
+using FogProModule.Visualization2D;
+using FogProModule.Visualization2D.UI.ViewModels;
+using ArcGIS.Core.CIM;
 using Xunit;
 using Nts = NetTopologySuite.Geometries;
 
@@ -217,6 +220,36 @@ public class AnalysisJobsTests
     }
 
     [Fact]
+    public async Task RepairBreaklines_JoinsNearEndsAndDropsLinesShorterThanTheDistance()
+    {
+        var project = await TestProject.CreateAsync("Breaklines");
+        // Two lines whose ends lie 0.4 m apart, one far away, its copy and one of 0.5 m.
+        var factory = new Nts.GeometryFactory();
+        Nts.LineString Line(double x1, double y1, double x2, double y2) => factory.CreateLineString(new[] { new Nts.Coordinate(x1, y1), new Nts.Coordinate(x2, y2) });
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            foreach (var line in new[] { Line(0, 0, 10, 0), Line(10.4, 0, 20, 0), Line(0, 50, 10, 50), Line(0, 50, 10, 50), Line(0, 100, 0.5, 100) })
+            {
+                system.CreateEntity<BruchkanteDO>().Geometry = line;
+            }
+        });
+        var viewModel = new GeneralizationModel(false, EGeneralizationType.RepairBreaklineTopology) { Close = () => { } };
+        viewModel.Abstand = 1;
+        viewModel.OkCommand.Execute(null);
+        Assert.True(viewModel.DialogResult);
+        await Assert.ThrowsAsync<ValidationException>(() => new RepairBreaklineTopologyTool(project, 0, false).ExecuteAsync());
+
+        await new RepairBreaklineTopologyTool(project, viewModel.Abstand, viewModel.NurGewaehlteFeature).ExecuteAsync();
+
+        await Until(() => project.ExtranSystem.GetList<BruchkanteDO>().Count() == 3);
+        var lines = project.ExtranSystem.GetList<BruchkanteDO>().OrderBy(l => l.Id).Select(l => l.Geometry).ToList();
+        // Both ends moved to their middle; the far line stays as it was, its copy is gone.
+        Assert.Equal(new Nts.Coordinate(10.2, 0), lines[0].EndPoint.Coordinate);
+        Assert.Equal(new Nts.Coordinate(10.2, 0), lines[1].StartPoint.Coordinate);
+        Assert.True(lines[2].EqualsExact(Line(0, 50, 10, 50)));
+    }
+
+    [Fact]
     public async Task Clip2DLayers_CutsTheChosenLayersToTheModelBoundaryLessTheDistance()
     {
         var project = await TestProject.CreateAsync("Clip2D");
@@ -411,6 +444,176 @@ public class AnalysisJobsTests
         Assert.DoesNotContain(MapView.Active.Map.Layers, l => l.Name == Properties.Resources.Layer2DErgebnisse);
     }
 
+    [Fact]
+    public async Task Show2DModel_LoadsTheChosenModelWithClassesOverItsHeights()
+    {
+        var project = await TestProject.CreateAsync("Model2D");
+        // Two models; the chosen one has cells 10 m to 30 m high.
+        Directory.CreateDirectory(Path.Combine(project.Workspace2D, "Ebene.model"));
+        Make2DGeodatabase(project, "Tal.model/Model2D.gdb", new[] { "Z" }, new[] { 10.0 }, new[] { 30.0 }, new[] { 22.0 }).Dispose();
+        var viewModel = new Select2DItemViewModel(Item2DType.Model) { CloseAction = () => { } };
+        await viewModel.InitItemListAsync();
+        Assert.Equal(new[] { "Ebene", "Tal" }, viewModel.ItemList.Select(i => i.Description).OrderBy(n => n));
+        viewModel.SelectedItem = viewModel.ItemList.Single(i => i.Description == "Tal").Value;
+        viewModel.OkCommand.Execute(null);
+        Assert.True(viewModel.DialogResult);
+
+        await new LayerLoader2DModel().Load2DModel(viewModel.SelectedItem);
+
+        var group = (GroupLayer)MapView.Active.Map.Layers.Single(l => l.Name == Properties.Resources.LayerName2DModelle);
+        var layer = (FeatureLayer)Assert.Single(group.Layers);
+        Assert.Equal("Tal", layer.Name);
+        Assert.True(layer.IsVisible);
+        // The four classes of the layer file spread evenly from the lowest to the highest cell.
+        var renderer = (CIMClassBreaksRenderer)layer.GetRenderer();
+        Assert.Equal(10, renderer.MinimumBreak);
+        Assert.Equal(new[] { 15.0, 20, 25, 30 }, renderer.Breaks.Select(b => b.UpperBound));
+        Assert.Equal("25 - 30", renderer.Breaks[3].Label);
+    }
+
+    [Fact]
+    public async Task Show2DResult_LoadsALayerPerOutputTimeStepAndValue()
+    {
+        var project = await TestProject.CreateAsync("Result2D");
+        Directory.CreateDirectory(Path.Combine(project.Workspace2D, "Lauf2.result"));
+        var start = new DateTime(2024, 6, 1, 12, 0, 0);
+        using (var gdb = Make2DGeodatabase(project, "Lauf1.result/Result2D.gdb", new[] { "WL1", "WL2", "V1", "R1" }, new[] { 0.1, 0.3, 0.5, 90 }, new[] { 0.2, 0.4, 0.6, 180 }))
+        {
+            var builder = new ArcGIS.Core.Data.DDL.SchemaBuilder(gdb);
+            builder.Create(new ArcGIS.Core.Data.DDL.TableDescription("Layer_AusgabeZeitschritt",
+                new[] { "Zeitpunkt", "ZeitpunktEnde" }.Select(n => new ArcGIS.Core.Data.DDL.FieldDescription(n, FieldType.Date))
+                .Concat(new[] { "DisplayNameWaterLevel", "ColumnNameWaterLevel", "DisplayNameVelocity", "ColumnNameVelocity", "ColumnNameVelocityDirection" }
+                    .Select(n => ArcGIS.Core.Data.DDL.FieldDescription.CreateStringField(n, 50)))));
+            Assert.True(builder.Build());
+            using var table = gdb.OpenDataset<Table>("Layer_AusgabeZeitschritt");
+            // The later step comes first and has no velocity column: it gets a water level layer only.
+            foreach (var step in new[] { (10, "WL2", (string)null, (string)null), (5, "WL1", "V1", "R1") })
+            {
+                using var buffer = table.CreateRowBuffer();
+                buffer["Zeitpunkt"] = start.AddMinutes(step.Item1);
+                buffer["ZeitpunktEnde"] = start.AddMinutes(step.Item1 + 5);
+                buffer["DisplayNameWaterLevel"] = "Wasserstand " + step.Item1;
+                buffer["ColumnNameWaterLevel"] = step.Item2;
+                buffer["DisplayNameVelocity"] = "Geschwindigkeit " + step.Item1;
+                buffer["ColumnNameVelocity"] = step.Item3;
+                buffer["ColumnNameVelocityDirection"] = step.Item4;
+                table.CreateRow(buffer).Dispose();
+            }
+        }
+        var viewModel = new Select2DItemViewModel(Item2DType.Result);
+        await viewModel.InitItemListAsync();
+        Assert.Equal(2, viewModel.ItemList.Count);
+
+        await new LayerLoader2DResult().Load2DResult(viewModel.ItemList.Single(i => i.Description == "Lauf1").Value);
+
+        var results = (GroupLayer)MapView.Active.Map.Layers.Single(l => l.Name == Properties.Resources.Layer2DErgebnisse);
+        var steps = (GroupLayer)((GroupLayer)results.Layers.Single(l => l.Name == "Lauf1")).Layers.Single();
+        List<FeatureLayer> LayersOf(string name) => ((GroupLayer)steps.Layers.Single(l => l.Name == name)).Layers.Cast<FeatureLayer>().ToList();
+        var waterLevels = LayersOf(Properties.Resources.LayerGroupAusgabezeitschritteWasserstand);
+        Assert.Equal(new[] { "Wasserstand 5", "Wasserstand 10" }, waterLevels.Select(l => l.Name));
+        Assert.Equal(new[] { "WL1", "WL2" }, waterLevels.Select(l => ((CIMClassBreaksRenderer)l.GetRenderer()).Field));
+        Assert.Equal(start.AddMinutes(10), waterLevels[1].TimeParameters.TimeRange.Start);
+        var velocity = (CIMClassBreaksRenderer)Assert.Single(LayersOf(Properties.Resources.LayerGroupAusgabezeitschritteFliessgeschwindigkeit)).GetRenderer();
+        Assert.Equal("V1", velocity.Field);
+        Assert.Equal("[R1]", ((CIMRotationVisualVariable)velocity.VisualVariables.Single()).VisualVariableInfoZ.Expression);
+    }
+
+    [Fact]
+    public async Task AssignedAreas_ToggleALayerOfThePipesAreas_WithOrWithoutDrawnAreas()
+    {
+        var project = await TestProject.CreateAsync("Zugeordnet");
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            var nodes = Enumerable.Range(0, 3).Select(i =>
+            {
+                var node = system.CreateEntity<SchachtDO>();
+                node.Name = "S" + i;
+                node.XKoordinate = X0 + 50 * i;
+                node.YKoordinate = Y0;
+                return node;
+            }).ToList();
+            var pipes = Enumerable.Range(0, 2).Select(i =>
+            {
+                var pipe = system.CreateEntity<RohrDO>();
+                pipe.Name = "R" + i;
+                pipe.SchachtOben = nodes[i].Name;
+                pipe.SchachtUnten = nodes[i + 1].Name;
+                pipe.UpdateGeometry();
+                return pipe;
+            }).ToList();
+            // R0 drains a drawn paved area and an unpaved one without a drawing.
+            var drawn = system.CreateEntity<FlaecheDO>();
+            drawn.Geometry = Square(X0, Y0 + 10, X0 + 50, Y0 + 60);
+            drawn.IstPolygonalflaeche = true;
+            drawn.Typ = ETypFlaechenArt2.Befestigt;
+            drawn.Groesse = 0.25;
+            drawn.HaltungRef = pipes[0];
+            var fictitious = system.CreateEntity<FlaecheDO>();
+            fictitious.Typ = ETypFlaechenArt2.Unbefestigt;
+            fictitious.Groesse = 0.1;
+            fictitious.HaltungRef = pipes[0];
+        });
+        Layer Layer() => MapView.Active.Map.GetLayersAsFlattenedList().SingleOrDefault(l => l.Name == Properties.Resources.ZugeordneteFlaechen);
+        string[] Fields() => ((CIMChartRenderer)((FeatureLayer)Layer()).GetRenderer()).FieldNames;
+
+        Click("FogProModule_MenuItems_ButtonZugeordneteFlaechen");
+        await Until(() => Layer() != null && ((FeatureLayer)Layer()).GetFeatureClass().GetCount() == 2);
+
+        var rows = RowsOf((FeatureLayer)Layer()).OrderBy(r => r["Name"]).ToList();
+        Assert.Equal(new object[] { 0.25, 0.1, 0.0, 0.1 }, new[] { "BefestigteFlaeche", "UnbefestigteFlaeche", "BefestigteFlaecheOhneGeometrische", "UnbefestigteFlaecheOhneGeometrische" }.Select(f => rows[0][f]));
+        Assert.Equal(0.0, rows[1]["UnbefestigteFlaeche"]);
+        Assert.Equal(new[] { "BefestigteFlaeche", "UnbefestigteFlaeche" }, Fields());
+        // The check box starts unchecked: the first click checks it (with drawn areas, as before), the second unchecks it.
+        Click("FogProModule_Visualization2D_SplitButtonZugeordneteFlaechen_CheckboxFlaechenMitGeometrie");
+        Click("FogProModule_Visualization2D_SplitButtonZugeordneteFlaechen_CheckboxFlaechenMitGeometrie");
+        await Until(() => Fields()[0] == "BefestigteFlaecheOhneGeometrische");
+        Assert.Equal("UnbefestigteFlaecheOhneGeometrische", Fields()[1]);
+
+        Click("FogProModule_MenuItems_ButtonZugeordneteFlaechen");
+        await Until(() => Layer() == null);
+    }
+
+    private static void Click(string damlId) => ((System.Windows.Input.ICommand)ArcGIS.Desktop.Framework.FrameworkApplication.GetPlugInWrapper(damlId)).Execute(null);
+
+    private static List<Row> RowsOf(FeatureLayer layer)
+    {
+        var rows = new List<Row>();
+        using var cursor = layer.GetFeatureClass().Search(null, false);
+        while (cursor.MoveNext())
+        {
+            rows.Add(cursor.Current);
+        }
+        return rows;
+    }
+
+    /// <summary>
+    /// Makes the geodatabase at the path in the project's 2D workspace with the polygon class "Topo":
+    /// one 1 m cell in a row per value set, its values in the named double fields.
+    /// </summary>
+    private static Geodatabase Make2DGeodatabase(FogProProject project, string path, string[] fields, params double[][] cells)
+    {
+        string gdbPath = Path.Combine(project.Workspace2D, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(gdbPath));
+        var gdb = ArcGIS.Core.Data.DDL.SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(gdbPath)));
+        var builder = new ArcGIS.Core.Data.DDL.SchemaBuilder(gdb);
+        builder.Create(new ArcGIS.Core.Data.DDL.FeatureClassDescription("Topo", fields.Select(f => new ArcGIS.Core.Data.DDL.FieldDescription(f, FieldType.Double)),
+            new ArcGIS.Core.Data.DDL.ShapeDescription(GeometryType.Polygon, project.SpatialReference)));
+        Assert.True(builder.Build());
+        using var topo = gdb.OpenDataset<FeatureClass>("Topo");
+        var converter = new FogProModule.Common.GeometryUtils.NetTopoGeometryConverter2();
+        for (int i = 0; i < cells.Length; i++)
+        {
+            using var buffer = topo.CreateRowBuffer();
+            for (int f = 0; f < fields.Length; f++)
+            {
+                buffer[fields[f]] = cells[i][f];
+            }
+            buffer[topo.GetDefinition().GetShapeField()] = converter.GetEsriPolygonFromNetTopoMultiPolygon(Square(X0 + i, Y0, X0 + i + 1, Y0 + 1), project.SpatialReference);
+            topo.CreateRow(buffer).Dispose();
+        }
+        return gdb;
+    }
+
     private const int No = 7, OK = 1, YesNoButtons = 4;
 
     /// <summary>
@@ -453,16 +656,7 @@ public class AnalysisJobsTests
     };
 
     private static List<Row> RowsOf(GroupLayer group, string layerName)
-    {
-        var layer = (FeatureLayer)group.Layers.Single(l => l.Name == layerName && l is FeatureLayer);
-        var rows = new List<Row>();
-        using var cursor = layer.GetFeatureClass().Search(null, false);
-        while (cursor.MoveNext())
-        {
-            rows.Add(cursor.Current);
-        }
-        return rows;
-    }
+        => RowsOf((FeatureLayer)group.Layers.Single(l => l.Name == layerName && l is FeatureLayer));
 
     private static Nts.MultiPolygon Square(double xMin, double yMin, double xMax, double yMax)
     {

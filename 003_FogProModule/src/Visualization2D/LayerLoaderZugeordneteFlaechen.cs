@@ -84,7 +84,7 @@ internal class LayerLoaderZugeordneteFlaechen : LayerLoader
         // asynchronous.
         _scratchWorkspacePath = await Common.ScratchWorkspace.ScratchWorkspaceManager.GetScratchGDBPathAsync();
 
-        await QueuedTaskProxy.Run(async () =>
+        await await QueuedTaskProxy.Run(async () =>
         {
             // No layer means this call creates and fills it; otherwise it removes it, so repeated
             // calls alternate.

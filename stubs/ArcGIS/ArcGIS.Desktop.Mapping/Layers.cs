@@ -162,7 +162,8 @@ namespace ArcGIS.Desktop.Mapping
 
         public CIMRenderer GetRenderer() => _renderer;
 
-        public void SetRenderer(CIMRenderer renderer) => _renderer = renderer;
+        /// <summary>The layer keeps its own copy: later changes to the given renderer do not reach it.</summary>
+        public void SetRenderer(CIMRenderer renderer) => _renderer = (CIMRenderer)renderer?.Copy();
 
         public bool CanSetRenderer(CIMRenderer renderer) => renderer != null;
 

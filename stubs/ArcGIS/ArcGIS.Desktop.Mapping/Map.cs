@@ -267,6 +267,21 @@ namespace ArcGIS.Desktop.Mapping
         internal static Item Load(Project project, JsonObject state) => new MapProjectItem(project, Map.Load(state));
     }
 
+    /// <summary>Lets geoprocessing add a tool's outputs to the active map (flag AddOutputsToMap), at the top, as the host does.</summary>
+    internal static class GeoprocessingOutputs
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Register() => ArcGIS.Desktop.Core.Geoprocessing.Geoprocessing.AddOutputToMap = path =>
+        {
+            var map = MapView.Active?.Map;
+            var uri = new Uri(path);
+            if (map != null && !map.GetMapMembersAsFlattenedList().Any(m => m.DataUri?.IsFile == true && m.DataUri.LocalPath == uri.LocalPath))
+            {
+                LayerFactory.Instance.CreateMember(new FeatureLayerCreationParams(uri), map, MapMemberPosition.AddToTop);
+            }
+        };
+    }
+
     public static class ProjectExtensions
     {
         /// <summary>The maps of the project, in the order they were made.</summary>

@@ -103,8 +103,19 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
             GPToolExecuteEventHandler callBack = null, GPExecuteToolFlags flags = GPExecuteToolFlags.Default)
         {
             var parameters = values?.ToList() ?? new List<string>();
-            return Task.FromResult<IGPResult>(Run(toolPath, parameters, callBack, cancelToken ?? CancellationToken.None));
+            var result = Run(toolPath, parameters, callBack, cancelToken ?? CancellationToken.None);
+            if (!result.IsFailed && (flags & GPExecuteToolFlags.AddOutputsToMap) != 0 && AddOutputToMap != null)
+            {
+                foreach (var output in result.Values.Where(v => ItemFactory.Instance.CanGetDataset(ItemFactory.Instance.Create(v))))
+                {
+                    AddOutputToMap(output);
+                }
+            }
+            return Task.FromResult<IGPResult>(result);
         }
+
+        /// <summary>Set by the mapping part: shows an output dataset (by its path) in the active map unless a member there shows it already.</summary>
+        internal static Action<string> AddOutputToMap { get; set; }
 
         private static GPResult Run(string toolPath, List<string> parameters, GPToolExecuteEventHandler callBack, CancellationToken cancelToken)
         {

@@ -20,7 +20,7 @@ namespace Evdania.Extran.Data.DataObjects
         public override Geometry GetGeometry() => Geometry;
     }
 
-    /// <summary>A drawn 2D object with a segment class (boundaries, breaklines, ...).</summary>
+    /// <summary>A drawn 2D area with a segment class (boundaries, obstacles, ...).</summary>
     public abstract class SegmentklassenObjektDO : FlaechenObjektDO, ISegmentklasse
     {
     }
@@ -307,9 +307,20 @@ namespace Evdania.Extran.Data.DataObjects
     {
     }
 
+    /// <summary>A breakline of the 2D model (a line with a segment class).</summary>
     [DBModel("Bruchkante")]
-    public class BruchkanteDO : SegmentklassenObjektDO
+    public class BruchkanteDO : ModellObjektDO, ILineGeometry, ISegmentklasse
     {
+        private LineString _geometry;
+
+        [DBModel("NetTopologySuite.Geometries.LineString")]
+        public LineString Geometry
+        {
+            get => _geometry;
+            set => Set(ref _geometry, value);
+        }
+
+        public override Geometry GetGeometry() => Geometry;
     }
 
     [DBModel("Modellgrenze2D")]
