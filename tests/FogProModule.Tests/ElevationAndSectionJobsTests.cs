@@ -9,6 +9,14 @@ using Evdania.ProgramManagement;
 using FogProModule.Project;
 using FogProModule.Tools;
 using FogProModule.Tools.UI.ViewModels;
+using FogProModule.Laengsschnitt;
+using FogProModule.Laengsschnitt.Export;
+using ArcGIS.Desktop.Framework;
+using System.Reflection;
+using Rect = System.Windows.Rect;
+using Size = System.Windows.Size;
+using Vector3D = System.Windows.Media.Media3D.Vector3D;
+using WpfColor = System.Windows.Media.Color;
 using Xunit;
 
 namespace FogProModule.Tests;
@@ -348,5 +356,142 @@ public class ElevationAndSectionJobsTests
         raster.Write(0, 0, block);
         using var store = new FileSystemDatastore(new FileSystemConnectionPath(new Uri(directory), FileSystemDatastoreType.Raster));
         raster.SaveAs(fileName, store, "TIFF").Dispose();
+    }
+
+    /// <summary>
+    /// The section S1-R1-S2-R2-S3 (inverts 100..98, ground and covers 3 m higher, pipes falling
+    /// 1 m) with a table of names, stationing, inverts, covers and pipe names, shown in the pane as
+    /// the maker's dialog asks for it.
+    /// </summary>
+    private static async Task<(FogProProject Project, LaengsschnittViewModel Pane)> ShowSectionAsync(string name, double laengeTextVersteckt = 0)
+    {
+        var project = await MakeProject(name, system =>
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                var node = system.GetByName<SchachtDO>("S" + (i + 1));
+                node.Sohlhoehe = 100 - i;
+                node.Deckelhoehe = node.Gelaendehoehe = 103 - i;
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                var pipe = system.GetByName<RohrDO>("R" + (i + 1));
+                pipe.SohlhoeheOben = 100 - i;
+                pipe.SohlhoeheUnten = 99 - i;
+            }
+            var section = system.CreateEntity<GipsLaengsschnittDO>();
+            section.Name = "LS1";
+            section.Pfad.AddFirstLink("S1", "R1", "S2");
+            section.Pfad.AddLink(false, "S3", "R2");
+            // The configuration every project gets.
+            var konfiguration = system.GetFirst<EvdaniaLaengsschnittKonfigurationDO>();
+            konfiguration.SchriftbandEintraege = "e_Bezeichnung;e_Sohlhoehe;e_Deckelhoehe;e_Haltungsbezeichnung";
+            konfiguration.LaengeTextVersteckt = laengeTextVersteckt;
+        });
+        var context = (LaengsschnittContext)EditorManager.Manager.GetAdditionalViewModelContext(typeof(GipsLaengsschnittDO));
+        context.LaengsschnittNetzansicht.ShowLaengsschnitt(project.ExtranSystem.GetFirst<GipsLaengsschnittDO>().Id, TypLaengsschnitt.Standard);
+        return (project, (LaengsschnittViewModel)FrameworkApplication.DockPaneManager.Find("FogProModule_Laengsschnitt_Pane1"));
+    }
+
+    [Fact]
+    public async Task Laengsschnitt_ShownInThePane_IsDrawnAlongTheStations()
+    {
+        var (_, pane) = await ShowSectionAsync("LsZeichnung");
+        Assert.True(pane.IsVisible);
+        Assert.Equal("LS1", pane.Laengsschnitt.Name);
+
+        var drawing = new RecordingAdapter();
+        Assert.True(await pane.DrawLaengsschnitt(drawing, 1000, 600));
+        Assert.True(drawing.Finished);
+
+        // One shaft per manhole, equally spaced along the stations, from invert up to cover.
+        var shafts = drawing.Polylines.Where(p => p.Entity is SchachtDO).ToList();
+        Assert.Equal(new[] { "S1", "S2", "S3" }, shafts.Select(p => p.Entity.Name));
+        double[] x = shafts.Select(p => (p.Points.Min(v => v.X) + p.Points.Max(v => v.X)) / 2).ToArray();
+        double[] sohle = shafts.Select(p => p.Points.Min(v => v.Y)).ToArray();
+        double[] deckel = shafts.Select(p => p.Points.Max(v => v.Y)).ToArray();
+        double station = x[1] - x[0], metre = (deckel[0] - sohle[0]) / 3;
+        Assert.True(station > 0 && metre > 0);
+        for (int i = 1; i < 3; i++)
+        {
+            Assert.Equal(station, x[i] - x[i - 1], 6);
+            Assert.Equal(metre, sohle[i - 1] - sohle[i], 6);
+            Assert.Equal(3 * metre, deckel[i] - sohle[i], 6);
+        }
+        // The pipe's invert runs from shaft to shaft.
+        var r2 = drawing.Lines.First(l => l.Entity?.Name == "R2");
+        Assert.Equal((x[1], sohle[1], x[2], sohle[2]), (r2.Start.X, r2.Start.Y, r2.End.X, r2.End.Y));
+
+        // The table: node names upright at the nodes' stations, stationing, inverts, covers, pipe names.
+        var names = new[] { "S1", "S2", "S3" }.Select(n => drawing.Texts.Single(t => t.Text == n)).ToList();
+        Assert.All(names, t => Assert.Equal(90, t.Angle));
+        Assert.Equal(station, names[2].At.X - names[1].At.X, 6);
+        var texts = drawing.Texts.Select(t => t.Text).ToHashSet();
+        Assert.Subset(texts, new[] { "R1", "R2", 20.0.ToString("N"), 100.0.ToString(), 98.0.ToString(), 103.0.ToString(), 101.0.ToString() }.ToHashSet());
+        Assert.DoesNotContain("R3", texts);
+    }
+
+    [Fact]
+    public async Task Laengsschnitt_ElementsShorterThanConfigured_KeepTheirTableEmpty()
+    {
+        var (_, pane) = await ShowSectionAsync("LsKurz", laengeTextVersteckt: 1000);
+        var drawing = new RecordingAdapter();
+
+        Assert.True(await pane.DrawLaengsschnitt(drawing, 1000, 600));
+
+        Assert.Equal(3, drawing.Polylines.Count(p => p.Entity is SchachtDO));
+        Assert.DoesNotContain(drawing.Texts, t => t.Text is "S1" or "R1" or "R2");
+    }
+
+    [Fact]
+    public async Task Laengsschnitt_MapSelection_IsMirroredIntoThePaneForTheSectionsElementsOnly()
+    {
+        var (project, pane) = await ShowSectionAsync("LsAuswahl");
+        var system = project.ExtranSystem;
+
+        // R3 and S4 are not part of the section.
+        await project.FogProMap.SelectElements(new List<ModellObjektDO>
+        {
+            system.GetByName<RohrDO>("R2"), system.GetByName<RohrDO>("R3"), system.GetByName<SchachtDO>("S3"), system.GetByName<SchachtDO>("S4")
+        });
+        // The pane rebuilds its list after each layer's change, on pool threads here (no UI thread
+        // orders them), so the names are compared once it has settled, without repeats.
+        var names = () => pane.SelectedElementsOnMap.ToList().Select(e => e.Name).Distinct().OrderBy(n => n).ToList();
+        for (int i = 0; i < 100 && names().Count < 2; i++)
+        {
+            await Task.Delay(20);
+        }
+
+        Assert.Equal(new[] { "R2", "S3" }, names());
+    }
+
+    /// <summary>
+    /// Records what the section draws; a text measures 0.6 of the font size per character and
+    /// one font size high.
+    /// </summary>
+    private sealed class RecordingAdapter : IEvdaniaLaengsschnittDrawingAdapter, IEvdaniaLaengsschnittMeasureAdapter
+    {
+        public List<(Vector3D Start, Vector3D End, EvdaniaObjektDO Entity)> Lines { get; } = new();
+        public List<(List<Vector3D> Points, EvdaniaObjektDO Entity)> Polylines { get; } = new();
+        public List<(Vector3D At, string Text, int Angle)> Texts { get; } = new();
+        public bool Finished { get; private set; }
+
+        public IEvdaniaLaengsschnittMeasureAdapter MeasureAdapter => this;
+        public string DisplayName => "Test";
+        public bool IsDefault => false;
+        public void Setup(ExtranSystem extranSystem, GipsLaengsschnittDO laengsschnitt, Rect laengsschnittExtents) { }
+        public void Finish() => Finished = true;
+        public void SetFont(string fontFamily, double textHoehenFaktor) { }
+        public void DrawLine(Vector3D start, Vector3D end, WpfColor? color, EEvdaniaLaengsschnittLinientyp? lineType, int thickness,
+            EvdaniaObjektDO entity = null, PropertyInfo info = null) => Lines.Add((start, end, entity));
+        public void DrawPolyline(IEnumerable<Vector3D> vertices, WpfColor? strokeColor, EEvdaniaLaengsschnittLinientyp? lineType,
+            EvdaniaObjektDO entity = null) => Polylines.Add((vertices.ToList(), entity));
+        public void DrawText(Vector3D insertionPoint, Vector3D? centerPoint, string textContent, int textAngle, WpfColor? color,
+            EvdaniaObjektDO entity = null, PropertyInfo propertyInfo = null, double? width = null) => Texts.Add((insertionPoint, textContent, textAngle));
+        public void DrawHatch(EEvdaniaLaengsschnittSchraffurTyp schraffurTyp, List<Vector3D> vertices, WpfColor strokeColor,
+            WpfColor hatchColor, EvdaniaObjektDO entity = null) { }
+        public void DrawEllipsis(double x, double y, double durchmesserX, double durchmesserY, WpfColor? color) { }
+        public Size MeasureText(string content, System.Drawing.Font font) => new Size(0.6 * font.Size * (content?.Length ?? 0), font.Size);
+        public Size MeasureTextHeightWithFixedWidth(string content, double width, System.Drawing.Font font) => new Size(width, font.Size);
     }
 }

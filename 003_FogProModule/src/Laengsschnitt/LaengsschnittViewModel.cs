@@ -59,6 +59,11 @@ namespace FogProModule.Laengsschnitt
 
         public RangeObservableCollection<ElementDO> SelectedElementsOnMap { get; }
 
+        /// <summary>
+        /// Lays out the drawing of the shown section; made anew by Init for each section.
+        /// </summary>
+        private EvdaniaLaengsschnittCreator _creator;
+
         [SuppressMessage("Performance", "CA1822:Member als statisch markieren", Justification = ".")]
         protected LaengsschnittViewModel()
         {
@@ -256,6 +261,25 @@ namespace FogProModule.Laengsschnitt
 
             return null;
         }
+
+        /// <summary>
+        /// Draws the shown section into the adapter (the view's canvas), fitted to the available
+        /// size; false when the drawing fails (the failure is logged).
+        /// </summary>
+        internal async Task<bool> DrawLaengsschnitt(IEvdaniaLaengsschnittDrawingAdapter adapter, double availableWidth, double availableHeight)
+        {
+            try
+            {
+                _creator.AttachAdapter(adapter);
+                return await _creator.CreateLaengsschnitt(availableWidth, availableHeight);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log.Message(ex);
+                return false;
+            }
+        }
+
         private void Init(LaengsschnittArgs laengsschnittArgs)
         {
             // Setting to null and notifying first forces bound views to refresh even when the same
@@ -267,6 +291,10 @@ namespace FogProModule.Laengsschnitt
             Katalog = laengsschnittArgs.Katalog ?? throw new ArgumentNullException("Katalog");
             ExtranSystem = laengsschnittArgs.ExtranSystem ?? throw new ArgumentNullException("ExtranSystem");
             Map = laengsschnittArgs.Map ?? throw new ArgumentNullException("Map");
+            // The creator reads the results through the shared accessor, which must be set before
+            // the first creator is made.
+            EvdaniaLaengsschnittCreator.ResultAccessor ??= new GrpcLaengsschnittResultAccessor();
+            _creator = new EvdaniaLaengsschnittCreator(Laengsschnitt, Katalog);
             NotifyPropertyChanged(nameof(Laengsschnitt));
             NotifyPropertyChanged(nameof(Katalog));
             // A new subscription is made on every Init; the old token is overwritten without being

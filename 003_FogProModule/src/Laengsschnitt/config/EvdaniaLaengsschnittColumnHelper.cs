@@ -17,8 +17,8 @@ namespace FogProModule.Laengsschnitt.config
         /// </summary>
         public static bool IsSchachtColumn(EEvdaniaLaengsschnittColumns col)
         {
-            // Only the six Schacht values listed below return true; every other value, including
-            // ones added to the enum later, falls to false.
+            // Only the Schacht values listed below (and the node columns the drawer writes) return
+            // true; every other value, including ones added to the enum later, falls to false.
             bool result = false;
             switch (col)
             {
@@ -28,6 +28,12 @@ namespace FogProModule.Laengsschnitt.config
                 case EEvdaniaLaengsschnittColumns.SchachtSohlhoeheEnde:
                 case EEvdaniaLaengsschnittColumns.SchachtDeckelBodenabstand:
                 case EEvdaniaLaengsschnittColumns.SchachtDeckelhoehe:
+                case EEvdaniaLaengsschnittColumns.e_Bezeichnung:
+                case EEvdaniaLaengsschnittColumns.e_Sohlhoehe:
+                case EEvdaniaLaengsschnittColumns.e_Deckelhoehe:
+                case EEvdaniaLaengsschnittColumns.e_Gelaendehoehe:
+                case EEvdaniaLaengsschnittColumns.e_Einbautiefe_Deckel:
+                case EEvdaniaLaengsschnittColumns.e_Einbautiefe_Gelaende:
                     result = true;
                     break;
                 default:
@@ -64,6 +70,24 @@ namespace FogProModule.Laengsschnitt.config
                 case EEvdaniaLaengsschnittColumns.RohrLinienEinstellung2:
                 case EEvdaniaLaengsschnittColumns.RohrLinienEinstellung3:
                 case EEvdaniaLaengsschnittColumns.RohrLinienEinstellung4:
+                case EEvdaniaLaengsschnittColumns.e_Haltungsbezeichnung:
+                case EEvdaniaLaengsschnittColumns.e_Profilbeschreibung:
+                case EEvdaniaLaengsschnittColumns.e_Rohrlaenge:
+                case EEvdaniaLaengsschnittColumns.e_Material:
+                case EEvdaniaLaengsschnittColumns.e_Strasse:
+                case EEvdaniaLaengsschnittColumns.e_Kommentar:
+                case EEvdaniaLaengsschnittColumns.e_Rauheit:
+                case EEvdaniaLaengsschnittColumns.e_Gefaelle_in_Prozent:
+                case EEvdaniaLaengsschnittColumns.e_gefaelle_in_Promille:
+                case EEvdaniaLaengsschnittColumns.e_Gefaelle_isoliert:
+                case EEvdaniaLaengsschnittColumns.e_Gelaendehoehe_Mitte:
+                case EEvdaniaLaengsschnittColumns.e_Deckelhoehe_Mitte:
+                case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit:
+                case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Max:
+                case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Min:
+                case EEvdaniaLaengsschnittColumns.e_OberflaechenWasserFluss:
+                case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Minimum:
+                case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Maximum:
                     result = true;
                     break;
                 default:
@@ -77,8 +101,8 @@ namespace FogProModule.Laengsschnitt.config
         /// </summary>
         public static bool IsWasserstandsColumn(EEvdaniaLaengsschnittColumns col)
         {
-            // Exactly four values count as Wasserstand columns, the raw start and end heights and
-            // their Kultiviert variants.
+            // The raw start and end heights, their Kultiviert variants and the 1D water level
+            // columns the drawer writes count as Wasserstand columns.
             bool result = false;
             switch (col)
             {
@@ -86,6 +110,10 @@ namespace FogProModule.Laengsschnitt.config
                 case EEvdaniaLaengsschnittColumns.WasserstandsHoeheEnde:
                 case EEvdaniaLaengsschnittColumns.WasserstandsHoeheStartKultiviert:
                 case EEvdaniaLaengsschnittColumns.WasserstandsHoeheEndeKultiviert:
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_Maximum:
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_Minimum:
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_RW_Maximum:
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_RW_Minimum:
                     result = true;
                     break;
                 default:
@@ -108,6 +136,10 @@ namespace FogProModule.Laengsschnitt.config
                 case EEvdaniaLaengsschnittColumns.FliesszeitBis_M:
                 case EEvdaniaLaengsschnittColumns.FliesszeitBis_H:
                 case EEvdaniaLaengsschnittColumns.S_Wert:
+                case EEvdaniaLaengsschnittColumns.e_Fliesszeit:
+                case EEvdaniaLaengsschnittColumns.e_Schwerpunktsfliesszeit:
+                case EEvdaniaLaengsschnittColumns.e_Spitzenfliesszeit:
+                case EEvdaniaLaengsschnittColumns.e_Trockenwetterfliesszeit:
                     result = true;
                     break;
                 default:
