@@ -465,6 +465,43 @@ public class ElevationAndSectionJobsTests
         Assert.Equal(new[] { "R2", "S3" }, names());
     }
 
+    [Fact]
+    public async Task Laengsschnitt_CrossingPipe_IsDrawnAsItsCrossSectionAtItsInvertThere()
+    {
+        var (project, pane) = await ShowSectionAsync("LsKreuzung");
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            // Q crosses R1 at 0.7 of its length and a third along itself (inverts 99.6 to 99.0,
+            // so 99.4 there); T only leaves the section's shaft S2.
+            foreach (var (name, x, y) in new[] { ("K1", 12.0, -5.0), ("K2", 12.0, 25.0), ("K3", 15.0, -10.0) })
+            {
+                var node = system.CreateEntity<SchachtDO>();
+                (node.Name, node.XKoordinate, node.YKoordinate) = (name, X0 + x, Y0 + y);
+            }
+            foreach (var (name, oben, unten) in new[] { ("Q", "K1", "K2"), ("T", "S2", "K3") })
+            {
+                var pipe = system.CreateEntity<RohrDO>();
+                (pipe.Name, pipe.SchachtOben, pipe.SchachtUnten) = (name, oben, unten);
+                (pipe.SohlhoeheOben, pipe.SohlhoeheUnten, pipe.Geometrie1) = (99.6, 99.0, 0.4);
+                pipe.UpdateGeometry();
+            }
+        });
+        var drawing = new RecordingAdapter();
+
+        Assert.True(await pane.DrawLaengsschnitt(drawing, 1000, 600));
+
+        // Shafts S1 and S2: 10 m apart, S1's invert at 100 and its cover 3 m higher.
+        var shafts = drawing.Polylines.Where(p => p.Entity is SchachtDO).Take(2).Select(p => p.Points).ToList();
+        double[] mitte = shafts.Select(p => (p.Min(v => v.X) + p.Max(v => v.X)) / 2).ToArray();
+        double x1 = mitte[0], station = mitte[1] - mitte[0];
+        double sohle1 = shafts[0].Min(v => v.Y), metre = (shafts[0].Max(v => v.Y) - sohle1) / 3;
+        var ellipse = Assert.Single(drawing.Ellipses);
+        Assert.Equal(x1 + 0.7 * station, ellipse.X, 6);
+        Assert.Equal(sohle1 - 0.4 * metre, ellipse.Y, 6);
+        Assert.Equal(0.04 * station, ellipse.DX, 6);
+        Assert.Equal(0.4 * metre, ellipse.DY, 6);
+    }
+
     /// <summary>
     /// Records what the section draws; a text measures 0.6 of the font size per character and
     /// one font size high.
@@ -474,6 +511,7 @@ public class ElevationAndSectionJobsTests
         public List<(Vector3D Start, Vector3D End, EvdaniaObjektDO Entity)> Lines { get; } = new();
         public List<(List<Vector3D> Points, EvdaniaObjektDO Entity)> Polylines { get; } = new();
         public List<(Vector3D At, string Text, int Angle)> Texts { get; } = new();
+        public List<(double X, double Y, double DX, double DY)> Ellipses { get; } = new();
         public bool Finished { get; private set; }
 
         public IEvdaniaLaengsschnittMeasureAdapter MeasureAdapter => this;
@@ -490,7 +528,7 @@ public class ElevationAndSectionJobsTests
             EvdaniaObjektDO entity = null, PropertyInfo propertyInfo = null, double? width = null) => Texts.Add((insertionPoint, textContent, textAngle));
         public void DrawHatch(EEvdaniaLaengsschnittSchraffurTyp schraffurTyp, List<Vector3D> vertices, WpfColor strokeColor,
             WpfColor hatchColor, EvdaniaObjektDO entity = null) { }
-        public void DrawEllipsis(double x, double y, double durchmesserX, double durchmesserY, WpfColor? color) { }
+        public void DrawEllipsis(double x, double y, double durchmesserX, double durchmesserY, WpfColor? color) => Ellipses.Add((x, y, durchmesserX, durchmesserY));
         public Size MeasureText(string content, System.Drawing.Font font) => new Size(0.6 * font.Size * (content?.Length ?? 0), font.Size);
         public Size MeasureTextHeightWithFixedWidth(string content, double width, System.Drawing.Font font) => new Size(width, font.Size);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Media.Media3D;
 using FogProModule.Laengsschnitt.Visuals;
 using Evdania.Extran.Data.DataObjects;
@@ -46,6 +47,11 @@ namespace FogProModule.Laengsschnitt.Drawing
                 DrawKante(drawCalls);
             }
 
+            if (Kante is KanteProfilDO profil && profil.Geometry != null)
+            {
+                DrawKreuzendeKanten(drawCalls, profil);
+            }
+
             DrawWasserstaende(drawCalls, EEvdaniaLaengsschnittColumns.WASSERSTANDOBEN, EColorPurpose.Rechenlauf);
             DrawWasserstaende(drawCalls, EEvdaniaLaengsschnittColumns.WASSERSTANDTROCKENOBEN, EColorPurpose.RechenlaufTrocken);
 
@@ -82,6 +88,41 @@ namespace FogProModule.Laengsschnitt.Drawing
                 drawCalls.Add(new LineDrawCall(new Vector3D(xVorne, AdjustHeight(vorne.Gelaendehoehe0.Value), 0), new Vector3D(xHinten, AdjustHeight(hinten.Gelaendehoehe0.Value), 0))
                 {
                     Color = ColorSet.GetColor(EColorPurpose.GelaendeVerbindung, kante),
+                });
+            }
+        }
+
+        /// <summary>
+        /// Conduits crossing this one are drawn as their cross-section (an ellipse as wide and high
+        /// as their profile) at the crossing's station, standing on their invert interpolated at
+        /// the point where they cross. Conduits without a profile are left out.
+        /// </summary>
+        private void DrawKreuzendeKanten(DrawCalls drawCalls, KanteProfilDO kante)
+        {
+            var finder = new CrossingKantenFinder(kante.EvdaniaSystem);
+            foreach (CrossingKantenFinder.CrossingInfo crossing in finder.FindCrossings(kante, DrawingManager.ElementLaengeText))
+            {
+                KanteProfilDO kreuzend = crossing.KreuzendeKante;
+                if (kreuzend.GetProfilBreite() is not double breite)
+                {
+                    continue;
+                }
+
+                // The fraction runs from the upper node; the path may run against the edge.
+                double x = IsSchachtObenVorne
+                    ? DrawingManager.XKoordinateVorne + crossing.NormierteLaengeBisSchnittpunkt * DrawingManager.ElementLaenge
+                    : DrawingManager.XKoordinateHinten - crossing.NormierteLaengeBisSchnittpunkt * DrawingManager.ElementLaenge;
+                // Where along the crossing conduit this one crosses it, to interpolate its invert;
+                // the mean of its inverts where the finder does not see the crossing that way round
+                // (this edge lacks a node).
+                var gegenueber = finder.FindCrossings(kreuzend, kreuzend.Geometry.Length).Where(c => c.KreuzendeKante == kante).ToList();
+                double anteil = gegenueber.Count > 0 ? gegenueber[0].NormierteLaengeBisSchnittpunkt : 0.5;
+                double sohle = kreuzend.GetRohrSohle(true) + anteil * (kreuzend.GetRohrSohle(false) - kreuzend.GetRohrSohle(true));
+
+                drawCalls.Add(new EllipseDrawCall(new Vector3D(x, AdjustHeight(sohle + kreuzend.Geometrie1 / 2.0), 0),
+                    breite * DrawingManager.ElemScale, kreuzend.Geometrie1 * DrawingManager.Hoehenfaktor)
+                {
+                    Color = ColorSet.GetColor(EColorPurpose.ElemColor, kreuzend),
                 });
             }
         }

@@ -69,6 +69,9 @@ namespace FogProModule.Laengsschnitt.Visuals
                 case HatchDrawCall hatch:
                     adapter.DrawHatch(hatch.SchraffurTyp, hatch.DefiningGeometry, hatch.HatchColor, hatch.HatchColor);
                     break;
+                case EllipseDrawCall ellipse:
+                    adapter.DrawEllipsis(ellipse.Center.X, ellipse.Center.Y, ellipse.DurchmesserX, ellipse.DurchmesserY, ellipse.Color);
+                    break;
                 case TextDrawCall text:
                     adapter.DrawText(text.InsertionPoint, text.CenterPoint, text.Text, text.TextAngle, null);
                     break;
