@@ -19,6 +19,8 @@ using FogProModule.Visualization2D;
 using FogProModule.Visualization2D.UI.ViewModels;
 using ArcGIS.Core.CIM;
 using Xunit;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 using Nts = NetTopologySuite.Geometries;
 
 namespace FogProModule.Tests;
@@ -349,7 +351,7 @@ public class AnalysisJobsTests
     {
         var project = await TestProject.CreateAsync("ModGen");
         var messages = new List<string>();
-        Answer(messages, No);
+        Answer(messages, MessageBoxResult.No);
         ModellgeneratorparametersatzDO parameters = null;
         await TestProject.ChangeModelAsync(project, system =>
         {
@@ -394,7 +396,7 @@ public class AnalysisJobsTests
     {
         var project = await TestProject.CreateAsync("ModGenFault");
         var messages = new List<string>();
-        Answer(messages, No);
+        Answer(messages, MessageBoxResult.No);
         ModellgeneratorparametersatzDO parameters = null;
         await TestProject.ChangeModelAsync(project, system =>
         {
@@ -419,7 +421,7 @@ public class AnalysisJobsTests
     {
         var project = await TestProject.CreateAsync("Simulation");
         var messages = new List<string>();
-        Answer(messages, No);
+        Answer(messages, MessageBoxResult.No);
         int processId = 40000 + Environment.ProcessId % 10000;
 
         // The simulation starter reports the started process to the actions the module registered.
@@ -614,28 +616,20 @@ public class AnalysisJobsTests
         return gdb;
     }
 
-    private const int No = 7, OK = 1, YesNoButtons = 4;
-
     /// <summary>
-    /// Records the message boxes' texts and answers them; the answer's delegate names the message box
-    /// enums, which the test project cannot name, so it is built by reflection (the enums as numbers).
+    /// Records the message boxes' texts and answers them: yes/no questions with the given answer,
+    /// the others OK.
     /// </summary>
-    private static void Answer(List<string> messages, int yesNoAnswer)
+    private static void Answer(List<string> messages, MessageBoxResult yesNoAnswer)
     {
-        Func<string, int, int> answer = (text, button) =>
+        ArcGIS.Desktop.Framework.Dialogs.MessageBox.Answer = (text, caption, button) =>
         {
             lock (messages)
             {
                 messages.Add(text);
             }
-            return button == YesNoButtons ? yesNoAnswer : OK;
+            return button == MessageBoxButton.YesNo ? yesNoAnswer : MessageBoxResult.OK;
         };
-        var property = typeof(ArcGIS.Desktop.Framework.Dialogs.MessageBox).GetProperty("Answer");
-        var types = property.PropertyType.GetGenericArguments();
-        var parameters = types.Take(3).Select(t => System.Linq.Expressions.Expression.Parameter(t)).ToArray();
-        var body = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Invoke(System.Linq.Expressions.Expression.Constant(answer), parameters[0],
-            System.Linq.Expressions.Expression.Convert(parameters[2], typeof(int))), types[3]);
-        property.SetValue(null, System.Linq.Expressions.Expression.Lambda(property.PropertyType, body, parameters).Compile());
     }
 
     /// <summary>The analysis parameters as the button takes them from the dialog.</summary>

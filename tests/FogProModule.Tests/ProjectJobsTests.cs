@@ -1,4 +1,3 @@
-using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows.Input;
 using ArcGIS.Core.Data;
@@ -20,6 +19,8 @@ using FogProModule.Properties;
 using Xunit;
 using ArcGISProject = ArcGIS.Desktop.Core.Project;
 using MessageBox = ArcGIS.Desktop.Framework.Dialogs.MessageBox;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace FogProModule.Tests;
 
@@ -35,30 +36,20 @@ public class ProjectJobsTests
     public ProjectJobsTests()
     {
         // Message boxes of this test's flow are recorded and answered Yes (or OK).
-        Answer(Yes);
+        Answer(MessageBoxResult.Yes);
     }
 
-    private const int Yes = 6, No = 7, OK = 1, YesNoButtons = 4;
-
     /// <summary>
-    /// Sets the answer to the message boxes of this test's flow (and records their texts). The
-    /// answer's delegate names the message box enums, which the test project cannot name (its
-    /// PresentationFramework stand-in is not the signed assembly the host stand-in was built against),
-    /// so it is built by reflection; the enums are passed as their numbers.
+    /// Sets the answer to the message boxes of this test's flow (and records their texts): yes/no
+    /// questions get the given answer, the others OK.
     /// </summary>
-    private void Answer(int yesNoAnswer)
+    private void Answer(MessageBoxResult yesNoAnswer)
     {
-        Func<string, int, int> answer = (text, button) =>
+        MessageBox.Answer = (text, caption, button) =>
         {
             _messages.Add(text);
-            return button == YesNoButtons ? yesNoAnswer : OK;
+            return button == MessageBoxButton.YesNo ? yesNoAnswer : MessageBoxResult.OK;
         };
-        var property = typeof(MessageBox).GetProperty("Answer");
-        var types = property.PropertyType.GetGenericArguments();
-        var parameters = types.Take(3).Select(t => Expression.Parameter(t)).ToArray();
-        var body = Expression.Convert(Expression.Invoke(Expression.Constant(answer), parameters[0],
-            Expression.Convert(parameters[2], typeof(int))), types[3]);
-        property.SetValue(null, Expression.Lambda(property.PropertyType, body, parameters).Compile());
     }
 
     /// <summary>A project with three manholes S1-S3, two pipes R1, R2 and an inlet A1 assigned to S2.</summary>
@@ -195,12 +186,12 @@ public class ProjectJobsTests
         Assert.False(FrameworkApplication.State.Contains(ProjectRepository.CurrentProjectExistsStateID));
 
         SetDbVersion(project, current - 1);
-        Answer(No);
+        Answer(MessageBoxResult.No);
         await ArcGISProject.OpenAsync(uri);
         Assert.Null(ProjectRepository.Instance.CurrentProject);
         Assert.Contains(Resources.ProjektaktualisierungAbgelehnt, _messages);
 
-        Answer(Yes);
+        Answer(MessageBoxResult.Yes);
         await ArcGISProject.OpenAsync(uri);
         var updated = ProjectRepository.Instance.CurrentProject;
         Assert.NotNull(updated);
@@ -325,11 +316,11 @@ public class ProjectJobsTests
         var project = await MakeProjectAsync("Neuladen");
         var before = project.ExtranSystem;
 
-        Answer(No);
+        Answer(MessageBoxResult.No);
         Click("FogProModule_MenuItems_ButtonReloadExtranSystem");
         Assert.Same(before, project.ExtranSystem);
 
-        Answer(Yes);
+        Answer(MessageBoxResult.Yes);
         Click("FogProModule_MenuItems_ButtonReloadExtranSystem");
         Assert.NotSame(before, project.ExtranSystem);
         Assert.Equal(3, project.ExtranSystem.GetCount<SchachtDO>());

@@ -26,23 +26,21 @@ public class ResultAndHelpJobsTests
     private const string Prefix = "FogProModule_MenuItems_";
 
     /// <summary>
-    /// Sets the test's answer to the message boxes (null: none) and records their texts. Built by
-    /// reflection: the message box enums' assembly is the WPF stand-in, which this project cannot name.
+    /// Sets the test's answer to the message boxes (null: none) and records their texts.
     /// </summary>
     private static void AnswerMessageBoxes(List<string> messages, string answer)
     {
-        var property = typeof(MessageBox).GetProperty("Answer");
         if (answer == null)
         {
-            property.SetValue(null, null);
+            MessageBox.Answer = null;
             return;
         }
-        var types = property.PropertyType.GetGenericArguments();
-        var parameters = types.Take(3).Select(System.Linq.Expressions.Expression.Parameter).ToArray();
-        var record = System.Linq.Expressions.Expression.Call(System.Linq.Expressions.Expression.Constant(messages),
-            typeof(List<string>).GetMethod(nameof(List<string>.Add)), parameters[0]);
-        var body = System.Linq.Expressions.Expression.Block(record, System.Linq.Expressions.Expression.Constant(Enum.Parse(types[3], answer)));
-        property.SetValue(null, System.Linq.Expressions.Expression.Lambda(property.PropertyType, body, parameters).Compile());
+        var result = Enum.Parse<System.Windows.MessageBoxResult>(answer);
+        MessageBox.Answer = (text, caption, button) =>
+        {
+            messages.Add(text);
+            return result;
+        };
     }
 
     /// <summary>Clicks a plug-in as the host does and returns the message boxes it showed.</summary>
