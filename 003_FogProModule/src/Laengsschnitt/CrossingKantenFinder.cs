@@ -63,7 +63,7 @@ internal class CrossingKantenFinder
         return listCrossingKanten;
     }
 
-    private static bool CalcIntersectionPoint(LineString firstLine, LineString secondLine, double lengthFromModel, out double laengeBisSchnittpunkt)
+    internal static bool CalcIntersectionPoint(LineString firstLine, LineString secondLine, double lengthFromModel, out double laengeBisSchnittpunkt)
     {
         laengeBisSchnittpunkt = 0.0;
         // Only a single-point intersection counts; no intersection, overlaps and multiple

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Media.Media3D;
 using FogProModule.Laengsschnitt.Visuals;
 using Evdania.Extran.Data.DataObjects;
@@ -113,10 +112,10 @@ namespace FogProModule.Laengsschnitt.Drawing
                     ? DrawingManager.XKoordinateVorne + crossing.NormierteLaengeBisSchnittpunkt * DrawingManager.ElementLaenge
                     : DrawingManager.XKoordinateHinten - crossing.NormierteLaengeBisSchnittpunkt * DrawingManager.ElementLaenge;
                 // Where along the crossing conduit this one crosses it, to interpolate its invert;
-                // the mean of its inverts where the finder does not see the crossing that way round
-                // (this edge lacks a node).
-                var gegenueber = finder.FindCrossings(kreuzend, kreuzend.Geometry.Length).Where(c => c.KreuzendeKante == kante).ToList();
-                double anteil = gegenueber.Count > 0 ? gegenueber[0].NormierteLaengeBisSchnittpunkt : 0.5;
+                // the mean of its inverts where the crossing point is not found on it.
+                double anteil = CrossingKantenFinder.CalcIntersectionPoint(kreuzend.Geometry, kante.Geometry, kreuzend.Geometry.Length, out double laengeBisSchnittpunkt)
+                    ? laengeBisSchnittpunkt / kreuzend.Geometry.Length
+                    : 0.5;
                 double sohle = kreuzend.GetRohrSohle(true) + anteil * (kreuzend.GetRohrSohle(false) - kreuzend.GetRohrSohle(true));
 
                 drawCalls.Add(new EllipseDrawCall(new Vector3D(x, AdjustHeight(sohle + kreuzend.Geometrie1 / 2.0), 0),
