@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries.Utilities;
+using NetTopologySuite.Operation.Overlay;
 using NetTopologySuite.Operation.OverlayNG;
 using NetTopologySuite.Triangulate;
 using Thiessen.CommonCore.Components;
@@ -192,12 +194,14 @@ namespace Thiessen
         }
 
         /// <summary>
-        /// The cells of one parent tile its area edge to edge, so a coverage union joins them.
+        /// The cells of one parent tile its area edge to edge; a Voronoi cell may come out
+        /// self-intersecting (sites placed symmetrically), so each is made valid first and the union
+        /// and clip use the robust overlay.
         /// </summary>
         private static IEnginePolygon JoinCells(List<Polygon> cells, Geometry boundaryShape)
         {
-            Geometry joined = CoverageUnion.Union(boundaryShape.Factory.BuildGeometry(cells));
-            return new GeoApiPolygon(GeoApiConversion.ToMultiPolygon(joined.Intersection(boundaryShape), boundaryShape.Factory));
+            Geometry joined = OverlayNGRobust.Union(boundaryShape.Factory.BuildGeometry(cells.Select(GeometryFixer.Fix)));
+            return new GeoApiPolygon(GeoApiConversion.ToMultiPolygon(OverlayNGRobust.Overlay(joined, boundaryShape, SpatialFunction.Intersection), boundaryShape.Factory));
         }
     }
 }

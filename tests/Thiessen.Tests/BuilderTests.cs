@@ -31,6 +31,15 @@ public class BuilderTests
     }
 
     [Fact]
+    public void CrossingLinesThatMirrorEachOther_TheirPolygonsCoverTheBoundary()
+    {
+        var result = Geo.Build(Geo.Boundary(0, 0, 100, 60), 0.25, Geo.Input(1, 20, 10, 80, 50), Geo.Input(2, 20, 50, 80, 10));
+
+        Assert.Equal([1, 2], result.Oids.OrderBy(o => o));
+        Assert.Equal(6000, result.Polygons.Sum(p => Geo.Shape(p).Area), 6);
+    }
+
+    [Fact]
     public void ResultCollection_LookupsSortingAndUnassigned_AsTheCallerReadsThem()
     {
         var result = Geo.Build(Geo.Boundary(0, 0, 100, 60), 0.25,
