@@ -141,6 +141,36 @@ public class AnalysisJobsTests
     }
 
     [Fact]
+    public async Task TopologyFix_OfOverlappingCatchments_SplitsTheOverlapAndStoresTheNewSizes()
+    {
+        var project = await TestProject.CreateAsync("TopologyEzg");
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            system.CreateEntity<GipsEinzugsflaecheDO>().Geometry = Square(0, 0, 10, 10);
+            system.CreateEntity<GipsEinzugsflaecheDO>().Geometry = Square(8, 0, 18, 10);
+        });
+        var rules = new SelectTopologyRulesViewModel();
+        rules.Items.ForEach(i => i.IsChecked = i == rules.Items[2]);
+        var workflow = new TopologyWorkflow(project.EsriGeodatabase, project.ExtranSystem, project.FogProMap, project.SpatialReference);
+        var errors = await workflow.AnalyzeTopologyErrors(rules.SelectedItems.ToList(), new DummyProgressor());
+        Assert.Equal(20, errors.Single().Area, 6);
+
+        // Fixed by Thiessen with the size update on (the window's defaults).
+        using var errorsViewModel = new TopologyErrorsViewModel(errors, project.FogProMap, workflow);
+        errorsViewModel.FixCommand.Execute(null);
+        await Until(() => !((AsyncCommandBase)errorsViewModel.FixCommand).IsExecuting);
+
+        Assert.Empty(errorsViewModel.Errors);
+        Assert.Equal(new[] { 90.0, 90.0 }, Shapes(project, "GipsEinzugsflaeche").Select(a => Math.Round(a.Area, 4)));
+        using var catchments = project.EsriGeodatabase.OpenDataset<FeatureClass>("GipsEinzugsflaeche");
+        using var cursor = catchments.Search(null, false);
+        while (cursor.MoveNext())
+        {
+            Assert.Equal(0.009, Convert.ToDouble(cursor.Current["Groesse"]), 6);
+        }
+    }
+
+    [Fact]
     public async Task TopologyCheck_WithNoRuleTicked_FindsNothing()
     {
         var project = await TestProject.CreateAsync("TopologyNone");

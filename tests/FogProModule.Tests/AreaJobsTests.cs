@@ -281,13 +281,17 @@ public class AreaJobsTests
     {
         var project = await MakeProject(system =>
         {
-            AddArea(system, "Innen", Rect(10, 10, 20, 20));
+            var innen = AddArea(system, "Innen", Rect(10, 10, 20, 20));
             AddArea(system, "Strasse", Rect(30, 10, 40, 20), EFlaechentyp.STRASSE);
             AddArea(system, "Aussen", Rect(90, 10, 120, 20));
+            AddArea(system, "AufInnen", Rect(20, 10, 25, 20)).EinzelflaecheRef = innen;
         });
 
         await new AreaSelector(project.EsriGeodatabase, project.FogProMap, new SelectAreaParameters(false, true, false, false, false)).SelectAsync();
+        Assert.Equal(new[] { "AufInnen", "Innen" }, await SelectedNames(project, "FlaecheDO"));
 
+        // Only those not yet draining to a pipe, treatment or another area.
+        await new AreaSelector(project.EsriGeodatabase, project.FogProMap, new SelectAreaParameters(true, true, false, false, false)).SelectAsync();
         Assert.Equal(new[] { "Innen" }, await SelectedNames(project, "FlaecheDO"));
     }
 
@@ -374,9 +378,9 @@ public class AreaJobsTests
                 barrier.Name = name;
                 barrier.Geometry = Rect(x, 0, x + 20, 20);
             }
-            // The assigner takes areas of type 0 (in 007's enum Abflussflaeche).
-            AddArea(system, "Dach", Rect(12, 5, 30, 15), EFlaechentyp.Abflussflaeche).Flaeche2D = true;
-            AddArea(system, "Weg", Rect(0, 5, 10, 15), EFlaechentyp.STRASSE).Flaeche2D = true;
+            // The assigner takes the buildings (type 0) only.
+            AddArea(system, "Dach", Rect(12, 5, 30, 15)).Flaeche2D = true;
+            AddArea(system, "Weg", Rect(0, 5, 10, 15), EFlaechentyp.Abflussflaeche).Flaeche2D = true;
         });
 
         await new AssignmentTools.BuildingToRunoffBarriersAssigner(project, false, true).ExecuteAsync();

@@ -1,8 +1,10 @@
+using System.Reflection;
 using System.Windows.Input;
 using ArcGIS.Desktop.Framework;
 using Evdania.Extran.Data.DataObjects;
 using Evdania.HE_Editor.Core;
 using FogProModule.Common.UI.ViewModels;
+using FogProModule.MenuItems;
 using FogProModule.Project;
 using FogProModule.Project.ExtranOperations;
 using FogProModule.Properties;
@@ -70,6 +72,20 @@ public class DialogJobsTests
         Assert.Same(project.ExtranSystem, EditorManager.Manager.ExtranSystem);
         Assert.Same(project, ProjectRepository.Instance.CurrentProject);
         Assert.Equal(2, project.ExtranSystem.GetList<RohrDO>().Count);
+    }
+
+    [Fact]
+    public void ParameterButtons_EachNameTheirOperation()
+    {
+        // The name reaches the edit operation once the maker's form closes, which it cannot here.
+        Type[] types;
+        try { types = typeof(ParameterButton).Assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types; } // the views' WPF types do not load here
+        foreach (var type in types.Where(t => t?.IsSubclassOf(typeof(ParameterButton)) == true))
+        {
+            var name = type.GetProperty("OperationName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Activator.CreateInstance(type, true));
+            Assert.False(string.IsNullOrEmpty((string)name), type.Name);
+        }
     }
 
     [Fact]

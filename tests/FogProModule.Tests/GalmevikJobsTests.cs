@@ -300,6 +300,11 @@ public class GalmevikJobsTests
         // A second run under the same name is refused: the table is never replaced.
         var error = await Assert.ThrowsAsync<ValidationException>(() => new GalmevikRainSeriesTableCreator(project, viewModel).ExecuteAsync());
         Assert.Contains("existiert bereits", error.Message);
+
+        // With no file chosen the user is told so.
+        viewModel.SelectedItem = null;
+        error = await Assert.ThrowsAsync<ValidationException>(() => new GalmevikRainSeriesTableCreator(project, viewModel).ExecuteAsync());
+        Assert.Equal("Keine Regenreihendatei angegeben", error.Message);
     }
 
     private static async Task Until(Func<bool> condition)

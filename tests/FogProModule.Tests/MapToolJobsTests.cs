@@ -64,6 +64,9 @@ public class MapToolJobsTests
         {
             pipe.SohlhoeheOben = 100;
             pipe.SohlhoeheUnten = 99;
+            // Bent round three sides of a 10 x 5 m rectangle: 20 m long.
+            pipe.Geometry = new NetTopologySuite.Geometries.GeometryFactory().CreateLineString(new NetTopologySuite.Geometries.Coordinate[]
+                { new(X0 + 10, Y0), new(X0 + 10, Y0 + 5), new(X0 + 20, Y0 + 5), new(X0 + 20, Y0) });
         });
         var lower = pipe.SchachtUntenRef;
         var snap = new[] { new SnapResult(project.FogProMap.GetFeatureLayerByClassName(nameof(RohrDO)), await ObjectId(project, nameof(RohrDO), pipe.Id)) };
@@ -77,16 +80,17 @@ public class MapToolJobsTests
         // Not snapped onto a pipe: nothing happens.
         Assert.False(await MapView.Active.CompleteSketchAsync(Pt(X0 + 14, Y0)));
 
-        var error = await Assert.ThrowsAnyAsync<Exception>(() => MapView.Active.CompleteSketchAsync(Pt(X0 + 14, Y0), snap));
+        // 7 m along the pipe, though 5.39 m and 9.43 m from its ends as the crow flies.
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => MapView.Active.CompleteSketchAsync(Pt(X0 + 12, Y0 + 5), snap));
         Assert.Contains("System.Windows.Forms", error.Message);
-        var manhole = Assert.Single(project.ExtranSystem.GetList<SchachtDO>(), s => s.XKoordinate == X0 + 14);
-        Assert.Equal(99.6, manhole.Sohlhoehe, 6);
+        var manhole = Assert.Single(project.ExtranSystem.GetList<SchachtDO>(), s => s.XKoordinate == X0 + 12);
+        Assert.Equal(99.65, manhole.Sohlhoehe, 6);
         Assert.Same(manhole, pipe.SchachtUntenRef);
-        Assert.Equal(99.6, pipe.SohlhoeheUnten, 6);
+        Assert.Equal(99.65, pipe.SohlhoeheUnten, 6);
         var newPipe = Assert.Single(project.ExtranSystem.GetList<RohrDO>(), r => r.SchachtObenRef == manhole);
         Assert.Same(lower, newPipe.SchachtUntenRef);
         Assert.Equal(99, newPipe.SohlhoeheUnten, 6);
-        Assert.Equal((4, 6), (pipe.Geometry.Length, newPipe.Geometry.Length));
+        Assert.Equal((7, 13), (pipe.Geometry.Length, newPipe.Geometry.Length));
     }
 
     [Fact]

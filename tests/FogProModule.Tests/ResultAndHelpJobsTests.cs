@@ -263,8 +263,13 @@ public class ResultAndHelpJobsTests
                 Assert.Equal(1.2, (double)cursor.Current["QmaxQvoll"], 6);
             }
 
+            // Removing Lauf1 leaves the tables of Lauf10.
+            AnswerMessageBoxes([], "OK");
+            await new ResultManager.ResultImporter(project, manager.Client).Import(database, "Lauf10");
+            AnswerMessageBoxes(null, null);
             await new ResultManager.ResultRemover(project).Remove("Lauf1");
-            Assert.DoesNotContain(gdb.GetTableNames(), name => name.StartsWith("Lauf1"));
+            Assert.DoesNotContain(gdb.GetTableNames(), name => name.StartsWith("Lauf1_"));
+            Assert.Contains("Lauf10_Haltung", gdb.GetTableNames());
             Assert.DoesNotContain(MapView.Active.Map.Layers, l => l.Name == Resources.LayerErgebnisse);
         });
     }

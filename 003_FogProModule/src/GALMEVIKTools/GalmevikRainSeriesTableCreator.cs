@@ -39,7 +39,7 @@ namespace FogProModule.GALMEVIKTools
 
         private void ExecuteInner(FogProProgressor progressor)
         {
-            string filename = _viewModel.SelectedItem.Name;
+            string filename = _viewModel.SelectedItem?.Name;
             string gdbPath = _viewModel.TargetGeodatabasePath;
             string tableName = _viewModel.TableName;
 

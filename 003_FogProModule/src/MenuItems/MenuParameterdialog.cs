@@ -83,7 +83,10 @@ namespace FogProModule.MenuItems
     internal class MenuParameterDialoge_Segmentklasse : ParameterButton
     {
         protected override string ParameterDialogClassName => typeof(FrmSegmentklasse).FullName;
-        protected override string OperationName => Properties.Resources.Dialog_Segmentklasse;
+        /// <summary>
+        /// Uses the same resource string as the rain series button.
+        /// </summary>
+        protected override string OperationName => Properties.Resources.Dialog_Regenreihe;
 
     }
 

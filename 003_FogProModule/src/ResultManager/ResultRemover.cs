@@ -31,7 +31,7 @@ namespace FogProModule.ResultManager
         }
 
         /// <summary>
-        /// Every table whose name starts with the given name is deleted. The match is
+        /// Every table of the result (its name followed by "_") is deleted. The match is
         /// case-sensitive.
         /// </summary>
         internal async Task RemoveFeatureClasses(string userProvidedResultName)
@@ -47,7 +47,7 @@ namespace FogProModule.ResultManager
                  SchemaBuilder? schemaBuilder = new SchemaBuilder(gdb.InternalGeodatabase);
                  foreach (string tableName in gdb.GetTableNames())
                  {
-                     if (tableName.StartsWith(userProvidedResultName))
+                     if (tableName.StartsWith(userProvidedResultName + "_"))
                      {
                          TableDescription? tableDescription = new TableDescription(gdb.InternalGeodatabase.GetDefinition<ArcGIS.Core.Data.TableDefinition>(tableName));
                          schemaBuilder.Delete(tableDescription);

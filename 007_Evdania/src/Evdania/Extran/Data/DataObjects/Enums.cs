@@ -10,10 +10,10 @@ namespace Evdania.Extran.Data.DataObjects
 
     public enum EFlaechentyp
     {
-        Abflussflaeche = 0,
+        GEBAEUDE = 0,
         Befestigt = 1,
         Unbefestigt = 2,
-        GEBAEUDE = 3,
+        Abflussflaeche = 3,
         STRASSE = 4,
         GRUENFLAECHE = 5,
         GEWAESSER = 6,

@@ -207,6 +207,21 @@ namespace Evdania.Extran.Data.DataObjects
             set => SetRef(nameof(Abfluss_2D_an_GebaeudeRef), value);
         }
 
+        /// <summary>The single area that this area drains onto.</summary>
+        [DBModel("string")]
+        public string Einzelflaeche
+        {
+            get => GetRefName(nameof(EinzelflaecheRef));
+            set => SetRefName(nameof(EinzelflaecheRef), value);
+        }
+
+        [DBModel("FlaecheDO")]
+        public FlaecheDO EinzelflaecheRef
+        {
+            get => GetRef<FlaecheDO>(nameof(EinzelflaecheRef));
+            set => SetRef(nameof(EinzelflaecheRef), value);
+        }
+
         /// <summary>
         /// Gives an area without a drawn polygon a square of its size, centred on its stored centre
         /// or else on the middle of its pipe; without either nothing changes.
@@ -269,7 +284,8 @@ namespace Evdania.Extran.Data.DataObjects
             set => Set(ref _isEinzugsflaeche, value);
         }
 
-        /// <summary>Size in ha, from the geometry.</summary>
+        /// <summary>Size in ha, from the geometry; stored, never read back.</summary>
+        [DBModel("double")]
         public double Groesse => (Geometry?.Area ?? 0) / 10000.0;
 
         [DBModel("string")]
