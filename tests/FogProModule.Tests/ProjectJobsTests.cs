@@ -238,7 +238,18 @@ public class ProjectJobsTests
         Assert.Equal(3, written.GetCount<SchachtDO>());
         Assert.Equal(2, written.GetCount<RohrDO>());
 
-        // The import dialog's input, taken as the project takes it after OK.
+        var target = await TestProject.CreateAsync("Ziel");
+        await ImportAsync(target, file);
+
+        Assert.Equal(new[] { "S1", "S2", "S3" }, target.ExtranSystem.GetList<SchachtDO>().Select(s => s.Name).OrderBy(n => n));
+        Assert.Equal(2, Count(target, "Rohr"));
+        Assert.Equal("S2", target.ExtranSystem.GetList<StrassenablaufDO>().Single().Anschlussschacht);
+        Assert.Empty(_messages);
+    }
+
+    /// <summary>The import dialog's input, taken as the project takes it after OK.</summary>
+    internal static async Task ImportAsync(FogProProject target, string file)
+    {
         var viewModel = new ImportNetzViewModel { NetzDatei = file + "x" };
         Assert.False(viewModel.OkEnabled);
         viewModel.NetzDatei = file;
@@ -247,7 +258,6 @@ public class ProjectJobsTests
         var options = new ImportOptions(viewModel.SelectedMergeOption.Option,
             viewModel.ElementFilters.Where(f => f.IsSelected).Select(f => f.Type).ToList());
 
-        var target = await TestProject.CreateAsync("Ziel");
         await target.BeforeExtranOperation();
         var import = typeof(FogProProject).GetMethod("ImportHystemExtranModelDatabase", BindingFlags.NonPublic | BindingFlags.Instance,
             new[] { typeof(string), typeof(ImportOptions), typeof(IFogProProgressor) });
@@ -257,11 +267,6 @@ public class ProjectJobsTests
         }));
         await target.AfterExtranOperation("Import", new DummyProgressor());
         target.WarnIfLimitExceeded();
-
-        Assert.Equal(new[] { "S1", "S2", "S3" }, target.ExtranSystem.GetList<SchachtDO>().Select(s => s.Name).OrderBy(n => n));
-        Assert.Equal(2, Count(target, "Rohr"));
-        Assert.Equal("S2", target.ExtranSystem.GetList<StrassenablaufDO>().Single().Anschlussschacht);
-        Assert.Empty(_messages);
     }
 
     // A10: the data set the data takeover asks for is picked in the host and read as a feature set.

@@ -130,7 +130,7 @@ public class ResultAndHelpJobsTests
     }
 
     [Fact]
-    public void SampleData_IsExtracted_AndReplacedOnlyWhenTheUserAgrees()
+    public async Task SampleData_IsExtracted_ImportedAndReplacedOnlyWhenTheUserAgrees()
     {
         _ = AddIn.Config;
         string home = Environment.GetEnvironmentVariable("HOME");
@@ -144,7 +144,12 @@ public class ResultAndHelpJobsTests
             // The folder is named after the add-in's version, known once the extractor ran.
             string sample = Path.Combine(SampleDataExtractor.DestinationPath, "FOG-Mustermodell");
             Assert.StartsWith(newHome, sample);
-            Assert.True(File.Exists(Path.Combine(sample, "Mustermodell.idbm")));
+
+            // The sample model database is read by the import, as its Liesmich.txt says.
+            var project = await TestProject.CreateAsync("Muster");
+            await ProjectJobsTests.ImportAsync(project, Path.Combine(sample, "Mustermodell.idbm"));
+            Assert.Equal((4, 1, 4), (project.ExtranSystem.GetCount<SchachtDO>(), project.ExtranSystem.GetCount<AuslassDO>(), project.ExtranSystem.GetCount<RohrDO>()));
+            Assert.Equal("Auslass_1", project.ExtranSystem.GetList<RohrDO>().Single(r => r.Name == "Rohr_4").SchachtUnten);
 
             string own = Path.Combine(sample, "Eigenes.txt");
             File.WriteAllText(own, "x");
