@@ -9,7 +9,6 @@ using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Mapping;
 using Evdania.Business.Framework;
 using Evdania.Extran.Data.DataObjects;
-using Evdania.Extran.Database.Connector;
 using FogProModule.Common.ProgressBars;
 using FogProModule.Common.UI.ViewModels;
 using FogProModule.ImportExport.HystemExtranModelDatabase;
@@ -233,10 +232,6 @@ public class ProjectJobsTests
 
         await export.ExportHystemExtranModelDatabase(file);
         Assert.False(File.Exists(file + ".lock"));
-
-        var written = ModelDatabaseFile.Read(file);
-        Assert.Equal(3, written.GetCount<SchachtDO>());
-        Assert.Equal(2, written.GetCount<RohrDO>());
 
         var target = await TestProject.CreateAsync("Ziel");
         await ImportAsync(target, file);

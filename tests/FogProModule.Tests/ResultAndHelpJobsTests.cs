@@ -307,10 +307,10 @@ public class ResultAndHelpJobsTests
     /// Runs the test on a project opened with the replacement result server running, as the project
     /// start starts it; the connection is closed afterwards, which ends the server.
     /// </summary>
-    private static async Task WithServer(string name, Func<FogProProject, ResultManager.ResultManager, Task> test, Action<ExtranSystem> model = null)
+    private static async Task WithServer(string name, Func<FogProProject, ResultManager.ResultManager, Task> test, Action<ExtranSystem> model = null, string viewerServer = null)
     {
         string server = Environment.GetEnvironmentVariable(StarterHEViewerSrv.UmgebungsVariable);
-        Environment.SetEnvironmentVariable(StarterHEViewerSrv.UmgebungsVariable, ViewerServer);
+        Environment.SetEnvironmentVariable(StarterHEViewerSrv.UmgebungsVariable, viewerServer ?? ViewerServer);
         var manager = ResultManager.ResultManager.Manager;
         try
         {
@@ -375,12 +375,23 @@ public class ResultAndHelpJobsTests
     [Fact]
     public async Task ShowCurveTool_AsksTheServerForTheCurveOfTheObjectClicked()
     {
+        // The server prints each display request; here its output goes to a file.
+        string directory = Directory.CreateTempSubdirectory().FullName;
+        string output = Path.Combine(directory, "server.txt"), script = Path.Combine(directory, "server.sh");
+        string command = ViewerServer.EndsWith(".dll") ? $"dotnet \"{ViewerServer}\"" : $"\"{ViewerServer}\"";
+        File.WriteAllText(script, $"#!/bin/sh\nexec {command} \"$@\" >> \"{output}\"\n");
+        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        string[] CurveRequests() => File.ReadAllLines(output).Where(l => l.StartsWith("Kurve")).ToArray();
+
         await WithServer("Kurve", async (project, manager) =>
         {
             Assert.Empty(await Sketch(Prefix + "MapToolShowCurve", Box(X0 + 3, Y0 - 1, X0 + 7, Y0 + 1)));
+            string pipe = project.ExtranSystem.GetList<RohrDO>().Single().Name;
+            Assert.Equal(new[] { $"Kurve anzeigen: {nameof(RohrDO)} {pipe}" }, CurveRequests());
             // Nothing there: no curve.
             Assert.Empty(await Sketch(Prefix + "MapToolShowCurve", Box(X0 + 3, Y0 + 50, X0 + 7, Y0 + 51)));
-        }, Network);
+            Assert.Single(CurveRequests());
+        }, Network, script);
     }
 
     [Fact]

@@ -12,9 +12,7 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 
 using Evdania.IO.Logger;
-using Evdania.Extran.Database.Connector;
 using Evdania.Extran.Data.DataObjects;
-using Evdania.Extran.Database.Connector.Helper;
 
 using FogProModule.Project;
 using ArcGIS.Desktop.Core;

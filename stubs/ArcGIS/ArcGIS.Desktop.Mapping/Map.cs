@@ -81,14 +81,6 @@ namespace ArcGIS.Desktop.Mapping
             }
         }
 
-        public void RemoveLayers(IEnumerable<Layer> layers)
-        {
-            foreach (var layer in layers.ToList())
-            {
-                RemoveLayer(layer);
-            }
-        }
-
         /// <summary>The selection of all feature layers of the map.</summary>
         public SelectionSet GetSelection()
             => SelectionSet.FromDictionary(GetLayersAsFlattenedList().OfType<BasicFeatureLayer>().Where(l => l.SelectionCount > 0)

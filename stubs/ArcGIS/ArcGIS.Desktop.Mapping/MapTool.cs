@@ -110,13 +110,6 @@ namespace ArcGIS.Desktop.Mapping
 
         protected virtual Task<bool> OnSketchCompleteAsync(Geometry geometry) => Task.FromResult(false);
 
-        /// <summary>Set Handled to have HandleMouseDownAsync called.</summary>
-        protected virtual void OnToolMouseDown(MapViewMouseButtonEventArgs e)
-        {
-        }
-
-        protected virtual Task HandleMouseDownAsync(MapViewMouseButtonEventArgs e) => Task.CompletedTask;
-
         /// <summary>Set Handled to have HandleMouseUpAsync called.</summary>
         protected virtual void OnToolMouseUp(MapViewMouseButtonEventArgs e)
         {
@@ -130,10 +123,6 @@ namespace ArcGIS.Desktop.Mapping
         }
 
         protected virtual Task HandleKeyDownAsync(MapViewKeyEventArgs k) => Task.CompletedTask;
-
-        internal void OnToolMouseDownInternal(MapViewMouseButtonEventArgs e) => OnToolMouseDown(e);
-
-        internal Task HandleMouseDownInternalAsync(MapViewMouseButtonEventArgs e) => HandleMouseDownAsync(e);
 
         internal void OnToolMouseUpInternal(MapViewMouseButtonEventArgs e) => OnToolMouseUp(e);
 

@@ -53,9 +53,6 @@ namespace ArcGIS.Desktop.Mapping
         /// <summary>The features last flashed, by map member.</summary>
         public SelectionSet FlashedFeatures { get; private set; }
 
-        /// <summary>The graphics drawn over the map that were not removed yet.</summary>
-        public IReadOnlyList<(Geometry Geometry, CIMSymbolReference Symbol)> Overlays => _overlays.Select(o => (o.Geometry, o.Symbol)).ToList();
-
         /// <summary>The map point under a client (pixel) point; y grows downwards in the client area.</summary>
         public MapPoint ClientToMap(System.Windows.Point clientPoint)
         {
@@ -111,9 +108,6 @@ namespace ArcGIS.Desktop.Mapping
             return extent != null && ZoomTo(extent, duration, maintainViewDirection);
         }
 
-        public Task<bool> ZoomToAsync(Geometry geometry, TimeSpan? duration = null, bool maintainViewDirection = false)
-            => Task.FromResult(ZoomTo(geometry, duration, maintainViewDirection));
-
         /// <summary>Flashes the features (the stand-in notes which ones).</summary>
         public void FlashFeature(SelectionSet selection) => FlashedFeatures = selection;
 
@@ -134,19 +128,6 @@ namespace ArcGIS.Desktop.Mapping
                 if (args.Handled)
                 {
                     await tool.HandleMouseUpInternalAsync(args);
-                }
-            }
-        }
-
-        /// <summary>Host input: a mouse button pressed over the view goes to the current map tool.</summary>
-        public async Task RaiseMouseDownAsync(MapViewMouseButtonEventArgs args)
-        {
-            if (FrameworkApplication.ActiveTool is MapTool tool)
-            {
-                tool.OnToolMouseDownInternal(args);
-                if (args.Handled)
-                {
-                    await tool.HandleMouseDownInternalAsync(args);
                 }
             }
         }

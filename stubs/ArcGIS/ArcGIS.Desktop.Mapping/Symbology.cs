@@ -42,10 +42,6 @@ namespace ArcGIS.Desktop.Mapping
 
         public CIMColor RedRGB => CreateRGBColor(255, 0, 0);
 
-        public CIMColor GreenRGB => CreateRGBColor(0, 255, 0);
-
-        public CIMColor BlueRGB => CreateRGBColor(0, 0, 255);
-
         public CIMColor BlackRGB => CreateRGBColor(0, 0, 0);
 
         public CIMColor WhiteRGB => CreateRGBColor(255, 255, 255);

@@ -30,8 +30,6 @@ namespace DotSpatial.Projections
 
         public string Name => CoordinateSystem.Name;
 
-        public string ToEsriString() => CoordinateSystem.WKT;
-
         /// <summary>Throws ArgumentOutOfRangeException for a code that is not known.</summary>
         public static ProjectionInfo FromEpsgCode(int epsgCode)
         {

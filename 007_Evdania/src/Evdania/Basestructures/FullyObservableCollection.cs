@@ -26,23 +26,6 @@ namespace Evdania.Basestructures
             }
         }
 
-        /// <summary>
-        /// Sorts the items in place with the comparison.
-        /// </summary>
-        public void Sort(Comparison<T> comparison)
-        {
-            List<T> sorted = new List<T>(Items);
-            sorted.Sort(comparison);
-            for (int i = 0; i < sorted.Count; i++)
-            {
-                int oldIndex = IndexOf(sorted[i]);
-                if (oldIndex != i)
-                {
-                    Move(oldIndex, i);
-                }
-            }
-        }
-
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (e.OldItems != null)

@@ -328,12 +328,6 @@ namespace Evdania.Business.Framework
             }
         }
 
-        /// <summary>The entities this one references.</summary>
-        public IEnumerable<BusinessEntity> GetReferences()
-        {
-            return _refs.Values.Distinct().ToList();
-        }
-
         /// <summary>Clears every reference (object and name) that points at the target.</summary>
         internal void RemoveReferencesTo(BusinessEntity target)
         {

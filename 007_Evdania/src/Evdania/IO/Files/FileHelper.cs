@@ -13,14 +13,5 @@ namespace Evdania.IO.Files
                 Directory.CreateDirectory(directory);
             }
         }
-
-        /// <summary>Deletes the file if it exists.</summary>
-        public static void DeleteIfExists(string filePath)
-        {
-            if (File.Exists(filePath))
-            {
-                File.Delete(filePath);
-            }
-        }
     }
 }

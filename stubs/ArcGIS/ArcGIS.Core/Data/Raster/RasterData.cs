@@ -49,14 +49,6 @@ namespace ArcGIS.Core.Data.Raster
 
         public int Index(int band, int x, int y) => (band * Height + y) * Width + x;
 
-        public RasterData Copy()
-        {
-            var copy = (RasterData)MemberwiseClone();
-            copy.Values = (double[])Values.Clone();
-            copy.Valid = (bool[])Valid.Clone();
-            return copy;
-        }
-
         public Type ClrType => ClrTypeOf(PixelType);
 
         public static Type ClrTypeOf(RasterPixelType type)

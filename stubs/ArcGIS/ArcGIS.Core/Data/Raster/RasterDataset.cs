@@ -24,26 +24,6 @@ namespace ArcGIS.Core.Data.Raster
         internal static RasterDataset Open(Datastore datastore, string name, string filePath)
             => new RasterDataset(datastore, name, Path.GetFullPath(filePath));
 
-        /// <summary>
-        /// Makes a new raster dataset of one cell (no data) at the origin, for the host's
-        /// geoprocessing tools that create empty rasters; size and extent are set later.
-        /// </summary>
-        internal static RasterDataset CreateEmpty(Datastore datastore, string name, double cellSize, RasterPixelType pixelType, ArcGIS.Core.Geometry.SpatialReference spatialReference, int bands)
-        {
-            var data = new RasterData
-            {
-                Bands = bands,
-                PixelType = pixelType,
-                SpatialReference = spatialReference,
-                XMin = 0,
-                YMin = 0,
-                XMax = cellSize,
-                YMax = cellSize,
-            };
-            data.Resize(1, 1);
-            return new Raster(data, null).SaveAs(name, datastore, "GDB");
-        }
-
         /// <summary>The raster of all cells at full resolution; writes to it go back to the file.</summary>
         public Raster CreateFullRaster() => new Raster(RasterData.Read(FilePath), this);
 

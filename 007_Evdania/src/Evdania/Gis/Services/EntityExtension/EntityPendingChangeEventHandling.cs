@@ -10,7 +10,6 @@ namespace Evdania.Gis.Services.EntityExtension
     {
         IReadOnlyCollection<BusinessEntity> PendingEntities { get; }
         bool HasPendingChanges { get; }
-        void Reset();
     }
 
     /// <summary>The pending-change collectors, one per entity type.</summary>
@@ -50,14 +49,6 @@ namespace Evdania.Gis.Services.EntityExtension
             public bool HasPendingChanges
             {
                 get { lock (_pending) { return _pending.Count > 0; } }
-            }
-
-            public void Reset()
-            {
-                lock (_pending)
-                {
-                    _pending.Clear();
-                }
             }
 
             private void OnPendingChange(BusinessEntity entity, string propertyName)
