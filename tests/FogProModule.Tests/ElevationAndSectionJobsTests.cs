@@ -269,12 +269,18 @@ public class ElevationAndSectionJobsTests
         var manager = ResultManager.ResultManager.Manager;
         try
         {
-            await MakeProject("LsErgebnis");
-            var project = await TestProject.SaveAndReopenAsync();
+            // The section's table has result columns; run 2 has levels 1 m higher and half the
+            // full-flow velocities.
+            var (project, pane) = await ShowSectionAsync("LsErgebnis", reopen: true,
+                schriftband: "e_Bezeichnung;e_Haltungsbezeichnung;e_Fliesszeit;e_Wasserstand_1D_Maximum");
             string database = CreateResultDatabase();
+            string lauf2 = CreateResultDatabase("UPDATE LAU_MAX_EL SET WASSERSTANDOBEN = WASSERSTANDOBEN + 1, WASSERSTANDUNTEN = WASSERSTANDUNTEN + 1;"
+                + "UPDATE ROHR SET GESCHWINDIGKEITVOLLFUELLUNG = GESCHWINDIGKEITVOLLFUELLUNG / 2;");
             await manager.Client.OpenDb(database);
+            await manager.Client.OpenDb(lauf2);
             var section = new GipsLaengsschnittDO { Pfad = Path4() };
-            section.Rechenlaeufe[1] = new GipsLaengsschnittRechenlauf { Ergebnisdatenbank = database };
+            section.Rechenlaeufe[1] = new GipsLaengsschnittRechenlauf { Ergebnisdatenbank = database, Schriftband = true };
+            section.Rechenlaeufe[2] = new GipsLaengsschnittRechenlauf { Ergebnisdatenbank = lauf2, Schriftband = true };
             var wrapper = new Laengsschnitt.Drawing.GipsLaengsschnittDOWrapper(section, project.ExtranSystem);
             var accessor = new Laengsschnitt.GrpcLaengsschnittResultAccessor();
             accessor.SetLaengsschnitt(wrapper);
@@ -283,13 +289,19 @@ public class ElevationAndSectionJobsTests
             await results.ReadResults();
 
             var pipe = (string name) => project.ExtranSystem.GetByName<KanteDO>(name);
-            Assert.Equal(new Dictionary<int, double> { [1] = 0.6 }, results.GetRohrResults(pipe("R1"), EEvdaniaLaengsschnittColumns.Durchfluss));
-            // Flow times add up along the path: 10 m at 2 m/s, then 10 m at 1 m/s.
-            Assert.Equal(new Dictionary<int, double> { [1] = 15 }, results.GetRohrResults(pipe("R2"), EEvdaniaLaengsschnittColumns.FLIESSZEITMAXQVOLL));
+            Assert.Equal(new Dictionary<int, double> { [1] = 0.6, [2] = 0.6 }, results.GetRohrResults(pipe("R1"), EEvdaniaLaengsschnittColumns.Durchfluss));
+            // Flow times add up along the path: 10 m at 2 m/s, then 10 m at 1 m/s (run 2: half as fast).
+            Assert.Equal(new Dictionary<int, double> { [1] = 15, [2] = 30 }, results.GetRohrResults(pipe("R2"), EEvdaniaLaengsschnittColumns.FLIESSZEITMAXQVOLL));
             Assert.Empty(results.GetRohrResults(pipe("R3"), EEvdaniaLaengsschnittColumns.Durchfluss));
             // Node levels come from the pipe ends; S2 is the lower end of R1.
             Assert.Equal(98.5, results.GetWasserstaendeAll(Node(project, "S2"), EEvdaniaLaengsschnittColumns.WASSERSTANDOBEN)[1]);
             Assert.Equal(98.55, results.GetWasserstaendeAll(Node(project, "S1"), EEvdaniaLaengsschnittColumns.WASSERSTANDTROCKENOBEN)[1]);
+
+            // The pane's table shows the values of both runs in its result columns.
+            pane.Laengsschnitt.Rechenlaeufe = section.Rechenlaeufe;
+            var drawing = new RecordingAdapter();
+            Assert.True(await pane.DrawLaengsschnitt(drawing, 1000, 600));
+            Assert.Subset(drawing.Texts.Select(t => t.Text).ToHashSet(), new[] { "00:00:05 / 00:00:10", "00:00:15 / 00:00:30", "99 / 100", "98 / 99" }.ToHashSet());
         }
         finally
         {
@@ -298,8 +310,11 @@ public class ElevationAndSectionJobsTests
         }
     }
 
-    /// <summary>A result database as the replacement server reads it, with EXTRAN results for R1 and R2.</summary>
-    private static string CreateResultDatabase()
+    /// <summary>
+    /// A result database as the replacement server reads it, with EXTRAN results for R1 and R2;
+    /// <paramref name="aenderung"/> is SQL run on it afterwards.
+    /// </summary>
+    private static string CreateResultDatabase(string aenderung = "")
     {
         string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Lauf1.idbr");
         using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={path};Pooling=False");
@@ -318,7 +333,7 @@ public class ElevationAndSectionJobsTests
             INSERT INTO LAU_MAX_EL VALUES (1, 'R1', 1.5, 0.6, 99.0, 98.5, 0.5, 0.4, 0), (2, 'R2', 1.2, 0.7, 98.5, 98.0, 0.4, 0.3, 0);
             CREATE TABLE TROCKENWETTERWERTHALTUNGEN_EXT2 (NAME TEXT, RELATIVOBEN REAL, RELATIVUNTEN REAL, WASSERSTANDOBEN REAL, WASSERSTANDUNTEN REAL);
             INSERT INTO TROCKENWETTERWERTHALTUNGEN_EXT2 VALUES ('R1', 0.05, 0.04, 98.55, 98.14);
-            """;
+            """ + aenderung;
         command.ExecuteNonQuery();
         return path;
     }
@@ -360,12 +375,19 @@ public class ElevationAndSectionJobsTests
 
     /// <summary>
     /// The section S1-R1-S2-R2-S3 (inverts 100..98, ground and covers 3 m higher, pipes falling
-    /// 1 m) with a table of names, stationing, inverts, covers and pipe names, shown in the pane as
-    /// the maker's dialog asks for it.
+    /// 1 m) with a table of names, stationing, inverts, covers and pipe names (or the columns given),
+    /// shown in the pane as the maker's dialog asks for it; <paramref name="reopen"/> saves and
+    /// opens the new project before, which starts the result server.
     /// </summary>
-    private static async Task<(FogProProject Project, LaengsschnittViewModel Pane)> ShowSectionAsync(string name, double laengeTextVersteckt = 0)
+    private static async Task<(FogProProject Project, LaengsschnittViewModel Pane)> ShowSectionAsync(string name, double laengeTextVersteckt = 0,
+        string schriftband = "e_Bezeichnung;e_Sohlhoehe;e_Deckelhoehe;e_Haltungsbezeichnung", bool reopen = false)
     {
-        var project = await MakeProject(name, system =>
+        var project = await MakeProject(name);
+        if (reopen)
+        {
+            project = await TestProject.SaveAndReopenAsync();
+        }
+        await TestProject.ChangeModelAsync(project, system =>
         {
             for (int i = 0; i < 4; i++)
             {
@@ -385,7 +407,7 @@ public class ElevationAndSectionJobsTests
             section.Pfad.AddLink(false, "S3", "R2");
             // The configuration every project gets.
             var konfiguration = system.GetFirst<EvdaniaLaengsschnittKonfigurationDO>();
-            konfiguration.SchriftbandEintraege = "e_Bezeichnung;e_Sohlhoehe;e_Deckelhoehe;e_Haltungsbezeichnung";
+            konfiguration.SchriftbandEintraege = schriftband;
             konfiguration.LaengeTextVersteckt = laengeTextVersteckt;
         });
         var context = (LaengsschnittContext)EditorManager.Manager.GetAdditionalViewModelContext(typeof(GipsLaengsschnittDO));

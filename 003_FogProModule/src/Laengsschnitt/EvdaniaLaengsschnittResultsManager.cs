@@ -79,12 +79,15 @@ namespace FogProModule.Laengsschnitt
         /// </summary>
         public Dictionary<int, double> GetRohrResults(KanteDO kante, EEvdaniaLaengsschnittColumns col)
         {
+            // The level columns of an edge show the levels at its upper end.
+            if (col.GetErgebnisspalte() is EEvdaniaLaengsschnittColumns.WASSERSTANDOBEN or EEvdaniaLaengsschnittColumns.WASSERSTANDTROCKENOBEN)
+                return GetWasserstaendeAll(kante.SchachtObenRef, col);
             // Keyed by run number, so Add throws if one run holds two results for the same edge
             // name.
             var resDict = new Dictionary<int, double>();
             foreach (var e in Results.GetRohrResultsAll(kante))
             {
-                resDict.Add(e.RechenlaufNr, e.GetColValue(col));
+                resDict.Add(e.RechenlaufNr, e.GetColValue(col.GetErgebnisspalte()));
             }
             return resDict;
         }
@@ -99,7 +102,7 @@ namespace FogProModule.Laengsschnitt
             var resDict = new Dictionary<int, double>();
             foreach (var e in Results.GetWasserstaendeAll(knoten))
             {
-                resDict.Add(e.RechenlaufNr, e.GetColValue(col));
+                resDict.Add(e.RechenlaufNr, e.GetColValue(col.GetErgebnisspalte()));
             }
             return resDict;
         }

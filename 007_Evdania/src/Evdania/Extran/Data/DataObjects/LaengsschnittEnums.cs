@@ -107,6 +107,45 @@ namespace Evdania.Extran.Data.DataObjects
         e_gefaelle_in_Promille,
     }
 
+    /// <summary>Joins the result columns of the table to the result columns whose values they show.</summary>
+    public static class EEvdaniaLaengsschnittColumnsExtensions
+    {
+        /// <summary>
+        /// The result column whose values a column of the table shows per run (the flow times up to
+        /// the pipe, its velocities, the levels at the node or the upper end of the edge); any other
+        /// column is returned as it is.
+        /// </summary>
+        public static EEvdaniaLaengsschnittColumns GetErgebnisspalte(this EEvdaniaLaengsschnittColumns column)
+        {
+            switch (column)
+            {
+                case EEvdaniaLaengsschnittColumns.e_Fliesszeit:
+                case EEvdaniaLaengsschnittColumns.e_Spitzenfliesszeit:
+                case EEvdaniaLaengsschnittColumns.e_Schwerpunktsfliesszeit:
+                    return EEvdaniaLaengsschnittColumns.FLIESSZEITMAXQVOLL;
+                case EEvdaniaLaengsschnittColumns.e_Trockenwetterfliesszeit:
+                    return EEvdaniaLaengsschnittColumns.FLIESSZEITMAXQTROCKEN;
+                case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Max:
+                    return EEvdaniaLaengsschnittColumns.Geschwindigkeit;
+                case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Min:
+                    // The edge results keep the lowest (dry-weather) velocity under this column.
+                    return EEvdaniaLaengsschnittColumns.DURCHFLUSSTROCKEN;
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_Maximum:
+                case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Maximum:
+                    return EEvdaniaLaengsschnittColumns.WASSERSTANDOBEN;
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_Minimum:
+                case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Minimum:
+                    return EEvdaniaLaengsschnittColumns.WASSERSTANDTROCKENOBEN;
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_RW_Maximum:
+                    return EEvdaniaLaengsschnittColumns.RELATIVOBEN;
+                case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_RW_Minimum:
+                    return EEvdaniaLaengsschnittColumns.RELATIVTROCKENOBEN;
+                default:
+                    return column;
+            }
+        }
+    }
+
     /// <summary>Kind of a line of the longitudinal section drawing.</summary>
     public enum EEvdaniaLaengsschnittLinientyp
     {
