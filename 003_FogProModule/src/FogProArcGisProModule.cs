@@ -2,6 +2,7 @@ using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
 using Evdania.HE_Editor.Core;
 using Evdania.HE_Editor.Core.Modellgenerierung;
+using FogProModule.Common;
 using FogProModule.ModelGeneration;
 using FogProModule.Project;
 using FogProModule.Proxies;
@@ -28,6 +29,7 @@ internal class FogProArcGisProModule : Module
     protected override bool Initialize()
     {
         _current = this;
+        AssemblyHelper.Initialize(typeof(FogProArcGisProModule).Assembly);
         ProxyFactoryHolder.Current.Factory = new EditOperationFactory();
         ModelgeneratorFactory.Current = new FogProModelGeneratorFactory();
         EditorManager.Manager.SimulationCustomActions = new EvdaniaSimulationCustomActions();

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows.Input;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
@@ -123,10 +124,12 @@ public class ResultAndHelpJobsTests
     [Fact]
     public void AboutDialog_ShowsThatNoLicenceIsInstalled()
     {
+        _ = AddIn.Config;
         var viewModel = new AboutDialogViewModel();
 
         Assert.Equal(LizenzManager.Instance.Kunde, viewModel.LizenNummer);
-        Assert.False(string.IsNullOrEmpty(viewModel.Version));
+        // The add-in's own version, not the host's (here the test host's).
+        Assert.Equal(typeof(FogProArcGisProModule).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion, viewModel.Version);
     }
 
     [Fact]
