@@ -419,6 +419,8 @@ public class AnalysisJobsTests
         Assert.DoesNotContain(Properties.Resources.ValidierungNichtErfolgreich, messages);
         Assert.Equal(files.Count + 3, Directory.GetFiles(definition).Length);
         Assert.Contains(files, f => f.StartsWith("buildings"));
+        // The generator (stand-in beside the add-in) reads both and exits with 0: loading the model is offered.
+        await Until(() => messages.Contains(Properties.Resources.FrageModellLaden));
     }
 
     [Fact]
