@@ -99,7 +99,8 @@ public class ProjectJobsTests
         {
             ProjectParentDirectory = Directory.CreateTempSubdirectory().FullName,
             ProjectName = "Neu",
-            SpatialReference = SpatialReferenceBuilder.CreateSpatialReference(25832)
+            // ETRS89 / UTM zone 32N with zone prefix: a projected system among the EPSG 4000s.
+            SpatialReference = SpatialReferenceBuilder.CreateSpatialReference(4647)
         };
         Assert.True(viewModel.OkEnabled);
         viewModel.OkCommand.Execute(null);

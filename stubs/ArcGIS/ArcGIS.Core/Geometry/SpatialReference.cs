@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
+using DotSpatial.Projections;
 
 namespace ArcGIS.Core.Geometry
 {
@@ -44,8 +45,18 @@ namespace ArcGIS.Core.Geometry
 
         public override string ToString() => Name;
 
-        /// <summary>EPSG geographic 2D systems lie in 4000..4999.</summary>
-        private static bool IsGeographicCode(int wkid) => wkid >= 4000 && wkid < 5000;
+        /// <summary>The kind of the system that DotSpatial builds for the code; a code it does not know counts as projected.</summary>
+        private static bool IsGeographicCode(int wkid)
+        {
+            try
+            {
+                return ProjectionInfo.FromEpsgCode(wkid).IsLatLon;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return false;
+            }
+        }
 
         private string MakeWkt()
         {
