@@ -122,9 +122,10 @@ namespace HeViewerSrvStub
                     using var reader = command.ExecuteReader();
 
                     var declaredTypes = new string[reader.FieldCount];
+                    var schema = reader.GetSchemaTable();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        declaredTypes[i] = DeclaredType(reader, i);
+                        declaredTypes[i] = DeclaredType(db.Connection, schema.Rows[i]);
                     }
                     var rows = new List<object[]>();
                     while (reader.Read())
@@ -218,19 +219,15 @@ namespace HeViewerSrvStub
         }
 
         /// <summary>
-        /// The declared type of a result column; empty for an expression, which has none (SQLite
-        /// only knows the type of its values then, and asking before the first row fails).
+        /// The declared type of the table column a result column reads; empty for an expression or a
+        /// column declared without a type (SQLite only knows the types of their values, row by row).
         /// </summary>
-        private static string DeclaredType(SqliteDataReader reader, int ordinal)
+        private static string DeclaredType(SqliteConnection connection, System.Data.DataRow column)
         {
-            try
-            {
-                return reader.GetDataTypeName(ordinal);
-            }
-            catch (InvalidOperationException)
-            {
-                return "";
-            }
+            if (column["BaseTableName"] is not string table) return "";
+            SQLitePCL.raw.sqlite3_table_column_metadata(connection.Handle, column["BaseCatalogName"] as string, table,
+                (string)column["BaseColumnName"], out string type, out _, out _, out _, out _);
+            return type ?? "";
         }
 
         private static DataType ColumnType(string declaredType, IEnumerable<object> values)

@@ -66,6 +66,9 @@ namespace FogPro.Grpc.Tests
             var flows = await client.GetTabularData(db, "EXTRAN", "SELECT Kante, MAX(Durchfluss) as DurchflussMax, MIN(Durchfluss) as DurchflussMin FROM LAU_GL_EL GROUP BY Kante");
             Assert.Equal(DataType.Double, flows.ColumnMetadata[1].Type);
             Assert.Equal((3.0, -0.2), (flows.Rows[0].Values[1].DoubleValue, flows.Rows[0].Values[2].DoubleValue));
+            // An expression is typed by all its values, not by the first row's 0.
+            var filled = await client.GetTabularData(db, "EXTRAN", "SELECT Kante, COALESCE(Durchfluss, 0) AS Q FROM LAU_GL_EL");
+            Assert.Equal((DataType.Double, 1.5), (filled.ColumnMetadata[1].Type, filled.Rows[1].Values[1].DoubleValue));
         }
 
         [Fact]

@@ -97,7 +97,7 @@ namespace FogPro.Grpc.Tests
                 CREATE TABLE Rohr (Id INTEGER, Name VARCHAR(20), Laenge REAL, Aktiv BOOLEAN, geometry TEXT);
                 INSERT INTO Rohr VALUES (1, 'R1', 12.5, 1, 'LINESTRING (0 0, 10 0)'), (2, 'R2', NULL, 0, NULL);
                 CREATE TABLE LAU_GL_EL (Kante TEXT, Durchfluss REAL);
-                INSERT INTO LAU_GL_EL VALUES ('R1', 1.5), ('R1', -0.2), ('R1', 3.0);
+                INSERT INTO LAU_GL_EL VALUES ('R1', NULL), ('R1', 1.5), ('R1', -0.2), ('R1', 3.0);
                 """;
             command.ExecuteNonQuery();
             return path;
