@@ -178,7 +178,7 @@ namespace ArcGIS.Desktop.Core
         }
 
         /// <summary>Publishes the closing event for the current project; a subscriber that cancels keeps it open and stops the caller.</summary>
-        private static async Task CloseCurrentAsync()
+        internal static async Task CloseCurrentAsync()
         {
             var current = Current;
             if (current == null)

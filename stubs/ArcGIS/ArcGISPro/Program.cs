@@ -61,6 +61,8 @@ foreach (string id in args.Skip(1))
     }
 }
 
+// As the host on exit: the project is saved and closed (its closing event raised), then the modules unload.
 await Project.Current.SaveAsync();
+await Project.CloseCurrentAsync();
 FrameworkApplication.Close();
 return failed == 0 ? 0 : 1;
