@@ -91,13 +91,15 @@ public class ResultAndHelpJobsTests
         Assert.Equal(new[] { Prefix + "MapToolDrawNewManhole", Prefix + "MapToolDrawSeriesOfConduits", "FogProModule_DrawingTools_MapToolDrawCulvert" }, zeichnen);
     }
 
-    [Fact]
+    [Fact(Timeout = 60000)]
     public async Task GalleryClick_RunsThePlugIn_OnlyWhenRelevant()
     {
         await TestProject.CreateAsync("Galerie");
 
         Click(Prefix + "Gallery_Zeichnen", 1);
         Assert.Equal(Prefix + "MapToolDrawSeriesOfConduits", FrameworkApplication.CurrentTool);
+        // An item whose plug-in stops at a WPF window ends the click with that window's message.
+        Assert.Contains("System.Windows.Window", Assert.Single(Click(Prefix + "Gallery_Kopplung", 0)));
 
         // Without an open project the drawing tools are not relevant: the item does nothing.
         var gallery = new MenuItems.Gallery_Zeichnen();

@@ -15,13 +15,23 @@ namespace ArcGIS.Desktop.Framework
         /// <summary>
         /// Runs the action with this context as the current one and then runs what it posts (continuations
         /// of awaits in async void handlers such as OnClick) until no operation is outstanding. An exception
-        /// of the action or of an async void handler is rethrown here. Nested calls run the action directly.
+        /// of the action or of an async void handler is rethrown here. Nested calls run the action directly;
+        /// one that fails leaves no operation counted (its async handler, which failed at once, never runs).
         /// </summary>
         public static void Run(Action action)
         {
-            if (Current is UiThread)
+            if (Current is UiThread running)
             {
-                action();
+                int operations = Volatile.Read(ref running._operations);
+                try
+                {
+                    action();
+                }
+                catch
+                {
+                    Volatile.Write(ref running._operations, operations);
+                    throw;
+                }
                 return;
             }
 
