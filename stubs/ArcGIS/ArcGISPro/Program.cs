@@ -48,10 +48,11 @@ foreach (string id in args.Skip(1))
     {
         ((ICommand)plugIn).Execute(null);
     }
-    catch (Exception ex) when (ex is TypeLoadException or FileNotFoundException && ex.Message.Contains("Presentation")
+    catch (Exception ex) when (ex is TypeLoadException or FileNotFoundException && (ex.Message.Contains("Presentation") || ex.Message.Contains("System.Windows.Forms"))
                                || ex.Message.Contains("System.Windows.Window"))
     {
-        Console.Error.WriteLine($"{id} opens a WPF window, which this machine cannot show: {ex.Message}");
+        string kind = ex.Message.Contains("System.Windows.Forms") ? "Windows Forms" : "WPF";
+        Console.Error.WriteLine($"{id} opens a {kind} window, which this machine cannot show: {ex.Message}");
         failed++;
     }
     catch (Exception ex)
