@@ -134,9 +134,12 @@ public class ProjectJobsTests
             new object[] { parent, "Da", SpatialReferenceBuilder.CreateSpatialReference(25832) }));
         var geographic = await Assert.ThrowsAsync<InvalidOperationException>(() => (Task)create.Invoke(ProjectRepository.Instance,
             new object[] { parent, "Neu", SpatialReferenceBuilder.CreateSpatialReference(4326) }));
+        var etrs89 = await Assert.ThrowsAsync<InvalidOperationException>(() => (Task)create.Invoke(ProjectRepository.Instance,
+            new object[] { parent, "Neu", SpatialReferenceBuilder.CreateSpatialReference(4258) }));
 
         Assert.Equal(string.Format(Resources.DasVerzeichnisExistiertBereits, Path.Combine(parent, "Da")), existing.Message);
         Assert.Equal(Resources.GeographischesKoordinatensytemNichtUnterstuetzt, geographic.Message);
+        Assert.Equal(Resources.GeographischesKoordinatensytemNichtUnterstuetzt, etrs89.Message);
         Assert.False(Directory.Exists(Path.Combine(parent, "Neu")));
     }
 

@@ -7,9 +7,9 @@ namespace DotSpatial.Projections
 {
     /// <summary>
     /// A coordinate reference system given by its EPSG code. The codes used for German models are
-    /// known: WGS 84 (4326), Web Mercator (3857), UTM on WGS 84 (326xx/327xx), ETRS89 / UTM
-    /// (258xx), ETRS89 / UTM with zone prefix (4647, 5650, 5651, 5652, 5653) and DHDN / Gauss-Krüger
-    /// (31466-31469). Two infos are equal when their EPSG codes are.
+    /// known: WGS 84 (4326), ETRS89 (4258), DHDN (4314), Web Mercator (3857), UTM on WGS 84
+    /// (326xx/327xx), ETRS89 / UTM (258xx), ETRS89 / UTM with zone prefix (4647, 5650, 5651, 5652,
+    /// 5653) and DHDN / Gauss-Krüger (31466-31469). Two infos are equal when their EPSG codes are.
     /// </summary>
     public class ProjectionInfo : IEquatable<ProjectionInfo>
     {
@@ -60,6 +60,8 @@ namespace DotSpatial.Projections
             }
             switch (code)
             {
+                case 4258: return Etrs89();
+                case 4314: return Dhdn();
                 case 4647: return Etrs89Utm(code, 32, 32000000);
                 case 5650: return Etrs89Utm(code, 33, 33000000);
                 case 5651: return Etrs89Utm(code, 31, 31000000);
@@ -98,17 +100,24 @@ namespace DotSpatial.Projections
 
         private static ProjectedCoordinateSystem Etrs89Utm(int code, int zone, double zonePrefix)
         {
+            return TransverseMercator($"ETRS89 / UTM zone {zone}N (EPSG {code})", Etrs89(), zone * 6 - 183, 0.9996, 500000 + zonePrefix);
+        }
+
+        private static GeographicCoordinateSystem Etrs89()
+        {
             Ellipsoid grs80 = Factory.CreateFlattenedSphere("GRS 1980", 6378137, 298.257222101, LinearUnit.Metre);
-            GeographicCoordinateSystem etrs89 = Geographic("ETRS89", grs80, new Wgs84ConversionInfo());
-            return TransverseMercator($"ETRS89 / UTM zone {zone}N (EPSG {code})", etrs89, zone * 6 - 183, 0.9996, 500000 + zonePrefix);
+            return Geographic("ETRS89", grs80, new Wgs84ConversionInfo());
         }
 
         private static ProjectedCoordinateSystem GaussKrueger(int code, int zone)
         {
+            return TransverseMercator($"DHDN / 3-degree Gauss-Kruger zone {zone} (EPSG {code})", Dhdn(), zone * 3, 1.0, zone * 1000000 + 500000);
+        }
+
+        private static GeographicCoordinateSystem Dhdn()
+        {
             Ellipsoid bessel = Factory.CreateFlattenedSphere("Bessel 1841", 6377397.155, 299.1528128, LinearUnit.Metre);
-            GeographicCoordinateSystem dhdn = Geographic("DHDN", bessel,
-                new Wgs84ConversionInfo(598.1, 73.7, 418.2, 0.202, 0.045, -2.455, 6.7));
-            return TransverseMercator($"DHDN / 3-degree Gauss-Kruger zone {zone} (EPSG {code})", dhdn, zone * 3, 1.0, zone * 1000000 + 500000);
+            return Geographic("DHDN", bessel, new Wgs84ConversionInfo(598.1, 73.7, 418.2, 0.202, 0.045, -2.455, 6.7));
         }
 
         public bool Equals(ProjectionInfo other) => other != null && other.EpsgCode == EpsgCode;
