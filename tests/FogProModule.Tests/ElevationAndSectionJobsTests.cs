@@ -301,7 +301,9 @@ public class ElevationAndSectionJobsTests
             pane.Laengsschnitt.Rechenlaeufe = section.Rechenlaeufe;
             var drawing = new RecordingAdapter();
             Assert.True(await pane.DrawLaengsschnitt(drawing, 1000, 600));
-            Assert.Subset(drawing.Texts.Select(t => t.Text).ToHashSet(), new[] { "00:00:05 / 00:00:10", "00:00:15 / 00:00:30", "99 / 100", "98 / 99" }.ToHashSet());
+            // Levels with the decimals and title of the column table configuration that ships.
+            Assert.Subset(drawing.Texts.Select(t => t.Text).ToHashSet(), new[] { "00:00:05 / 00:00:10", "00:00:15 / 00:00:30",
+                $"{99.0:N2} / {100.0:N2}", $"{98.5:N2} / {99.5:N2}", "Wasserstand maximal [m]" }.ToHashSet());
         }
         finally
         {
