@@ -468,6 +468,18 @@ public class ElevationAndSectionJobsTests
     }
 
     [Fact]
+    public async Task LaengsschnittKonfiguration_ChangedInAnOperation_IsSavedWithTheProject()
+    {
+        var project = await TestProject.CreateAsync("LsKonfiguration");
+        await TestProject.ChangeModelAsync(project, system =>
+            system.GetFirst<EvdaniaLaengsschnittKonfigurationDO>().SchriftbandEintraege = "e_Bezeichnung;e_Sohlhoehe");
+
+        project = await TestProject.SaveAndReopenAsync();
+
+        Assert.Equal("e_Bezeichnung;e_Sohlhoehe", project.ExtranSystem.GetFirst<EvdaniaLaengsschnittKonfigurationDO>().SchriftbandEintraege);
+    }
+
+    [Fact]
     public async Task Laengsschnitt_MapSelection_IsMirroredIntoThePaneForTheSectionsElementsOnly()
     {
         var (project, pane) = await ShowSectionAsync("LsAuswahl");

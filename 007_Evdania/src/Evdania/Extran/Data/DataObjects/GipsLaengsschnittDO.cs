@@ -11,6 +11,11 @@ namespace Evdania.Extran.Data.DataObjects
     [DBModel("GipsLaengsschnitt")]
     public class GipsLaengsschnittDO : ParameterDO
     {
+        private int? _hintergrundLaengsschnittId;
+        private double? _hintergrundLSOffsetLinks;
+        private double? _hintergrundLSOffsetRechts;
+        private bool _hgLSDrawVollLaenge;
+        private bool _useMaximum;
         private GipsLaengsschnittPfad _pfad = new GipsLaengsschnittPfad();
 
         public GipsLaengsschnittPfad Pfad
@@ -27,23 +32,23 @@ namespace Evdania.Extran.Data.DataObjects
 
         /// <summary>Id of a section drawn behind this one, if any.</summary>
         [DBModel("int?")]
-        public int? HintergrundLaengsschnittId { get; set; }
+        public int? HintergrundLaengsschnittId { get => _hintergrundLaengsschnittId; set => Set(ref _hintergrundLaengsschnittId, value); }
 
         /// <summary>Shift of the background section at its left end.</summary>
         [DBModel("double?")]
-        public double? HintergrundLSOffsetLinks { get; set; }
+        public double? HintergrundLSOffsetLinks { get => _hintergrundLSOffsetLinks; set => Set(ref _hintergrundLSOffsetLinks, value); }
 
         /// <summary>Shift of the background section at its right end.</summary>
         [DBModel("double?")]
-        public double? HintergrundLSOffsetRechts { get; set; }
+        public double? HintergrundLSOffsetRechts { get => _hintergrundLSOffsetRechts; set => Set(ref _hintergrundLSOffsetRechts, value); }
 
         /// <summary>Draws the background section over its whole length rather than fitted to this one.</summary>
         [DBModel("bool")]
-        public bool HgLSDrawVollLaenge { get; set; }
+        public bool HgLSDrawVollLaenge { get => _hgLSDrawVollLaenge; set => Set(ref _hgLSDrawVollLaenge, value); }
 
         /// <summary>Shows the maximum water levels of the runs rather than one time step.</summary>
         [DBModel("bool")]
-        public bool UseMaximum { get; set; }
+        public bool UseMaximum { get => _useMaximum; set => Set(ref _useMaximum, value); }
 
         /// <summary>The simulation runs shown, by their number.</summary>
         public Dictionary<short, GipsLaengsschnittRechenlauf> Rechenlaeufe { get; set; } = new Dictionary<short, GipsLaengsschnittRechenlauf>();
@@ -160,38 +165,48 @@ namespace Evdania.Extran.Data.DataObjects
     [DBModel("EvdaniaLaengsschnittKonfiguration")]
     public class EvdaniaLaengsschnittKonfigurationDO : ParameterDO
     {
+        private string _schriftart = "Arial";
+        private string _schriftbandEintraege;
+        private bool _schraffSchriftband;
+        private double _schraffSchriftbandAlphaPcnt;
+        private int? _schraffFarbeSchriftRGB;
+        private double _laengeTextVersteckt;
+        private bool _useRohrSimLaenge;
+        private double _texthoehe = 2.5;
+        private double _hoehenfaktor = 1.0;
+
         [DBModel("string")]
-        public string Schriftart { get; set; } = "Arial";
+        public string Schriftart { get => _schriftart; set => Set(ref _schriftart, value); }
 
         /// <summary>The columns of the text band below the section, separated by semicolons.</summary>
         [DBModel("string")]
-        public string SchriftbandEintraege { get; set; }
+        public string SchriftbandEintraege { get => _schriftbandEintraege; set => Set(ref _schriftbandEintraege, value); }
 
         /// <summary>Hatches the rows of the text band.</summary>
         [DBModel("bool")]
-        public bool SchraffSchriftband { get; set; }
+        public bool SchraffSchriftband { get => _schraffSchriftband; set => Set(ref _schraffSchriftband, value); }
 
         /// <summary>Opacity of the text band hatching taken away, in percent.</summary>
         [DBModel("double")]
-        public double SchraffSchriftbandAlphaPcnt { get; set; }
+        public double SchraffSchriftbandAlphaPcnt { get => _schraffSchriftbandAlphaPcnt; set => Set(ref _schraffSchriftbandAlphaPcnt, value); }
 
         /// <summary>Colour of the text band hatching (ARGB); none uses the default.</summary>
         [DBModel("int?")]
-        public int? SchraffFarbeSchriftRGB { get; set; }
+        public int? SchraffFarbeSchriftRGB { get => _schraffFarbeSchriftRGB; set => Set(ref _schraffFarbeSchriftRGB, value); }
 
         /// <summary>Elements shorter than this have their texts hidden.</summary>
         [DBModel("double")]
-        public double LaengeTextVersteckt { get; set; }
+        public double LaengeTextVersteckt { get => _laengeTextVersteckt; set => Set(ref _laengeTextVersteckt, value); }
 
         /// <summary>Uses the simulation length of a pipe instead of its geometric length.</summary>
         [DBModel("bool")]
-        public bool UseRohrSimLaenge { get; set; }
+        public bool UseRohrSimLaenge { get => _useRohrSimLaenge; set => Set(ref _useRohrSimLaenge, value); }
 
         [DBModel("double")]
-        public double Texthoehe { get; set; } = 2.5;
+        public double Texthoehe { get => _texthoehe; set => Set(ref _texthoehe, value); }
 
         /// <summary>Vertical exaggeration of the section.</summary>
         [DBModel("double")]
-        public double Hoehenfaktor { get; set; } = 1.0;
+        public double Hoehenfaktor { get => _hoehenfaktor; set => Set(ref _hoehenfaktor, value); }
     }
 }

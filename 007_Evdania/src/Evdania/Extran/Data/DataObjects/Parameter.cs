@@ -302,16 +302,24 @@ namespace Evdania.Extran.Data.DataObjects
     [DBModel("Regenraster")]
     public class RegenrasterDO : ParameterDO
     {
+        private string _absoluterVerzeichnisPfad;
+        private int _minReiheExt;
+        private int _maxReiheExt;
+        private int _minSpalteExt;
+        private int _maxSpalteExt;
+        private double _x_Verschiebung;
+        private double _y_Verschiebung;
+
         /// <summary>The rasters of the data set.</summary>
         public RegenrasterRepository GetRepo() => new RegenrasterRepository(AbsoluterVerzeichnisPfad);
 
-        [DBModel("string")] public string AbsoluterVerzeichnisPfad { get; set; }
-        [DBModel("int")] public int MinReiheExt { get; set; }
-        [DBModel("int")] public int MaxReiheExt { get; set; }
-        [DBModel("int")] public int MinSpalteExt { get; set; }
-        [DBModel("int")] public int MaxSpalteExt { get; set; }
-        [DBModel("double")] public double X_Verschiebung { get; set; }
-        [DBModel("double")] public double Y_Verschiebung { get; set; }
+        [DBModel("string")] public string AbsoluterVerzeichnisPfad { get => _absoluterVerzeichnisPfad; set => Set(ref _absoluterVerzeichnisPfad, value); }
+        [DBModel("int")] public int MinReiheExt { get => _minReiheExt; set => Set(ref _minReiheExt, value); }
+        [DBModel("int")] public int MaxReiheExt { get => _maxReiheExt; set => Set(ref _maxReiheExt, value); }
+        [DBModel("int")] public int MinSpalteExt { get => _minSpalteExt; set => Set(ref _minSpalteExt, value); }
+        [DBModel("int")] public int MaxSpalteExt { get => _maxSpalteExt; set => Set(ref _maxSpalteExt, value); }
+        [DBModel("double")] public double X_Verschiebung { get => _x_Verschiebung; set => Set(ref _x_Verschiebung, value); }
+        [DBModel("double")] public double Y_Verschiebung { get => _y_Verschiebung; set => Set(ref _y_Verschiebung, value); }
     }
 
     /// <summary>A digital terrain model raster file.</summary>
@@ -348,8 +356,12 @@ namespace Evdania.Extran.Data.DataObjects
     [DBModel("Detailgebiet")]
     public class DetailgebietDO : FlaechenObjektDO
     {
-        [DBModel("double")] public double AbstandStuetzpunkte { get; set; }
-        [DBModel("double")] public double Generalisierungslaenge { get; set; }
-        [DBModel("double")] public double GewuenschteZellgroesse { get; set; }
+        private double _abstandStuetzpunkte;
+        private double _generalisierungslaenge;
+        private double _gewuenschteZellgroesse;
+
+        [DBModel("double")] public double AbstandStuetzpunkte { get => _abstandStuetzpunkte; set => Set(ref _abstandStuetzpunkte, value); }
+        [DBModel("double")] public double Generalisierungslaenge { get => _generalisierungslaenge; set => Set(ref _generalisierungslaenge, value); }
+        [DBModel("double")] public double GewuenschteZellgroesse { get => _gewuenschteZellgroesse; set => Set(ref _gewuenschteZellgroesse, value); }
     }
 }

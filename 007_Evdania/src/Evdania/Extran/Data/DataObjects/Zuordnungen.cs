@@ -313,8 +313,10 @@ namespace Evdania.Extran.Data.DataObjects
     /// </summary>
     public abstract class AusgabeDO : BusinessEntity
     {
+        private bool _istKnoten;
+
         [DBModel("bool")]
-        public bool IstKnoten { get; set; }
+        public bool IstKnoten { get => _istKnoten; set => Set(ref _istKnoten, value); }
 
         [DBModel("string")]
         public string Parametersatz
