@@ -420,7 +420,8 @@ public class ElevationAndSectionJobsTests
     [Fact]
     public async Task Laengsschnitt_ShownInThePane_IsDrawnAlongTheStations()
     {
-        var (_, pane) = await ShowSectionAsync("LsZeichnung");
+        var (_, pane) = await ShowSectionAsync("LsZeichnung",
+            schriftband: "e_Bezeichnung;e_Sohlhoehe;e_Deckelhoehe;e_Haltungsbezeichnung;e_Gefaelle_in_Prozent");
         Assert.True(pane.IsVisible);
         Assert.Equal("LS1", pane.Laengsschnitt.Name);
 
@@ -453,6 +454,8 @@ public class ElevationAndSectionJobsTests
         var texts = drawing.Texts.Select(t => t.Text).ToHashSet();
         Assert.Subset(texts, new[] { "R1", "R2", 20.0.ToString("N"), 100.0.ToString(), 98.0.ToString(), 103.0.ToString(), 101.0.ToString() }.ToHashSet());
         Assert.DoesNotContain("R3", texts);
+        // Each pipe's slope in percent (1 m over 10 m), beside S2's stationing 10.00.
+        Assert.Equal(3, drawing.Texts.Count(t => t.Text == 10.0.ToString("N2")));
     }
 
     [Fact]

@@ -31,13 +31,13 @@ namespace Evdania.Extran.Data.DataObjects
         /// <summary>The length of the geometry in m; null without a geometry.</summary>
         public double? BerechneteLaenge => Geometry?.Length;
 
-        /// <summary>Slope (fall per length, dimensionless); 0 without a length.</summary>
+        /// <summary>Slope in percent (fall per length * 100); 0 without a length.</summary>
         public double Gefaelle
         {
             get
             {
                 double laenge = Laenge > 0 ? Laenge : BerechneteLaenge ?? 0;
-                return laenge > 0 ? (SohlhoeheOben - SohlhoeheUnten) / laenge : 0;
+                return laenge > 0 ? (SohlhoeheOben - SohlhoeheUnten) / laenge * 100 : 0;
             }
         }
 

@@ -22,7 +22,7 @@ namespace Evdania.Extran.Data.ExtranIO
             }
             double hoehe = rohr.Geometrie1;
             double breite = rohr.GetProfilBreite() ?? 0;
-            double gefaelle = rohr.Gefaelle;
+            double gefaelle = rohr.Gefaelle / 100;
             if (hoehe <= 0 || breite <= 0 || gefaelle <= 0)
             {
                 rohr.DurchflussVollfuellung = 0;
