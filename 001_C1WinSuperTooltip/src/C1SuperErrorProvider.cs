@@ -446,14 +446,14 @@ namespace C1.Win.SuperTooltip
             {
                 // Probes the new source with the current DataMember. If the BindingContext rejects
                 // the pair, the member is reset to empty instead of letting the exception escape.
-                // The probe can assign _currencyManager before _SetDataConnection releases the
+                // The probe result is not kept, so _SetDataConnection still releases the
                 // previous manager.
                 if (_parentControl != null && value != null && !string.IsNullOrEmpty(_dataMember))
                 {
                     // verify that 'value' is a valid connection 
                     try
                     {
-                        _currencyManager = _parentControl.BindingContext[value, _dataMember];
+                        BindingManagerBase probe = _parentControl.BindingContext[value, _dataMember];
                     }
                     catch (ArgumentException)
                     {
@@ -657,7 +657,10 @@ namespace C1.Win.SuperTooltip
                         _blinkFlag = true;
                         // Starts the continuous blink timer. Leaving AlwaysBlink stops it, and
                         // _EnsureTimerStop also redraws the icons in their steady state.
-                        _EnsureTimerStart();
+                        if (_blinkRate > 0)
+                        {
+                            _EnsureTimerStart();
+                        }
                     }
                     else if (oldStyle == ErrorBlinkStyle.AlwaysBlink)
                     {
