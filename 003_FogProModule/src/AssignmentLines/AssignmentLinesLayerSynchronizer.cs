@@ -39,6 +39,11 @@ namespace FogProModule.AssignmentLines {
 
         private readonly Dictionary<int, IZuordnungslinie> _assignmentLineById = new();
 
+        /// <summary>
+        /// Every registered line, keyed by Id and IdEndpunkt, so lines sharing an Id can be found.
+        /// </summary>
+        private readonly HashSet<IZuordnungslinie> _registeredLines = new(new ZuordnungslinieEqualityComparer());
+
         public AssignmentLinesLayerSynchronizer(IFeatureClass featureClass, FeatureLayer layer) {
             _featureClass = featureClass;
             _layer = layer;
@@ -100,6 +105,8 @@ namespace FogProModule.AssignmentLines {
         public void RegisterAssignmentLine(IZuordnungslinie zl) {
             zl.PropertyChanged += OnPropertyChanged;
             _assignmentLineById[zl.Id] = zl;
+            _ = _registeredLines.Remove(zl);
+            _ = _registeredLines.Add(zl);
         }
 
         private void DeleteAssignmentLines(ITableOperator editOperation) {
@@ -118,6 +125,7 @@ namespace FogProModule.AssignmentLines {
             editOperation.Delete(_featureClass, oidsToDelete);
 
             // Deleted ids are unregistered and their change events unsubscribed.
+            _ = _registeredLines.RemoveWhere(z => _assignmentLinesToDelete.Contains(z.Id));
             foreach (int idToDelete in _assignmentLinesToDelete) {
                 if (_assignmentLineById.ContainsKey(idToDelete)) {
                     _assignmentLineById[idToDelete].PropertyChanged -= OnPropertyChanged;
@@ -161,6 +169,8 @@ namespace FogProModule.AssignmentLines {
                     // Keyed by Id alone, so a later line with the same Id replaces the earlier
                     // entry.
                     _assignmentLineById[zl.Id] = zl;
+                    _ = _registeredLines.Remove(zl);
+                    _ = _registeredLines.Add(zl);
                 }
             }
             tableOperator.FinalizeCreate();
@@ -174,6 +184,8 @@ namespace FogProModule.AssignmentLines {
             // the row with the current values.
             _assignmentLinesToDelete.Add(zl.Id);
             _assignmentLinesToAdd.Add(zl);
+            // Rows of other lines with the same Id are deleted too, so those lines are written again.
+            _assignmentLinesToAdd.UnionWith(_registeredLines.Where(z => z.Id == zl.Id));
         }
 
 
