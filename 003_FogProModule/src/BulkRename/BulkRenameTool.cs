@@ -39,7 +39,7 @@ internal class BulkRenameTool
         string line;
         int lineCounter = 1;
         List<KeyValuePair<string, string>> pairs = new();
-        var reader = new StreamReader(MappingFilePath);
+        using var reader = new StreamReader(MappingFilePath);
         while ((line = reader.ReadLine()) != null)
         {
             string[] lineValues = line.Split('\t');
