@@ -70,6 +70,12 @@ namespace FogProModule.Common.GeometryUtils
             }
 
             //geometry is polygon
+            if (geometry is NetTopologySuite.Geometries.Polygon pg)
+            {
+                return GetEsriPolygonFromNetTopoMultiPolygon(pg.Factory.CreateMultiPolygon(new[] { pg }), spatialReference);
+            }
+
+            //geometry is multipolygon
             if (geometry is MultiPolygon mp)
             {
                 return GetEsriPolygonFromNetTopoMultiPolygon(mp, spatialReference);
