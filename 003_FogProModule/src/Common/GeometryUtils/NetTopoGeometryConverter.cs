@@ -86,8 +86,12 @@ namespace FogProModule.Common.GeometryUtils
             foreach (var segmentCollection in parts)
             {
                 // GetLinearRingFromSegmentCollection returns null for fewer than three
-                // coordinates, so IsCCW would then throw on a degenerate part.
+                // coordinates, so a degenerate part is skipped.
                 var linearRing = GetLinearRingFromSegmentCollection(segmentCollection);
+                if (linearRing == null)
+                {
+                    continue;
+                }
                 if (!linearRing.IsCCW)
                 {
                     var poly = NetTopologyGeometryUtils.CreatePolygon(linearRing);
