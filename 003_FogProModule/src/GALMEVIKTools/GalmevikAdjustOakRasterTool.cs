@@ -208,7 +208,8 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 			while (referencePointCursor.MoveNext())
 			{
 				Feature referencePointFeature = (Feature)referencePointCursor.Current;
-				string referenzPointId = (string)referencePointFeature[_referencePointLayerIdField];
+				string referenzPointId = referencePointFeature[_referencePointLayerIdField] as string;
+				if (referenzPointId == null) continue;
 				MapPoint referencePointLocation = (MapPoint)referencePointFeature.GetShape();
 
 				double x = referencePointLocation.X;
