@@ -95,8 +95,8 @@ internal class ArcGISProFeatureClassProvider(SpatialReference spatialReference) 
 			BrowseFilter = filter
 		};
 
-		// Returns null when the dialog result is null or nothing was picked.
-		if (!openDlg.ShowDialog().HasValue || openDlg.Items.Count() == 0)
+		// Returns null when the dialog is not confirmed or nothing was picked.
+		if (openDlg.ShowDialog() != true || openDlg.Items.Count() == 0)
 		{
 			return null;
 		}
