@@ -50,9 +50,9 @@ namespace FogProModule.ImportExport.HystemExtranModelDatabase
                         return;
                     }
 
-                    // No return follows, so execution continues to the short check and the base
-                    // setter with the original string value.
+                    // A non-nullable DateTime receives the default value.
                     entity.SetPropertyValue(p.Name, new DateTime());
+                    return;
                 }
             }
 
