@@ -435,10 +435,9 @@ internal abstract class BaseDrawer
                     return;
                 }
 
-                var isSchachtObenEqualsVorne = (elementDO as KanteDO).SchachtObenRef == DrawingManager.KnotenVorneRef;
                 if (spalte == EEvdaniaLaengsschnittColumns.e_Deckelhoehe || spalte == EEvdaniaLaengsschnittColumns.e_Gelaendehoehe)
                 {
-                    elementDO = isSchachtObenEqualsVorne != lastElem ? kvorne : khinten;
+                    elementDO = lastElem ? khinten : kvorne;
                 }
 
                 if (DrawingManager.MeasureMode)
@@ -817,7 +816,7 @@ internal abstract class BaseDrawer
             }
 
             byte colorOpacity = (byte)(255 - Math.Round(DrawingManager.Konfiguration.SchraffSchriftbandAlphaPcnt / 100.0 * 255.0));
-            var options = Color.FromArgb((byte)Math.Round(colorOpacity / 100.0 * 255.0), byte.MaxValue, byte.MaxValue, byte.MaxValue);
+            var options = Color.FromArgb(colorOpacity, byte.MaxValue, byte.MaxValue, byte.MaxValue);
             if (DrawingManager.Konfiguration.SchraffFarbeSchriftRGB != null)
             {
                 var value = System.Drawing.Color.FromArgb(DrawingManager.Konfiguration.SchraffFarbeSchriftRGB.Value);
