@@ -41,14 +41,14 @@ namespace FogProModule.Laengsschnitt.Drawing
             //Ermittle die maximalen Höhenwerte im Längsschnitt-Wrapper
 
             double maximalesRohrHoeheneintrag = ((DrawingManager.LaengsschnittWrapper
-                                        .KnotenRefs.OfType<SchachtDO>().Where(s => s.Deckelhoehe0.HasValue).Select(s => s.Deckelhoehe0.Value)).Max());
+                                        .KnotenRefs.OfType<SchachtDO>().Where(s => s.Deckelhoehe0.HasValue).Select(s => s.Deckelhoehe0.Value)).DefaultIfEmpty(DrawingManager.Bezugshoehe).Max());
             double maximalesSchachtHoeheneintrag = ((DrawingManager.LaengsschnittWrapper
-                                        .KnotenRefs.OfType<SchachtDO>().Where(s => s.Gelaendehoehe0.HasValue).Select(s => s.Gelaendehoehe0.Value)).Max());
+                                        .KnotenRefs.OfType<SchachtDO>().Where(s => s.Gelaendehoehe0.HasValue).Select(s => s.Gelaendehoehe0.Value)).DefaultIfEmpty(DrawingManager.Bezugshoehe).Max());
 
             // The pipe crown is the higher of the two bottom heights plus the profile height
             // Geometrie1.
             double maximalesKantenHoeheneintrag = ((DrawingManager.LaengsschnittWrapper
-                                        .KantenRefs.OfType<KanteProfilDO>().Select(k => k.SohlhoeheObenOr0 > k.SohlhoeheUntenOr0 ? k.SohlhoeheObenOr0 + k.Geometrie1 : k.SohlhoeheUntenOr0 + k.Geometrie1)).Max());
+                                        .KantenRefs.OfType<KanteProfilDO>().Select(k => k.SohlhoeheObenOr0 > k.SohlhoeheUntenOr0 ? k.SohlhoeheObenOr0 + k.Geometrie1 : k.SohlhoeheUntenOr0 + k.Geometrie1)).DefaultIfEmpty(DrawingManager.Bezugshoehe).Max());
 
 
             // zur Prüfung das Maximalwert vorbereiten
