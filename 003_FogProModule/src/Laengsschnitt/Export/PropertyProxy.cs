@@ -34,11 +34,16 @@ namespace FogProModule.Laengsschnitt.Export
             set
             {
                 // Order matters: before hook, write, then after hook.
-                _beforeSet?.Invoke(_prop.Name);
-                _prop.SetValue(_entity, value);
-                _afterSet?.Invoke(_prop.Name);
+                _ = SetValueInOrderAsync(value);
             }
 
+        }
+
+        private async Task SetValueInOrderAsync(object value)
+        {
+            if (_beforeSet != null) await _beforeSet(_prop.Name);
+            _prop.SetValue(_entity, value);
+            if (_afterSet != null) await _afterSet(_prop.Name);
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
