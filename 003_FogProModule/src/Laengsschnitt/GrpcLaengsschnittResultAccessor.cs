@@ -73,8 +73,8 @@ namespace FogProModule.Laengsschnitt
                 double wsHAbsTrockenOben = double.MinValue;
                 double wsHAbsTrockenUnten = double.MinValue;
                 // Dry-weather columns 6 to 9 may be absent or of another type; an
-                // InvalidCastException keeps the remaining values at double.MinValue, while values
-                // already read stay set.
+                // InvalidCastException or ArgumentOutOfRangeException keeps the remaining values at
+                // double.MinValue, while values already read stay set.
                 try
                 {
                     wsHRelTrockenOben = row.Values[6].DoubleValue;
@@ -83,6 +83,8 @@ namespace FogProModule.Laengsschnitt
                     wsHAbsTrockenUnten = row.Values[9].DoubleValue;
                 }
                 catch (System.InvalidCastException )
+                { }
+                catch (System.ArgumentOutOfRangeException )
                 { }
 
                 // Each row belongs to an edge; First throws if the edge name is not among the
