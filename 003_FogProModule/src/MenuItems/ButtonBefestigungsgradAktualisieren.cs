@@ -63,6 +63,7 @@ namespace FogProModule.MenuItems
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                MessageBox.Show(ex.Message);
             }
         }
     }
