@@ -60,7 +60,7 @@ namespace FogProModule.MenuItems
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                throw;
+                MessageBox.Show(ex.Message);
             }
 
         }
