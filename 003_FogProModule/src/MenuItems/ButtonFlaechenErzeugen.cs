@@ -83,6 +83,7 @@ namespace FogProModule.MenuItems
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
     }
