@@ -145,10 +145,10 @@ namespace FogProModule.ModelGeneration
                     continue;
                 }
 
-                // An equality test is enough here, because count rises by one per polygon and is
-                // reset after each save. Since the check runs only after a whole entity, a
-                // multipolygon could carry count past the limit; it is still checked only with ==.
-                if (count == MAX_NUMBER_OF_POLYGONS_IN_ONE_FILE)
+                // count rises by one per polygon and is reset after each save. Since the check
+                // runs only after a whole entity, a multipolygon can carry count past the limit,
+                // so the test uses >= rather than ==.
+                if (count >= MAX_NUMBER_OF_POLYGONS_IN_ONE_FILE)
                 {
                     EncodingProvider.SaveToFileWithEnconcoding(document, rootNode, polyonFilePath);
 
