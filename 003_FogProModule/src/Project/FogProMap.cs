@@ -809,13 +809,14 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
     /// <summary>
     /// Grows the edge set with selected link features that touch the current chain's two open ends.
     /// It repeats until a full pass adds nothing, so edges given in any order are picked up. Names
-    /// that do not resolve add a null entry to the set.
+    /// that do not resolve are skipped.
     /// </summary>
     public async Task<List<KanteDO>> GetSelectionForAdjacentEdges(List<string> selectedEdges)
     {
         var extranSystem = ExtranSystem;
         var result = selectedEdges
                     .Select(str => extranSystem.GetByName<KanteDO>(str))
+                    .Where(kante => kante != null)
                     .ToHashSet();
         var additionalEdges = (await GetSelectedLinkIds())
                              .Select(id => extranSystem.GetById<KanteDO>(id))
