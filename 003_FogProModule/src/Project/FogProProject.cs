@@ -903,12 +903,17 @@ namespace FogProModule.Project
                     {
                         await BeforeExtranOperation();
 
-                        await QueuedTaskProxy.Run(() =>
+                        try
                         {
-                            ImportHystemExtranModelDatabase(db, new ImportOptions(option, typesToImport), fogProgressor.GetNextChild());
-                        }, fogProgressor);
-
-                        await AfterExtranOperation(Properties.Resources.ImportHeModelldatenbank, fogProgressor.GetNextChild());
+                            await QueuedTaskProxy.Run(() =>
+                            {
+                                ImportHystemExtranModelDatabase(db, new ImportOptions(option, typesToImport), fogProgressor.GetNextChild());
+                            }, fogProgressor);
+                        }
+                        finally
+                        {
+                            await AfterExtranOperation(Properties.Resources.ImportHeModelldatenbank, fogProgressor.GetNextChild());
+                        }
 
                         // The limit warning runs after the write-back, so counts include imported
                         // elements.
