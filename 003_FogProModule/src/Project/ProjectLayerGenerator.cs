@@ -132,10 +132,13 @@ namespace FogProModule.Project
                     LayerUris = groupLayerDefinition.Layers.ToList()
                 };
                 groupLayerParametersByUri[uri] = layerParameters;
-                // The last group layer in document order becomes the root.
+                // The last group layer in document order is the fallback root.
                 rootGroupLayerParameter = layerParameters;
             }
 
+            // The root is the first group layer that no other group lists as a child.
+            var childUris = new HashSet<string>(groupLayerParametersByUri.Values.SelectMany(g => g.LayerUris));
+            rootGroupLayerParameter = groupLayerParametersByUri.Where(p => !childUris.Contains(p.Key)).Select(p => p.Value).FirstOrDefault() ?? rootGroupLayerParameter;
             if (rootGroupLayerParameter != null) rootGroupLayerParameter.IsRoot = true;
             return groupLayerParametersByUri;
         }
