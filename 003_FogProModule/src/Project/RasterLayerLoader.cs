@@ -167,11 +167,11 @@ namespace FogProModule.Project
         {
             await QueuedTask.Run(async () =>
             {
-                // Only the project's first map is scanned; a dataset shown only in another map
-                // counts as unused here and is deleted.
-                Map? map = _project.ArcGISProProject.GetMaps().First().GetMap();
+                // All of the project's maps are scanned; a dataset shown in any map counts as
+                // used and is kept.
+                List<Map> maps = [.. _project.ArcGISProProject.GetMaps().Select(mpi => mpi.GetMap()).Where(m => m != null)];
 
-                var dgmRasterLayers = map.GetLayersAsFlattenedList().OfType<RasterLayer>().ToList();
+                var dgmRasterLayers = maps.SelectMany(m => m.GetLayersAsFlattenedList().OfType<RasterLayer>()).ToList();
                 var usedDatasetPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (var layer in dgmRasterLayers)
