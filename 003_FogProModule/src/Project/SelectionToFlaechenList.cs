@@ -53,8 +53,8 @@ namespace FogProModule.Project
             {
                 return;
             }
-            FeatureClass featureClass = Geodatabase.OpenDataset<FeatureClass>(featureClassName);
-            RowCursor rowCursor = SearchingATable(featureClass, oidsSelected);
+            using FeatureClass featureClass = Geodatabase.OpenDataset<FeatureClass>(featureClassName);
+            using RowCursor rowCursor = SearchingATable(featureClass, oidsSelected);
             while (rowCursor.MoveNext())
             {
                 // Rows whose Id field is not an int, or whose Id is not found in ExtranSystem as
