@@ -41,9 +41,18 @@ internal class ResultImporter
 
         var gdb = _project.ResultGeodatebase as GeodatabaseProxy;
 
-        await ImportNodeData(dbPath, featureClassName, gdb);
-        await ImportLinkData(dbPath, featureClassName, gdb);
-        await ImportStrAblaData(dbPath, featureClassName, gdb);
+        if (!await ImportNodeData(dbPath, featureClassName, gdb))
+        {
+            MessageBox.Show(Resources.ErgebnisImportFehler);
+        }
+        if (!await ImportLinkData(dbPath, featureClassName, gdb))
+        {
+            MessageBox.Show(Resources.ErgebnisImportFehler);
+        }
+        if (!await ImportStrAblaData(dbPath, featureClassName, gdb))
+        {
+            MessageBox.Show(Resources.ErgebnisImportFehler);
+        }
         // RWB
         if (!await ImportRwbData(dbPath, featureClassName, gdb))
         {
