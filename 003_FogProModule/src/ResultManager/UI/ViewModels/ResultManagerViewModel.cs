@@ -95,7 +95,7 @@ namespace FogProModule.ResultManager.UI.ViewModels
                 }
             }
         }
-        IList<ITreeNode> ITreeNode.Nodes => (IList<ITreeNode>)(object)this.Nodes;
+        IList<ITreeNode> ITreeNode.Nodes => new List<ITreeNode>(this.Nodes);
 
         public ObservableCollection<TreeViewNodeItem> Nodes { get; set; }
 
