@@ -12,8 +12,8 @@ public static class ScratchWorkspaceManager
     /// </summary>
     public static async Task<string> GetScratchGDBPathAsync()
     {
-        // The name only has one-second resolution, so two calls within the same second produce the
-        // same path.
+        // The name combines a timestamp with a random suffix, so calls within the same second still
+        // produce distinct paths.
         string uniqueName = GetUniqueName();
         string scratchGDBPath = Path.Combine(Path.GetTempPath(), uniqueName + ".gdb");
 
@@ -44,7 +44,7 @@ public static class ScratchWorkspaceManager
     /// </summary>
     private static string GetUniqueName()
     {
-        return "scratch_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+        return "scratch_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N");
     }
 
     /// <summary>
