@@ -56,7 +56,7 @@ internal class AssignCatchmentAreasByDistance : BaseOperation
         foreach (var ea in einzugsflaechen)
         {
             double nearest = double.MaxValue;
-            var eaCentroid = ea.Geometry.Centroid;
+            var eaCentroid = ea.Geometry?.Centroid;
 
             if (eaCentroid == null)
             {
