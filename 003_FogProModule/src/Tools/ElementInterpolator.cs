@@ -431,8 +431,7 @@ namespace FogProModule.Tools
                     // In the between-first-and-last mode, only the pipe end sitting at the very
                     // first or very last path node supplies a value.
                     if (InterpolationMode != EInterpolationModes.BeetweenFirstAndLast ||
-                        (i == 0 && isDirectDirection) ||
-                        (i == Laengsschnittpfad.Kantenliste.Count - 1 && isReverseDirection))
+                        i == 0)
                     {
                         var valueOben = GetKantenValue(kante, oben: isDirectDirection);
                         if (valueOben.HasValue)
@@ -442,8 +441,7 @@ namespace FogProModule.Tools
                     }
 
                     if (InterpolationMode != EInterpolationModes.BeetweenFirstAndLast ||
-                        (i == 0 && isReverseDirection) ||
-                        (i == Laengsschnittpfad.Kantenliste.Count - 1 && isDirectDirection))
+                        i == Laengsschnittpfad.Kantenliste.Count - 1)
                     {
                         var valueUnten = GetKantenValue(kante, oben: !isDirectDirection);
                         if (valueUnten.HasValue)
