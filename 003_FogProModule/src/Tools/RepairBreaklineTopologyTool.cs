@@ -113,7 +113,10 @@ namespace FogProModule.Tools
 
             // Nothing reaches the geodatabase until this call, so an exception in an earlier step
             // leaves the data unchanged.
-            editOperation.Execute();
+            if (!editOperation.IsEmpty && !editOperation.Execute())
+            {
+                throw new InvalidOperationException(editOperation.ErrorMessage);
+            }
         }
 
         private void InitBreaklineGeometriesByOid(FeatureClass featureClass, IFogProProgressor p)
@@ -912,7 +915,10 @@ namespace FogProModule.Tools
                             Coordinate end = ls.Coordinates[i + 1];
                             // A start vertex is added only as the start of a run. The end is added
                             // only while the segment is kept, so a run stays contiguous.
-                            currentCoordinates.Add(start);
+                            if (currentCoordinates.Count == 0)
+                            {
+                                currentCoordinates.Add(start);
+                            }
                             SimpleSegmentDefinition currentSegmentDefinition = new SimpleSegmentDefinition(start.X, start.Y, end.X, end.Y, resolution);
                             if (!currentSegmentsToDelete.Contains(currentSegmentDefinition))
                             {
