@@ -43,7 +43,7 @@ internal class SelectedFeatureClassProvider
         {
             // The extra filter is ANDed on, so it can only narrow the selection further, never
             // widen it.
-            whereClause += " AND " + additionalWhereClause;
+            whereClause = "(" + whereClause + ") AND (" + additionalWhereClause + ")";
         }
 
         string scratchName = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace, null);
