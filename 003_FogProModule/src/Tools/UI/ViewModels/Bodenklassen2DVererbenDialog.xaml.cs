@@ -128,12 +128,12 @@ namespace FogProModule.Tools.UI.ViewModels
         /// </summary>
         private async Task GetBodenklassenShapefileAsync()
         {
-            await FillSourceColumns();
             SelectedBodenklassenAttribut = null;
             FilePathBodenklassenShapefile = null;
 
             // Dispose Feature Class before new one is tried to open
             FeatureClass = null;
+            await FillSourceColumns();
 
             FeatureClass = await _featureClassProvider.GetFeatureClassFromUser();
 
@@ -163,7 +163,10 @@ namespace FogProModule.Tools.UI.ViewModels
             CandidatesBodenklassenAttributFromDataSource.Clear();
 
             if (FeatureClass == null)
+            {
+                OnPropertyChanged("ShapefileAttributeAvailable");
                 return;
+            }
 
             var fields = await (GetFieldsAsync());
             CandidatesBodenklassenAttributFromDataSource.AddRange(
