@@ -22,6 +22,7 @@ internal class TopologyFixerGapsLongestEdge
     private readonly Geodatabase _geodatabase;
     private readonly bool _updateNumericalArea;
     private readonly string _ruleName;
+    private readonly Dictionary<string, Geometry> _pendingShapes = new Dictionary<string, Geometry>();
 
     public TopologyFixerGapsLongestEdge(
         List<TopologyError> errors,
@@ -45,6 +46,8 @@ internal class TopologyFixerGapsLongestEdge
         {
             return;
         }
+
+        _pendingShapes.Clear();
 
         EditOperation editOperation = new EditOperation
         {
@@ -113,10 +116,17 @@ internal class TopologyFixerGapsLongestEdge
                         return false;
                     }
 
+                    string pendingKey = className + ":" + oid;
+                    if (_pendingShapes.TryGetValue(pendingKey, out Geometry pendingGeometry))
+                    {
+                        actualGeometry = pendingGeometry;
+                    }
+
                     // The gap shape is added to the neighbour's shape and simplified, so that the
                     // result is stored as one valid polygon.
                     Geometry closedEdge = GeometryEngine.Instance.Union(actualGeometry, error.ErrorShape);
                     closedEdge = GeometryEngine.Instance.SimplifyAsFeature(closedEdge);
+                    _pendingShapes[pendingKey] = closedEdge;
                     Dictionary<string, object> attributeUpdate = new Dictionary<string, object> { [shapeField] = closedEdge };
 
                     if (isSpatialObject)
