@@ -253,9 +253,9 @@ public class ThiessenRing : IThiessenRing
                 }
             }
 
-            // Indexes from just before the inserted block onward are refreshed; earlier entries
+            // Indexes from the start of the inserted block onward are refreshed; earlier entries
             // are unchanged by the inserts.
-            RecalculatePositions(intersectionEdges[0].FirstPolygonIndex + diff - 1);
+            RecalculatePositions(intersectionEdges[0].FirstPolygonIndex);
         }
 
         // Shared edges that were not re-inserted are removed. Positions are looked up after the
