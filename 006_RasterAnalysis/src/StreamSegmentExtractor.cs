@@ -107,6 +107,8 @@ public class StreamSegmentExtractor
     private bool IsValidTarget(int sourceIdx, int targetIdx)
     {
         if (targetIdx < 0 || targetIdx >= _size) return false;
+
+        if (targetIdx == sourceIdx) return false;
         
         if (_accumulation1D[targetIdx] < _threshold) 
             return false;
