@@ -184,7 +184,10 @@ internal class AggregateBuildingsTool
 
         // Nothing is written until this call. The deletes and creates are applied as one
         // operation.
-        editOperation.Execute();
+        if (!editOperation.IsEmpty && !editOperation.Execute())
+        {
+            throw new InvalidOperationException(editOperation.ErrorMessage);
+        }
     }
 
     /// <summary>

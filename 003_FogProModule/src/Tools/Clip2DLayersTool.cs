@@ -262,8 +262,8 @@ internal class Clip2DLayersTool
         if (MultipartFeaturesTeilen && IsAreaOrPolyline(inputFeatureClass) && !editOperation.IsCanceled)
             AddAdditionalParts(editOperation, inputFeatureClass);
 
-        if (!editOperation.IsEmpty)
-            editOperation.Execute();
+        if (!editOperation.IsEmpty && !editOperation.Execute())
+            throw new InvalidOperationException(editOperation.ErrorMessage);
     }
 
     private bool IsAreaOrPolyline(FeatureClass featureClass)

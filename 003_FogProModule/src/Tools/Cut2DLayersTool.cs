@@ -241,9 +241,9 @@ namespace FogProModule.Tools
             }
 
             // An edit operation with nothing queued is not executed.
-            if (!editOperation.IsEmpty)
+            if (!editOperation.IsEmpty && !editOperation.Execute())
             {
-                editOperation.Execute();
+                throw new InvalidOperationException(editOperation.ErrorMessage);
             }
         }
 

@@ -60,7 +60,10 @@ internal class TopologyFixerGapsLongestEdge
             error.IsFixed = FixError(error, editOperation);
         }
 
-        editOperation.Execute();
+        if (!editOperation.IsEmpty && !editOperation.Execute())
+        {
+            throw new InvalidOperationException(editOperation.ErrorMessage);
+        }
     }
 
     /// <summary>

@@ -61,7 +61,10 @@ internal class TopologyFixerOverlapByPriority
         var op = new EditOperation() { Name = Properties.Resources.TopologiefehlerBereinigen + $": {_ruleName}" };
         WriteFeatures(op);
         DeleteFeatures(op);
-        op.Execute();
+        if (!op.Execute())
+        {
+            throw new InvalidOperationException(op.ErrorMessage);
+        }
     }
 
     private bool FixError(TopologyError error)

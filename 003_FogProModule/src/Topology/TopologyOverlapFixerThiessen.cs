@@ -168,7 +168,10 @@ internal class TopologyOverlapFixerThiessen
             UpdateOriginalFeatureClass(featureClassName, editOperation);
         }
 
-        editOperation.Execute();
+        if (!editOperation.IsEmpty && !editOperation.Execute())
+        {
+            throw new InvalidOperationException(editOperation.ErrorMessage);
+        }
     }
 
     private void UpdateOriginalFeatureClass(string featureClassName, EditOperation operation)
