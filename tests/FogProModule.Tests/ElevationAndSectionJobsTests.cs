@@ -175,6 +175,26 @@ public class ElevationAndSectionJobsTests
     }
 
     [Fact]
+    public async Task InterpolateElevations_PipeInvertsBetweenFirstAndLast_TakeThePathEndsWhicheverWayThePipesRun()
+    {
+        // R1 runs against the path (S2 to S1); its end at S1 and R3's end at S4 are the support values.
+        var project = await MakeProject("HaltungenZwischen", system =>
+        {
+            var r1 = system.GetByName<RohrDO>("R1");
+            (r1.SchachtOben, r1.SchachtUnten, r1.SohlhoeheUnten) = ("S2", "S1", 100);
+            r1.UpdateGeometry();
+            system.GetByName<RohrDO>("R3").SohlhoeheUnten = 97;
+        });
+        var tool = FromDialog(project, EInterpolationTargetTypes.Haltungssohle, EInterpolationModes.BeetweenFirstAndLast);
+
+        Assert.DoesNotContain(tool.ValidateExecution(), f => f.Typ >= ValidationType.Error);
+        await tool.ExecuteAsync();
+
+        var pipes = new[] { "R1", "R2", "R3" }.Select(n => project.ExtranSystem.GetByName<RohrDO>(n)).ToList();
+        Assert.Equal(new[] { 99.0, 100, 99, 98, 98, 97 }, pipes.SelectMany(r => new[] { r.SohlhoeheOben, r.SohlhoeheUnten }));
+    }
+
+    [Fact]
     public async Task InterpolateElevations_PipeSlope_FallsFromTheFirstPipeAndLowersTheNodes()
     {
         var project = await MakeProject("Gefaelle", system => system.GetByName<RohrDO>("R1").SohlhoeheOben = 100);
@@ -468,6 +488,24 @@ public class ElevationAndSectionJobsTests
 
         Assert.Equal(3, drawing.Polylines.Count(p => p.Entity is SchachtDO));
         Assert.DoesNotContain(drawing.Texts, t => t.Text is "S1" or "R1" or "R2");
+    }
+
+    [Fact]
+    public async Task Laengsschnitt_WithoutCoverOrGroundLevels_IsStillDrawn()
+    {
+        var (project, pane) = await ShowSectionAsync("LsOhneDeckel");
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            foreach (var node in system.GetList<SchachtDO>())
+            {
+                node.Deckelhoehe0 = node.Gelaendehoehe0 = null;
+            }
+        });
+        var drawing = new RecordingAdapter();
+
+        Assert.True(await pane.DrawLaengsschnitt(drawing, 1000, 600));
+
+        Assert.Subset(drawing.Texts.Select(t => t.Text).ToHashSet(), new HashSet<string> { "S1", "S2", "S3", "R1", "R2" });
     }
 
     [Fact]
