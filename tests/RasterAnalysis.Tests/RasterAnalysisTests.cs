@@ -108,6 +108,12 @@ public class RasterAnalysisTests
         Assert.Equal(acc[1, 2], toConfluence.Single(s => s.PixelCoordinates[0] == new GridPosition(0, 1)).FinalAccumulation);
         Assert.Equal(3, segments.Count);
         Assert.DoesNotContain(segments, s => s.PixelCoordinates.Contains(new GridPosition(0, 0)));
+
+        // A flat cell's code (3, no single direction) is no inflow into itself: the stream into
+        // it is one headwater segment.
+        var flat = Grid(new byte[,] { { E, E, E, 3 } });
+        var flatSegment = Assert.Single(new StreamSegmentExtractor(flat, new FlowAccumulationTool().ComputeFlowAccumulation(flat), 1).Extract());
+        Assert.Equal(new GridPosition(3, 0), flatSegment.PixelCoordinates.Last());
     }
 
     [Fact]
