@@ -87,6 +87,9 @@ namespace C1WinSuperTooltip.Tests
                 TextBox box = ui.AddBox(20, 20);
                 ep.SetError(box, "x");
                 Assert.Equal(0, CountBlinks(ui.IconOf(box), 400));
+                // Asking for constant blinking at rate 0 still does not blink.
+                ep.BlinkStyle = ErrorBlinkStyle.AlwaysBlink;
+                Assert.Equal(0, CountBlinks(ui.IconOf(box), 400));
 
                 Assert.Throws<ArgumentOutOfRangeException>(() => ep.BlinkCount = 0);
                 Assert.Throws<ArgumentOutOfRangeException>(() => ep.BlinkRate = -1);
