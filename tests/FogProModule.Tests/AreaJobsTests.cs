@@ -17,7 +17,7 @@ using Xunit;
 namespace FogProModule.Tests;
 
 /// <summary>
-/// The 003 jobs on single areas and catchment areas (issue 14), driven through the view models and
+/// The 003 jobs on single areas and catchment areas, driven through the view models and
 /// workers as the buttons call them.
 /// </summary>
 public class AreaJobsTests

@@ -13,7 +13,7 @@ using Xunit;
 namespace FogProModule.Tests;
 
 /// <summary>
-/// The parameter, object-list and assistant dialogs (jobs B1-B4). The maker's forms are Windows
+/// The parameter, object-list and assistant dialogs. The maker's forms are Windows
 /// Forms, which this machine cannot load: those chains are driven up to the form.
 /// </summary>
 public class DialogJobsTests

@@ -24,7 +24,7 @@ using MessageBoxResult = System.Windows.MessageBoxResult;
 namespace FogProModule.Tests;
 
 /// <summary>
-/// The 003 jobs around the project and its model database (issue 11): new, open and close a
+/// The 003 jobs around the project and its model database: new, open and close a
 /// project, save as and import a model database, reload, assignment lines, messages, search, and
 /// map edits reaching the object model.
 /// </summary>
@@ -90,7 +90,7 @@ public class ProjectJobsTests
         return t.GetCount();
     }
 
-    // A1: the dialog's input, then the creation the dialog's OK leads to.
+    // The dialog's input, then the creation the dialog's OK leads to.
     [Fact]
     public async Task NewProject_FromTheDialogInput_MakesSettingsDatabaseLayersAndMap()
     {
@@ -143,7 +143,7 @@ public class ProjectJobsTests
         Assert.False(Directory.Exists(Path.Combine(parent, "Neu")));
     }
 
-    // A2, H1, H2: the open button opens the chosen project; another project closes it.
+    // The open button opens the chosen project; another project closes it.
     [Fact]
     public async Task OpenProject_ByTheButton_LoadsTheModel_AndAnotherProjectClosesIt()
     {
@@ -175,7 +175,7 @@ public class ProjectJobsTests
         Assert.Contains(Resources.EsHandeltSichUmKeinFogProProjekt, _messages);
     }
 
-    // H1: the version check of an opened project.
+    // The version check of an opened project.
     [Fact]
     public async Task OpenProject_RefusesANewerDatabase_AndUpdatesAnOlderOneOnlyOnYes()
     {
@@ -217,7 +217,7 @@ public class ProjectJobsTests
         Assert.Equal(1, command.ExecuteNonQuery());
     }
 
-    // A4 (H9) and A3: the model database written by "save as" is read back by the import.
+    // The model database written by "save as" is read back by the import.
     [Fact]
     public async Task SaveAsIdbm_ThenImport_CarriesTheModelIntoAnotherProject()
     {
@@ -268,7 +268,7 @@ public class ProjectJobsTests
         target.WarnIfLimitExceeded();
     }
 
-    // A10: the data set the data takeover asks for is picked in the host and read as a feature set.
+    // The data set the data takeover asks for is picked in the host and read as a feature set.
     [Fact]
     public async Task ImportGisDataset_ReadsThePickedFeatureClass_AndRefusesNothingAndAnotherSystem()
     {
@@ -292,7 +292,7 @@ public class ProjectJobsTests
         Assert.Equal(Resources.EsWurdeNichtsAusgewaehlt, nothing.Message);
     }
 
-    // A11: the overview's window is a Windows Forms one; over the licence's limit the button refuses
+    // The overview's window is a Windows Forms one; over the licence's limit the button refuses
     // before it opens it.
     [Fact]
     public async Task ModelOverview_OverTheDemoLimit_IsRefused()
@@ -313,7 +313,6 @@ public class ProjectJobsTests
         Assert.Equal(new[] { string.Format(Resources.DemoLimitExcActionNotAllowed, ProjectRepository.MAXDEMOCOUNT) }, _messages);
     }
 
-    // A5
     [Fact]
     public async Task ReloadObjectModel_OnYes_ReadsTheModelAgain_OnNo_KeepsIt()
     {
@@ -331,7 +330,6 @@ public class ProjectJobsTests
         Assert.Equal(2, project.ExtranSystem.GetCount<RohrDO>());
     }
 
-    // A6
     [Fact]
     public async Task RegenerateAssignmentLines_WritesOneLinePerAssignedObject()
     {
@@ -348,7 +346,7 @@ public class ProjectJobsTests
         Assert.Empty(_messages);
     }
 
-    // A8: the check and the view model the messages window shows.
+    // The check and the view model the messages window shows.
     [Fact]
     public async Task Messages_ListTheModelsErrors()
     {
@@ -369,7 +367,7 @@ public class ProjectJobsTests
         Assert.Contains(viewModel.Results, r => r.Objektname == "S1" && r.Message.Contains("mehrfach"));
     }
 
-    // A12: the search the dialog runs.
+    // The search the dialog runs.
     [Fact]
     public async Task Search_FindsNamesByTheirStart_AndTakesUnderscoreLiterally()
     {
@@ -385,7 +383,7 @@ public class ProjectJobsTests
         Assert.Empty(project.FogProMap.ListeGefundenerNetzobjekte2);
     }
 
-    // H3: an edit made in the map reaches the object model, and is not warned about.
+    // An edit made in the map reaches the object model, and is not warned about.
     [Fact]
     public async Task MapEdits_ReachTheObjectModel()
     {
@@ -427,7 +425,7 @@ public class ProjectJobsTests
         await project.CheckIfSyncHasUnsynchronizedEdits();
     }
 
-    // H3: saves outside an edit operation (ApplyEdits, as other tools write): the first one after the
+    // Saves outside an edit operation (ApplyEdits, as other tools write): the first one after the
     // model change's edit operation counts as that operation's, then they are judged in pairs; a pair
     // that leaves the FogPro table empty is harmless, the next pair is warned about, and another pair
     // within five seconds is not warned about again.
@@ -456,7 +454,7 @@ public class ProjectJobsTests
         Assert.Equal(new[] { Resources.AenduerungAusserhalbEditOperation + Environment.NewLine + Environment.NewLine + Resources.AenduerungAusserhalbEditOperationAnweisung }, _messages);
     }
 
-    // A7, A9: the buttons reach the maker's settings and multiple assignment windows, which cannot
+    // The buttons reach the maker's settings and multiple assignment windows, which cannot
     // be shown here; the button reports that instead of letting it escape.
     [Theory]
     [InlineData("FogProModule_MenuItems_ButtonEinstellungen")]
