@@ -173,7 +173,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 
 		// Twelve five-minute steps cover one hour; the step count and the file names both come
 		// from this fixed index range 0..11.
-		for (int iTimestep = 0; iTimestep < 12; iTimestep++)
+		for (int iTimestep = 0; iTimestep < GalmevikConstants.NUMBER_OF_TIMESTEPS; iTimestep++)
 		{
 			WriteTimestepToOutputRaster(scenario, iTimestep, rainSerieByReferencePointName);
 			p.Step();
@@ -190,7 +190,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 	{
 		Dictionary<string, int[]> rainSerieByReferencePointName = new();
 
-		for (int iTimestep = 0; iTimestep < 12; iTimestep++)
+		for (int iTimestep = 0; iTimestep < GalmevikConstants.NUMBER_OF_TIMESTEPS; iTimestep++)
 		{
 			using RasterDataset rasterDataset = GetInputRaster(scenario, iTimestep);
 			using Raster raster = rasterDataset.CreateFullRaster();
@@ -231,10 +231,10 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 						throw new ValidationException($"Nicht-eindeutige id {referenzPointId} in Referenzpunktlayer");
 					}
 
-					rainSerieByReferencePointName[referenzPointId] = new int[12];
+					rainSerieByReferencePointName[referenzPointId] = new int[GalmevikConstants.NUMBER_OF_TIMESTEPS];
 					// Timesteps where the point falls outside the raster stay 0, which also counts
 					// as 0 in the sum.
-					for (int i = 0; i < 12; i++) rainSerieByReferencePointName[referenzPointId][i] = 0;
+					for (int i = 0; i < GalmevikConstants.NUMBER_OF_TIMESTEPS; i++) rainSerieByReferencePointName[referenzPointId][i] = 0;
 				}
 
 				if (column >= 0 && column < properties.Width && row >= 0 && row < properties.Height)
@@ -462,12 +462,12 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 
 		Dictionary<int, int> timestepFieldIndexByTimestep = new();
 
-		for (int iTimestep = 0; iTimestep < 12; iTimestep++)
+		for (int iTimestep = 0; iTimestep < GalmevikConstants.NUMBER_OF_TIMESTEPS; iTimestep++)
 		{
 			// Field suffix is the end minute of the step: index 0 gives OAK_WERT_05, index 11
 			// gives OAK_WERT_60; these names must match those created in CreateFeatureClass.
-			int timeStepHour = (iTimestep + 1) * 5;
-			var fieldName = $"OAK_WERT_{timeStepHour:D2}";
+			int timeStepMinutes = (iTimestep + 1) * GalmevikConstants.INTERVAL;
+			var fieldName = $"OAK_WERT_{timeStepMinutes:D2}";
 			var fieldIndex = featureClassDefinition.FindField(fieldName);
 
 			timestepFieldIndexByTimestep[iTimestep] = fieldIndex;
@@ -498,7 +498,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 				int[] rainSerie = rainSerieByReferencePointName[refPointId];
 
 				int rowSum = 0;
-				for (int i = 0; i < 12; i++)
+				for (int i = 0; i < GalmevikConstants.NUMBER_OF_TIMESTEPS; i++)
 				{
 					rowSum += rainSerie[i];
 					buffer[timestepFieldIndexByTimestep[i]] = rainSerie[i];
@@ -538,9 +538,9 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 		{
 			IsNullable = true,
 		});
-		for (int i = 0; i < 12; i++)
+		for (int i = 0; i < GalmevikConstants.NUMBER_OF_TIMESTEPS; i++)
 		{
-			int timestepInMinutes = (i + 1) * 5;
+			int timestepInMinutes = (i + 1) * GalmevikConstants.INTERVAL;
 			string fieldName = $"OAK_WERT_{timestepInMinutes:D2}";
 			fieldDescriptions.Add(new FieldDescription(fieldName, FieldType.Integer)
 			{

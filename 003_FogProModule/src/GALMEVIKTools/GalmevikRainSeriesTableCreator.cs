@@ -111,7 +111,7 @@ namespace FogProModule.GALMEVIKTools
             colDescriptions.Add(new FieldDescription("ID", FieldType.Integer));
             // Twelve columns R0 to R11, one per time step, matching the twelve values per cell in
             // a rain series.
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < GalmevikConstants.NUMBER_OF_TIMESTEPS; i++)
             {
                 FieldDescription field = new FieldDescription($"R{i}", FieldType.Double);
                 colDescriptions.Add(field);
@@ -143,7 +143,7 @@ namespace FogProModule.GALMEVIKTools
             foreach (KeyValuePair<int, double[]> entry in rainSeries)
             {
                 progressor.Step();
-                for (int i = 0; i < 12; i++)
+                for (int i = 0; i < GalmevikConstants.NUMBER_OF_TIMESTEPS; i++)
                 {
                     // Each array must hold at least twelve values or indexing throws.
                     rowBuffer["ID"] = entry.Key;

@@ -77,7 +77,7 @@ namespace FogProModule.GALMEVIKTools
                 // is not required.
                 bool isComplete = true;
                 var scenarioPrefix = item.Value;
-                for (int iTimestep = 0; iTimestep < 12; iTimestep++)
+                for (int iTimestep = 0; iTimestep < GalmevikConstants.NUMBER_OF_TIMESTEPS; iTimestep++)
                 {
                     int timeStepMinutes = (iTimestep + 1) * Interval;
                     // D2 pads to two digits, e.g. 5 minutes gives "05".
@@ -102,7 +102,7 @@ namespace FogProModule.GALMEVIKTools
         {
             List<string> filenames = new List<string>();
             var scenarioPrefix = PrefixByScenario[scenario];
-            for (var iTimestep = 0; iTimestep < 12; iTimestep++)
+            for (var iTimestep = 0; iTimestep < GalmevikConstants.NUMBER_OF_TIMESTEPS; iTimestep++)
             {
                 int timeStepMinutes = (iTimestep + 1) * Interval;
                 // Lower-case name here; whether it matches a differently cased file depends on the

@@ -49,11 +49,11 @@ internal class QuickBuildingRainSeriesCalculator
         foreach (var buildingName in mapping.Keys)
         {
             // Each series starts as twelve zeros, so a building with no covered cells keeps zeros.
-            rainSeries.Add(buildingName, Enumerable.Repeat(0d, 12).ToArray());
+            rainSeries.Add(buildingName, Enumerable.Repeat(0d, GalmevikConstants.NUMBER_OF_TIMESTEPS).ToArray());
         }
 
         // Needs at least twelve files for the scenario; fewer throw on indexing.
-        for (int timeIndex = 0; timeIndex < 12; timeIndex++)
+        for (int timeIndex = 0; timeIndex < GalmevikConstants.NUMBER_OF_TIMESTEPS; timeIndex++)
         {
             string fileName = tifFiles[timeIndex];
             using RasterDataset rasterDataset = GetRasterDatasetFromTifFile(fileName);

@@ -43,10 +43,10 @@ internal class QuickRainSeriesCalculator
         Dictionary<int, double[]> rainSeries = [];
         foreach (var id in mapping.Keys)
         {
-            rainSeries.Add(id, Enumerable.Repeat(0d, 12).ToArray());
+            rainSeries.Add(id, Enumerable.Repeat(0d, GalmevikConstants.NUMBER_OF_TIMESTEPS).ToArray());
         }
 
-        for (int timeIndex = 0; timeIndex < 12; timeIndex++)
+        for (int timeIndex = 0; timeIndex < GalmevikConstants.NUMBER_OF_TIMESTEPS; timeIndex++)
         {
             string fileName = tifFiles[timeIndex];
             using RasterDataset rasterDataset = GetRasterDatasetFromTifFile(fileName);

@@ -196,33 +196,33 @@ internal abstract class BaseDrawer
         switch (spalte)
         {
             case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Minimum:
-                var dicIt12 = DrawingManager.ResultsManager.GetRohrResults(kante, spalte);
-                if (dicIt12.Count == 0)
+                var resultsSpiegelMin = DrawingManager.ResultsManager.GetRohrResults(kante, spalte);
+                if (resultsSpiegelMin.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetColText(dicIt12, format);
+                return GetColText(resultsSpiegelMin, format);
             case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Maximum:
-                var dicIt13 = DrawingManager.ResultsManager.GetRohrResults(kante, spalte);
-                if (dicIt13.Count == 0)
+                var resultsSpiegelMax = DrawingManager.ResultsManager.GetRohrResults(kante, spalte);
+                if (resultsSpiegelMax.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetColText(dicIt13, format);
+                return GetColText(resultsSpiegelMax, format);
             case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit:
-                var rohrIt14 = kante as RohrDO;
-                if (rohrIt14 == null || rohrIt14.GeschwindigkeitVollfuellung == null)
+                var rohrGeschwindigkeit = kante as RohrDO;
+                if (rohrGeschwindigkeit == null || rohrGeschwindigkeit.GeschwindigkeitVollfuellung == null)
                 {
                     return _cellContentNA;
                 }
-                return rohrIt14.GeschwindigkeitVollfuellung.Value.ToString(format);
+                return rohrGeschwindigkeit.GeschwindigkeitVollfuellung.Value.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_OberflaechenWasserFluss:
-                RohrDO rohrIt15 = kante as RohrDO;
-                if (rohrIt15?.DurchflussVollfuellung == null)
+                RohrDO rohrDurchfluss = kante as RohrDO;
+                if (rohrDurchfluss?.DurchflussVollfuellung == null)
                 {
                     return _cellContentNA;
                 }
-                return rohrIt15.DurchflussVollfuellung.Value.ToString(format);
+                return rohrDurchfluss.DurchflussVollfuellung.Value.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Max:
                 var rohrGsm = kante as RohrDO;
                 if (rohrGsm == null || rohrGsm.GeschwindigkeitVollfuellung == null)
@@ -248,12 +248,12 @@ internal abstract class BaseDrawer
                 }
                 return GetColText(resultSetGsmin, format);
             case EEvdaniaLaengsschnittColumns.e_Rauheit:
-                RohrDO rohrIt16 = kante as RohrDO;
-                if (rohrIt16 == null)
+                RohrDO rohrRauheit = kante as RohrDO;
+                if (rohrRauheit == null)
                 {
                     return _cellContentNA;
                 }
-                return rohrIt16.RauhigkeitAnzeigeMM.ToString(format);
+                return rohrRauheit.RauhigkeitAnzeigeMM.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Gelaendehoehe_Mitte:
                 KnotenDO upstream = DrawingManager.KnotenVorneRef;
                 KnotenDO downstream = DrawingManager.KnotenHintenRef;
@@ -267,11 +267,11 @@ internal abstract class BaseDrawer
                 }
                 return ((upGel.Value - upSoh.Value + (downGel.Value - downSoh.Value)) / 2.0).ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Deckelhoehe_Mitte:
-                KnotenDO knobenUpstream = DrawingManager.KnotenVorneRef;
+                KnotenDO knotenUpstream = DrawingManager.KnotenVorneRef;
                 KnotenDO knotenDownStream = DrawingManager.KnotenHintenRef;
-                double? dec1 = knobenUpstream.GetDeckelhoehe();
+                double? dec1 = knotenUpstream.GetDeckelhoehe();
                 double? dec2 = knotenDownStream.GetDeckelhoehe();
-                double? soh1 = knobenUpstream.Sohlhoehe0;
+                double? soh1 = knotenUpstream.Sohlhoehe0;
                 double? soh2 = knotenDownStream.Sohlhoehe0;
                 if (dec1 == null || dec2 == null || soh1 == null || soh2 == null)
                 {
@@ -279,53 +279,53 @@ internal abstract class BaseDrawer
                 }
                 return ((dec1.Value - soh1.Value + (dec2.Value - soh2.Value)) / 2.0).ToString(format);
             case EEvdaniaLaengsschnittColumns.e_gefaelle_in_Promille:
-                RohrDO rohrIt19 = kante as RohrDO;
-                if (rohrIt19 == null)
+                RohrDO rohrPromille = kante as RohrDO;
+                if (rohrPromille == null)
                 {
                     return _cellContentNA;
                 }
-                return (rohrIt19.Gefaelle * 10.0).ToString(format);
+                return (rohrPromille.Gefaelle * 10.0).ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Gefaelle_in_Prozent:
-                RohrDO rohrIt20 = kante as RohrDO;
-                if (rohrIt20 == null)
+                RohrDO rohrProzent = kante as RohrDO;
+                if (rohrProzent == null)
                 {
                     return _cellContentNA;
                 }
-                return rohrIt20.Gefaelle.ToString(format);
+                return rohrProzent.Gefaelle.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Gefaelle_isoliert:
-                RohrDO rohrIt21 = kante as RohrDO;
-                if (rohrIt21 == null)
+                RohrDO rohrVerhaeltnis = kante as RohrDO;
+                if (rohrVerhaeltnis == null)
                 {
                     return _cellContentNA;
                 }
-                var calculatedPercentage = 1 / rohrIt21.Gefaelle * 100;
+                var calculatedPercentage = 1 / rohrVerhaeltnis.Gefaelle * 100;
                 return "1:" + calculatedPercentage.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Profilbeschreibung:
-                RohrDO rohrIt22 = kante as RohrDO;
-                double? hoehe = rohrIt22?.GetProfilHoeheMM();
+                RohrDO rohrProfil = kante as RohrDO;
+                double? hoehe = rohrProfil?.GetProfilHoeheMM();
                 if (hoehe == null)
                 {
                     return _cellContentNA;
                 }
-                return GetProfilbeschreibung(rohrIt22, hoehe.Value);
+                return GetProfilbeschreibung(rohrProfil, hoehe.Value);
             case EEvdaniaLaengsschnittColumns.e_Rohrlaenge:
-                RohrDO rohrIt23 = kante as RohrDO;
-                if (rohrIt23 == null)
+                RohrDO rohrFuerLaenge = kante as RohrDO;
+                if (rohrFuerLaenge == null)
                 {
                     return _cellContentNA;
                 }
                 double length = 0.0;
                 if (DrawingManager.Konfiguration.UseRohrSimLaenge)
                 {
-                    length = rohrIt23.Laenge;
+                    length = rohrFuerLaenge.Laenge;
                 }
-                else if (rohrIt23.BerechneteLaenge != null)
+                else if (rohrFuerLaenge.BerechneteLaenge != null)
                 {
-                    length = rohrIt23.BerechneteLaenge.Value;
+                    length = rohrFuerLaenge.BerechneteLaenge.Value;
                 }
                 else
                 {
-                    length = rohrIt23.Laenge;
+                    length = rohrFuerLaenge.Laenge;
                 }
                 return length.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Haltungsbezeichnung:
@@ -556,53 +556,53 @@ internal abstract class BaseDrawer
         switch (spalte)
         {
             case EEvdaniaLaengsschnittColumns.e_Fliesszeit:
-                var rohrIt49 = kante as RohrDO;
-                if (rohrIt49 == null)
+                var rohrFliesszeit = kante as RohrDO;
+                if (rohrFliesszeit == null)
                 {
                     return _cellContentNA;
                 }
-                var dicIt49 = DrawingManager.ResultsManager.GetRohrResults(rohrIt49, spalte);
-                if (dicIt49.Count == 0)
+                var resultsFliesszeit = DrawingManager.ResultsManager.GetRohrResults(rohrFliesszeit, spalte);
+                if (resultsFliesszeit.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetFliesszeitColText(dicIt49);
+                return GetFliesszeitColText(resultsFliesszeit);
             case EEvdaniaLaengsschnittColumns.e_Schwerpunktsfliesszeit:
-                var rohrIt50 = kante as RohrDO;
-                if (rohrIt50 == null)
+                var rohrSchwerpunktsfliesszeit = kante as RohrDO;
+                if (rohrSchwerpunktsfliesszeit == null)
                 {
                     return _cellContentNA;
                 }
-                var dicIt50 = DrawingManager.ResultsManager.GetRohrResults(rohrIt50, spalte);
-                if (dicIt50.Count == 0)
+                var resultsSchwerpunktsfliesszeit = DrawingManager.ResultsManager.GetRohrResults(rohrSchwerpunktsfliesszeit, spalte);
+                if (resultsSchwerpunktsfliesszeit.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetFliesszeitColText(dicIt50);
+                return GetFliesszeitColText(resultsSchwerpunktsfliesszeit);
             case EEvdaniaLaengsschnittColumns.e_Spitzenfliesszeit:
-                var rohrIt48 = kante as RohrDO;
-                if (rohrIt48 == null)
+                var rohrSpitzenfliesszeit = kante as RohrDO;
+                if (rohrSpitzenfliesszeit == null)
                 {
                     return _cellContentNA;
                 }
-                var dicIt48 = DrawingManager.ResultsManager.GetRohrResults(rohrIt48, spalte);
-                if (dicIt48.Count == 0)
+                var resultsSpitzenfliesszeit = DrawingManager.ResultsManager.GetRohrResults(rohrSpitzenfliesszeit, spalte);
+                if (resultsSpitzenfliesszeit.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetFliesszeitColText(dicIt48);
+                return GetFliesszeitColText(resultsSpitzenfliesszeit);
             case EEvdaniaLaengsschnittColumns.e_Trockenwetterfliesszeit:
-                var rohrIt51 = kante as RohrDO;
-                if (rohrIt51 == null)
+                var rohrTrockenwetterfliesszeit = kante as RohrDO;
+                if (rohrTrockenwetterfliesszeit == null)
                 {
                     return _cellContentNA;
                 }
-                var dicIt51 = DrawingManager.ResultsManager.GetRohrResults(rohrIt51, spalte);
-                if (dicIt51.Count == 0)
+                var resultsTrockenwetterfliesszeit = DrawingManager.ResultsManager.GetRohrResults(rohrTrockenwetterfliesszeit, spalte);
+                if (resultsTrockenwetterfliesszeit.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetFliesszeitColText(dicIt51);
+                return GetFliesszeitColText(resultsTrockenwetterfliesszeit);
             default:
                 return null;
         }
@@ -615,7 +615,7 @@ internal abstract class BaseDrawer
         KnotenDO kvorne = DrawingManager.KnotenVorneRef;
         KnotenDO khinten = DrawingManager.KnotenHintenRef;
         Vector3D insertPoint = new Vector3D(lowerLeftPoint.X, lowerLeftPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
-        Vector3D vector3D2 = new Vector3D(lowerRightPoint.X - DrawingManager.Measurements.TextHeight, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
+        Vector3D insertPointHinten = new Vector3D(lowerRightPoint.X - DrawingManager.Measurements.TextHeight, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
         var textcontentaufgestaut = GetWasserstandColText(kvorne, spalte);
         var textcontenttauch = GetWasserstandColText(khinten, spalte);
         if (DrawingManager.MeasureMode)
@@ -628,10 +628,10 @@ internal abstract class BaseDrawer
         {
             return;
         }
-        TextDrawCall textDrawCall = new TextDrawCall(textcontentaufgestaut, insertPoint, default(Vector3D?), 90);
-        TextDrawCall textDrawCall2 = new TextDrawCall(textcontenttauch, vector3D2, default(Vector3D?), 90);
-        drawCalls.Add(textDrawCall);
-        drawCalls.Add(textDrawCall2);
+        TextDrawCall textDrawCallVorne = new TextDrawCall(textcontentaufgestaut, insertPoint, default(Vector3D?), 90);
+        TextDrawCall textDrawCallHinten = new TextDrawCall(textcontenttauch, insertPointHinten, default(Vector3D?), 90);
+        drawCalls.Add(textDrawCallVorne);
+        drawCalls.Add(textDrawCallHinten);
     }
 
     private string GetWasserstandColText(KnotenDO knoten, EEvdaniaLaengsschnittColumns spalte)
@@ -648,12 +648,12 @@ internal abstract class BaseDrawer
             case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_Minimum:
             case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_RW_Maximum:
             case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_RW_Minimum:
-                var dicIt25 = DrawingManager.ResultsManager.GetWasserstaendeAll(knoten, spalte);
-                if (dicIt25.Count == 0)
+                var wasserstaende = DrawingManager.ResultsManager.GetWasserstaendeAll(knoten, spalte);
+                if (wasserstaende.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetColText(dicIt25, format);
+                return GetColText(wasserstaende, format);
             default:
                 return _cellContentNA;
         }
