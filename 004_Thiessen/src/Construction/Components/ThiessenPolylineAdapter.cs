@@ -149,14 +149,14 @@ public class ThiessenPolylineAdapter : ThiessenLineCollectionAdapter
 
     private void CalculateBoundaryDistances(IThiessenLine newThiessenLine)
     {
-        SimplifiedPolyline statisticPolygon = newThiessenLine.ToSimplifiedPolyline();
+        SimplifiedPolyline simplifiedLine = newThiessenLine.ToSimplifiedPolyline();
         foreach (IThiessenRing boundaryRing in Boundary)
         {
             foreach (IThiessenPolygonEdge edge in boundaryRing.Lines)
             {
                 if (edge is DistancedPolygonEdge distancedPolygonEdge)
                 {
-                    distancedPolygonEdge.CalculateDistances(statisticPolygon);
+                    distancedPolygonEdge.CalculateDistances(simplifiedLine);
                 }
             }
         }
@@ -191,15 +191,15 @@ public class ThiessenPolylineAdapter : ThiessenLineCollectionAdapter
     /// </summary>
     private bool ShouldAddLine(IThiessenLine externalThiessenLine)
     {
-        SimplifiedPolyline statisticPolygon = externalThiessenLine.ToSimplifiedPolyline();
+        SimplifiedPolyline simplifiedLine = externalThiessenLine.ToSimplifiedPolyline();
         foreach (IThiessenRing boundaryRing in Boundary)
         {
             foreach (IThiessenPolygonEdge edge in boundaryRing.Lines)
             {
                 if (edge is DistancedPolygonEdge distancedPolygonEdge &&
-                    distancedPolygonEdge.IsCloserThanPrevious(statisticPolygon))
+                    distancedPolygonEdge.IsCloserThanPrevious(simplifiedLine))
                 {
-                    distancedPolygonEdge.CalculateDistances(statisticPolygon);
+                    distancedPolygonEdge.CalculateDistances(simplifiedLine);
                     return true;
                 }
             }

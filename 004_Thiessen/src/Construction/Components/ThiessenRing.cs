@@ -172,14 +172,14 @@ public class ThiessenRing : IThiessenRing
             {
                 IIntersectionPolygonEdge first = subedges[0][0];
                 IIntersectionPolygonEdge last = current[current.Count - 1];
-                bool patternFlag1 =
+                bool adjacentInThisRing =
                     UnwrapCyclicIndex(last.FirstPolygonIndex + 1) == first.FirstPolygonIndex ||
                     UnwrapCyclicIndex(first.FirstPolygonIndex + 1) == last.FirstPolygonIndex;
-                bool patternFlag2 =
+                bool adjacentInOtherRing =
                     polygon.UnwrapCyclicIndex(last.SecondPolygonIndex + 1) == first.SecondPolygonIndex ||
                     polygon.UnwrapCyclicIndex(first.SecondPolygonIndex + 1) == last.SecondPolygonIndex;
 
-                if (patternFlag1 && patternFlag2)
+                if (adjacentInThisRing && adjacentInOtherRing)
                 {
                     if (polygon.UnwrapCyclicIndex(last.SecondPolygonIndex + 1) == first.SecondPolygonIndex)
                     {
