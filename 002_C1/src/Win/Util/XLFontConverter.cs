@@ -35,9 +35,7 @@ namespace C1.Win.Util
                 style |= FontStyle.Bold;
             }
             // Size is in points in both models.
-            Font font = new Font(xlFont.FontName, System.Convert.ToSingle(xlFont.FontSize), style, GraphicsUnit.Point);
-
-            return font;
+            return new Font(xlFont.FontName, System.Convert.ToSingle(xlFont.FontSize), style, GraphicsUnit.Point);
         }
 
         public static XLFont ConvertFontToXLFont(Font font, Color foreColor)
