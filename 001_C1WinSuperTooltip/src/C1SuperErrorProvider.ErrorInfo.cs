@@ -237,7 +237,7 @@ namespace C1.Win.SuperTooltip
 							_owner.ToolTip.SetToolTip(_iconWindow, _error);
 						}
 
-						_iconWindow.Antiphased = _owner.SwitchErrorShouldForceRedraw();
+						_iconWindow.Antiphased = _owner.ToggleNextIconAntiphased();
 					}
 
 					if (_iconWindow != null)

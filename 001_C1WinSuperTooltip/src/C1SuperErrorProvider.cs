@@ -55,7 +55,7 @@ namespace C1.Win.SuperTooltip
         private bool _updatingBindings;
         private bool _blinkFlag;
         private bool _antiphased = true;
-        private bool _forceRedraw;
+        private bool _nextIconAntiphased;
         #endregion
 
 
@@ -107,9 +107,9 @@ namespace C1.Win.SuperTooltip
         /// Flips the flag on each call and returns the new value. Successive icons shown therefore
         /// alternate true/false, which is the input for antiphased blinking.
         /// </summary>
-        internal bool SwitchErrorShouldForceRedraw()
+        internal bool ToggleNextIconAntiphased()
         {
-            return (_forceRedraw = !_forceRedraw);
+            return (_nextIconAntiphased = !_nextIconAntiphased);
         }
 
         #region ** constructors
