@@ -520,7 +520,7 @@ namespace FogProModule.Tools
             double tolerance = _project.SpatialReference.XYTolerance;
             // Square of tolerance so squared distances only need to be compared to squared minimal value.
             double squareTolerance = tolerance * tolerance;
-            double minDistanceSquared = double.MaxValue;
+            double minDistance = double.MaxValue;
             int iteratorPart = -1;
             int insertPosition = -1;
             for (int idx = 0; idx != multiLineString.Geometries.Length; idx++)
@@ -535,11 +535,11 @@ namespace FogProModule.Tools
                         LineSegment segment = new LineSegment(start, end);
                         // Distance returns a plain, not a squared, distance. It is only compared
                         // with other plain distances and with tolerance below.
-                        double distanceSquared = segment.Distance(coordinate);
-                        if (distanceSquared < minDistanceSquared)
+                        double distance = segment.Distance(coordinate);
+                        if (distance < minDistance)
                         {
                             // initialize all "current" variables with default values if new minimal value is found - only changes specific stuff if it is considered "valid" in the following lines
-                            minDistanceSquared = distanceSquared;
+                            minDistance = distance;
                             // Each new nearest segment resets the position, so a rejected nearest
                             // segment is not replaced by a farther one that was accepted earlier.
                             iteratorPart = -1;
@@ -561,7 +561,7 @@ namespace FogProModule.Tools
 
             // The check uses the plain distance against the XY tolerance. With a tolerance of
             // 0.001, the point must lie within 0.001 of the line.
-            if (minDistanceSquared < tolerance
+            if (minDistance < tolerance
                 && iteratorPart >= 0 && insertPosition >= 0)
             {
                 LineString lineToModify = (LineString)multiLineString.Geometries[iteratorPart];
