@@ -633,15 +633,15 @@ namespace FogProModule.Tools
                     // counts it as processed.
                     if (profilhoehe.HasValue)
                     {
-                        var value2 = value - (profilhoehe.Value * 0.001);
+                        var sohlhoehe = value - (profilhoehe.Value * 0.001);
 
                         if (oben)
                         {
-                            rohr.SohlhoeheOben = value2;
+                            rohr.SohlhoeheOben = sohlhoehe;
                         }
                         else
                         {
-                            rohr.SohlhoeheUnten = value2;
+                            rohr.SohlhoeheUnten = sohlhoehe;
                         }
                     }
 
