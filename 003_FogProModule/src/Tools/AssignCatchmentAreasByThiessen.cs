@@ -85,7 +85,7 @@ class AssignCatchmentAreasByThiessen
     /// the builder produced nothing. Requires InitScratchWorkspace to have run, since
     /// _scratchWorkspace is used unchecked.
     /// </summary>
-    private string GetThiessenFeatureClassAsync(List<RohrDO> haltungen,
+    private string GetThiessenFeatureClass(List<RohrDO> haltungen,
         List<GipsEinzugsflaecheDO> einzugsflaechen, IFogProProgressor p)
     {
         p.PrepareSimpleTaskSharing(2);
@@ -152,7 +152,7 @@ class AssignCatchmentAreasByThiessen
         }
 
         // A null name here is not caught; the OpenDataset call below then gets a null name.
-        string thiessenFeatureClassName = GetThiessenFeatureClassAsync(haltungen, einzugsflaechen,
+        string thiessenFeatureClassName = GetThiessenFeatureClass(haltungen, einzugsflaechen,
             p.GetNextChild());
 
         // Only rows flagged as catchment areas are exported, so the intersection carries just
@@ -289,30 +289,30 @@ class AssignCatchmentAreasByThiessen
         foreach (var result in polygons.Polygons)
         {
             p.Step();
-            int i = result.Oid;
-            if (!haltungById.ContainsKey(i))
+            int haltungId = result.Oid;
+            if (!haltungById.ContainsKey(haltungId))
             {
                 continue;
             }
 
             var mpoly = ((GeoApiPolygon)result.Shape).InternalShape;
             var intersection = original.Geometry.Intersection(mpoly);
-            MultiPolygon meps = null;
+            MultiPolygon clippedArea = null;
             if (intersection is NetTopologySuite.Geometries.Polygon poly)
             {
-                meps = GeometryUtils.CreateMultiPolygon(poly);
+                clippedArea = GeometryUtils.CreateMultiPolygon(poly);
             }
-            else if (intersection is MultiPolygon muse)
+            else if (intersection is MultiPolygon multiPolygon)
             {
-                meps = muse;
+                clippedArea = multiPolygon;
             }
 
-            if (meps == null || meps.Area < 0.0001)
+            if (clippedArea == null || clippedArea.Area < 0.0001)
             {
                 continue;
             }
 
-            var assignment = new Assignment(haltungById[i], meps);
+            var assignment = new Assignment(haltungById[haltungId], clippedArea);
             assignments.Add(assignment);
         }
 
@@ -590,9 +590,9 @@ class AssignCatchmentAreasByThiessen
 
         public MultiPolygon Geometry { get; }
 
-        public Assignment(RohrDO haltungId, MultiPolygon geometry)
+        public Assignment(RohrDO haltung, MultiPolygon geometry)
         {
-            Haltung = haltungId;
+            Haltung = haltung;
             Geometry = geometry;
         }
     }
