@@ -181,10 +181,10 @@ class AssignElevationValuesTool
             {
                 p.Step();
 
-                var schacht = (T)_project.ExtranSystem.GetById(eId)!;
+                var knoten = (T)_project.ExtranSystem.GetById(eId)!;
 
                 // A node that already has a value is kept unless overwriting is enabled.
-                if (Getter(schacht) is null || OverwriteExistingValues)
+                if (Getter(knoten) is null || OverwriteExistingValues)
                 {
                     double? newValue = null;
 
@@ -195,17 +195,17 @@ class AssignElevationValuesTool
                         or EAssignValueSourceTypes.Gelaendehoehe
                         or EAssignValueSourceTypes.Dgm)
                     {
-                        newValue = GetConvertedValue(GetKnotenSourceValue(schacht));
+                        newValue = GetConvertedValue(GetKnotenSourceValue(knoten));
                     }
                     // Minimalste Sohlhöhe der vernetzten Kanten
                     else if (SourcePropertyType == EAssignValueSourceTypes.Haltungssohle)
                     {
-                        newValue = GetConvertedValue(GetMinKanteElevation(schacht));
+                        newValue = GetConvertedValue(GetMinKanteElevation(knoten));
                     }
                     
-                    if (newValue is not null && newValue != Getter(schacht))
+                    if (newValue is not null && newValue != Getter(knoten))
                     {
-                        Setter(schacht, newValue.Value);
+                        Setter(knoten, newValue.Value);
                         nrChanges++;
                     }
                 }
