@@ -135,7 +135,7 @@ internal class DividedSiteArea
             {
                 // Equal geometries are grouped under the first geometry found that matches them,
                 // so each group holds every copy of one shape.
-                var refPart = dictEqualGeometries.Keys.FirstOrDefault(p=>GeometryEngine.Instance.Equals((Geometry)p, part.Geometry));
+                var refPart = dictEqualGeometries.Keys.FirstOrDefault(p=>GeometryEngine.Instance.Equals(p, part.Geometry));
 
                 if (refPart == null)
                     dictEqualGeometries.Add(part.Geometry, new HashSet<GeometryAndCatchmentOid>() { part });
