@@ -108,17 +108,17 @@ internal class Clip2DLayersTool
     {
         FeatureClass featureClassForClipping = await GetFeatureClassForClipping();
 
-        foreach (var ent in _inputLayers)
+        foreach (var featureClassName in _inputLayers)
         {
-            IFogProProgressor p2 = p.GetNextChild();
+            IFogProProgressor layerProgressor = p.GetNextChild();
 
-            p2.PrepareOwnTask(2);
+            layerProgressor.PrepareOwnTask(2);
 
-            p2.Step();
-            await ClipAndAnalyse(ent, featureClassForClipping);
+            layerProgressor.Step();
+            await ClipAndAnalyse(featureClassName, featureClassForClipping);
 
-            p2.Step();
-            await QueuedTask.Run(() => Set(ent));
+            layerProgressor.Step();
+            await QueuedTask.Run(() => Set(featureClassName));
         }
     }
 
@@ -307,12 +307,12 @@ internal class Clip2DLayersTool
         var inputFeatures = inputFeatureClass.Search();
         while (inputFeatures.MoveNext())
         {
-            int oidInputFeature = Convert.ToInt32(inputFeatures.Current[inputFieldNumId]);
+            int idInputFeature = Convert.ToInt32(inputFeatures.Current[inputFieldNumId]);
 
-            if (_dictClippedObjects.ContainsKey(oidInputFeature))
+            if (_dictClippedObjects.ContainsKey(idInputFeature))
             {
                 if (polyLine_polygon)
-                    if (_dictClippedObjects[oidInputFeature].AreaOrLength !=
+                    if (_dictClippedObjects[idInputFeature].AreaOrLength !=
                         Convert.ToDouble(inputFeatures.Current[inputFieldNumAreaOrLength]))
                     {
                         using (Feature inputFeature = (Feature)inputFeatures.Current)
@@ -320,7 +320,7 @@ internal class Clip2DLayersTool
                             Dictionary<int, object> dictionaryColumntMap = new ()
                             {
                                 {
-                                    inputFieldNumShape, _dictClippedObjects[oidInputFeature].Poly
+                                    inputFieldNumShape, _dictClippedObjects[idInputFeature].Poly
                                 }
                             };
                             editOperation.Modify(inputFeature, dictionaryColumntMap);
