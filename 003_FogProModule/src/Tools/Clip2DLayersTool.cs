@@ -94,8 +94,7 @@ internal class Clip2DLayersTool
 
         await QueuedTask.Run(() =>
         {
-            string uri = _scratchWorkspacePath;
-            _scratchWorkspace = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(uri)));
+            _scratchWorkspace = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(_scratchWorkspacePath)));
         });
     }
 
