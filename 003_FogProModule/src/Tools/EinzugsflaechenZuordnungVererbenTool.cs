@@ -159,19 +159,19 @@ internal class EinzugsflaechenZuordnungVererbenTool
             // touches a selected one.
             if (einzugsflaechenIds.Contains(einzugsflaecheId))
             {
-                var vererberFlaeche = _extranSystem.GetById<FlaecheDO>(flaecheId);
-                var uebernehmerEinzugsflaeche = _extranSystem.GetById<GipsEinzugsflaecheDO>(einzugsflaecheId);
-                if (vererberFlaeche != null)
+                var uebernehmerFlaeche = _extranSystem.GetById<FlaecheDO>(flaecheId);
+                var vererberEinzugsflaeche = _extranSystem.GetById<GipsEinzugsflaecheDO>(einzugsflaecheId);
+                if (uebernehmerFlaeche != null)
                 {
                     // Without overwrite, an existing section reference is kept. Section and
                     // treatment are checked apart, so one may be filled while the other is kept.
-                    if (vererberFlaeche.HaltungRef == null || vererberFlaeche.HaltungRef != null && BestehendeZuordnungenUeberschreiben)
+                    if (uebernehmerFlaeche.HaltungRef == null || uebernehmerFlaeche.HaltungRef != null && BestehendeZuordnungenUeberschreiben)
                     {
-                        vererberFlaeche.Haltung = uebernehmerEinzugsflaeche.Haltung;
+                        uebernehmerFlaeche.Haltung = vererberEinzugsflaeche.Haltung;
                     }
-                    if (vererberFlaeche.RegenwasserbehandlungRef == null || vererberFlaeche.RegenwasserbehandlungRef != null && BestehendeZuordnungenUeberschreiben)
+                    if (uebernehmerFlaeche.RegenwasserbehandlungRef == null || uebernehmerFlaeche.RegenwasserbehandlungRef != null && BestehendeZuordnungenUeberschreiben)
                     {
-                        vererberFlaeche.Regenwasserbehandlung = uebernehmerEinzugsflaeche.Regenwasserbehandlung;
+                        uebernehmerFlaeche.Regenwasserbehandlung = vererberEinzugsflaeche.Regenwasserbehandlung;
                     }
                 }
             }
