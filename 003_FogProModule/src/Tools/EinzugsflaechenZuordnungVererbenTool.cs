@@ -283,13 +283,12 @@ internal class EinzugsflaechenZuordnungVererbenTool
     private async Task<FeatureClass> GetFilteredFeatureClassAsync(FeatureClass completeSourceFeatureClass, IFogProProgressor p, string whereClause)
     {
         string nameRelevanteFlaechen = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace!, null);
-        var fc = await Common.GeoprocessingMethods.ConversionToGeodatabase.ExportFeatures(
+        return await Common.GeoprocessingMethods.ConversionToGeodatabase.ExportFeatures(
             completeSourceFeatureClass,
             _scratchWorkspace!,
             nameRelevanteFlaechen,
             whereClause,
             p);
-        return fc;
     }
 
     /// <summary>
