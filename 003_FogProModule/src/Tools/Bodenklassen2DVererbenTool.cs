@@ -136,7 +136,7 @@ namespace FogProModule.Tools
         {
             using var flaechenCursor = _resultFeatureClass.Search();
             // check name
-            var byWorkspace = GetBodenklassenAttribut();
+            var bodenklassenAttribut = GetBodenklassenAttribut();
 
             // statistics for every flaeche
             var flaechenStats = new Dictionary<int, BodenklasseFlaeche>();
@@ -147,7 +147,7 @@ namespace FogProModule.Tools
                 var flaecheId = (int)flaechenCursor.Current["Id"];
                 // Null attribute values make ToString throw, so soil features need a value in the
                 // chosen attribute.
-                var bodenklasse = flaechenCursor.Current[byWorkspace].ToString();
+                var bodenklasse = flaechenCursor.Current[bodenklassenAttribut].ToString();
 
                 BodenklasseFlaeche stat = null;
                 if (!flaechenStats.ContainsKey(flaecheId))
@@ -196,10 +196,10 @@ namespace FogProModule.Tools
 
         private string GetBodenklassenAttribut()
         {
-            using var pointFcDef = _featureClassEinzelflaechen.GetDefinition();
+            using var einzelflaechenFcDef = _featureClassEinzelflaechen.GetDefinition();
             // When the surface class already has a field of that name, the intersection output
             // appends "_1" to the soil layer's copy, so that name must be read instead.
-            if (pointFcDef.GetFields().Any(f => f.Name == _selectedBodenklassenAttribut))
+            if (einzelflaechenFcDef.GetFields().Any(f => f.Name == _selectedBodenklassenAttribut))
                 return _selectedBodenklassenAttribut + "_1";
             return _selectedBodenklassenAttribut;
         }
