@@ -126,10 +126,8 @@ namespace FogProModule.Tools
 
         private async Task<FeatureClass> GetFilteredFeatureClassAsync(FeatureClass completeSourceFeatureClass, IFogProProgressor p, string whereClause)
         {
-            FeatureClass filteredFc;
             var tableName = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
-            filteredFc = await Common.GeoprocessingMethods.ConversionToGeodatabase.ExportFeatures(completeSourceFeatureClass, _scratchWorkspace, tableName, whereClause, p);
-            return filteredFc;
+            return await Common.GeoprocessingMethods.ConversionToGeodatabase.ExportFeatures(completeSourceFeatureClass, _scratchWorkspace, tableName, whereClause, p);
         }
 
         private void DetermineEinzelflaecheMitGroesstemAnteil()
