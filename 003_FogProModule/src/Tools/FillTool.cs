@@ -244,14 +244,14 @@ namespace FogProModule.Tools
 
             // With a selection, the same catchment filter is added to the selected rows; model
             // boundaries get no filter.
-            string? qf = null;
+            string? additionalWhere = null;
             if (_parameters.AreaTypeToFill == EAreaTypeToFill.Einzugsflaeche)
             {
-                qf = "IsEinzugsflaeche = 1";
+                additionalWhere = "IsEinzugsflaeche = 1";
             }
 
             var sfp = new SelectedFeatureClassProvider(_project.FogProMap, _boundaryClassName, _scratchWorkspace);
-            return await sfp.GetSelectedFeatureClassAsync(completeSourceFeatureClass, p, qf);
+            return await sfp.GetSelectedFeatureClassAsync(completeSourceFeatureClass, p, additionalWhere);
         }
 
         private async Task InitScratchWorkspace()

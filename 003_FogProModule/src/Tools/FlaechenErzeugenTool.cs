@@ -73,7 +73,7 @@ namespace FogProModule.Tools
             // featureClass.GetCount still counts for the progress total.
             var cursor = einzugsflaechenLayer.Search(qf);
 
-            var esriEinzugsflaechen = ProjectRepository.Instance.CurrentProject.ExtranSystem;
+            var extranSystem = ProjectRepository.Instance.CurrentProject.ExtranSystem;
             p.PrepareOwnTask(featureClass.GetCount(qf));
 
             while (cursor.MoveNext())
@@ -124,7 +124,7 @@ namespace FogProModule.Tools
 
                 if (polyBef is not null && polyBef.Area > 0)
                 {
-                    var bef = esriEinzugsflaechen.CreateEntity<FlaecheDO>();
+                    var bef = extranSystem.CreateEntity<FlaecheDO>();
                     bef.IstPolygonalflaeche = true;
                     bef.Geometry = converter.GetNetTopoMultiPolygonFromEsriPolygon(polyBef);
                     // 0.0001 turns square metres into hectares; 4,000 m² gives 0.4.
@@ -138,7 +138,7 @@ namespace FogProModule.Tools
 
                 if (polyUnbef is not null && polyUnbef.Area > 0)
                 {
-                    var unBef = esriEinzugsflaechen.CreateEntity<FlaecheDO>();
+                    var unBef = extranSystem.CreateEntity<FlaecheDO>();
                     unBef.IstPolygonalflaeche = true;
                     unBef.Geometry = converter.GetNetTopoMultiPolygonFromEsriPolygon(polyUnbef);
                     unBef.Groesse = unBef.Geometry.Area * 0.0001;
