@@ -95,12 +95,12 @@ internal class AggregateBuildingsTool
 
         var singlepartTableName = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace, null);
         // Splits the multipart results so each connected group becomes its own polygon.
-        using var bufferASinglepart = await ManagementFeatures.MultipartToSinglepartAsync(bufferB,
+        using var bufferBSinglepart = await ManagementFeatures.MultipartToSinglepartAsync(bufferB,
             _scratchWorkspace,
             singlepartTableName,
             p.GetNextChild());
 
-        ReplaceFeatures(originalFeatureClass, inputFeatureClass, bufferASinglepart, p.GetNextChild());
+        ReplaceFeatures(originalFeatureClass, inputFeatureClass, bufferBSinglepart, p.GetNextChild());
     }
 
     private void ReplaceFeatures(FeatureClass originalFeatureClass,
@@ -138,7 +138,7 @@ internal class AggregateBuildingsTool
         var converter2 = new NetTopoGeometryConverter2();
         // Existing names are read once. GetNewUniqueName adds each new name, so features created
         // in this run do not collide.
-        var existingBuildingIds = _project.ExtranSystem.GetList<Abflusshindernis2DDO>().Select(a => a.Name).ToHashSet();
+        var existingBuildingNames = _project.ExtranSystem.GetList<Abflusshindernis2DDO>().Select(a => a.Name).ToHashSet();
 
         p.PrepareOwnTask(aggregatedBuildingsFeatureClass.GetCount());
 
@@ -175,7 +175,7 @@ internal class AggregateBuildingsTool
                     var newFeatureAttributes = new Dictionary<string, object>
                     {
                         [shapeFieldName] = singlepart,
-                        ["Name"] = GetNewUniqueName(existingBuildingIds)
+                        ["Name"] = GetNewUniqueName(existingBuildingNames)
                     };
                     editOperation.Create(originalFeatureClass, newFeatureAttributes);
                 }
@@ -249,7 +249,7 @@ internal class AggregateBuildingsTool
     /// </summary>
     private IReadOnlyList<long> GetSelectedOids()
     {
-        var gelaendemodellLayer = (BasicFeatureLayer)_project.FogProMap.GetFeatureLayerByClassName(nameof(Abflusshindernis2DDO));
-        return gelaendemodellLayer.GetSelection().GetObjectIDs();
+        var abflusshindernisLayer = (BasicFeatureLayer)_project.FogProMap.GetFeatureLayerByClassName(nameof(Abflusshindernis2DDO));
+        return abflusshindernisLayer.GetSelection().GetObjectIDs();
     }
 }
