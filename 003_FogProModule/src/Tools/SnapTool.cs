@@ -128,11 +128,11 @@ namespace FogProModule.Tools
                     continue;
                 }
 
-                if (TrySnapOnPoints(coordinate, neighborPolygons, out Coordinate createdCoordinates))
+                if (TrySnapOnPoints(coordinate, neighborPolygons, out Coordinate createdCoordinate))
                 {
-                    if (!snappedCoordinates.Any() || !createdCoordinates.Equals2D(snappedCoordinates.Last()))
+                    if (!snappedCoordinates.Any() || !createdCoordinate.Equals2D(snappedCoordinates.Last()))
                     {
-                        snappedCoordinates.Add(createdCoordinates);
+                        snappedCoordinates.Add(createdCoordinate);
                     }
                 }
                 else
