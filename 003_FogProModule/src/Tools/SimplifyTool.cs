@@ -36,7 +36,6 @@ internal class SimplifyTool
     {
         // The generalization length is the Douglas-Peucker tolerance; a larger value removes more
         // vertices.
-        Coordinate[] simplified = DouglasPeucker.DouglasPeuckerReduction(coords, generalizationLength, null);
-        return simplified;
+        return DouglasPeucker.DouglasPeuckerReduction(coords, generalizationLength, null);
     }
 }
