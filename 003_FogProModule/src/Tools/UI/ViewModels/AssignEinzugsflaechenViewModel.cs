@@ -203,7 +203,7 @@ namespace FogProModule.Tools.UI.ViewModels
             }
         }
 
-        #region 12.5.1 Zuweisung Gruppenname
+        #region Zuweisung Gruppenname
 
         private string _gruppe;
         public string Gruppe
