@@ -113,7 +113,7 @@ namespace FogProModule.Laengsschnitt
             double tableWidth = ElementDrawerManager.TableDrawCalls.GetExtents().Width;
             // The graph's height is used here on purpose as the vertical extent that elemScaleY
             // scales to the available height.
-            double graphWidth = ElementDrawerManager.GraphDrawCalls.GetExtents().Height;
+            double graphHeight = ElementDrawerManager.GraphDrawCalls.GetExtents().Height;
             double descriptionWidth = drawCallDescription.GetExtents().Width;
 
             // Width left for the table after the description and a spacing on each side.
@@ -152,15 +152,15 @@ namespace FogProModule.Laengsschnitt
             }
 
             // Without the table, no height is reserved for the description.
-            double availableScaledHeightForSL = (withTable ? drawCallDescription.GetExtents().Height : 0.0);
-            double availableScaledHeightForDrawing = availableHeight - availableScaledHeightForSL - 2 * spacing;
+            double descriptionHeight = (withTable ? drawCallDescription.GetExtents().Height : 0.0);
+            double availableScaledHeightForDrawing = availableHeight - descriptionHeight - 2 * spacing;
             // Floor of 100 units keeps the vertical scale positive and readable when the
             // description uses up almost all height.
             if (availableScaledHeightForDrawing < 100.0)
             {
                 availableScaledHeightForDrawing = 100.0;
             }
-            double elemScaleY = availableScaledHeightForDrawing / graphWidth;
+            double elemScaleY = availableScaledHeightForDrawing / graphHeight;
 
             // Multiplied, not assigned, so the configured height factor is kept and only fitted to
             // the space.
@@ -256,8 +256,8 @@ namespace FogProModule.Laengsschnitt
 
 
             // 1) Graph: right of the description, below the table
-            TranslateTransform tableTranslate = new TranslateTransform(descX + spacing, tableY + spacing);
-            drawCallsGraph.Transform(tableTranslate);
+            TranslateTransform graphTranslate = new TranslateTransform(descX + spacing, tableY + spacing);
+            drawCallsGraph.Transform(graphTranslate);
 
             // 2) Hintergrund: same position as the graph, shifted by the left offset
             TranslateTransform hgLaengsschnittMoveTranslate = new TranslateTransform(
@@ -269,12 +269,12 @@ namespace FogProModule.Laengsschnitt
             drawCallsLegenden.Transform(legendTranslate);
 
             // 4) Table: on top, aligned with the graph
-            TranslateTransform graphTranslate = new TranslateTransform(tableTranslate.X, 0.0);
-            drawCallsTable.Transform(graphTranslate);
+            TranslateTransform tableTranslate = new TranslateTransform(graphTranslate.X, 0.0);
+            drawCallsTable.Transform(tableTranslate);
 
             // 5) Y-axis scale: just left of the graph, on the graph's level
             TranslateTransform skalaTranslate = new TranslateTransform(
-                tableTranslate.X - 1.1 * drawCallsYAxisScale.GetExtents().Width, tableTranslate.Y);
+                graphTranslate.X - 1.1 * drawCallsYAxisScale.GetExtents().Width, graphTranslate.Y);
             drawCallsYAxisScale.Transform(skalaTranslate);
 
 
