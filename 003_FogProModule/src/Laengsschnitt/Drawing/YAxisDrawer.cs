@@ -40,9 +40,9 @@ namespace FogProModule.Laengsschnitt.Drawing
 
             //Ermittle die maximalen Höhenwerte im Längsschnitt-Wrapper
 
-            double maximalesRohrHoeheneintrag = ((DrawingManager.LaengsschnittWrapper
+            double maximaleDeckelhoehe = ((DrawingManager.LaengsschnittWrapper
                                         .KnotenRefs.OfType<SchachtDO>().Where(s => s.Deckelhoehe0.HasValue).Select(s => s.Deckelhoehe0.Value)).DefaultIfEmpty(DrawingManager.Bezugshoehe).Max());
-            double maximalesSchachtHoeheneintrag = ((DrawingManager.LaengsschnittWrapper
+            double maximaleGelaendehoehe = ((DrawingManager.LaengsschnittWrapper
                                         .KnotenRefs.OfType<SchachtDO>().Where(s => s.Gelaendehoehe0.HasValue).Select(s => s.Gelaendehoehe0.Value)).DefaultIfEmpty(DrawingManager.Bezugshoehe).Max());
 
             // The pipe crown is the higher of the two bottom heights plus the profile height
@@ -54,8 +54,8 @@ namespace FogProModule.Laengsschnitt.Drawing
             // zur Prüfung das Maximalwert vorbereiten
             double maximalenHoeheneintrag = AdjustHeight(new double[]
                                                 {
-                                                    maximalesRohrHoeheneintrag,
-                                                    maximalesSchachtHoeheneintrag,
+                                                    maximaleDeckelhoehe,
+                                                    maximaleGelaendehoehe,
                                                     maximalesKantenHoeheneintrag,
 
                                                 }.Max());
