@@ -159,8 +159,8 @@ internal abstract class BaseDrawer
         }
         else
         {
-            var b = GetCellLowerLeftPoint();
-            textInsertionPoint = new Vector2(b.X + 1, b.Y + DrawingManager.Measurements.KommentarCellHeight + 1);
+            var lowerLeftPoint = GetCellLowerLeftPoint();
+            textInsertionPoint = new Vector2(lowerLeftPoint.X + 1, lowerLeftPoint.Y + DrawingManager.Measurements.KommentarCellHeight + 1);
         }
 
         if (DrawingManager.MeasureMode)
@@ -224,29 +224,29 @@ internal abstract class BaseDrawer
                 }
                 return rohrDurchfluss.DurchflussVollfuellung.Value.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Max:
-                var rohrGsm = kante as RohrDO;
-                if (rohrGsm == null || rohrGsm.GeschwindigkeitVollfuellung == null)
+                var rohrGeschwindigkeitMax = kante as RohrDO;
+                if (rohrGeschwindigkeitMax == null || rohrGeschwindigkeitMax.GeschwindigkeitVollfuellung == null)
                 {
                     return _cellContentNA;
                 }
-                var resultSetGsmx = DrawingManager.ResultsManager.GetRohrResults(rohrGsm, spalte);
-                if (resultSetGsmx.Count == 0)
+                var resultsGeschwindigkeitMax = DrawingManager.ResultsManager.GetRohrResults(rohrGeschwindigkeitMax, spalte);
+                if (resultsGeschwindigkeitMax.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetColText(resultSetGsmx, format);
+                return GetColText(resultsGeschwindigkeitMax, format);
             case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Min:
-                var rohrGsmin = kante as RohrDO;
-                if (rohrGsmin == null || rohrGsmin.GeschwindigkeitVollfuellung == null)
+                var rohrGeschwindigkeitMin = kante as RohrDO;
+                if (rohrGeschwindigkeitMin == null || rohrGeschwindigkeitMin.GeschwindigkeitVollfuellung == null)
                 {
                     return _cellContentNA;
                 }
-                var resultSetGsmin = DrawingManager.ResultsManager.GetRohrResults(rohrGsmin, spalte);
-                if (resultSetGsmin.Count == 0)
+                var resultsGeschwindigkeitMin = DrawingManager.ResultsManager.GetRohrResults(rohrGeschwindigkeitMin, spalte);
+                if (resultsGeschwindigkeitMin.Count == 0)
                 {
                     return _cellContentNA;
                 }
-                return GetColText(resultSetGsmin, format);
+                return GetColText(resultsGeschwindigkeitMin, format);
             case EEvdaniaLaengsschnittColumns.e_Rauheit:
                 RohrDO rohrRauheit = kante as RohrDO;
                 if (rohrRauheit == null)
@@ -269,15 +269,15 @@ internal abstract class BaseDrawer
             case EEvdaniaLaengsschnittColumns.e_Deckelhoehe_Mitte:
                 KnotenDO knotenUpstream = DrawingManager.KnotenVorneRef;
                 KnotenDO knotenDownStream = DrawingManager.KnotenHintenRef;
-                double? dec1 = knotenUpstream.GetDeckelhoehe();
-                double? dec2 = knotenDownStream.GetDeckelhoehe();
-                double? soh1 = knotenUpstream.Sohlhoehe0;
-                double? soh2 = knotenDownStream.Sohlhoehe0;
-                if (dec1 == null || dec2 == null || soh1 == null || soh2 == null)
+                double? upDeckel = knotenUpstream.GetDeckelhoehe();
+                double? downDeckel = knotenDownStream.GetDeckelhoehe();
+                double? upSohle = knotenUpstream.Sohlhoehe0;
+                double? downSohle = knotenDownStream.Sohlhoehe0;
+                if (upDeckel == null || downDeckel == null || upSohle == null || downSohle == null)
                 {
                     return _cellContentNA;
                 }
-                return ((dec1.Value - soh1.Value + (dec2.Value - soh2.Value)) / 2.0).ToString(format);
+                return ((upDeckel.Value - upSohle.Value + (downDeckel.Value - downSohle.Value)) / 2.0).ToString(format);
             case EEvdaniaLaengsschnittColumns.e_gefaelle_in_Promille:
                 RohrDO rohrPromille = kante as RohrDO;
                 if (rohrPromille == null)
@@ -298,8 +298,8 @@ internal abstract class BaseDrawer
                 {
                     return _cellContentNA;
                 }
-                var calculatedPercentage = 1 / rohrVerhaeltnis.Gefaelle * 100;
-                return "1:" + calculatedPercentage.ToString(format);
+                var gefaelleVerhaeltnis = 1 / rohrVerhaeltnis.Gefaelle * 100;
+                return "1:" + gefaelleVerhaeltnis.ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Profilbeschreibung:
                 RohrDO rohrProfil = kante as RohrDO;
                 double? hoehe = rohrProfil?.GetProfilHoeheMM();
@@ -481,22 +481,22 @@ internal abstract class BaseDrawer
             case EEvdaniaLaengsschnittColumns.e_Bezeichnung:
                 return knoten.Name;
             case EEvdaniaLaengsschnittColumns.e_Einbautiefe_Gelaende:
-                var gel1 = knoten.Gelaendehoehe0;
-                if (gel1 == null)
+                var gelaende = knoten.Gelaendehoehe0;
+                if (gelaende == null)
                 {
                     return _cellContentNA;
                 }
-                var soh1 = knoten.Sohlhoehe0;
-                if (soh1 == null)
+                var sohle = knoten.Sohlhoehe0;
+                if (sohle == null)
                 {
                     return _cellContentNA;
                 }
-                return (gel1.Value - soh1.Value).ToString(format);
+                return (gelaende.Value - sohle.Value).ToString(format);
             case EEvdaniaLaengsschnittColumns.e_Einbautiefe_Deckel:
-                double? einb1 = knoten.GetEinbautiefeDeckel();
-                if (einb1 != null)
+                double? einbautiefe = knoten.GetEinbautiefeDeckel();
+                if (einbautiefe != null)
                 {
-                    return einb1.Value.ToString(format);
+                    return einbautiefe.Value.ToString(format);
                 }
                 return _cellContentNA;
             case EEvdaniaLaengsschnittColumns.e_Deckelhoehe:
@@ -616,20 +616,20 @@ internal abstract class BaseDrawer
         KnotenDO khinten = DrawingManager.KnotenHintenRef;
         Vector3D insertPoint = new Vector3D(lowerLeftPoint.X, lowerLeftPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
         Vector3D insertPointHinten = new Vector3D(lowerRightPoint.X - DrawingManager.Measurements.TextHeight, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
-        var textcontentaufgestaut = GetWasserstandColText(kvorne, spalte);
-        var textcontenttauch = GetWasserstandColText(khinten, spalte);
+        var textcontentVorne = GetWasserstandColText(kvorne, spalte);
+        var textcontentHinten = GetWasserstandColText(khinten, spalte);
         if (DrawingManager.MeasureMode)
         {
-            DrawingManager.Measurements.SchachtCellHeight = Math.Max(MeasureText(textcontenttauch).Width, DrawingManager.Measurements.SchachtCellHeight);
-            DrawingManager.Measurements.SchachtCellHeight = Math.Max(MeasureText(textcontentaufgestaut).Width, DrawingManager.Measurements.SchachtCellHeight);
+            DrawingManager.Measurements.SchachtCellHeight = Math.Max(MeasureText(textcontentHinten).Width, DrawingManager.Measurements.SchachtCellHeight);
+            DrawingManager.Measurements.SchachtCellHeight = Math.Max(MeasureText(textcontentVorne).Width, DrawingManager.Measurements.SchachtCellHeight);
         }
 
         if (HideColContent())
         {
             return;
         }
-        TextDrawCall textDrawCallVorne = new TextDrawCall(textcontentaufgestaut, insertPoint, default(Vector3D?), 90);
-        TextDrawCall textDrawCallHinten = new TextDrawCall(textcontenttauch, insertPointHinten, default(Vector3D?), 90);
+        TextDrawCall textDrawCallVorne = new TextDrawCall(textcontentVorne, insertPoint, default(Vector3D?), 90);
+        TextDrawCall textDrawCallHinten = new TextDrawCall(textcontentHinten, insertPointHinten, default(Vector3D?), 90);
         drawCalls.Add(textDrawCallVorne);
         drawCalls.Add(textDrawCallHinten);
     }
@@ -762,22 +762,22 @@ internal abstract class BaseDrawer
         {
             return;
         }
-        Vector3D? centerPoint2 = default(Vector3D?);
+        Vector3D? centerPoint3D = default(Vector3D?);
         if (centerPoint.HasValue)
         {
-            centerPoint2 = new Vector3D(centerPoint.Value.X, centerPoint.Value.Y, 0.0);
+            centerPoint3D = new Vector3D(centerPoint.Value.X, centerPoint.Value.Y, 0.0);
         }
         DrawCall drawCall;
         if (entity != null && info != null)
         {
-            drawCall = new BoundTextDrawCall(entity, info, new Vector3D(insertionPoint.X, insertionPoint.Y, 0.0), centerPoint2, angle)
+            drawCall = new BoundTextDrawCall(entity, info, new Vector3D(insertionPoint.X, insertionPoint.Y, 0.0), centerPoint3D, angle)
             {
                 Width = DrawingManager.ElementLaenge,
             };
         }
         else
         {
-            drawCall = new TextDrawCall(text, new Vector3D(insertionPoint.X, insertionPoint.Y, 0.0), centerPoint2, angle);
+            drawCall = new TextDrawCall(text, new Vector3D(insertionPoint.X, insertionPoint.Y, 0.0), centerPoint3D, angle);
         }
         drawCalls.Add(drawCall);
     }
@@ -816,17 +816,17 @@ internal abstract class BaseDrawer
             }
 
             byte colorOpacity = (byte)(255 - Math.Round(DrawingManager.Konfiguration.SchraffSchriftbandAlphaPcnt / 100.0 * 255.0));
-            var options = Color.FromArgb(colorOpacity, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+            var hatchColor = Color.FromArgb(colorOpacity, byte.MaxValue, byte.MaxValue, byte.MaxValue);
             if (DrawingManager.Konfiguration.SchraffFarbeSchriftRGB != null)
             {
                 var value = System.Drawing.Color.FromArgb(DrawingManager.Konfiguration.SchraffFarbeSchriftRGB.Value);
-                options = Color.FromArgb(colorOpacity, value.R, value.G, value.B);
+                hatchColor = Color.FromArgb(colorOpacity, value.R, value.G, value.B);
             }
             var hatch = new HatchDrawCall
             {
                 DefiningGeometry = hatchCorners,
                 SchraffurTyp = EEvdaniaLaengsschnittSchraffurTyp.e_Vollflaeche,
-                HatchColor = options
+                HatchColor = hatchColor
             };
             drawCalls.Add(hatch);
         }
