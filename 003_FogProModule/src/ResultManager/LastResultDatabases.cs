@@ -164,12 +164,12 @@ namespace FogProModule.ResultManager
             FieldDescription field_Id = FieldDescription.CreateObjectIDField();
 
             // Paths up to 1024 characters, names up to 256.
-            FieldDescription field_Name = FieldDescription.CreateStringField(DatabaseFileFieldName, 1024);
+            FieldDescription field_DatabaseFile = FieldDescription.CreateStringField(DatabaseFileFieldName, 1024);
 
-            FieldDescription field_Comment = FieldDescription.CreateStringField(UserProvidedNameFieldName, 256);
+            FieldDescription field_UserProvidedName = FieldDescription.CreateStringField(UserProvidedNameFieldName, 256);
 
             
-            List<FieldDescription> fields = new List<FieldDescription> { field_Id, field_Name, field_Comment };
+            List<FieldDescription> fields = new List<FieldDescription> { field_Id, field_DatabaseFile, field_UserProvidedName };
 
             TableDescription tableDescription = new TableDescription(TableName, fields);
             SchemaBuilder builder = new SchemaBuilder(resultGdb);
