@@ -38,8 +38,8 @@ namespace FogProModule.Laengsschnitt.Drawing
             GetWehrAttributes(evdaniaWehr, ref stegdicke, ref schwellenHoehe);
 
             // Knoten vorne und hinten für das Wehrkantenelement abrufen und Ordinate anpassen.
-            KnotenDO kv = DrawingManager.KnotenVorneRef as KnotenDO;
-            KnotenDO kh = DrawingManager.KnotenHintenRef as KnotenDO;
+            KnotenDO kv = DrawingManager.KnotenVorneRef;
+            KnotenDO kh = DrawingManager.KnotenHintenRef;
             double sohlVorne = AdjustHeight(SohlhoeheVorne);
             double sohlHinten = AdjustHeight(SohlhoeheHinten);
             double schwellenhoehe = AdjustHeight(schwellenHoehe);
@@ -174,7 +174,7 @@ namespace FogProModule.Laengsschnitt.Drawing
             {
                 success = true;
                 // Geometrie wie im Querprofil (Schwellenhöhe + Geometrie1).
-                stegTiefe = wehr.Schwellenhoehe + (wehr as KanteProfilDO).Geometrie1;
+                stegTiefe = wehr.Schwellenhoehe + wehr.Geometrie1;
                 schwellenHoehe = wehr.Schwellenhoehe;                
             }
             return success;
