@@ -75,9 +75,7 @@ internal partial class FogProLaengsschnittOwner : IEvdaniaLaengsschnittNetzansic
             return null;
         }
 
-        var link = new NetzansichtLSLink(kante);
-
-        return link;
+        return new NetzansichtLSLink(kante);
     }
 
     public IEvdaniaNetzansichtLSNode GetNetzansichtNode(string nodeName)
@@ -89,9 +87,7 @@ internal partial class FogProLaengsschnittOwner : IEvdaniaLaengsschnittNetzansic
             return null;
         }
 
-        var node = new NetzansichtLSNode(knoten);
-
-        return node;
+        return new NetzansichtLSNode(knoten);
     }
 
     /// <summary>

@@ -199,8 +199,7 @@ namespace FogProModule.ResultManager
                 }
                 catch (Exception e)
                 {
-                    string message = "Server noch nicht bereit: " + e.Message + ". Erneuter Versuch...";
-                    Log.Message(message);
+                    Log.Message("Server noch nicht bereit: " + e.Message + ". Erneuter Versuch...");
                     Log.Message(e);
                     continue;
                 }

@@ -35,8 +35,7 @@ class EvdaniaSimulationNamedPipeServer
   private NamedPipeServerStream CreateStream()
   {
     // Allows one client; the pipe name is the process id chosen by the caller.
-    var stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
-    return stream;
+    return new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
   }
 
   private void ReadFromPipe(object state)

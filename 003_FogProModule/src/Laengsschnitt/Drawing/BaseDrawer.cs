@@ -840,19 +840,16 @@ internal abstract class BaseDrawer
     private string GetProfilbeschreibung(RohrDO rohr, double hoehe)
     {
         EProfiltyp ep = rohr.Profiltyp;
-        string txt;
         if (ep == EProfiltyp.CircularConduit)
         {
-            txt = $"{KanteProfilDO.ProfilKuerzel(ep, true)} {hoehe}";
-            return txt;
+            return $"{KanteProfilDO.ProfilKuerzel(ep, true)} {hoehe}";
         }
         double breite = 0;
         if (rohr.GetProfilBreite() != null)
         {
             breite = rohr.GetProfilBreite().Value * 1000.0;
         }
-        txt = $"{KanteProfilDO.ProfilKuerzel(ep, true)} ({hoehe}/{breite})";
-        return txt;
+        return $"{KanteProfilDO.ProfilKuerzel(ep, true)} ({hoehe}/{breite})";
     }
 
     private string SecondsToDateTime(double seconds)
