@@ -138,10 +138,10 @@ internal class QuickBuildingRainSeriesCalculator
             for (int j = pixelY_min; j <= pixelY_max; j++)
             {
                 // Cell centre, e.g. column 3 with xMin 0 and 2 m cells gives x = 7.
-                double deltaX_Point = xMin + deltaX * i + 0.5 * deltaX;
-                double deltaY_Point = yMax - deltaY * j - 0.5 * deltaY;
+                double cellCenterX = xMin + deltaX * i + 0.5 * deltaX;
+                double cellCenterY = yMax - deltaY * j - 0.5 * deltaY;
 
-                var pt = MapPointBuilder.CreateMapPoint(deltaX_Point, deltaY_Point, polygon.SpatialReference);
+                var pt = MapPointBuilder.CreateMapPoint(cellCenterX, cellCenterY, polygon.SpatialReference);
                 // Not disjoint includes centres lying exactly on the boundary.
                 bool isInPoly = !GeometryEngine.Instance.Disjoint(polygon, pt);
                 if (isInPoly)

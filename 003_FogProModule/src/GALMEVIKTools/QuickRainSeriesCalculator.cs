@@ -120,10 +120,10 @@ internal class QuickRainSeriesCalculator
                 {
                     for (int j = pixelY_min; j <= pixelY_max; j++)
                     {
-                        double deltaX_Point = xMin + deltaX * i + 0.5 * deltaX;
-                        double deltaY_Point = yMax - deltaY * j - 0.5 * deltaY;
+                        double cellCenterX = xMin + deltaX * i + 0.5 * deltaX;
+                        double cellCenterY = yMax - deltaY * j - 0.5 * deltaY;
 
-                        var pt = new Point2D(deltaX_Point, deltaY_Point);
+                        var pt = new Point2D(cellCenterX, cellCenterY);
                         bool isInTriangle = triangle.Contains(pt);
                         if (isInTriangle)
                         {

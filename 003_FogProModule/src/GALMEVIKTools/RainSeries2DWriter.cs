@@ -30,12 +30,12 @@ internal class RainSeries2DWriter
 
         foreach (var keyValuePair in buildingValues)
         {
-            var cellRainSeries = new evdania.he2d.RainSeries2d.Types.BuildingRainSeries
+            var buildingRainSeries = new evdania.he2d.RainSeries2d.Types.BuildingRainSeries
             {
                 BuildingName = keyValuePair.Key,
             };
-            cellRainSeries.RainDepthValues.Add(keyValuePair.Value);
-            rainSeries.Building2DRainSeries.Add(cellRainSeries);
+            buildingRainSeries.RainDepthValues.Add(keyValuePair.Value);
+            rainSeries.Building2DRainSeries.Add(buildingRainSeries);
         }
 
         // Writes without a length prefix, so the message must be the only content that is read
@@ -49,18 +49,18 @@ internal class RainSeries2DWriter
     public void ReadFromStream(Stream stream, out string guid, out Dictionary<int, double[]> dict, out Dictionary<string, double[]> buildingDict)
     {
         using var coded = new CodedInputStream(stream);
-        var pipeRainValue = evdania.he2d.RainSeries2d.Parser.ParseFrom(coded);
-        guid = pipeRainValue.ModelGuid;
+        var rainSeries = evdania.he2d.RainSeries2d.Parser.ParseFrom(coded);
+        guid = rainSeries.ModelGuid;
         dict = new Dictionary<int, double[]>();
-        foreach (var cell in pipeRainValue.CellRainSeries)
+        foreach (var cell in rainSeries.CellRainSeries)
         {
             dict.Add(cell.CellId, cell.RainDepthValues.ToArray());
         }
 
         buildingDict = new Dictionary<string, double[]>();
-        foreach (var cell in pipeRainValue.Building2DRainSeries)
+        foreach (var building in rainSeries.Building2DRainSeries)
         {
-            buildingDict.Add(cell.BuildingName, cell.RainDepthValues.ToArray());
+            buildingDict.Add(building.BuildingName, building.RainDepthValues.ToArray());
         }
     }
 }
