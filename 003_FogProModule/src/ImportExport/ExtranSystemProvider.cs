@@ -636,13 +636,13 @@ internal class ExtranSystemProvider : IDisposable
     {
         // ReadFromDB never returns null, so the early return never happens. An empty table is
         // still passed on.
-        FullyObservableCollection<EvdaniaKeyValuePair<double, double>>? markframe = ReadFromDB(zeitmuster.Id, tabelleninhalte);
-        if (markframe == null)
+        FullyObservableCollection<EvdaniaKeyValuePair<double, double>>? tabelle = ReadFromDB(zeitmuster.Id, tabelleninhalte);
+        if (tabelle == null)
         {
             return;
         }
 
-        zeitmuster.GetTable(markframe);
+        zeitmuster.GetTable(tabelle);
     }
 
     /// <summary>

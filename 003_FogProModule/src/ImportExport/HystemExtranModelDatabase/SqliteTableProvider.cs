@@ -123,7 +123,7 @@ internal class SqliteTableProvider : TableProvider, IDisposable
         // datetime() cast.
         return type
 			.GetProperties()
-			.Where(dap => dap.PropertyType == typeof(DateTime) || dap.PropertyType == typeof(DateTime?))
+			.Where(p => p.PropertyType == typeof(DateTime) || p.PropertyType == typeof(DateTime?))
 			.Select(p => p.Name)
 			.ToHashSet();
     }
