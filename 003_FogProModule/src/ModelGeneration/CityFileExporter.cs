@@ -29,21 +29,21 @@ namespace FogProModule.ModelGeneration
         {
             string path = Path.Combine(_directoryPath, CityFilename);
             XmlDocument document = new XmlDocument();
-            XmlNode doc = document.CreateElement("RISURSIM");
-            document.AppendChild(doc);
-            XmlTools.CreateChildNodeWithValue(document, doc, "spatial_reference_name", _spatialReference.Name);
-            XmlTools.CreateChildNodeWithValue(document, doc, "spatial_reference_code", _spatialReference.Wkid);
+            XmlNode rootNode = document.CreateElement("RISURSIM");
+            document.AppendChild(rootNode);
+            XmlTools.CreateChildNodeWithValue(document, rootNode, "spatial_reference_name", _spatialReference.Name);
+            XmlTools.CreateChildNodeWithValue(document, rootNode, "spatial_reference_code", _spatialReference.Wkid);
 
             // The container elements are appended before any exporter runs, so Manholes, Outlets
             // and Inlets_risosurf keep this order in the file.
-            var exporters = GetNodeExporters(doc);
+            var exporters = GetNodeExporters(rootNode);
             foreach (var exporter in exporters)
             {
                 exporter.AddNodes();
             }
 
             // Saved last, after every exporter has filled the tree.
-            EncodingProvider.SaveToFileWithEnconcoding(document, doc, path);
+            EncodingProvider.SaveToFileWithEnconcoding(document, rootNode, path);
         }
 
         private List<INodeExporter> GetNodeExporters(XmlNode rootNode)

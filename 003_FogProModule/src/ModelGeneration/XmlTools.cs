@@ -44,9 +44,9 @@ namespace FogProModule.ModelGeneration
             {
                 return;
             }
-            XmlNode importance = doc.CreateElement(childNodeName);
-            importance.InnerText = ConversionTools.FormatDouble((double) value, length);
-            node.AppendChild(importance);
+            XmlNode childNode = doc.CreateElement(childNodeName);
+            childNode.InnerText = ConversionTools.FormatDouble((double) value, length);
+            node.AppendChild(childNode);
         }
 
         public static XmlNode CreateChildNodeWithValue(XmlDocument doc, XmlNode parent, string childNodeName, string value)

@@ -87,17 +87,17 @@ internal class OutletExporter : NodeExporter<AuslassDO>
                 pipeNormalVectorX = end.X - start.X;
                 pipeNormalVectorY = end.Y - start.Y;
                 // Normalises to unit length: a pipe of (3,4) gives (0.6,0.8).
-                var length2 = Math.Sqrt(pipeNormalVectorX * pipeNormalVectorX + pipeNormalVectorY * pipeNormalVectorY);
+                var vectorLength = Math.Sqrt(pipeNormalVectorX * pipeNormalVectorX + pipeNormalVectorY * pipeNormalVectorY);
                 // A pipe of zero length has no direction, so the vector is set to zero instead of
                 // dividing by zero.
-                if (length2 < double.Epsilon)
+                if (vectorLength < double.Epsilon)
                 {
                     pipeNormalVectorY = pipeNormalVectorX = 0;
                     return;
                 }
 
-                pipeNormalVectorX /= length2;
-                pipeNormalVectorY /= length2;
+                pipeNormalVectorX /= vectorLength;
+                pipeNormalVectorY /= vectorLength;
             }
         }
     }
