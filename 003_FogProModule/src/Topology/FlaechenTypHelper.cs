@@ -14,10 +14,10 @@ internal static class FlaechenTypHelper
     /// </summary>
     public static Dictionary<EFlaechentyp, HashSet<int>> GetIdsByFlaechenTyp(HashSet<int> ids, Geodatabase geodatabase)
     {
-        var typeTest = new Dictionary<EFlaechentyp, HashSet<int>>();
+        var idsByFlaechenTyp = new Dictionary<EFlaechentyp, HashSet<int>>();
         if (!ids.Any())
         {
-            return typeTest;
+            return idsByFlaechenTyp;
         }
 
         using var flaechenTable = geodatabase.OpenDataset<FeatureClass>("Flaeche");
@@ -29,14 +29,14 @@ internal static class FlaechenTypHelper
             var flaechenTyp = (EFlaechentyp) System.Convert.ToInt32(cursor.Current["Flaechentyp"]);
             // Each type gets its set on first sight, so only types present in the rows become
             // keys.
-            if (!typeTest.ContainsKey(flaechenTyp))
+            if (!idsByFlaechenTyp.ContainsKey(flaechenTyp))
             {
-                typeTest[flaechenTyp] = new HashSet<int>();
+                idsByFlaechenTyp[flaechenTyp] = new HashSet<int>();
             }
 
-            typeTest[flaechenTyp].Add(id);
+            idsByFlaechenTyp[flaechenTyp].Add(id);
         }
 
-        return typeTest;
+        return idsByFlaechenTyp;
     }
 }

@@ -127,14 +127,14 @@ internal class TopologyFixerGapsLongestEdge
 
                     // The gap shape is added to the neighbour's shape and simplified, so that the
                     // result is stored as one valid polygon.
-                    Geometry closedEdge = GeometryEngine.Instance.Union(actualGeometry, error.ErrorShape);
-                    closedEdge = GeometryEngine.Instance.SimplifyAsFeature(closedEdge);
-                    _pendingShapes[pendingKey] = closedEdge;
-                    Dictionary<string, object> attributeUpdate = new Dictionary<string, object> { [shapeField] = closedEdge };
+                    Geometry mergedGeometry = GeometryEngine.Instance.Union(actualGeometry, error.ErrorShape);
+                    mergedGeometry = GeometryEngine.Instance.SimplifyAsFeature(mergedGeometry);
+                    _pendingShapes[pendingKey] = mergedGeometry;
+                    Dictionary<string, object> attributeUpdate = new Dictionary<string, object> { [shapeField] = mergedGeometry };
 
                     if (isSpatialObject)
                     {
-                        if (closedEdge is Polygon closedPolygon)
+                        if (mergedGeometry is Polygon closedPolygon)
                         {
                             // The polygon area in square metres is converted to hectares and
                             // rounded to 4 places, e.g. 12345.6 m² gives 1.2346.
@@ -167,15 +167,15 @@ internal class TopologyFixerGapsLongestEdge
         if (classNamesOfAllEdges.Count == 1 && classNamesOfAllEdges.First() == "Flaeche")
         {
             HashSet<int> ids = error.EdgeInfos.Select(e => e.Id).ToHashSet();
-            Dictionary<EFlaechentyp, HashSet<int>> oidsByFlaechenTyp = GetIsdsByFlaechenTyp(ids);
+            Dictionary<EFlaechentyp, HashSet<int>> idsByFlaechenTyp = GetIdsByFlaechenTyp(ids);
             // If the lookup returns no types, First throws.
-            EFlaechentyp firstType = oidsByFlaechenTyp.First().Key;
-            if (oidsByFlaechenTyp.All(e => e.Key == firstType))
+            EFlaechentyp firstType = idsByFlaechenTyp.First().Key;
+            if (idsByFlaechenTyp.All(e => e.Key == firstType))
             {
                 return edgeOfLongestLength;
             }
 
-            EdgeInfo preferedEdge = FindEdgeInfo(error, oidsByFlaechenTyp);
+            EdgeInfo preferedEdge = FindEdgeInfo(error, idsByFlaechenTyp);
             if (preferedEdge != null)
             {
                 return preferedEdge;
@@ -185,18 +185,18 @@ internal class TopologyFixerGapsLongestEdge
         return edgeOfLongestLength;
     }
 
-    private Dictionary<EFlaechentyp, HashSet<int>> GetIsdsByFlaechenTyp(HashSet<int> ids)
+    private Dictionary<EFlaechentyp, HashSet<int>> GetIdsByFlaechenTyp(HashSet<int> ids)
     {
         return FlaechenTypHelper.GetIdsByFlaechenTyp(ids, _geodatabase);
     }
 
-    private EdgeInfo FindEdgeInfo(TopologyError error, Dictionary<EFlaechentyp, HashSet<int>> oidsByFlaechenTyp)
+    private EdgeInfo FindEdgeInfo(TopologyError error, Dictionary<EFlaechentyp, HashSet<int>> idsByFlaechenTyp)
     {
         foreach (EFlaechentyp flaechenTyp in PriorityFlaechentyp.PriorityList)
         {
-            if (oidsByFlaechenTyp.ContainsKey(flaechenTyp))
+            if (idsByFlaechenTyp.ContainsKey(flaechenTyp))
             {
-                HashSet<int> ids = oidsByFlaechenTyp[flaechenTyp];
+                HashSet<int> ids = idsByFlaechenTyp[flaechenTyp];
 
                 // MaxBy returns null when no edge of this type is found, and the search then moves
                 // on to the next type in the priority list.

@@ -43,7 +43,7 @@ internal class TopologyFixerOverlapByPriority
     public void Execute()
     {
         // Geometrien der Einträge holen.
-        _geometries = GetExitingGeometriesById();
+        _geometries = GetExistingGeometriesById();
 
         _modifiedGeometries = new Dictionary<int, Geometry>();
         _featuresToDelete = new HashSet<int>();
@@ -228,7 +228,7 @@ internal class TopologyFixerOverlapByPriority
         editOperation.Delete(fc, oidsToDelete);
     }
     
-    private Dictionary<int, Geometry> GetExitingGeometriesById()
+    private Dictionary<int, Geometry> GetExistingGeometriesById()
     {
         // Ids from all errors are collected so each shape is read once, even when a feature is in
         // several errors.
