@@ -51,8 +51,7 @@ internal class TopologyErrorVisualizer : IDisposable
             string workspacePath = ScratchWorkspaceManager.GetScratchGdbPath();
             _workspace = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(workspacePath)));
 
-            FeatureClass featureClass = await CreateFeatureClassAsync();
-            _featureClass = featureClass;
+            _featureClass = await CreateFeatureClassAsync();
             VisualizeTopologyErrors(topologyErrors);
             await UpdateLayerProperties();
         });

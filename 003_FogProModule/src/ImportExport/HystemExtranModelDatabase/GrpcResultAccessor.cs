@@ -39,7 +39,7 @@ namespace FogProModule.ImportExport.HystemExtranModelDatabase
                 {
                     Name = row.Values[0].StringValue,
                     Profiltyp = (Evdania.Extran.Simulation.EProfiltyp)row.Values[1].IntValue,
-                    Geometrie1 = (double)row.Values[2].DoubleValue,
+                    Geometrie1 = row.Values[2].DoubleValue,
                     Planungsstatus = (Evdania.Extran.Simulation.EPlanungsstatus)row.Values[3].IntValue
                 };
 
