@@ -449,7 +449,7 @@ namespace FogProModule.ImportExport
             else if (entity is SchieberDO schieberDo)
             {
                 // Aktuell wird noch ein fixer SohlhoeheOben-Eintrag in der DB Tabelle KantensohlenhoehenAngepasst benoetigt
-                // GDB-übergreifendes Feature, GDB-übergreifende Referenzen und Bug4299
+                // GDB-übergreifendes Feature, GDB-übergreifende Referenzen
                 if (schieberDo.SchachtObenRef != null)
                 {
                     ((KanteSohleDO)schieberDo).SohlhoeheOben = schieberDo.SchachtObenRef.Sohlhoehe;
@@ -647,7 +647,7 @@ namespace FogProModule.ImportExport
             tableOperator.FinalizeCreate();
         }
 
-        // Bug5191 Pfad der Haltung und Dummy-Eintrag am Ende der Haltung in "GipsLaengsschnittTeil" speichern.
+        // Pfad der Haltung und Dummy-Eintrag am Ende der Haltung in "GipsLaengsschnittTeil" speichern.
         public static void UpdateGeodatabaseRowsForGipsLaengsschnittTeil(ITableOperator tableOperator, ITable table, 
                                                         GipsLaengsschnittDO entity)
         {
