@@ -33,7 +33,7 @@ internal class RowProxy : IRow
 		}
 		set
 		{
-			_row[fieldName] = value ?? ((object)DBNull.Value);
+			_row[fieldName] = value ?? DBNull.Value;
 		}
 	}
 
@@ -46,7 +46,7 @@ internal class RowProxy : IRow
 		}
 		set
 		{
-			_row[fieldName] = value ?? ((object)DBNull.Value);
+			_row[fieldName] = value ?? DBNull.Value;
 		}
 	}
 

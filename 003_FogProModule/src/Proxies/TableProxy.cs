@@ -36,7 +36,7 @@ internal class TableProxy : DatasetProxy, ITable, IDataset, IDisposable
 	private readonly HashSet<Action<IRowChangedEventArgs>> _rowDeletedActions = new HashSet<Action<IRowChangedEventArgs>>();
 
 	public TableProxy(Table table)
-		: base((Dataset)(object)table)
+		: base(table)
 	{
 		_table = table;
 	}
@@ -80,7 +80,7 @@ internal class TableProxy : DatasetProxy, ITable, IDataset, IDisposable
 
 	public string GetName()
 	{
-		return ((Dataset)_table).GetName();
+		return _table.GetName();
 	}
 
 	public long GetCount()
