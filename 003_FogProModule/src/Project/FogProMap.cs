@@ -299,7 +299,7 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
         // The runtime type name of the model object (for example "SchachtDO") is the key into the
         // layer dictionary, so it has to match the "<dataset>DO" keys built in
         // GetCurrentFogProFeatureLayers.
-        var className = ((object)elem).GetType().Name;
+        var className = elem.GetType().Name;
         if (!_featureLayerByClassName.TryGetValue(className, out var featureLayer))
         {
             return null;
@@ -394,7 +394,7 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
                                      var elem = ExtranSystem.GetById<IGeometrieObjekt>(id);
                                      if (elem != null)
                                      {
-                                         var className = ((object)elem).GetType().Name;
+                                         var className = elem.GetType().Name;
                                          if (_featureLayerByClassName.ContainsKey(className))
                                          {
                                              var layer = _featureLayerByClassName[className];

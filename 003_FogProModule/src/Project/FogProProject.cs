@@ -432,7 +432,7 @@ namespace FogProModule.Project
             {
                 using (var geodatabase = new GeodatabaseProxy(new FileGeodatabaseConnectionPath(new Uri(DatabasePath))))
                 {
-                    using (var evdaniaProgInfoTable = (ITable)geodatabase.OpenDataset("Evdania_ProgInfo"))
+                    using (var evdaniaProgInfoTable = geodatabase.OpenDataset("Evdania_ProgInfo"))
                     {
                         using (var cursor = evdaniaProgInfoTable.Search())
                         {
@@ -465,7 +465,7 @@ namespace FogProModule.Project
             {
                 using (var geodatabase = new GeodatabaseProxy(new FileGeodatabaseConnectionPath(new Uri(DatabasePath))))
                 {
-                    using (var evdaniaProgInfoTable = (ITable)geodatabase.OpenDataset("Evdania_ProgInfo"))
+                    using (var evdaniaProgInfoTable = geodatabase.OpenDataset("Evdania_ProgInfo"))
                     {
                         using (var cursor = evdaniaProgInfoTable.Search())
                         {
@@ -599,7 +599,7 @@ namespace FogProModule.Project
 
         private void WriteProgramInfo()
         {
-            using (var evdaniaProgInfoTable = (ITable)_geodatabase.OpenDataset("Evdania_ProgInfo"))
+            using (var evdaniaProgInfoTable = _geodatabase.OpenDataset("Evdania_ProgInfo"))
             {
                 // Cleanup
                 var deleteFilter = new QueryFilter() { WhereClause = string.Empty };
@@ -642,7 +642,7 @@ namespace FogProModule.Project
 
             // The table name is the type name without its last two characters. Example:
             // EvdaniaLaengsschnittKonfigurationDO gives EvdaniaLaengsschnittKonfiguration.
-            using (var table = (ITable)_geodatabase.OpenDataset(tableName.Substring(0, tableName.Length - 2)))
+            using (var table = _geodatabase.OpenDataset(tableName.Substring(0, tableName.Length - 2)))
             using (var tableDefinition = table.GetDefinition())
             {
                 var columns = tableDefinition.GetEditableFieldNames();
@@ -685,7 +685,7 @@ namespace FogProModule.Project
 
         private void WriteVariableToDatabase(string name, string value)
         {
-            using (var table = (ITable)_geodatabase.OpenDataset("EVDANIA_VARIABLEN"))
+            using (var table = _geodatabase.OpenDataset("EVDANIA_VARIABLEN"))
             {
                 var newRow = table.CreateRowBuffer();
                 newRow["Name"] = name;
@@ -699,7 +699,7 @@ namespace FogProModule.Project
         {
             await QueuedTaskProxy.Run(() =>
             {
-                using (var evdaniaProgInfoTable = (ITable)_geodatabase.OpenDataset("Evdania_ProgInfo"))
+                using (var evdaniaProgInfoTable = _geodatabase.OpenDataset("Evdania_ProgInfo"))
                 {
                     // Mandatory entry
                     using (var cursor = evdaniaProgInfoTable.Search())

@@ -347,7 +347,7 @@ namespace FogProModule.Project
             };
             var item = ItemFactory.Instance.Create(path.ToString(), ItemFactory.ItemType.PathItem);
             if (LayerFactory.Instance.CanCreateLayerFrom(item))
-                rasterLayer = LayerFactory.Instance.CreateLayer<RasterLayer>((LayerCreationParams)rasterLayerCreationParams, groupLayer);
+                rasterLayer = LayerFactory.Instance.CreateLayer<RasterLayer>(rasterLayerCreationParams, groupLayer);
             return rasterLayer;
         }
 

@@ -22,12 +22,12 @@ namespace FogProModule.Project
                 string featureClassName = nameof(FlaecheDO)[..^2];
                 // The first list holds the selected FlaecheDO features; the second, despite its
                 // name oidsUnselected, holds the selected GipsEinzugsflaecheDO features.
-                IReadOnlyList<long> oidsSelected = ((BasicFeatureLayer)ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("FlaecheDO"))
+                IReadOnlyList<long> oidsSelected = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("FlaecheDO")
                     .GetSelection().GetObjectIDs();
                 PutSelectedFlaechenobjekteIntoList(featureClassName, oidsSelected, selectedFlaechen);
 
                 featureClassName = nameof(GipsEinzugsflaecheDO)[..^2];
-                IReadOnlyList<long> oidsUnselected = ((BasicFeatureLayer)ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("GipsEinzugsflaecheDO"))
+                IReadOnlyList<long> oidsUnselected = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("GipsEinzugsflaecheDO")
                     .GetSelection().GetObjectIDs();
                 PutSelectedFlaechenobjekteIntoList(featureClassName, oidsUnselected, selectedFlaechen);
             });

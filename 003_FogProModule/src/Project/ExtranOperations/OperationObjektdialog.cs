@@ -110,7 +110,7 @@ namespace FogProModule.Project.ExtranOperations
                 throw new Exception($"Für die Oid {oid} konnte keine Id gefunden werden.");
             }
 
-            _entity = (BusinessEntity)_project.ExtranSystem.GetById(id);
+            _entity = _project.ExtranSystem.GetById(id);
             if (_entity == null)
             {
                 throw new Exception($"Für die Id {id} konnte kein Objekt gefunden werden.");
