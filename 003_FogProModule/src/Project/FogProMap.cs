@@ -1166,8 +1166,7 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
             selectionSets.Add(layer, objIds);
         }
 
-        var selectionSet = SelectionSet.FromDictionary(selectionSets);
-        return selectionSet;
+        return SelectionSet.FromDictionary(selectionSets);
     }
 
     /// <summary>

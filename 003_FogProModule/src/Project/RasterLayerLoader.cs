@@ -432,8 +432,7 @@ namespace FogProModule.Project
                 classificationMethod: ClassificationMethod.NaturalBreaks,
                 colorRamp: CreateBrownColorRamp());
 
-            CIMRasterColorizer cIMRasterColorizer = rasterLayer.CreateColorizer(colorDef);
-            rasterLayer.SetColorizer(cIMRasterColorizer);
+            rasterLayer.SetColorizer(rasterLayer.CreateColorizer(colorDef));
         }
         
         private CIMColorRamp CreateBrownColorRamp()
