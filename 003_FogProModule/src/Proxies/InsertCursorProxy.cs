@@ -27,7 +27,7 @@ internal class InsertCursorProxy : IInsertCursor
     /// </summary>
     public long Insert(IRowBuffer rowBuffer)
     {
-        var internalRowBuffer = (RowBufferProxy) rowBuffer;
-        return _insertCursor.Insert(internalRowBuffer.InternalRowBuffer);
+        var rowBufferProxy = (RowBufferProxy) rowBuffer;
+        return _insertCursor.Insert(rowBufferProxy.InternalRowBuffer);
     }
 }

@@ -37,16 +37,16 @@ internal class RowProxy : IRow
 		}
 	}
 
-	public object this[int fieldName]
+	public object this[int fieldIndex]
 	{
 		get
 		{
-			object obj = _row[fieldName];
+			object obj = _row[fieldIndex];
 			return (obj == DBNull.Value) ? null : obj;
 		}
 		set
 		{
-			_row[fieldName] = value ?? DBNull.Value;
+			_row[fieldIndex] = value ?? DBNull.Value;
 		}
 	}
 

@@ -16,10 +16,10 @@ internal class SimpleObjectIDProvider : IObjectID, IEquatable<IObjectID>
 	{
 		if (other is SimpleObjectIDProvider simpleObjectIDProvider)
 		{
-			long? objectID = simpleObjectIDProvider.ObjectID;
-			long? objectID2 = ObjectID;
+			long? otherObjectID = simpleObjectIDProvider.ObjectID;
+			long? ownObjectID = ObjectID;
 			// Two missing ids are equal to each other, but a missing id never equals 0.
-			return objectID.GetValueOrDefault() == objectID2.GetValueOrDefault() && objectID.HasValue == objectID2.HasValue;
+			return otherObjectID.GetValueOrDefault() == ownObjectID.GetValueOrDefault() && otherObjectID.HasValue == ownObjectID.HasValue;
 		}
 		return false;
 	}
