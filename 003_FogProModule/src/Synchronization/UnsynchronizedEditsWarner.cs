@@ -63,10 +63,10 @@ class UnsynchronizedEditsWarner : IDisposable
     {
       // There is no edit operation in progress.
 
-      const int expectedCountForFieldCalculation = 2;
+      const int expectedCountForSaveOutsideEditOperation = 2;
       // Two Save completions with no EditCompleting in between are taken as a save outside edit
       // operations.
-      if (_editCompletedCount == expectedCountForFieldCalculation)
+      if (_editCompletedCount == expectedCountForSaveOutsideEditOperation)
       {
         // We have detected a save of changed data outside of edit operations and potentially in a FogPro GDB.
 
@@ -104,10 +104,10 @@ class UnsynchronizedEditsWarner : IDisposable
     _hasFiredEditCompleting = false;
   }
   
-  private void OnEditCompleting(EditCompletingEventArgs obj)
+  private void OnEditCompleting(EditCompletingEventArgs args)
   {
-     var editOperationType = obj.Operation.EditOperationType;
-     var editOperationName = obj.Operation.Name;
+     var editOperationType = args.Operation.EditOperationType;
+     var editOperationName = args.Operation.Name;
 
      // An operation with neither name nor type is treated as a field calculation, which raises two
      // Save completions instead of one.

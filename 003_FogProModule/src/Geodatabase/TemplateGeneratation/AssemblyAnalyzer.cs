@@ -20,12 +20,12 @@ namespace FogProModule.Gdb.TemplateGeneratation
 
         public AssemblyAnalyzer()
         {
-            Assembly assembly1 =
+            Assembly businessFrameworkAssembly =
                 typeof(BusinessEntity).Assembly;
-            Assembly assembly2 = typeof(SchachtDO).Assembly; //ExtranDataObjects assembly containing class BauwerkDO
+            Assembly dataObjectsAssembly = typeof(SchachtDO).Assembly; //ExtranDataObjects assembly containing class BauwerkDO
 
-            _assemblies.Add(assembly1);
-            _assemblies.Add(assembly2);
+            _assemblies.Add(businessFrameworkAssembly);
+            _assemblies.Add(dataObjectsAssembly);
 
             // This replaces the list built above, so only the assemblies returned by
             // EvdaniaSystem.AssembliesWithDatabaseAttributes are scanned.
@@ -48,24 +48,24 @@ namespace FogProModule.Gdb.TemplateGeneratation
             HashSet<TableInfo> tableInfo = new HashSet<TableInfo>();
             foreach (Type type in GetTypeList())
             {
-                DBModelAttribute stAttribute = type.GetCustomAttributes(
+                DBModelAttribute dbModelAttribute = type.GetCustomAttributes(
                     typeof(DBModelAttribute), false).FirstOrDefault() as DBModelAttribute;
 
-                if (stAttribute != null)
+                if (dbModelAttribute != null)
                 {
                     OgcGeometryType? geometryType = GetGeometryType(type);
                     // The attribute's Hinweis is used as the table name, and the class name is
                     // kept as ClassName.
-                    TableInfo ssti = new TableInfo(
+                    TableInfo typeTableInfo = new TableInfo(
                         type.Name,
-                        stAttribute.Hinweis,
-                        stAttribute.CreatePrimaryKey,
+                        dbModelAttribute.Hinweis,
+                        dbModelAttribute.CreatePrimaryKey,
                         geometryType
                     );
 
-                    AddFieldInfoToTableInfo(ssti, type);
+                    AddFieldInfoToTableInfo(typeTableInfo, type);
 
-                    tableInfo.Add(ssti);
+                    tableInfo.Add(typeTableInfo);
                 }
             }
             // The Zuordnungslinie table is always added, whatever TableRestrictions decides.
@@ -109,14 +109,14 @@ namespace FogProModule.Gdb.TemplateGeneratation
                 // be loaded.
                 foreach (Type type in assembly.GetTypes().Where(t => t.IsClass))
                 {
-                    DBModelAttribute stAttribute = type.GetCustomAttributes(
+                    DBModelAttribute dbModelAttribute = type.GetCustomAttributes(
                         typeof(DBModelAttribute), false).FirstOrDefault() as DBModelAttribute;
 
-                    if (stAttribute != null)
+                    if (dbModelAttribute != null)
                     {
                         // Types are filtered by their Hinweis (the table name), not by the class
                         // name.
-                        bool notFiltered = FogProModule.Common.GIPS.TableRestrictions.IsValidTable(stAttribute.Hinweis);
+                        bool notFiltered = FogProModule.Common.GIPS.TableRestrictions.IsValidTable(dbModelAttribute.Hinweis);
 
                         if (notFiltered)
                         {
