@@ -65,11 +65,11 @@ namespace FogProModule.Project
         {
             get
             {
-                string filename2d = Path.Combine(ProjectDirectory, "2D_Model");
+                string directory2D = Path.Combine(ProjectDirectory, "2D_Model");
                 // This getter has a side effect: it creates the 2D_Model folder on first access.
-                if (!Directory.Exists(filename2d))
-                    Directory.CreateDirectory(filename2d);
-                return filename2d;
+                if (!Directory.Exists(directory2D))
+                    Directory.CreateDirectory(directory2D);
+                return directory2D;
             }
         }
 
@@ -354,9 +354,9 @@ namespace FogProModule.Project
         {
             // Integer division drops the last two digits, then the tens digit is the major and the
             // units digit the minor. Example: 8623 / 100 = 86, so major 8 and minor 6.
-            int pos = dbVersion / 100;
-            int major = pos / 10;
-            int minor = pos % 10;
+            int majorAndMinor = dbVersion / 100;
+            int major = majorAndMinor / 10;
+            int minor = majorAndMinor % 10;
 
             // A major of 8 is reported as 1, so 8623 gives version 1.6. Backups and messages use
             // this mapped form.

@@ -28,10 +28,10 @@ namespace FogProModule.Project
         {
             string directoryPath = GetInstallationPath();
             // Any value other than "de" selects the English file.
-            string files = lang == "de" ? HelpFileDeName : HelpFileEnName;
+            string fileName = lang == "de" ? HelpFileDeName : HelpFileEnName;
             // Joined without a separator, so the registry directory must end with one. An empty
             // path yields the bare file name.
-            return directoryPath + files;
+            return directoryPath + fileName;
         }
 
         /// <summary>
@@ -42,8 +42,8 @@ namespace FogProModule.Project
         public static string GetDocumentationFilePath(string lang = "de")
         {
             string directoryPath = GetInstallationPath();
-            string files = lang == "de" ? DocumentationFileDeName : DocumentationFileEnName;
-            return directoryPath + files;
+            string fileName = lang == "de" ? DocumentationFileDeName : DocumentationFileEnName;
+            return directoryPath + fileName;
         }
 
         public static string GetInstallationPath()

@@ -271,13 +271,13 @@ namespace FogProModule.Project
 
         public async Task CreateNewProject()
         {
-            CreateNewProjectDialogViewModel createFogProProjectterVM = new CreateNewProjectDialogViewModel();
-            new CreateNewProjectDialogView(createFogProProjectterVM) { Owner = Application.Current.MainWindow }.ShowDialog();
+            CreateNewProjectDialogViewModel viewModel = new CreateNewProjectDialogViewModel();
+            new CreateNewProjectDialogView(viewModel) { Owner = Application.Current.MainWindow }.ShowDialog();
             // A closed dialog gives null and counts as cancel.
-            if (createFogProProjectterVM.DialogResult ?? false)
+            if (viewModel.DialogResult ?? false)
             {
-                await CreateNewProject(createFogProProjectterVM.ProjectParentDirectory, createFogProProjectterVM.ProjectName,
-                    createFogProProjectterVM.SpatialReference);
+                await CreateNewProject(viewModel.ProjectParentDirectory, viewModel.ProjectName,
+                    viewModel.SpatialReference);
             }
         }
 

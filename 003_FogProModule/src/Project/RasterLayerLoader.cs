@@ -406,15 +406,15 @@ namespace FogProModule.Project
             }
 
             double? lastRoundedValue = null;
-            foreach (var colorElementEnumerator in EvdaniaRegenrasterColorRamp.ColorRamp)
+            foreach (var colorElement in EvdaniaRegenrasterColorRamp.ColorRamp)
             {
                 // Each ramp fraction is mapped into the value range and rounded to 0.01; fractions
                 // that round to the same value as the one before are dropped, so no two breaks
                 // coincide.
-                double roundedValue = Math.Round(minValue + (colorElementEnumerator.Key * width), 2);
+                double roundedValue = Math.Round(minValue + (colorElement.Key * width), 2);
                 if (!lastRoundedValue.HasValue || lastRoundedValue.Value != roundedValue)
                 {
-                    System.Drawing.Color drawingColor = colorElementEnumerator.Value;
+                    System.Drawing.Color drawingColor = colorElement.Value;
                     CIMColor color = ColorFactory.Instance.CreateRGBColor(drawingColor.R, drawingColor.G, drawingColor.B, drawingColor.A);
                     colors[roundedValue] = color;
                     lastRoundedValue = roundedValue;

@@ -20,16 +20,16 @@ namespace FogProModule.Project
                 //Nimmt alle ausgewählten Features der FlaecheDOs und GipsEinzugsflaecheDOs
                 //Sie bestehen aus Objekt-IDs der Features
                 string featureClassName = nameof(FlaecheDO)[..^2];
-                // The first list holds the selected FlaecheDO features; the second, despite its
-                // name oidsUnselected, holds the selected GipsEinzugsflaecheDO features.
+                // The first list holds the selected FlaecheDO features; the second holds the
+                // selected GipsEinzugsflaecheDO features.
                 IReadOnlyList<long> oidsSelected = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("FlaecheDO")
                     .GetSelection().GetObjectIDs();
                 PutSelectedFlaechenobjekteIntoList(featureClassName, oidsSelected, selectedFlaechen);
 
                 featureClassName = nameof(GipsEinzugsflaecheDO)[..^2];
-                IReadOnlyList<long> oidsUnselected = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("GipsEinzugsflaecheDO")
+                IReadOnlyList<long> einzugsflaechenOidsSelected = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("GipsEinzugsflaecheDO")
                     .GetSelection().GetObjectIDs();
-                PutSelectedFlaechenobjekteIntoList(featureClassName, oidsUnselected, selectedFlaechen);
+                PutSelectedFlaechenobjekteIntoList(featureClassName, einzugsflaechenOidsSelected, selectedFlaechen);
             });
 
             return selectedFlaechen;

@@ -16,7 +16,7 @@ namespace FogProModule.Project.ExtranOperations
         /// Seeded with the existing class names in the constructor, and extended with each new name
         /// so that one run never creates duplicates.
         /// </summary>
-        private readonly HashSet<string> _exitingNames = new HashSet<string>();
+        private readonly HashSet<string> _existingNames = new HashSet<string>();
 
         public OperationAssistant2DBodenklassen(FogProProject project) : base(project)
         {
@@ -96,7 +96,7 @@ namespace FogProModule.Project.ExtranOperations
             {
                 Bodenklasse2DDO entity = system.CreateEntity<Bodenklasse2DDO>();
                 entity.Name = GetNewUniqueName(parameters.Name);
-                _exitingNames.Add(entity.Name);
+                _existingNames.Add(entity.Name);
                 entity.Kommentar = Properties.Resources.ErzeugtMitAssistent2DBodenklassenNachGalmevik;
 
                 // A set with no ranges would get neither a table nor a value.
@@ -121,7 +121,7 @@ namespace FogProModule.Project.ExtranOperations
             List<Bodenklasse2DDO> list = _project.ExtranSystem.GetList<Bodenklasse2DDO>();
             foreach (var ent in list)
             {
-                _exitingNames.Add(ent.Name);
+                _existingNames.Add(ent.Name);
             }
         }
 
@@ -134,7 +134,7 @@ namespace FogProModule.Project.ExtranOperations
             string result = desiredName;
             int counter = 2;
 
-            while (_exitingNames.Contains(result))
+            while (_existingNames.Contains(result))
             {
                 string suffix = $"_{counter}";
 

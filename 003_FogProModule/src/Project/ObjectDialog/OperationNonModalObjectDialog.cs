@@ -160,10 +160,10 @@ namespace FogProModule.Project.ObjectDialog
 
             string typeName = item.GetType().Name;
 
-            KatalogdefinitionTabelle r = tabellen.Tabelle.FirstOrDefault(r => r.Name == typeName);
-            if (r != null)
+            KatalogdefinitionTabelle katalogTabelle = tabellen.Tabelle.FirstOrDefault(r => r.Name == typeName);
+            if (katalogTabelle != null)
             {
-                typeName = r.DisplayName;
+                typeName = katalogTabelle.DisplayName;
             }
 
             ShowObjectDialog(item);
