@@ -52,7 +52,7 @@ namespace FogProModule.Project
             // Both lookups must be filled before CreateGroupLayer runs, since it reads them while
             // recursing. They are cleared afterwards.
             _featureLayerByUri = GetFeatureLayerParametersByUri(layerDocument);
-            _groupLayerByUri = GetGroupLayerNameByUri(layerDocument);
+            _groupLayerByUri = GetGroupLayerParametersByUri(layerDocument);
 
             var rootGroupLayerCreationParameters = _groupLayerByUri.Values.FirstOrDefault(g => g.IsRoot);
             // The root group and its whole tree go into the project's first map.
@@ -118,7 +118,7 @@ namespace FogProModule.Project
             return featureLayerParametersByUri;
         }
 
-        private Dictionary<string, GroupLayerParameters> GetGroupLayerNameByUri(CIMLayerDocument layerDocument)
+        private Dictionary<string, GroupLayerParameters> GetGroupLayerParametersByUri(CIMLayerDocument layerDocument)
         {
             Dictionary<string, GroupLayerParameters> groupLayerParametersByUri = new();
             GroupLayerParameters rootGroupLayerParameter = null;
