@@ -14,9 +14,9 @@ namespace FogProModule.Common.Conversion
                 T nullObj = defaultValue;
 
                 // A value that already has type T is returned unchanged without conversion.
-                if (value is T value1)
+                if (value is T typedValue)
                 {
-                    return value1;
+                    return typedValue;
                 }
 
                 if (typeof(T) == typeof(short))

@@ -270,17 +270,17 @@ namespace FogProModule.Common.GeometryUtils
                 {
                     // Shells are made clockwise and holes counter-clockwise, the orientation Esri
                     // expects for outer and inner rings.
-                    polygonParts.Add(GetRingFromDotSpatialLineString(polly.ExteriorRing, true));
+                    polygonParts.Add(GetRingFromNetTopoLineString(polly.ExteriorRing, true));
                     foreach (LineString hole in polly.InteriorRings)
                     {
-                        polygonParts.Add(GetRingFromDotSpatialLineString(hole, false));
+                        polygonParts.Add(GetRingFromNetTopoLineString(hole, false));
                     }
                 }
             }
             return PolygonBuilderEx.CreatePolygon(polygonParts, spatialReference);
         }
 
-        private static ArcGIS.Core.Geometry.Polygon GetRingFromDotSpatialLineString(LineString lineString, bool clockwise)
+        private static ArcGIS.Core.Geometry.Polygon GetRingFromNetTopoLineString(LineString lineString, bool clockwise)
         {
             LinearRing ring = null;
             if (lineString is LinearRing linearRing)
@@ -291,11 +291,11 @@ namespace FogProModule.Common.GeometryUtils
             {
                 ring = NetTopologyGeometryUtils.CreateLinearRing(lineString.Coordinates);
             }
-            var ccLockwise = ring.IsCCW;
+            var isCounterClockwise = ring.IsCCW;
             // Reverses when the current orientation does not match the one asked for: a
             // counter-clockwise ring that should be clockwise, or a clockwise ring that should not
             // be.
-            bool reverse = ccLockwise == clockwise;
+            bool reverse = isCounterClockwise == clockwise;
             List<Segment> segments = new List<Segment>();
             List<ArcGIS.Core.Geometry.Coordinate2D> points = new List<ArcGIS.Core.Geometry.Coordinate2D>();
             for (int i = 0; i < lineString.NumPoints; i++)

@@ -35,20 +35,20 @@ namespace FogProModule.Common.GeoprocessingMethods
 
         public async Task<T> Execute(GPExecuteToolFlags? flags = null)
         {
-            GPExecuteToolFlags flags1 = flags ?? GeneralGeoprocessingFlags.Default;
+            GPExecuteToolFlags executeFlags = flags ?? GeneralGeoprocessingFlags.Default;
             var parameters = GetParameters();
             var environment = GetEnvironment();
             GPToolExecuteEventHandler callback = Callback;
 
-            var result = await Geoprocessing.ExecuteToolAsync(ToolName, parameters, environment, null, callback, flags1);
+            var result = await Geoprocessing.ExecuteToolAsync(ToolName, parameters, environment, null, callback, executeFlags);
 
             var errorMessage = string.Empty;
             // Only the first error is appended to the exception text. The others go to the log
             // only.
-            IGPMessage lastError = result.ErrorMessages.FirstOrDefault();
-            if (lastError != null)
+            IGPMessage firstError = result.ErrorMessages.FirstOrDefault();
+            if (firstError != null)
             {
-                errorMessage = lastError.Text;
+                errorMessage = firstError.Text;
             }
 
             if (result.IsFailed)

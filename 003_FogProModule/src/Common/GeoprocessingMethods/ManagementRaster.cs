@@ -25,11 +25,11 @@ namespace FogProModule.Common.GeoprocessingMethods
             private readonly object _noDataValue;
             private readonly IFogProProgressor _progressor;
 
-            public Clip(string inputRasterPathPath, FeatureClass clipFeatureClass, string outputRasterPath, object noDataValue, IFogProProgressor? progressor)
+            public Clip(string inputRasterPath, FeatureClass clipFeatureClass, string outputRasterPath, object noDataValue, IFogProProgressor? progressor)
             {
                 // A missing progressor is replaced so later calls never need a null check.
                 if (progressor == null) progressor = new DummyProgressor();
-                _inputRasterPath = inputRasterPathPath;
+                _inputRasterPath = inputRasterPath;
                 _clipFeatureClass = clipFeatureClass;
                 _outputRasterPath = outputRasterPath;
                 _noDataValue = noDataValue;
@@ -39,10 +39,10 @@ namespace FogProModule.Common.GeoprocessingMethods
 
             public async Task Execute(GPExecuteToolFlags? flags = null)
             {
-                var rangeflag = flags ?? GeneralGeoprocessingFlags.Default;
+                var executeFlags = flags ?? GeneralGeoprocessingFlags.Default;
                 var parameters = GetParameters();
                 var toolName = "management.Clip";
-                var result = await Geoprocessing.ExecuteToolAsync(toolName, parameters, null, CancellationToken.None, Callback, rangeflag);
+                var result = await Geoprocessing.ExecuteToolAsync(toolName, parameters, null, CancellationToken.None, Callback, executeFlags);
                 // Failure is turned into one exception whose text lists the tool name, a blank
                 // line and every error message, so callers see the full reason.
                 if (result.IsFailed)
