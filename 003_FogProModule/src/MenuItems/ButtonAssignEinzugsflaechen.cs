@@ -90,12 +90,12 @@ internal class ButtonAssignEinzugsflaechen : Button
             using var rowCursor = selection.Search();
             while (rowCursor.MoveNext())
             {
-                var oid = Convert.ToInt32(rowCursor.Current["Id"]);
+                var id = Convert.ToInt32(rowCursor.Current["Id"]);
                 // Rows are kept only when IsEinzugsflaeche is 1; the list holds the Id attribute,
                 // not the object id.
                 if (Convert.ToInt16(rowCursor.Current["IsEinzugsflaeche"]) == 1)
                 {
-                    result.Add(oid);
+                    result.Add(id);
                 }
             }
         });

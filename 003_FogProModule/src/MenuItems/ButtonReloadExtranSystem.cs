@@ -23,19 +23,19 @@ namespace FogProModule.MenuItems
     {
       try
       {
-        string log = Resources.ObjektmodellWirdNeuGeladen;
+        string message = Resources.ObjektmodellWirdNeuGeladen;
         // Pending edits in the Pro project add a note to the question before the user has to
         // decide.
         if (ProjectRepository.Instance.CurrentProject.ArcGISProProject.HasEdits)
         {
-          log += Environment.NewLine + Resources.InfoObjektmodellNeuLadenAenderungenSpeichern;
+          message += Environment.NewLine + Resources.InfoObjektmodellNeuLadenAenderungenSpeichern;
         }
 
-        log += Environment.NewLine;
-        log += Resources.FrageAktionDurchführen;
+        message += Environment.NewLine;
+        message += Resources.FrageAktionDurchführen;
 
         // Only Yes reloads. No or closing the box leaves the object model as it is.
-        if (MessageBox.Show(log, Resources.Frage, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+        if (MessageBox.Show(message, Resources.Frage, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
           return;
 
         await ProjectRepository.Instance.CurrentProject.ReloadExtranSystem();

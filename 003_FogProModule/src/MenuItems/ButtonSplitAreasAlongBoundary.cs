@@ -40,11 +40,11 @@ namespace FogProModule.MenuItems
         }
 
         // Es soll eine Modellgrenze2D verwendet werden, Flächendaten sind ausgewählt?
-        bool useModellGrenze = ProjectRepository.Instance.CurrentProject.FogProMap.SelectionExistsForType("Modellgrenze2DDO");
+        bool selectionExistsModellgrenze = ProjectRepository.Instance.CurrentProject.FogProMap.SelectionExistsForType("Modellgrenze2DDO");
         // Whether catchment areas are selected in the map is handed to the dialog as its second
         // flag.
-        bool splitManholes = ProjectRepository.Instance.CurrentProject.FogProMap.SelectionExistsForType("GipsEinzugsflaecheDO");
-        SplitAreasAlongBoundaryViewModel viewModel = new SplitAreasAlongBoundaryViewModel(useModellGrenze, splitManholes, UseModellgrenze);
+        bool selectionExistsEinzugsflaeche = ProjectRepository.Instance.CurrentProject.FogProMap.SelectionExistsForType("GipsEinzugsflaecheDO");
+        SplitAreasAlongBoundaryViewModel viewModel = new SplitAreasAlongBoundaryViewModel(selectionExistsModellgrenze, selectionExistsEinzugsflaeche, UseModellgrenze);
         // The Pro main window owns the dialog, so the modal window stays in front of it.
         SplitAreasAlongBoundaryView view = new SplitAreasAlongBoundaryView(viewModel) { Owner = System.Windows.Application.Current.MainWindow };
         view.ShowDialog();

@@ -94,7 +94,7 @@ internal class MapToolDrawSeriesOfConduits : MapTool
 
         // Keys are indexes into SnappingResults. Snaps that resolve to no known node are absent,
         // so the keys can have gaps.
-        Dictionary<int, KnotenDO> snapNodes = await GetSnapNodesAsnc(SnappingResults);
+        Dictionary<int, KnotenDO> snapNodes = await GetSnapNodesAsync(SnappingResults);
         var geländemodellRasterDos = ProjectRepository.Instance.CurrentProject.ExtranSystem.GetList<GelaendemodellRasterDO>();
 
         // The dialog only gets the total length and the first and last vertex. The operation
@@ -138,7 +138,7 @@ internal class MapToolDrawSeriesOfConduits : MapTool
     /// <summary>
     /// Returns a dictionary of all snapped nodes, with the index of the snap result as key.
     /// </summary>
-    private async Task<Dictionary<int, KnotenDO>> GetSnapNodesAsnc(IReadOnlyList<SnapResult> snapResults)
+    private async Task<Dictionary<int, KnotenDO>> GetSnapNodesAsync(IReadOnlyList<SnapResult> snapResults)
     {
         Dictionary<int, KnotenDO> result = new Dictionary<int, KnotenDO>();
         // Feature class and cursor access must run on the QueuedTask thread.

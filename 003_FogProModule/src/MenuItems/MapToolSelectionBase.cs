@@ -18,7 +18,7 @@ internal abstract class MapToolSelectionBase : MapTool
 {
     #region Fields
 
-    private MapPoint _mouseDownPoint;
+    private MapPoint _mouseUpPoint;
 
     #endregion
 
@@ -47,9 +47,9 @@ internal abstract class MapToolSelectionBase : MapTool
     protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
     {
         // An empty sketch with no stored point is passed on unchanged.
-        if (geometry.IsEmpty && (_mouseDownPoint != null))
+        if (geometry.IsEmpty && (_mouseUpPoint != null))
         {
-            geometry = _mouseDownPoint; 
+            geometry = _mouseUpPoint; 
         }
         
         try
@@ -66,7 +66,7 @@ internal abstract class MapToolSelectionBase : MapTool
         }
 
         // Cleared so that a later empty sketch cannot reuse an old position.
-        _mouseDownPoint = null;
+        _mouseUpPoint = null;
         return await base.OnSketchCompleteAsync(geometry);
     }
 
@@ -86,7 +86,7 @@ internal abstract class MapToolSelectionBase : MapTool
         await QueuedTask.Run(() =>
         {
             // ClientToMap must run on the QueuedTask thread.
-            _mouseDownPoint = MapView.Active.ClientToMap(e.ClientPoint);
+            _mouseUpPoint = MapView.Active.ClientToMap(e.ClientPoint);
         });
     }
 

@@ -22,7 +22,7 @@ internal class MapToolShowCurve : MapTool
 {
     #region Fields
 
-    private MapPoint _mouseDownPoint;
+    private MapPoint _mouseUpPoint;
 
     #endregion
 
@@ -48,11 +48,11 @@ internal class MapToolShowCurve : MapTool
 
     protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
     {
-        if (geometry.IsEmpty && (_mouseDownPoint != null))
+        if (geometry.IsEmpty && (_mouseUpPoint != null))
         {
             // A plain click produces an empty rectangle, so the stored mouse-up position is used
             // instead.
-            geometry = _mouseDownPoint;
+            geometry = _mouseUpPoint;
         }
 
         try
@@ -69,7 +69,7 @@ internal class MapToolShowCurve : MapTool
         }
 
         // Cleared so that a later empty sketch cannot reuse an old position.
-        _mouseDownPoint = null;
+        _mouseUpPoint = null;
         return await base.OnSketchCompleteAsync(geometry);
     }
 
@@ -87,7 +87,7 @@ internal class MapToolShowCurve : MapTool
     {
         // apparently, during a mouse up event while not sketching new geometry, the current mouse position is
         // not passed in OnSketchCompleteAsync, so we have to store the position separately and use that
-        await QueuedTask.Run(() => { _mouseDownPoint = MapView.Active.ClientToMap(e.ClientPoint); });
+        await QueuedTask.Run(() => { _mouseUpPoint = MapView.Active.ClientToMap(e.ClientPoint); });
     }
 
     #endregion

@@ -100,13 +100,13 @@ namespace FogProModule.MenuItems
         /// </summary>
         private bool ValidateSplitPoint(RohrDO rohr, MapPoint splitPoint)
         {
-            var geometry = rohr.SchachtObenRef;
-            if (geometry is null || !geometry.XKoordinate.HasValue || !rohr.SchachtObenRef.YKoordinate.HasValue)
+            var schachtOben = rohr.SchachtObenRef;
+            if (schachtOben is null || !schachtOben.XKoordinate.HasValue || !rohr.SchachtObenRef.YKoordinate.HasValue)
             {
                 return false;
             }
-            var geometry2 = rohr.SchachtUntenRef;
-            if (geometry2 is null || !geometry2.XKoordinate.HasValue || !rohr.SchachtUntenRef.YKoordinate.HasValue)
+            var schachtUnten = rohr.SchachtUntenRef;
+            if (schachtUnten is null || !schachtUnten.XKoordinate.HasValue || !rohr.SchachtUntenRef.YKoordinate.HasValue)
             {
                 return false;
             }
