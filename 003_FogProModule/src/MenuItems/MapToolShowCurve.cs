@@ -151,7 +151,6 @@ internal class MapToolShowCurve : MapTool
             return null;
         }
 
-        BusinessEntity? entity = viewModel.SelectedItem;
-        return entity;
+        return viewModel.SelectedItem;
     }
 }

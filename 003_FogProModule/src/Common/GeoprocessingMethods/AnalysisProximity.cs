@@ -13,8 +13,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         public static async Task<FeatureClass> GetBufferAsync(FeatureClass inputFeatureClass, double bufferDistance, Geodatabase outputGeodatabase, string outputFeatureClassName, IFogProProgressor? p = null)
         {
             var tool = new Buffer(inputFeatureClass, bufferDistance, outputGeodatabase, outputFeatureClassName, p);
-            var result = await tool.Execute();
-            return result;
+            return await tool.Execute();
         }
 
         private class Buffer : FogProGeoprocessingTool<FeatureClass>

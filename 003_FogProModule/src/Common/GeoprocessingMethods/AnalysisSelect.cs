@@ -40,9 +40,8 @@ namespace FogProModule.Common.GeoprocessingMethods
       protected override IReadOnlyList<string> GetParameters()
       {
         // Parameter order follows analysis.Select: input, output, then the where clause.
-        var result = Geoprocessing.MakeValueArray(_inputFeatureClass,
+        return Geoprocessing.MakeValueArray(_inputFeatureClass,
           _outputPath, _whereCondition);
-        return result;
       }
 
       protected override string ToolName => "analysis.Select";

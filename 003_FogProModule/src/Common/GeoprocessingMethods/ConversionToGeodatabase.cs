@@ -14,8 +14,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         public static async Task<FeatureClass> ExportFeatures(FeatureClass featureClass, Geodatabase outputGeodatabase, string outputFeatureClassName, string? whereClause, IFogProProgressor? p = null)
         {
             var tool = new Export(featureClass, whereClause, outputGeodatabase, outputFeatureClassName, p);
-            var result = await tool.Execute();
-            return result;
+            return await tool.Execute();
         }
 
         private class Export : FogProGeoprocessingTool<FeatureClass>

@@ -19,8 +19,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         public static async Task<FeatureClass> CreateFeatureClass(Geodatabase outputGeodatabase, string outputFeatureClassName, GeometryType geometryType, SpatialReference spatialReference, GPExecuteToolFlags executeFlags)
         {
             var tool = new CreateFeatureClassTool(outputGeodatabase, outputFeatureClassName, geometryType, spatialReference);
-            var result = await tool.Execute(executeFlags);
-            return result;
+            return await tool.Execute(executeFlags);
         }
 
         private class CreateFeatureClassTool : FogProGeoprocessingTool<FeatureClass>

@@ -10,8 +10,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         public static async Task<FeatureClass> MultipartToSinglepartAsync(FeatureClass featureClass, Geodatabase outputGeodatabase, string outputFeatureClassName, IFogProProgressor? p = null)
         {
             var tool = new MultipartToSinglepart(featureClass, outputGeodatabase, outputFeatureClassName, p);
-            var result = await tool.Execute();
-            return result;
+            return await tool.Execute();
         }
 
         /// <summary>
@@ -21,8 +20,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         public static async Task<FeatureClass> MinimumBoundingGeometryAsync(FeatureClass featureClass, BoundingGeometryType geometryType, Geodatabase outputGeodatabase, string outputFeatureClassName, IFogProProgressor? p = null)
         {
             var tool = new MinimumBoundingGeometry(featureClass, geometryType, outputGeodatabase, outputFeatureClassName, p);
-            var result = await tool.Execute();
-            return result;
+            return await tool.Execute();
         }
 
         private class MultipartToSinglepart : FogProGeoprocessingTool<FeatureClass>

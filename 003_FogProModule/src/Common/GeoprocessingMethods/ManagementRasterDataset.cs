@@ -18,8 +18,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         {
             // Progress is not reported here, because no progressor is handed to the tool.
             var t = new CreateRasterDatasetTool(outputGdb, rasterName, cellSize, rasterPixelType, spatialReference);
-            var result = await t.Execute(GPExecuteToolFlags.None);
-            return result;
+            return await t.Execute(GPExecuteToolFlags.None);
         }
 
 
@@ -29,8 +28,7 @@ namespace FogProModule.Common.GeoprocessingMethods
         public static async Task<RasterDataset> MosaicToNewRaster(List<string> inputRasterFilePaths, Geodatabase outputGdb, string rasterName, RasterPixelType rasterPixelType, SpatialReference spatialReference)
         {
             var t = new MosaicToNewRasterTool(inputRasterFilePaths, outputGdb, rasterName, rasterPixelType, spatialReference);
-            var result = await t.Execute(GPExecuteToolFlags.None);
-            return result;
+            return await t.Execute(GPExecuteToolFlags.None);
         }
 
 

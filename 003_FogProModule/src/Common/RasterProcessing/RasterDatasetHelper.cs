@@ -14,8 +14,7 @@ internal static class RasterDatasetHelper
     var fileSystemConnectionPath = new ArcGIS.Core.Data.FileSystemConnectionPath(new Uri(rasterDirectory),
       ArcGIS.Core.Data.FileSystemDatastoreType.Raster);
     var datastore = new ArcGIS.Core.Data.FileSystemDatastore(fileSystemConnectionPath);
-    var rasterDataset = datastore.OpenDataset<RasterDataset>(fileName);
-    return rasterDataset;
+    return datastore.OpenDataset<RasterDataset>(fileName);
   }
 
   public static FogProRasterProperties GetRasterProperties(Raster raster)

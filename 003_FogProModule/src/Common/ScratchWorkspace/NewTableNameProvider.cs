@@ -24,8 +24,7 @@ internal static class NewTableNameProvider
       }
     }
 
-    var guid = Guid.NewGuid().ToString();
-    return guid;
+    return Guid.NewGuid().ToString();
   }
 
   private static bool TableExists(Geodatabase geodatabase, string tableName)

@@ -79,9 +79,7 @@ public static class ScratchWorkspaceManager
     // The name has a resolution of one second, so calls within the same second depend on the
     // suffix loop to stay distinct.
     var initialName = "scratch_" + DateTime.Now.ToString("yyyyMMddHHmmss");
-    var result = makeCaptionUnique(initialName);
-
-    return result;
+    return makeCaptionUnique(initialName);
   }
 
   private static HashSet<string> GetExistingGeodatabases()

@@ -35,9 +35,8 @@ namespace FogProModule.Common.SpatialIndex
       // Coordinates are offset from the origin fixed by the first added geometry and scaled by the
       // edge length. IndexPair receives the raw double quotients, so the cell they map to depends
       // on how IndexPair turns a fractional value into a cell index.
-      var indexPair = new IndexPair((point.X - SpatialIndexStartX) / SpatialIndexEdgeLength,
+      return new IndexPair((point.X - SpatialIndexStartX) / SpatialIndexEdgeLength,
         (point.Y - SpatialIndexStartY) / SpatialIndexEdgeLength);
-      return indexPair;
     }
 
     /// <summary>
