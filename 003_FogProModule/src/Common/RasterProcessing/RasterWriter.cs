@@ -37,8 +37,8 @@ internal class RasterWriter
         int pixelBlockWidth = pixelBlock.GetWidth();
         int pixelBlockHeight = pixelBlock.GetHeight();
 
-        int xOffset = (int)rasterCursor.GetTopLeft().Item1;
-        int yOffset = (int)rasterCursor.GetTopLeft().Item2;
+        int xOffset = rasterCursor.GetTopLeft().Item1;
+        int yOffset = rasterCursor.GetTopLeft().Item2;
 
         Array pixelValues = pixelBlock.GetPixelData(0, false);
         // The mask has one bit per pixel, with the most significant bit first within each byte.
