@@ -28,7 +28,7 @@ internal class ButtonAbflusshindAggregieren : Button
             // exists.
             var viewModel = new GeneralizationModel(ProjectRepository.Instance.CurrentProject.FogProMap.SelectionExistsForType(nameof(Abflusshindernis2DDO)), EGeneralizationType.AggregateBuildings)
             {
-                HelpCommand = new HelpCommand("9713"),
+                HelpCommand = new HelpCommand(FogProHelpIds.AbflusshindernisseAggregieren),
             };
             new GeneralizationView(viewModel).ShowDialog();
 

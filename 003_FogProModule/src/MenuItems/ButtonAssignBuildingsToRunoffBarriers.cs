@@ -30,7 +30,7 @@ internal class ButtonAssignBuildingsToRunoffBarriers : Button
             // selection is used and whether existing values are overwritten.
             var viewModel = new AssignmentViewModel(nameof(FlaecheDO), Resources.GebaeudeflaechenAnAbflusshindernisseZuordnen)
             {
-                HelpCommand = new HelpCommand("9706"),
+                HelpCommand = new HelpCommand(FogProHelpIds.GebaeudeflaechenZuordnen),
             };
 
             // Owned by the main window so the modal dialog stays in front of it.

@@ -29,7 +29,7 @@ namespace FogProModule.MenuItems
                 // The class name string selects which layer the shared assignment dialog works on.
                 AssignmentViewModel viewModel = new AssignmentViewModel("StrassenablaufDO", Resources.StrassenablaeufeZuordnen)
                 {
-                    HelpCommand = new HelpCommand("9705")
+                    HelpCommand = new HelpCommand(FogProHelpIds.StraßenablaeufeZuordnen)
                 };
                 new AssignmentView(viewModel)
                 {

@@ -35,7 +35,7 @@ namespace FogProModule.MenuItems
                 new OkCancelHelpViewModel(Resources.Assistent2DBodenklassen, 
                     Resources.Erzeugung2DBodenklassenNachGalmevik)
                 {
-                    HelpCommand = new HelpCommand("9716")
+                    HelpCommand = new HelpCommand(FogProHelpIds.Assistent2DBodenklassen)
                 };
 
             // The dialog is shown outside the try block, so an exception while showing it is

@@ -27,7 +27,7 @@ namespace FogProModule.MenuItems
 
                 MakeOakTableViewModel viewModel = new MakeOakTableViewModel()
                 {
-                    HelpCommand = new HelpCommand("9722")
+                    HelpCommand = new HelpCommand(FogProHelpIds.GalmevikTabelleErstellen)
                 };
                 // The item list has to be filled before the dialog opens so that the dialog has
                 // something to show.

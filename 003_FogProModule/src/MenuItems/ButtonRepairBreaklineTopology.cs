@@ -32,7 +32,7 @@ namespace FogProModule.MenuItems
           EGeneralizationType.RepairBreaklineTopology);
 
         // The help id is passed on as given and reached through the dialog's help command.
-        viewModel.HelpCommand = new HelpCommand("9714");
+        viewModel.HelpCommand = new HelpCommand(FogProHelpIds.BruchkantenTopologieBereinigen);
         GeneralizationView view = new GeneralizationView(viewModel);
         view.ShowDialog();
 
