@@ -40,10 +40,10 @@ namespace FogProModule.AssignmentLines {
             if (!ids.Any()) { return; }
             string idsClause = FogProModule.Common.QueryHelper.CreateCommaSeparatedList(ids);
 
-            string clause1 = "Id IN (" + idsClause + ")";
-            string clause2 = "IdEndpunkt IN (" + idsClause + ")";
+            string startIdClause = "Id IN (" + idsClause + ")";
+            string endIdClause = "IdEndpunkt IN (" + idsClause + ")";
             // Picks lines whose start or end id is in the set.
-            string clause = clause1 + " OR " + clause2;
+            string clause = startIdClause + " OR " + endIdClause;
 
             var filter = new QueryFilter { WhereClause = clause };
             InitializeForFilter(filter);
@@ -52,8 +52,8 @@ namespace FogProModule.AssignmentLines {
             using var cursor = _assignmentLinesFeatureClass.Search(filter);
             while (cursor.MoveNext()) {
                 int id = System.Convert.ToInt32(cursor.Current["Id"]);
-                int pegelID = System.Convert.ToInt32(cursor.Current["IdEndpunkt"]);
-                IZuordnungslinie reistered = _generator.ResisterExistingLine(id, pegelID);
+                int endpointId = System.Convert.ToInt32(cursor.Current["IdEndpunkt"]);
+                IZuordnungslinie reistered = _generator.ResisterExistingLine(id, endpointId);
                 // A null result is not registered with the synchronizer.
                 if (reistered != null) {
                     _layerSynchronizer.RegisterAssignmentLine(reistered);

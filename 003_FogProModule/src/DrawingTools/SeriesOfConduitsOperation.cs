@@ -68,7 +68,7 @@ namespace FogProModule.DrawingTools
 
         private KnotenDO CreateNode(MapPoint point, double? invertElevation, NodePosition position)
         {
-            KnotenDO xy;
+            KnotenDO node;
             // The culvert tool puts outlets at both ends and manholes in between; the other tools
             // create only manholes.
             if (_viewModel.IsCulvertTool)
@@ -95,27 +95,27 @@ namespace FogProModule.DrawingTools
                     {
                         strokeOutlet.KonstanterWasserspiegel = (double)invertElevation;
                     }
-                    xy = strokeOutlet as KnotenDO;
+                    node = strokeOutlet as KnotenDO;
                 }
                 else
                 {
-                    xy = _project.ExtranSystem.CreateEntity<SchachtDO>();
-                    xy.Kanalart = _viewModel.SelectedConduitType;
+                    node = _project.ExtranSystem.CreateEntity<SchachtDO>();
+                    node.Kanalart = _viewModel.SelectedConduitType;
                 }
             }
             else
             {
-                xy = _project.ExtranSystem.CreateEntity<SchachtDO>();
-                xy.Kanalart = _viewModel.SelectedConduitType;
+                node = _project.ExtranSystem.CreateEntity<SchachtDO>();
+                node.Kanalart = _viewModel.SelectedConduitType;
             }
-            xy!.XKoordinate = point.X;
-            xy.YKoordinate = point.Y;
-            xy.NewName();
+            node!.XKoordinate = point.X;
+            node.YKoordinate = point.Y;
+            node.NewName();
             if (invertElevation != null)
             {
-                xy.Sohlhoehe = (double)invertElevation;
+                node.Sohlhoehe = (double)invertElevation;
             }
-            return xy;
+            return node;
 
         }
 

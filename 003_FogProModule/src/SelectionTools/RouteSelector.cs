@@ -235,13 +235,13 @@ namespace FogProModule.SelectionTools
         private double ConstructAngle(Point from, Point through, Point to)
         {
             // Convert points to vectors for angle calculation
-            var vector1 = new Vector2D(from.Coordinate);
-            var vector2 = new Vector2D(through.Coordinate);
-            var vector3 = new Vector2D(to.Coordinate);
+            var fromVector = new Vector2D(from.Coordinate);
+            var throughVector = new Vector2D(through.Coordinate);
+            var toVector = new Vector2D(to.Coordinate);
 
             // Calculate vectors - through is the center point of the angle
-            var v1 = vector1 - vector2;
-            var v2 = vector3 - vector2;
+            var v1 = fromVector - throughVector;
+            var v2 = toVector - throughVector;
 
             // Calculate angle between vectors
             return AngleBetweenOriented(v1, v2);

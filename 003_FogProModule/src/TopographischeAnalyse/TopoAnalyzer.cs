@@ -353,7 +353,7 @@ namespace FogProModule.TopographischeAnalyse
 
         private async Task<List<Polygon>> GetCatchmentPolygon(
             IRasterValueProvider<byte> flowDirectionRaster,
-            Polygon analysisArea, Geodatabase gdb, int i, IFogProProgressor p)
+            Polygon analysisArea, Geodatabase gdb, int analysisAreaOid, IFogProProgressor p)
         {
             //1 step for pour points
             //1 step to compute watershed
@@ -375,10 +375,10 @@ namespace FogProModule.TopographischeAnalyse
             var watershedsRaster = watershedTool.ComputeWatersheds(flowDirectionRaster, pourPoints);
             p.Step();
             var watershedsRasterUri =
-                await WriteSingleRaster(watershedsRaster, gdb, $"Watershed_{i}", RasterPixelType.SHORT);
+                await WriteSingleRaster(watershedsRaster, gdb, $"Watershed_{analysisAreaOid}", RasterPixelType.SHORT);
             p.Step();
 
-            var watershedPolygonFeatureClass = await this.RasterToPolygons(gdb, $"Watershed_Polygons_{i}",
+            var watershedPolygonFeatureClass = await this.RasterToPolygons(gdb, $"Watershed_Polygons_{analysisAreaOid}",
                 watershedsRasterUri);
             p.Step();
             var result = new List<Polygon>();

@@ -69,11 +69,11 @@ internal class LayerLoaderZugeordneteFlaechen : LayerLoader
     /// Only a real change re-renders, and the renderer must be updated on the ArcGIS main CIM
     /// thread.
     /// </summary>
-    public async Task SetMitGeometrie(bool b)
+    public async Task SetMitGeometrie(bool mitGeometrie)
     {
-        if (FlaechenMitGeometrie != b)
+        if (FlaechenMitGeometrie != mitGeometrie)
         {
-            FlaechenMitGeometrie = b;
+            FlaechenMitGeometrie = mitGeometrie;
             await QueuedTask.Run(() => { UpdateLayerProperties(); });
         }
     }

@@ -80,9 +80,9 @@ namespace FogProModule.ObjectDialog.ViewModels
         {
             get
             {
-                var assembly1 = typeof(BusinessEntity).Assembly;
-                var assembly2 = typeof(SchachtDO).Assembly;
-                var assemblies = new List<Assembly> { assembly1, assembly2 };
+                var frameworkAssembly = typeof(BusinessEntity).Assembly;
+                var dataObjectsAssembly = typeof(SchachtDO).Assembly;
+                var assemblies = new List<Assembly> { frameworkAssembly, dataObjectsAssembly };
                 var typeList = GetTypeList(assemblies);
                 var result = new List<UiHelper<Type>>();
                 foreach (var type in typeList)
