@@ -200,7 +200,7 @@ namespace FogProModule.AssignmentTools
             using var buffer = fc.CreateRowBuffer();
             using var insertCursor = fc.CreateInsertCursor();
 
-            var netDxfConverter = new NetTopoGeometryConverter2();
+            var geometryConverter = new NetTopoGeometryConverter2();
 
             foreach (var poly in lstPoly)
             {
@@ -208,7 +208,7 @@ namespace FogProModule.AssignmentTools
                 var thiessenpol = poly.Value;
 
                 buffer["Name"] = name;
-                buffer["Shape"] = netDxfConverter.GetEsriPolygonFromNetTopoMultiPolygon(thiessenpol, _project.SpatialReference);
+                buffer["Shape"] = geometryConverter.GetEsriPolygonFromNetTopoMultiPolygon(thiessenpol, _project.SpatialReference);
 
                 insertCursor.Insert(buffer);
             }

@@ -216,12 +216,12 @@ namespace FogProModule.TopographischeAnalyse
             p.Step();
             // Pixels with a filled-minus-original difference below 0.01 are not treated as part of
             // any depression region.
-            var allStreams = RasterRegionAnalyzer.ExtractAllRegions(depressionsRaster, 0.01);
+            var allRegions = RasterRegionAnalyzer.ExtractAllRegions(depressionsRaster, 0.01);
             p.Step();
             // Keeps only regions that pass all user thresholds; depths of 1000 or more are dropped
             // as implausible values. Area and volume use cell area, e.g. 12 pixels at 0.25 m² per
             // cell give 3 m², and an accumulated depth of 8 m over 0.25 m² cells gives 2 m³.
-            var filteredSinks = allStreams.Where(s =>
+            var filteredSinks = allRegions.Where(s =>
                 s.Max >= _parameters.MinSinkDepth && s.Max < 1000 &&
                 s.TotalPixelCount * _cellArea >= _parameters.MinSinkArea &&
                 s.Accumulated * _cellArea >= _parameters.MinSinkVolume

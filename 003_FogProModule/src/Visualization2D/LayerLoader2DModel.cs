@@ -81,7 +81,7 @@ namespace FogProModule.Visualization2D
         {
             double min, max;
             GetMinMax(model, out min, out max);
-            var stepSize = (max - min);
+            var valueRange = (max - min);
 
             var renderer = (CIMClassBreaksRenderer)layer.GetRenderer();
             // The classification method is set to Quantile, while the bounds below are computed in
@@ -91,7 +91,7 @@ namespace FogProModule.Visualization2D
             renderer.MinimumBreak = min;
 
             int breakCount = renderer.Breaks.Count();
-            double classSize = stepSize / breakCount;
+            double classSize = valueRange / breakCount;
 
             double newMin = min;
             for (int i = 0; i < breakCount; i++)

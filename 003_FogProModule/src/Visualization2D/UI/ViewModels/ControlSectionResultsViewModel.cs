@@ -202,10 +202,10 @@ public class ControlSectionResultsViewModel : Select2DItemViewModel
     /// </summary>
     protected override bool IsToBeConsidered(Item2D item)
     {
-        var workspace2DItem = Path.Combine(item.FullPath, "Result2D.gdb");
-        if (!Directory.Exists(workspace2DItem)) return false;
+        var resultGdbPath = Path.Combine(item.FullPath, "Result2D.gdb");
+        if (!Directory.Exists(resultGdbPath)) return false;
 
-        using var geodatabase = new GeodatabaseProxy(new FileGeodatabaseConnectionPath(new System.Uri(workspace2DItem)));
+        using var geodatabase = new GeodatabaseProxy(new FileGeodatabaseConnectionPath(new System.Uri(resultGdbPath)));
         var tableName = "CS_" + _controlSectionName;
         return geodatabase.ContainsTable(tableName);
     }

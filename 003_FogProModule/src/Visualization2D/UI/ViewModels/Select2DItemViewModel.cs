@@ -51,13 +51,13 @@ public class Select2DItemViewModel : SelectionViewModel<Item2D>
     /// </summary>
     private void InitItemList()
     {
-        var workspace2Folder = ProjectRepository.Instance.CurrentProject.Workspace2D;
+        var workspace2DFolder = ProjectRepository.Instance.CurrentProject.Workspace2D;
         var ending = _itemType == Item2DType.Model ? ".model" : ".result";
         var endingLength = ending.Length;
         var items = new List<UiHelper<Item2D>>();
         if (AddItemForNone)
             items.Add(new UiHelper<Item2D>(null, Resources.Keines));
-        foreach (var subfolder in Directory.GetDirectories(workspace2Folder, $"*{ending}"))
+        foreach (var subfolder in Directory.GetDirectories(workspace2DFolder, $"*{ending}"))
         {
             var subfolderInfo = new DirectoryInfo(subfolder);
             // Strips the suffix, so a folder "Storm.result" shows as "Storm".
