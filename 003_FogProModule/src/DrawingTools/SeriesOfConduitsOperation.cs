@@ -95,7 +95,7 @@ namespace FogProModule.DrawingTools
                     {
                         strokeOutlet.KonstanterWasserspiegel = (double)invertElevation;
                     }
-                    node = strokeOutlet as KnotenDO;
+                    node = strokeOutlet;
                 }
                 else
                 {

@@ -321,13 +321,13 @@ namespace FogProModule.ManualAssignment
         /// </summary>
         private void AssignSourcesToTarget(int targetId, HashSet<int> sourceIds, ESourceType sourceType)
         {
-            var targetEntity = (Evdania.Business.Framework.BusinessEntity)_project.ExtranSystem.GetById(targetId);
+            var targetEntity = _project.ExtranSystem.GetById(targetId);
             if (targetEntity is null)
                 return;
 
             foreach (int sourceId in sourceIds)
             {
-                var sourceEntity = (Evdania.Business.Framework.BusinessEntity)_project.ExtranSystem.GetById(sourceId);
+                var sourceEntity = _project.ExtranSystem.GetById(sourceId);
                 if (sourceEntity is not null)
                 {
                     Assign(sourceEntity, targetEntity, sourceType);
@@ -399,7 +399,7 @@ namespace FogProModule.ManualAssignment
             {
                 foreach (int sourceId in sourceIds)
                 {
-                    var sourceEntity = (Evdania.Business.Framework.BusinessEntity)_project.ExtranSystem.GetById(sourceId);
+                    var sourceEntity = _project.ExtranSystem.GetById(sourceId);
                     if (sourceEntity is not null)
                     {
                         DeleteAssignment(sourceEntity, sourceType);
@@ -423,7 +423,7 @@ namespace FogProModule.ManualAssignment
         private int GetSingleEntityIdFromUserChoice(List<int> ids)
         {
             var entities = ids
-                .Select(id => (Evdania.Business.Framework.BusinessEntity)_project.ExtranSystem.GetById(id))
+                .Select(id => _project.ExtranSystem.GetById(id))
                 .Where(e => e is not null)
                 .ToList();
 
