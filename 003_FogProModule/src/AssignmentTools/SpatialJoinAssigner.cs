@@ -133,9 +133,8 @@ namespace FogProModule.AssignmentTools {
         }
         private async Task<FeatureClass> GetJoinFeatureClassAsnc(FeatureClass sourceFeatureClass, FeatureClass targetFatureClass, IFogProProgressor p) {
             string name = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
-            var op = await AnalysisOverlay.GetSpatialJoinAsync(sourceFeatureClass, targetFatureClass, _scratchWorkspace, name,
+            return await AnalysisOverlay.GetSpatialJoinAsync(sourceFeatureClass, targetFatureClass, _scratchWorkspace, name,
                 JoinOperationType.OneToOne, false, JoinMatchType, p);
-            return op;
         }
         private Dictionary<int, int> GetAssignmentDictionary(FeatureClass joinFeatureClass, IFogProProgressor p) {
             var assignmentDictionary = new Dictionary<int, int>();

@@ -180,8 +180,7 @@ namespace FogProModule.TopographischeAnalyse
         {
             using (var analysisAreaFeatureClass = _parameters.LayerCatchmentAnalysisArea.GetOriginFeatureClass())
             {
-                var featureCount = (int)analysisAreaFeatureClass.GetCount();
-                return featureCount;
+                return (int)analysisAreaFeatureClass.GetCount();
             }
         }
 
@@ -609,8 +608,7 @@ namespace FogProModule.TopographischeAnalyse
             {
                 for (int y = 0; y < h; y++)
                 {
-                    var value = matrix[x, y];
-                    result[x, y] = value;
+                    result[x, y] = matrix[x, y];
                 }
             }
 

@@ -68,8 +68,7 @@ namespace FogProModule.SelectionTools.UI.ViewModels
                     // Parsed with the user's current culture, so the decimal separator follows the
                     // locale. If parsing fails, a message is shown and logged, and the stored
                     // distance keeps its previous value.
-                    var flow = Convert.ToDouble(value, CultureInfo.CurrentCulture);
-                    _distanceFromBoundary = flow;
+                    _distanceFromBoundary = Convert.ToDouble(value, CultureInfo.CurrentCulture);
                 }
                 catch (Exception ex)
                 {
