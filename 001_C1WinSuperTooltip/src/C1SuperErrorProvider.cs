@@ -622,6 +622,11 @@ namespace C1.Win.SuperTooltip
                     {
                         _blinkTimer.Interval = value;
                     }
+                    else if (_blinkStyle == ErrorBlinkStyle.AlwaysBlink)
+                    {
+                        // AlwaysBlink asked for while the rate was 0 starts blinking now.
+                        _EnsureTimerStart();
+                    }
                 }
             }
         }

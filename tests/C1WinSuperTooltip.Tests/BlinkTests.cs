@@ -95,6 +95,9 @@ namespace C1WinSuperTooltip.Tests
                 Assert.Throws<ArgumentOutOfRangeException>(() => ep.BlinkRate = -1);
                 Assert.Equal(5, ep.BlinkCount);
                 Assert.Equal(0, ep.BlinkRate);
+                // Raising the rate then starts the blinking asked for.
+                ep.BlinkRate = 50;
+                Assert.True(CountBlinks(ui.IconOf(box), 400) > 0);
             }
         }
 
