@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -83,6 +84,7 @@ namespace FogProModule.Laengsschnitt.Export
                 box.SetBinding(TextBox.TextProperty, new Binding(nameof(PropertyProxy.Value))
                 {
                     Source = new PropertyProxy(entity, propertyInfo),
+                    Converter = new PropertyTypeConverter(propertyInfo.PropertyType),
                     UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
                 });
                 text = box;
@@ -170,6 +172,35 @@ namespace FogProModule.Laengsschnitt.Export
             if (lineType == EEvdaniaLaengsschnittLinientyp.Hintergrund)
             {
                 shape.StrokeDashArray = new DoubleCollection { 4, 2 };
+            }
+        }
+
+        /// <summary>
+        /// Shows a bound value as text and turns the edited text back into the property's type;
+        /// an empty text clears a nullable property.
+        /// </summary>
+        private sealed class PropertyTypeConverter : IValueConverter
+        {
+            private readonly Type _propertyType;
+
+            public PropertyTypeConverter(Type propertyType)
+            {
+                _propertyType = propertyType;
+            }
+
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return System.Convert.ToString(value, culture);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                Type valueType = Nullable.GetUnderlyingType(_propertyType);
+                if (valueType != null && string.IsNullOrWhiteSpace(value as string))
+                {
+                    return null;
+                }
+                return System.Convert.ChangeType(value, valueType ?? _propertyType, culture);
             }
         }
     }
