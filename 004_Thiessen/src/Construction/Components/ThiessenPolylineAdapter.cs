@@ -92,34 +92,34 @@ public class ThiessenPolylineAdapter : ThiessenLineCollectionAdapter
             return true;
         }
 
-        foreach (IThiessenLine geometry in geometries)
+        foreach (IThiessenLine existingLine in geometries)
         {
             // A line can occupy several cells; this registry makes each neighbour be compared only
             // once per new line.
-            if (usedLinesRegistry.ContainsKey(geometry.ParentID))
+            if (usedLinesRegistry.ContainsKey(existingLine.ParentID))
             {
                 continue;
             }
 
-            usedLinesRegistry.Add(geometry.ParentID, geometry.ParentID);
-            Core.Classic.Diagrams.Extent extent = geometry.ThiessenExtent;
-            Core.Classic.Diagrams.Extent thiessenExtent = newThiessenLine.ThiessenExtent;
+            usedLinesRegistry.Add(existingLine.ParentID, existingLine.ParentID);
+            Core.Classic.Diagrams.Extent existingExtent = existingLine.ThiessenExtent;
+            Core.Classic.Diagrams.Extent newExtent = newThiessenLine.ThiessenExtent;
             // Quick rejection when the two extents do not overlap on X or on Y.
-            if (Math.Max(extent.XMin, thiessenExtent.XMin) > Math.Min(extent.XMax, thiessenExtent.XMax) ||
-                Math.Max(extent.YMin, thiessenExtent.YMin) > Math.Min(extent.YMax, thiessenExtent.YMax))
+            if (Math.Max(existingExtent.XMin, newExtent.XMin) > Math.Min(existingExtent.XMax, newExtent.XMax) ||
+                Math.Max(existingExtent.YMin, newExtent.YMin) > Math.Min(existingExtent.YMax, newExtent.YMax))
             {
                 continue;
             }
 
             try
             {
-                if (geometry.IsShapeEqualsTo(newThiessenLine))
+                if (existingLine.IsShapeEqualsTo(newThiessenLine))
                 {
                     return false;
                 }
 
                 ILineRelationship lineRelationship =
-                    m_lineRelationshipChecker.GetPolylineRelationship(newThiessenLine, geometry, lineProperties);
+                    m_lineRelationshipChecker.GetPolylineRelationship(newThiessenLine, existingLine, lineProperties);
                 if (lineRelationship.Overlap)
                 {
                     return false;
@@ -129,7 +129,7 @@ public class ThiessenPolylineAdapter : ThiessenLineCollectionAdapter
                 {
                     // Both lines are split at each crossing, so segments later end at shared
                     // points.
-                    SplitLinesAtIntersectionPointIfRequired(newThiessenLine, geometry);
+                    SplitLinesAtIntersectionPointIfRequired(newThiessenLine, existingLine);
                 }
             }
             catch (Exception)
