@@ -48,13 +48,13 @@ public class ThiessenLineCollection
     /// </summary>
     public IThiessenLineCollection MakeStrictlyFilteredSubcollection(HashSet<int> parentIds, IThiessenBoundary thiessenBoundary)
     {
-        ThiessenLineCollection filteredThiessenSegments = CreateLineCollection();
-        filteredThiessenSegments.SetBoundary(thiessenBoundary);
+        ThiessenLineCollection filteredCollection = CreateLineCollection();
+        filteredCollection.SetBoundary(thiessenBoundary);
 
         StrictThiessenSegmentAdapter adapter = new StrictThiessenSegmentAdapter(Tolerance)
         {
             Boundary = thiessenBoundary,
-            LineCollection = filteredThiessenSegments,
+            LineCollection = filteredCollection,
             Engine = CreateSegmentAdapterEngine()
         };
 
@@ -72,7 +72,7 @@ public class ThiessenLineCollection
         // segment set in one step.
         adapter.FillCollection();
 
-        return filteredThiessenSegments;
+        return filteredCollection;
     }
 
     /// <summary>
