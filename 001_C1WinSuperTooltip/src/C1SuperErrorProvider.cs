@@ -214,10 +214,10 @@ namespace C1.Win.SuperTooltip
             // If the data source is itself still initializing, finishing is deferred until the
             // source raises Initialized, so the binding is not built against a half-initialized
             // source.
-            ISupportInitializeNotification i = _dataSource as ISupportInitializeNotification;
-            if (i != null && !i.IsInitialized)
+            ISupportInitializeNotification initNotification = _dataSource as ISupportInitializeNotification;
+            if (initNotification != null && !initNotification.IsInitialized)
             {
-                i.Initialized += new EventHandler(_OnSelfInitialized);
+                initNotification.Initialized += new EventHandler(_OnSelfInitialized);
             }
             else
             {
@@ -501,9 +501,9 @@ namespace C1.Win.SuperTooltip
 
                     // Scales the icon to 16x16 before converting it to a bitmap. The temporary
                     // Icon is disposed right away.
-                    Icon s = new Icon(value, 16, 16);
-                    _iconImage = s.ToBitmap();
-                    s.Dispose();
+                    Icon scaledIcon = new Icon(value, 16, 16);
+                    _iconImage = scaledIcon.ToBitmap();
+                    scaledIcon.Dispose();
 
                     // Only redraw when no Image overrides the icon, because otherwise the visible
                     // image is unchanged.
@@ -774,10 +774,10 @@ namespace C1.Win.SuperTooltip
 
         private void _OnSelfInitialized(object sender, EventArgs e)
         {
-            ISupportInitializeNotification i = DataSource as ISupportInitializeNotification;
-            if (i != null)
+            ISupportInitializeNotification initNotification = DataSource as ISupportInitializeNotification;
+            if (initNotification != null)
             {
-                i.Initialized -= new EventHandler(_OnSelfInitialized);
+                initNotification.Initialized -= new EventHandler(_OnSelfInitialized);
             }
             _FinishInitialization();
         }
@@ -854,17 +854,17 @@ namespace C1.Win.SuperTooltip
 
         private void _OnItemChanged(object sender, ItemChangedEventArgs e)
         {
-            BindingsCollection col = _currencyManager.Bindings;
-            int len = col.Count;
+            BindingsCollection bindings = _currencyManager.Bindings;
+            int bindingsCount = bindings.Count;
             // Index -1 with an empty list means the list was reset to empty, so every bound
             // control's error is cleared.
             if (e.Index == -1 && _currencyManager.Count == 0)
             {
-                for (int i = 0; i < len; i++)
+                for (int i = 0; i < bindingsCount; i++)
                 {
-                    if (col[i].Control != null)
+                    if (bindings[i].Control != null)
                     {
-                        SetError(col[i].Control, string.Empty);
+                        SetError(bindings[i].Control, string.Empty);
                     }
                 }
                 return;
