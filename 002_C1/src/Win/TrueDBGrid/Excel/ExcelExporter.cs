@@ -561,39 +561,39 @@ namespace C1.Win.TrueDBGrid.Excel
                 {
                     C1DisplayColumn col = columnsToExport[c];
                     ValueItems valueItems = col.m_dataCol?.ValueItems;
-                    object obj;
+                    object cellValue;
                     if (useTranslatedValues && valueItems != null
                                             && valueItems.Translate)
                     {
-                        obj = _grid.GetData(rowIndex, col.DataColumn, -1);
-                        obj = valueItems.TranslateValue(obj != null ? obj.ToString() : null)?.DisplayValue;
+                        cellValue = _grid.GetData(rowIndex, col.DataColumn, -1);
+                        cellValue = valueItems.TranslateValue(cellValue != null ? cellValue.ToString() : null)?.DisplayValue;
                     }
                     else
                     {
                         // Without a mapped format the grid's display text is written; with one,
                         // the raw value is written and the sheet applies the format.
                         if(string.IsNullOrEmpty(_columnFormats[col].Format))
-                            obj = _grid.GetDisplayData(rowIndex, col.DataColumn, -1);
+                            cellValue = _grid.GetDisplayData(rowIndex, col.DataColumn, -1);
                         else
-                            obj = _grid.GetData(rowIndex, col.DataColumn, -1);
+                            cellValue = _grid.GetData(rowIndex, col.DataColumn, -1);
                     }
-                    // Null and DBNull become an empty string so obj.ToString() and obj.Equals
+                    // Null and DBNull become an empty string so cellValue.ToString() and cellValue.Equals
                     // below always have a value.
-                    if (obj == null || DBNull.Value.Equals(obj))
+                    if (cellValue == null || DBNull.Value.Equals(cellValue))
                     {
-                        obj = "";
+                        cellValue = "";
                     }
-                    else if (obj is Guid)
+                    else if (cellValue is Guid)
                     {
-                        Guid guid = (Guid)obj;
-                        obj = guid.ToString(col.DataColumn.NumberFormat);
+                        Guid guid = (Guid)cellValue;
+                        cellValue = guid.ToString(col.DataColumn.NumberFormat);
                     }
 
-                    _sheet[sheetRow, c].Value = obj;
+                    _sheet[sheetRow, c].Value = cellValue;
                     // The style lookup uses the column's index among all display columns, not the
                     // exported index c.
-                    Style cellStyle = _split.GetDataCellStyle(viewRow, rowIndex, _displayColumns.IndexOf(col), obj.ToString());
-                    _sheet[sheetRow, c].Style = ConvertStyle(cellStyle, obj);
+                    Style cellStyle = _split.GetDataCellStyle(viewRow, rowIndex, _displayColumns.IndexOf(col), cellValue.ToString());
+                    _sheet[sheetRow, c].Style = ConvertStyle(cellStyle, cellValue);
                     if (_grid.RowDivider.Style == LineStyleEnum.None)
                     {
                         _sheet[sheetRow, c].Style.BorderBottom = XLLineStyle.None;
@@ -614,7 +614,7 @@ namespace C1.Win.TrueDBGrid.Excel
                             //now check for unmerge
 
                             //1. unmerge for Free
-                            if ((!obj.Equals(_sheet[_prevRow, c].Value))
+                            if ((!cellValue.Equals(_sheet[_prevRow, c].Value))
                                 ||
                                 //2. unmerge borders for MergeOwn
                                 ((col.Merge == ColumnMergeEnum.Own)
