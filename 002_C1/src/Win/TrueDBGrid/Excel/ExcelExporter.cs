@@ -370,8 +370,8 @@ namespace C1.Win.TrueDBGrid.Excel
                 C1XLBook workbook = new C1XLBook();
                 workbook.Sheets.Clear();
                 // Any extension except .xlsx is saved in the library's default format.
-                FileFormat exportForamt = Path.GetExtension(fileName).ToLower() == ".xlsx" ? FileFormat.OpenXml : FileFormat.Default;
-                if (exportForamt == FileFormat.OpenXml)
+                FileFormat exportFormat = Path.GetExtension(fileName).ToLower() == ".xlsx" ? FileFormat.OpenXml : FileFormat.Default;
+                if (exportFormat == FileFormat.OpenXml)
                 {
                     workbook.CompatibilityMode = CompatibilityMode.Excel2007;
                 }
@@ -520,7 +520,7 @@ namespace C1.Win.TrueDBGrid.Excel
                     }
                 }
 
-                workbook.Save(fileName, exportForamt);
+                workbook.Save(fileName, exportFormat);
             }
             finally
             {

@@ -77,8 +77,8 @@ namespace C1.Win.TrueDBGrid.Excel
         public static void SaveExcel(this C1TrueDBGrid grid, string fileName, string sheetName, PrinterSettings ps, ExportSettings exportSettings)
         {
             // A new exporter per call, because an instance keeps per-export state.
-            ExcelExporter expotrer = new ExcelExporter(grid);
-            expotrer.Export(fileName, sheetName, ps, exportSettings);
+            ExcelExporter exporter = new ExcelExporter(grid);
+            exporter.Export(fileName, sheetName, ps, exportSettings);
         }
 
         /// <summary>
@@ -125,8 +125,8 @@ namespace C1.Win.TrueDBGrid.Excel
         {
             // Loads with the same class as export. Throws NotSupportedException unless the grid
             // allows add, update and delete.
-            ExcelExporter expotrer = new ExcelExporter(grid);
-            expotrer.Import(fileName, sheetName, useTranslatedValues);
+            ExcelExporter exporter = new ExcelExporter(grid);
+            exporter.Import(fileName, sheetName, useTranslatedValues);
         }
 
     }
