@@ -95,7 +95,7 @@ namespace FogPro.Grpc
                 // Das RPC-Aufruf-Objekt
                 var reply = await _heViewerSrvClient.OpenDbAsync(new StandardRequest { Name = dbName });
                 // ResultTypes is a repeated protobuf field, copied here into a plain list.
-                resultTypes.AddRange(reply.ResultTypes.Cast<string>());
+                resultTypes.AddRange(reply.ResultTypes);
             }
             catch (Exception) { }
 
