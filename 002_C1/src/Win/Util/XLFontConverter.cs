@@ -35,7 +35,7 @@ namespace C1.Win.Util
                 style |= FontStyle.Bold;
             }
             // Size is in points in both models.
-            return new Font(xlFont.FontName, System.Convert.ToSingle(xlFont.FontSize), style, GraphicsUnit.Point);
+            return new Font(xlFont.FontName, xlFont.FontSize, style, GraphicsUnit.Point);
         }
 
         public static XLFont ConvertFontToXLFont(Font font, Color foreColor)
