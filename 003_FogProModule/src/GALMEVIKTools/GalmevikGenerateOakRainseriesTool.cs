@@ -40,7 +40,7 @@ namespace FogProModule.GALMEVIKTools
         {
             GenerateRainseriesViewModel viewModel = new GenerateRainseriesViewModel
             {
-                HelpCommand = new HelpCommand("9720")
+                HelpCommand = new HelpCommand(FogProHelpIds.GalmevikRegenreiheErstellen)
             };
             await viewModel.InitItemListAsync();
             

@@ -66,6 +66,6 @@ namespace FogProModule.AssignmentTools.UI.ViewModels {
         /// <summary>
         /// Each read creates a new HelpCommand.
         /// </summary>
-        public ICommand HelpCommand => new HelpCommand("6770");
+        public ICommand HelpCommand => new HelpCommand(FogProHelpIds.RegenschreiberZuordnen);
     }
 }

@@ -91,5 +91,5 @@ internal partial class BulkRenameViewModel : ViewModelBase, IDialogResultViewMod
         CloseAction?.Invoke();
     }
 
-    public ICommand HelpCommand => new HelpCommand("9729");
+    public ICommand HelpCommand => new HelpCommand(FogProHelpIds.Massenumbenennung);
 }

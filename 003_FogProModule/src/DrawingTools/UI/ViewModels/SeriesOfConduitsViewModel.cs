@@ -167,7 +167,7 @@ namespace FogProModule.DrawingTools.UI.ViewModels
             CloseAction?.Invoke();
         });
 
-        public ICommand HelpCommand => new HelpCommand(IsCulvertTool ? "9731" : "9730");
+        public ICommand HelpCommand => new HelpCommand(IsCulvertTool ? FogProHelpIds.ParameterNeuerDurchlass : FogProHelpIds.ParameterNeuerHaltungsstrang);
 
         public event PropertyChangedEventHandler PropertyChanged;
 

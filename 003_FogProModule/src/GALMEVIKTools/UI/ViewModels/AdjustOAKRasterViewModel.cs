@@ -233,7 +233,7 @@ internal class AdjustOAKRasterViewModel : INotifyPropertyChanged, IDialogResultV
         CloseAction?.Invoke();
     });
 
-    public ICommand HelpCommand => new HelpCommand("9721");
+    public ICommand HelpCommand => new HelpCommand(FogProHelpIds.GalmevikRasterAnpassen);
 
     public event PropertyChangedEventHandler PropertyChanged;
 

@@ -127,7 +127,7 @@ internal class ClipOakRasterViewModel : INotifyPropertyChanged, IDialogResultVie
         CloseAction?.Invoke();
     });
 
-    public ICommand HelpCommand => new HelpCommand("9723");
+    public ICommand HelpCommand => new HelpCommand(FogProHelpIds.GalmevikRasterZuschneiden);
 
     public event PropertyChangedEventHandler PropertyChanged;
 
