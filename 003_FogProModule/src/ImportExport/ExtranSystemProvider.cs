@@ -514,7 +514,7 @@ internal class ExtranSystemProvider : IDisposable
         }
     }
 
-    protected virtual string ObjectIdExtension => "_evdania";
+    protected virtual string ObjectIdExtension => TemplateGenerator.EvdaniaExtension;
 
     private void ReadLaengsschnittPfad(GipsLaengsschnittDO laengsschnitt)
     {

@@ -467,7 +467,7 @@ namespace FogProModule.ImportExport
             }
         }
 
-        protected virtual string ObjectIdExtension => "_evdania";
+        protected virtual string ObjectIdExtension => Gdb.TemplateGeneratation.TemplateGenerator.EvdaniaExtension;
 
         private void ExportToDatabase(GipsLaengsschnittDO entity)
         {
