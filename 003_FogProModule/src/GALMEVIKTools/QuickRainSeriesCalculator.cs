@@ -178,8 +178,8 @@ internal class QuickRainSeriesCalculator
                 int width = currentBlock.GetWidth();
                 int height = currentBlock.GetHeight();
                 // Block top-left gives the block's pixel offset into the full grid.
-                int topLeftX = System.Convert.ToInt32(rasterCursor.GetTopLeft().Item1);
-                int topLeftY = System.Convert.ToInt32(rasterCursor.GetTopLeft().Item2);
+                int topLeftX = rasterCursor.GetTopLeft().Item1;
+                int topLeftY = rasterCursor.GetTopLeft().Item2;
 
                 System.Array data = currentBlock.GetPixelData(0, false);
                 for (int i = 0; i < width; i++)

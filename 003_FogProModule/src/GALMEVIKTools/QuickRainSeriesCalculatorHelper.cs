@@ -26,8 +26,8 @@ internal class QuickRainSeriesCalculatorHelper<T>
                 using var currentBlock = rasterCursor.Current;
                 int width = currentBlock.GetWidth();
                 int height = currentBlock.GetHeight();
-                int topLeftX = System.Convert.ToInt32(rasterCursor.GetTopLeft().Item1);
-                int topLeftY = System.Convert.ToInt32(rasterCursor.GetTopLeft().Item2);
+                int topLeftX = rasterCursor.GetTopLeft().Item1;
+                int topLeftY = rasterCursor.GetTopLeft().Item2;
 
                 System.Array data = currentBlock.GetPixelData(0, false);
                 for (int i = 0; i < width; i++)

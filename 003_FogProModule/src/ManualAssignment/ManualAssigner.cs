@@ -266,7 +266,7 @@ namespace FogProModule.ManualAssignment
             HashSet<int> targetIds = new ();
             await QueuedTask.Run(() =>
             {
-                using var targetTable = (FogProModule.ProxyInterfaces.ITable)_project.Geodatabase.OpenDataset(targetTableName);
+                using var targetTable = _project.Geodatabase.OpenDataset(targetTableName);
                 // Geodatabase access has to run on the QueuedTask thread.
                 using var rowCursor = targetTable.Search(filter, false);
                 while (rowCursor.MoveNext())

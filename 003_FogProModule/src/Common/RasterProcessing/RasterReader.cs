@@ -32,8 +32,8 @@ internal class RasterReader
 
           // The top-left position of the block is its pixel offset within the whole raster, which
           // places the block's values in the full array.
-          int xOffset = Convert.ToInt32(rasterCursor.GetTopLeft().Item1);
-          int yOffset = Convert.ToInt32(rasterCursor.GetTopLeft().Item2);
+          int xOffset = rasterCursor.GetTopLeft().Item1;
+          int yOffset = rasterCursor.GetTopLeft().Item2;
 
           // 2D array for storing the bit depth from the first band in the raster "pixel block". Starting position is 0. To read other bands, specify the band index.
           Array pixelValues = pixelBlock.GetPixelData(0, false);
