@@ -239,8 +239,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 
 				if (column >= 0 && column < properties.Width && row >= 0 && row < properties.Height)
 				{
-					int rainSerieValue = rasterValues[column, row];
-					rainSerieByReferencePointName[referenzPointId][iTimestep] = rainSerieValue;
+					rainSerieByReferencePointName[referenzPointId][iTimestep] = rasterValues[column, row];
 				}
 			}
 		}
@@ -409,8 +408,7 @@ internal class GalmevikAdjustOakRasterTool(Project.FogProProject project)
 		{
 			for (int j = 0; j < properties.Height; j++)
 			{
-				var inputValue = rasterValues[i, j];
-				values[i, j] = inputValue;
+				values[i, j] = rasterValues[i, j];
 
 				int cellId = j * nCols + i;
 				// Cells outside every drawn area keep their input value; cells inside take the

@@ -11,7 +11,6 @@ namespace FogProModule.Common.Conversion
                 // Kept as an object so the result of each typed converter can be boxed into it and
                 // cast back to T at the end.
                 object retV = defaultValue;
-                T nullObj = defaultValue;
 
                 // A value that already has type T is returned unchanged without conversion.
                 if (value is T typedValue)
@@ -38,7 +37,7 @@ namespace FogProModule.Common.Conversion
                 }
                 else if (typeof(T).IsEnum)
                 {
-                    retV = ToEnum(value, nullObj);
+                    retV = ToEnum(value, defaultValue);
                 }
 
                 // Types with no branch give back the default; a failed cast also falls through to
