@@ -204,9 +204,9 @@ namespace FogProModule.Laengsschnitt
             // Throws KeyNotFoundException when the run returned no edge results at all.
             var results = Results.KantenResults[rlNum];
 
-            foreach (var kante in Laengsschnitt.Pfad.Kantenliste)
+            foreach (var kantenName in Laengsschnitt.Pfad.Kantenliste)
             {
-                var kanteResult = results.Find(rdb => rdb.Name == kante);
+                var kanteResult = results.Find(result => result.Name == kantenName);
                 // Edges without a result add nothing and keep their cumulative times unset; later
                 // edges still carry on the sum.
                 if (kanteResult != null)

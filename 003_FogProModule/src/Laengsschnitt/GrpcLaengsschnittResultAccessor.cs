@@ -22,12 +22,12 @@ namespace FogProModule.Laengsschnitt
             Laengsschnitt = laengsschnitt;
         }
 
-        public async Task<EvdaniaLaengsschnittKantenResults> GetRohrResultsAsync(int resultDbKey, string value, string query)
+        public async Task<EvdaniaLaengsschnittKantenResults> GetRohrResultsAsync(int rechenlaufNr, string resultDatabase, string query)
         {
             EvdaniaLaengsschnittKantenResults rohrResults = new EvdaniaLaengsschnittKantenResults();
             // A failed or missing response yields an empty collection rather than an exception, so
             // callers see "no results" instead of an error.
-            TableDataResponse result = await ResultManager.ResultManager.Manager.Client.GetTabularData(value, "EXTRAN", query);
+            TableDataResponse result = await ResultManager.ResultManager.Manager.Client.GetTabularData(resultDatabase, "EXTRAN", query);
             if (result?.Status?.Success != true)
                 return rohrResults;
 
@@ -38,7 +38,7 @@ namespace FogProModule.Laengsschnitt
                 rohrResults.Add(new EvdaniaLaengsschnittKanteResult
                 {
                     Id = (int)row.Values[0].IntValue,
-                    RechenlaufNr = resultDbKey,
+                    RechenlaufNr = rechenlaufNr,
                     vMax = row.Values[1].DoubleValue,
                     qMax = row.Values[2].DoubleValue,
                     vTrocken = row.Values[3].DoubleValue,
@@ -52,10 +52,10 @@ namespace FogProModule.Laengsschnitt
             return rohrResults;
         }
 
-        public async Task<List<EvdaniaLaengsschnittKnotenResult>> GetWasserstandResultsAsync(int resultDbKey, string value, string query)
+        public async Task<List<EvdaniaLaengsschnittKnotenResult>> GetWasserstandResultsAsync(int rechenlaufNr, string resultDatabase, string query)
         {
             List<EvdaniaLaengsschnittKnotenResult> wasserstandResults = new List<EvdaniaLaengsschnittKnotenResult>();
-            TableDataResponse result = await ResultManager.ResultManager.Manager.Client.GetTabularData(value, "EXTRAN", query);
+            TableDataResponse result = await ResultManager.ResultManager.Manager.Client.GetTabularData(resultDatabase, "EXTRAN", query);
             if (result?.Status?.Success != true)
                 return wasserstandResults;
 
@@ -96,7 +96,7 @@ namespace FogProModule.Laengsschnitt
                 wasserstandResults.Add(new EvdaniaLaengsschnittKnotenResult()
                 {
                     Name = current.SchachtOben,
-                    RechenlaufNr = resultDbKey,
+                    RechenlaufNr = rechenlaufNr,
                     WasserstandAbsolut = wsHAbsOben,
                     WasserstandRelativ = wsHRelOben,
                     WasserstandTrockenAbsolut = wsHAbsTrockenOben,
@@ -106,7 +106,7 @@ namespace FogProModule.Laengsschnitt
                 wasserstandResults.Add(new EvdaniaLaengsschnittKnotenResult()
                 {
                     Name = current.SchachtUnten,
-                    RechenlaufNr = resultDbKey,
+                    RechenlaufNr = rechenlaufNr,
                     WasserstandAbsolut = wsHAbsUnten,
                     WasserstandRelativ = wsHRelUnten,
                     WasserstandTrockenAbsolut = wsHAbsTrockenUnten,
@@ -116,12 +116,12 @@ namespace FogProModule.Laengsschnitt
 
             return wasserstandResults;
         }
-        public async Task<EvdaniaLaengsschnittKantenResults> GetSonderbauwerkResultsAsync(int resultDbKey, string value, string query)
+        public async Task<EvdaniaLaengsschnittKantenResults> GetSonderbauwerkResultsAsync(int rechenlaufNr, string resultDatabase, string query)
         {
             // Special structures only carry id, vMax, qMax and name (columns 0 to 3); dry-weather
             // fields keep their defaults.
             EvdaniaLaengsschnittKantenResults sonderbauwerkResults = new EvdaniaLaengsschnittKantenResults();
-            TableDataResponse result = await ResultManager.ResultManager.Manager.Client.GetTabularData(value, "EXTRAN", query);
+            TableDataResponse result = await ResultManager.ResultManager.Manager.Client.GetTabularData(resultDatabase, "EXTRAN", query);
             if (result?.Status?.Success != true)
                 return sonderbauwerkResults;
 
@@ -130,7 +130,7 @@ namespace FogProModule.Laengsschnitt
                 sonderbauwerkResults.Add(new EvdaniaLaengsschnittKanteResult()
                 {
                     Id = (int)row.Values[0].IntValue,
-                    RechenlaufNr = resultDbKey,
+                    RechenlaufNr = rechenlaufNr,
                     vMax = row.Values[1].DoubleValue,
                     qMax = row.Values[2].DoubleValue,
 

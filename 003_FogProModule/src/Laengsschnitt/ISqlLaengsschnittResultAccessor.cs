@@ -15,13 +15,13 @@ namespace FogProModule.Laengsschnitt
         void SetLaengsschnitt(GipsLaengsschnittDOWrapper laengsschnitt);
 
         /// <summary>
-        /// The result database key, value name and query select which results are read.
+        /// The run number, result database and query select which results are read.
         /// </summary>
-        Task<EvdaniaLaengsschnittKantenResults> GetRohrResultsAsync(int resultDbKey, string value, string query);
+        Task<EvdaniaLaengsschnittKantenResults> GetRohrResultsAsync(int rechenlaufNr, string resultDatabase, string query);
 
-        Task<List<EvdaniaLaengsschnittKnotenResult>> GetWasserstandResultsAsync(int resultDbKey, string value, string query);
+        Task<List<EvdaniaLaengsschnittKnotenResult>> GetWasserstandResultsAsync(int rechenlaufNr, string resultDatabase, string query);
 
-        Task<EvdaniaLaengsschnittKantenResults> GetSonderbauwerkResultsAsync(int resultDbKey, string value, string query);
+        Task<EvdaniaLaengsschnittKantenResults> GetSonderbauwerkResultsAsync(int rechenlaufNr, string resultDatabase, string query);
 
         /// <summary>
         /// Tells whether the given result database holds Extran results.

@@ -14,20 +14,20 @@ namespace FogProModule.Laengsschnitt.Drawing
         {
             DrawCalls drawCalls = base.Draw();
 
-            AuslassDO schacht = DrawingManager.CurrentElement as AuslassDO;
-            return CreateSchacht(drawCalls, schacht, ColorSet.GetColor(EColorPurpose.ElemColor, schacht));
+            AuslassDO auslass = DrawingManager.CurrentElement as AuslassDO;
+            return CreateSchacht(drawCalls, auslass, ColorSet.GetColor(EColorPurpose.ElemColor, auslass));
         }
 
-        private DrawCalls CreateSchacht(DrawCalls drawCalls, AuslassDO schacht, System.Windows.Media.Color? color)
+        private DrawCalls CreateSchacht(DrawCalls drawCalls, AuslassDO auslass, System.Windows.Media.Color? color)
         {
             // Without both heights only the base node drawing is returned.
-            if (!schacht.Sohlhoehe0.HasValue || !schacht.Gelaendehoehe0.HasValue)
+            if (!auslass.Sohlhoehe0.HasValue || !auslass.Gelaendehoehe0.HasValue)
             {
                 return drawCalls;
             }
 
-            double yPosSohle = AdjustHeight(schacht.Sohlhoehe);
-            double yPosGelaende = AdjustHeight(schacht.Gelaendehoehe);
+            double yPosSohle = AdjustHeight(auslass.Sohlhoehe);
+            double yPosGelaende = AdjustHeight(auslass.Gelaendehoehe);
 
             // Vertical line at the node's station from the reference height up to the Sohlhoehe
             // level.
@@ -36,7 +36,7 @@ namespace FogProModule.Laengsschnitt.Drawing
                 Start = new Vector3D(DrawingManager.Stationierung, AdjustHeight(DrawingManager.Bezugshoehe), 0),
                 End = new Vector3D(DrawingManager.Stationierung, yPosSohle, 0),
                 Color = color,
-                Entity = schacht,
+                Entity = auslass,
             });
 
             double half = DrawingManager.DEFAULT_KNOTENDURCHMESSER / 2.0;
@@ -48,7 +48,7 @@ namespace FogProModule.Laengsschnitt.Drawing
                 DefiningGeometry = new List<Vector3D>() { new Vector3D(DrawingManager.Stationierung, yPosSohle, 0),  new Vector3D(DrawingManager.Stationierung - half, yPosSohle, 0), new Vector3D(DrawingManager.Stationierung - half, yPosGelaende, 0), new Vector3D(DrawingManager.Stationierung + half, yPosGelaende, 0), new Vector3D(DrawingManager.Stationierung + half, yPosSohle, 0), new Vector3D(DrawingManager.Stationierung, yPosSohle, 0) },
                 Color = color,
                 ZIndex = EZIndex.ForceForeground,
-                Entity = schacht,
+                Entity = auslass,
             });
 
             return drawCalls;

@@ -32,18 +32,18 @@ namespace FogProModule.Laengsschnitt.Drawing
             DrawCalls drawCalls = base.Draw();
             WehrDO evdaniaWehr = DrawingManager.CurrentElement as WehrDO;
 
-            // Stegdicke/Schwellenhöhe aus den Wehrelement-Attributdaten abrufen.
-            double stegdicke = 0;
+            // Kronenhöhe/Schwellenhöhe aus den Wehrelement-Attributdaten abrufen.
+            double kronenhoehe = 0;
             double schwellenHoehe = 0;
-            GetWehrAttributes(evdaniaWehr, ref stegdicke, ref schwellenHoehe);
+            GetWehrAttributes(evdaniaWehr, ref kronenhoehe, ref schwellenHoehe);
 
             // Knoten vorne und hinten für das Wehrkantenelement abrufen und Ordinate anpassen.
             KnotenDO kv = DrawingManager.KnotenVorneRef;
             KnotenDO kh = DrawingManager.KnotenHintenRef;
             double sohlVorne = AdjustHeight(SohlhoeheVorne);
             double sohlHinten = AdjustHeight(SohlhoeheHinten);
-            double schwellenhoehe = AdjustHeight(schwellenHoehe);
-            double wehrkrone = AdjustHeight(stegdicke);
+            double schwellenhoeheAngepasst = AdjustHeight(schwellenHoehe);
+            double wehrkrone = AdjustHeight(kronenhoehe);
             double gelaendehoeheKv = AdjustHeight(kv.Gelaendehoehe);
 
             // Wehrfarbe abrufen
@@ -53,14 +53,14 @@ namespace FogProModule.Laengsschnitt.Drawing
             // The sill is drawn only when the sill height is at least the front bottom height and
             // the crest is not above the front ground height; otherwise only the bottom line is
             // drawn.
-            if (schwellenhoehe >= sohlVorne && wehrkrone <= gelaendehoeheKv)
+            if (schwellenhoeheAngepasst >= sohlVorne && wehrkrone <= gelaendehoeheKv)
             {
                 // Schwellenbreite
-                double sbreite = evdaniaWehr.Schwellenlaenge;
+                double schwellenbreite = evdaniaWehr.Schwellenlaenge;
                 // Schwellenlage mittig im Element ermitteln
                 double schwellenMitte = (2 * DrawingManager.Stationierung + DrawingManager.ElementLaenge) / 2;
-                double schwellenStart = schwellenMitte - sbreite / 2;
-                double schwellenEnde = schwellenStart + sbreite;
+                double schwellenStart = schwellenMitte - schwellenbreite / 2;
+                double schwellenEnde = schwellenStart + schwellenbreite;
 
                 // Parameter neu
                 double gelaendehoeheVorne = AdjustHeight(kv.Gelaendehoehe);
@@ -107,7 +107,7 @@ namespace FogProModule.Laengsschnitt.Drawing
                 // The lower block runs from the front bottom height up to the sill height, which
                 // is why the sill must lie at or above the front bottom.
                 double schwellenunterkanteSohle = sohlhoeheVorne;
-                double schwellenoberkanteSohle = schwellenhoehe;
+                double schwellenoberkanteSohle = schwellenhoeheAngepasst;
 
                 // Linien vorne
                 drawCalls.Add(new LineDrawCall()
@@ -163,18 +163,18 @@ namespace FogProModule.Laengsschnitt.Drawing
         }
 
         /// <summary>
-        /// Ermittelt Stegtiefe und Schwellenhöhe aus den Daten des übergebenen Wehrs.
+        /// Ermittelt Kronenhöhe und Schwellenhöhe aus den Daten des übergebenen Wehrs.
         /// </summary>
         /// <param name="wehr"></param>
         /// <returns></returns>
-        private bool GetWehrAttributes(WehrDO wehr, ref double stegTiefe, ref double schwellenHoehe)
+        private bool GetWehrAttributes(WehrDO wehr, ref double kronenhoehe, ref double schwellenHoehe)
         {
             bool success = false;
             if (wehr != null)
             {
                 success = true;
                 // Geometrie wie im Querprofil (Schwellenhöhe + Geometrie1).
-                stegTiefe = wehr.Schwellenhoehe + wehr.Geometrie1;
+                kronenhoehe = wehr.Schwellenhoehe + wehr.Geometrie1;
                 schwellenHoehe = wehr.Schwellenhoehe;                
             }
             return success;

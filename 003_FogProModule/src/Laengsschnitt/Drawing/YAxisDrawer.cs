@@ -73,7 +73,7 @@ namespace FogProModule.Laengsschnitt.Drawing
             int majorTickEvery = MajorTickEvery(TickSpacingModelUnits, MajorTickIntervalModelUnits);
 
             int tickIndex = 0;
-            double lastLabeledY = yBasis; // Setze den letzten beschrifteten Wert auf die Basishöhe
+            double lastTickY = yBasis; // Setze den letzten Teilstrich auf die Basishöhe
 
             // Epsilon stops the top tick from being lost to accumulated floating-point error when
             // it lands exactly on the maximum.
@@ -85,14 +85,14 @@ namespace FogProModule.Laengsschnitt.Drawing
                 string label = FormatLabel(DrawingManager.Bezugshoehe, tickIndex);
 
                 DrawTick(drawCalls, xAchse, y, isMajorTick, isMajorTick, label);
-                lastLabeledY = y;
+                lastTickY = y;
 
                 tickIndex++;
             }
 
             // With no ticks the index passed here would be -1; the guard only checks for an empty
             // list, and the axis line is always in it, so that line would then be removed instead.
-            EnsureFinalTickHasLabel(drawCalls, xAchse, lastLabeledY, DrawingManager.Bezugshoehe, tickIndex - 1);
+            EnsureFinalTickHasLabel(drawCalls, xAchse, lastTickY, DrawingManager.Bezugshoehe, tickIndex - 1);
 
             return drawCalls;
         }
