@@ -193,13 +193,13 @@ namespace FogProModule.Laengsschnitt
             if (Laengsschnitt.HintergrundLaengsschnitt != null)
             {
                 var hintergrund = Laengsschnitt.HintergrundLaengsschnitt;
-                EvdaniaLaengsschnittResultsManager hglsResultManger = new EvdaniaLaengsschnittResultsManager(hintergrund, ResultAccessor);
-                await hglsResultManger.ReadResults();
+                EvdaniaLaengsschnittResultsManager hintergrundResultsManager = new EvdaniaLaengsschnittResultsManager(hintergrund, ResultAccessor);
+                await hintergrundResultsManager.ReadResults();
 
                 // Creating a new manager here replaces the foreground one; all foreground draw
                 // calls were already taken out above.
                 ElementDrawerManager = new ElementDrawerManager(ExtranSystem, hintergrund, 
-                    Konfiguration, Katalog, hglsResultManger, true)
+                    Konfiguration, Katalog, hintergrundResultsManager, true)
                 {
                     // guarantee same Bezugshöhe
                     PredefinedBezugshoehe = bezugshoeheVordergrundStrang

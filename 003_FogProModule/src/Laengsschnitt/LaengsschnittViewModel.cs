@@ -114,18 +114,18 @@ namespace FogProModule.Laengsschnitt
             }
         }
 
-        private async Task SelectElements(IReadOnlyCollection<EvdaniaObjektDO> obj)
+        private async Task SelectElements(IReadOnlyCollection<EvdaniaObjektDO> elements)
         {
             try
             {
                 SelectedElementsOnMap.Clear();
-                SelectedElementsOnMap.AddRange(obj.OfType<ElementDO>());
+                SelectedElementsOnMap.AddRange(elements.OfType<ElementDO>());
 
                 // The flag is set before the map calls and cleared in finally, so it is reset even
                 // when selecting fails.
                 _isChangingMapSelection = true;
                 await ProjectRepository.Instance.CurrentProject.FogProMap.ClearSelection();
-                await ProjectRepository.Instance.CurrentProject.FogProMap.SelectElements(obj.Cast<ModellObjektDO>().ToList());
+                await ProjectRepository.Instance.CurrentProject.FogProMap.SelectElements(elements.Cast<ModellObjektDO>().ToList());
             }
             catch (Exception ex)
             {
@@ -137,11 +137,11 @@ namespace FogProModule.Laengsschnitt
             }
         }
 
-        private void Objektdialog(string obj)
+        private void Objektdialog(string typeAndName)
         {
             // Expects "type;name"; without a semicolon the index 1 access throws.
-            var typeName = obj.Split(";")[0];
-            var name = obj.Split(";")[1];
+            var typeName = typeAndName.Split(";")[0];
+            var name = typeAndName.Split(";")[1];
             OperationNonModalObjectDialog.ShowObjectDialog(ExtranSystem.GetByNameCondition<BusinessEntity>(name, businessEntity => businessEntity.GetType().Name == typeName, false));
         }
 

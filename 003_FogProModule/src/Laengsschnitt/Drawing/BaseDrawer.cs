@@ -358,10 +358,10 @@ internal abstract class BaseDrawer
         var decimalPlaces = DrawingManager.ColumnAttributeHelper.GetDigits(spalte);
         string strFormat = GetFloatingPointFormatString(decimalPlaces);
         double height = DrawingManager.Measurements.TextHeight;
-        Vector3D potname1 = new Vector3D(lowerLeftPoint.X - height, lowerLeftPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
-        Vector3D potvalue1 = new Vector3D(lowerLeftPoint.X, lowerLeftPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
-        Vector3D potname2 = new Vector3D(lowerRightPoint.X - height, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
-        Vector3D potvalue2 = new Vector3D(lowerRightPoint.X, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
+        Vector3D leftTextPointShifted = new Vector3D(lowerLeftPoint.X - height, lowerLeftPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
+        Vector3D leftTextPoint = new Vector3D(lowerLeftPoint.X, lowerLeftPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
+        Vector3D rightTextPointShifted = new Vector3D(lowerRightPoint.X - height, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
+        Vector3D rightTextPoint = new Vector3D(lowerRightPoint.X, lowerRightPoint.Y + DrawingManager.Konfiguration.Texthoehe, 0.0);
         if (spalte == EEvdaniaLaengsschnittColumns.e_Bezeichnung)
         {
             var bezeichnung = !lastElem ? kvorne.Name : khinten.Name;
@@ -378,13 +378,13 @@ internal abstract class BaseDrawer
             }
             if (!lastElem)
             {
-                drawCalls.Add(new TextDrawCall(bezeichnung, potname1, null, 90));
-                drawCalls.Add(new TextDrawCall(stationierung, potvalue1, null, 90));
+                drawCalls.Add(new TextDrawCall(bezeichnung, leftTextPointShifted, null, 90));
+                drawCalls.Add(new TextDrawCall(stationierung, leftTextPoint, null, 90));
             }
             else
             {
-                drawCalls.Add(new TextDrawCall(bezeichnung, potname2, null, 90));
-                drawCalls.Add(new TextDrawCall(stationierung, potvalue2, null, 90));
+                drawCalls.Add(new TextDrawCall(bezeichnung, rightTextPointShifted, null, 90));
+                drawCalls.Add(new TextDrawCall(stationierung, rightTextPoint, null, 90));
             }
 
             if (DrawingManager.CurrentKanteIsLast && !lastElem)
@@ -414,15 +414,15 @@ internal abstract class BaseDrawer
                     {
                         return;
                     }
-                    var sohleboundDc1 = new BoundTextDrawCall(DrawingManager.CurrentElement, propSohleObenSchacht, potvalue1, null, 90);
-                    var sohlboundDc2 = new BoundTextDrawCall(DrawingManager.CurrentElement, propSohleAndererSchacht, potname2, null, 90);
-                    drawCalls.Add(sohleboundDc1);
-                    drawCalls.Add(sohlboundDc2);
+                    var sohleSchachtDrawCall = new BoundTextDrawCall(DrawingManager.CurrentElement, propSohleObenSchacht, leftTextPoint, null, 90);
+                    var sohleAndererSchachtDrawCall = new BoundTextDrawCall(DrawingManager.CurrentElement, propSohleAndererSchacht, rightTextPointShifted, null, 90);
+                    drawCalls.Add(sohleSchachtDrawCall);
+                    drawCalls.Add(sohleAndererSchachtDrawCall);
                 }
                 else
                 {
-                    var sohleObenSchacht = new TextDrawCall(kante.GetRohrSohle(isSchachtObenEqualsVorne).ToString(strFormat), potvalue1, null, 90);
-                    var sohleAndereSchachtRohr = new TextDrawCall(kante.GetRohrSohle(!isSchachtObenEqualsVorne).ToString(strFormat), potname2, null, 90);
+                    var sohleObenSchacht = new TextDrawCall(kante.GetRohrSohle(isSchachtObenEqualsVorne).ToString(strFormat), leftTextPoint, null, 90);
+                    var sohleAndereSchachtRohr = new TextDrawCall(kante.GetRohrSohle(!isSchachtObenEqualsVorne).ToString(strFormat), rightTextPointShifted, null, 90);
                     drawCalls.Add(sohleObenSchacht);
                     drawCalls.Add(sohleAndereSchachtRohr);
                 }
@@ -452,11 +452,11 @@ internal abstract class BaseDrawer
 
                 if (!lastElem)
                 {
-                    CreateText(drawCalls, new Vector2(potvalue1.X, potvalue1.Y), null, 90, text, elementDO, info);
+                    CreateText(drawCalls, new Vector2(leftTextPoint.X, leftTextPoint.Y), null, 90, text, elementDO, info);
                 }
                 else
                 {
-                    CreateText(drawCalls, new Vector2(potvalue2.X, potvalue2.Y), null, 90, text, elementDO, info);
+                    CreateText(drawCalls, new Vector2(rightTextPoint.X, rightTextPoint.Y), null, 90, text, elementDO, info);
                 }
 
                 if (DrawingManager.CurrentKanteIsLast && !lastElem)
@@ -500,25 +500,25 @@ internal abstract class BaseDrawer
                 }
                 return _cellContentNA;
             case EEvdaniaLaengsschnittColumns.e_Deckelhoehe:
-                var decke = knoten.GetDeckelhoehe();
+                var deckelhoehe = knoten.GetDeckelhoehe();
                 if (knoten is SchachtDO)
                 {
                     propInfo = typeof(SchachtDO).GetProperty("Deckelhoehe");
                 }
-                if (decke != null)
+                if (deckelhoehe != null)
                 {
-                    return decke.Value.ToString(format);
+                    return deckelhoehe.Value.ToString(format);
                 }
                 return _cellContentNA;
             case EEvdaniaLaengsschnittColumns.e_Gelaendehoehe:
-                var gel = knoten.Gelaendehoehe0;
+                var gelaendehoehe = knoten.Gelaendehoehe0;
                 if (knoten is SchachtDO)
                 {
                     propInfo = typeof(SchachtDO).GetProperty("Gelaendehoehe");
                 }
-                if (gel != null)
+                if (gelaendehoehe != null)
                 {
-                    return gel.Value.ToString(format);
+                    return gelaendehoehe.Value.ToString(format);
                 }
                 return _cellContentNA;
             default:
@@ -663,13 +663,13 @@ internal abstract class BaseDrawer
     {
         if (DrawingManager.LaengsschnittWrapper.UseMaximum)
         {
-            return SecondsToDateTime(values.Values.Max());
+            return SecondsToTimeText(values.Values.Max());
         }
 
         var storage = new Dictionary<int, string>();
         foreach (KeyValuePair<int, double> kvp in values)
         {
-            storage.Add(kvp.Key, SecondsToDateTime(kvp.Value));
+            storage.Add(kvp.Key, SecondsToTimeText(kvp.Value));
         }
         return GetColText(storage);
     }
@@ -839,20 +839,20 @@ internal abstract class BaseDrawer
 
     private string GetProfilbeschreibung(RohrDO rohr, double hoehe)
     {
-        EProfiltyp ep = rohr.Profiltyp;
-        if (ep == EProfiltyp.CircularConduit)
+        EProfiltyp profiltyp = rohr.Profiltyp;
+        if (profiltyp == EProfiltyp.CircularConduit)
         {
-            return $"{KanteProfilDO.ProfilKuerzel(ep, true)} {hoehe}";
+            return $"{KanteProfilDO.ProfilKuerzel(profiltyp, true)} {hoehe}";
         }
         double breite = 0;
         if (rohr.GetProfilBreite() != null)
         {
             breite = rohr.GetProfilBreite().Value * 1000.0;
         }
-        return $"{KanteProfilDO.ProfilKuerzel(ep, true)} ({hoehe}/{breite})";
+        return $"{KanteProfilDO.ProfilKuerzel(profiltyp, true)} ({hoehe}/{breite})";
     }
 
-    private string SecondsToDateTime(double seconds)
+    private string SecondsToTimeText(double seconds)
     {
         TimeSpan timeSpan = new TimeSpan(0, 0, (int)Math.Round(seconds));
         return timeSpan.ToString("hh\\:mm\\:ss");

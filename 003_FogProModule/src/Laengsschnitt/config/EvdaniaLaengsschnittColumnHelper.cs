@@ -202,15 +202,15 @@ namespace FogProModule.Laengsschnitt.config
             bool inserted = false;
             // Split never returns an empty array, so the Any check always passes; an empty input
             // gives one empty entry, which fails to parse and is skipped.
-            string[] array = columnsAsString.Split(';');
-            if (array.Any())
+            string[] entries = columnsAsString.Split(';');
+            if (entries.Any())
             {
-                foreach (string value in array)
+                foreach (string entry in entries)
                 {
                     // Only a placeholder for the ref parameter; it is added to the list only when
                     // GetColumnByName returns true.
                     EEvdaniaLaengsschnittColumns col = EEvdaniaLaengsschnittColumns.SachhaltungPosition;
-                    if (GetColumnByName(value, ref col))
+                    if (GetColumnByName(entry, ref col))
                     {
                         inserted = true;
                         // Duplicate names in the input are added again, and the list is appended
