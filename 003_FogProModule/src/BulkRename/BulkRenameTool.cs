@@ -182,17 +182,17 @@ internal class BulkRenameTool
         // this type with the same name.
         HashSet<string> existingNames = new();
 
-        var list = ((EvdaniaSystem)_project.ExtranSystem).GetList<T>();
-        foreach (T obj in list)
+        var entities = ((EvdaniaSystem)_project.ExtranSystem).GetList<T>();
+        foreach (T entity in entities)
         {
-            string name = obj.Name;
+            string name = entity.Name;
             if (existingNames.Contains(name))
             {
                 throw new ValidationException(
                     String.Format(
                         Properties.Resources.Massenumbenennung_KeinEindeutigerName,
                         name,
-                        obj.TypeDisplayName
+                        entity.TypeDisplayName
                     )
                 );
             }
@@ -212,12 +212,12 @@ internal class BulkRenameTool
 
         // Names that will survive unchanged are the ones kept by objects not being renamed. A name
         // that is only being vacated, as in a swap, stays free.
-        HashSet<string> newNames = new();
+        HashSet<string> namesAfterRename = new();
         foreach (string name in existingNames)
         {
             if (!firstMapping.ContainsKey(name))
             {
-                newNames.Add(name);
+                namesAfterRename.Add(name);
             }
         }
 
@@ -225,7 +225,7 @@ internal class BulkRenameTool
         // example, with A->X and B->X, the second X clashes.
         foreach (string value in firstMapping.Values.ToArray())
         {
-            if (newNames.Contains(value))
+            if (namesAfterRename.Contains(value))
             {
                 throw new ValidationException(
                     String.Format(
@@ -235,7 +235,7 @@ internal class BulkRenameTool
                 );
             }
 
-            newNames.Add(value);
+            namesAfterRename.Add(value);
         }
 
         // A target equal to any name in the model is routed through a GUID. For example, a swap

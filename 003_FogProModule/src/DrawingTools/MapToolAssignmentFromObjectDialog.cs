@@ -44,7 +44,7 @@ namespace FogProModule.DrawingTools
     /// <summary>
     /// Set by the mouse-up handler and used as the fallback when the sketch comes back empty.
     /// </summary>
-    private MapPoint _mouseDownPoint = null;
+    private MapPoint _clickPoint = null;
 
     #region Konstruktor
     public MapToolAssignmentFromObjectDialog()
@@ -76,8 +76,8 @@ namespace FogProModule.DrawingTools
     {
       // An empty sketch falls back to the clicked point, so a plain click still supplies a
       // location.
-      if (geometry.IsEmpty && _mouseDownPoint != null)
-        geometry = _mouseDownPoint;
+      if (geometry.IsEmpty && _clickPoint != null)
+        geometry = _clickPoint;
 
       try
       {
@@ -96,7 +96,7 @@ namespace FogProModule.DrawingTools
       finally
       {
         // Cleared on every path, so an old click can never stand in for the next sketch.
-        _mouseDownPoint = null;
+        _clickPoint = null;
       }
 
       bool ret = await base.OnSketchCompleteAsync(geometry);
@@ -127,7 +127,7 @@ namespace FogProModule.DrawingTools
       await QueuedTask.Run(() =>
       {
         // Punkt im clicken, um die Zeichnung abzuschließen
-        _mouseDownPoint = MapView.Active.ClientToMap(e.ClientPoint);
+        _clickPoint = MapView.Active.ClientToMap(e.ClientPoint);
       });
     }
   }

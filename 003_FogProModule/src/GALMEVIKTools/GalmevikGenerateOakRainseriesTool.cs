@@ -75,8 +75,8 @@ namespace FogProModule.GALMEVIKTools
             List<string> existingRainSeries = GetExistingRainSeries();
             if (existingRainSeries.Any())
             {
-                string existingTablesMssg = ListeToMessageString(existingRainSeries);
-                string message = "Die Regenreihen " + existingTablesMssg + " bestehen bereits. Wollen Sie diese ersetzen ?";                
+                string existingRainSeriesText = ListeToMessageString(existingRainSeries);
+                string message = "Die Regenreihen " + existingRainSeriesText + " bestehen bereits. Wollen Sie diese ersetzen ?";                
                 bool shouldOverwrite = ShowQuestionMessage(message);
                 if (!shouldOverwrite)
                 {

@@ -296,9 +296,9 @@ namespace FogProModule.ImportExport
             {
                 rowBuffer[shapeIndex] = null;
             }
-            else if (entity is IGeometrieObjekt resultElementFlaeche)
+            else if (entity is IGeometrieObjekt geometrieObjekt)
             {
-                var esriGeometry = GetEsriGeometryFromNetTopoGeometry(resultElementFlaeche.GetGeometry(), geometryType);
+                var esriGeometry = GetEsriGeometryFromNetTopoGeometry(geometrieObjekt.GetGeometry(), geometryType);
                 rowBuffer[shapeIndex] = esriGeometry;
             }
             else

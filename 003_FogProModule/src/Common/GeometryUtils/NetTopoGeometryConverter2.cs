@@ -51,9 +51,9 @@ namespace FogProModule.Common.GeometryUtils
                 try
                 {
                     var fixer = new NetTopologySuite.Geometries.Utilities.GeometryFixer(retV);
-                    if (fixer.GetResult() is LineString fixedPoly)
+                    if (fixer.GetResult() is LineString fixedLine)
                     {
-                        retV = fixedPoly;
+                        retV = fixedLine;
                     }
 
                 }

@@ -121,14 +121,13 @@ namespace FogProModule.Common.GeoprocessingMethods
             var joinOption = GetJoinOperationText(joinOperation);
             // KEEP_ALL keeps target features without a match. KEEP_COMMON drops them.
             var joinType = keepAll ? "KEEP_ALL" : "KEEP_COMMON";
-            // An empty value leaves the spatial relationship at the tool's default. The comment
-            // names that default as "INTERSECT".
-            const string spatialConstraint = ""; // empty means to use "INTERSECT"
+            // An empty value leaves the field mapping at the tool's default.
+            const string fieldMapping = "";
             var matchType = GetMatchTypeText(matchOption);
             // The order is target, join, output, join operation, join type, field mapping, match
             // option. Here the empty constant sits in the field mapping position, and the match
             // type follows it.
-            var parameters = Geoprocessing.MakeValueArray(targetFeatureClass, joinFeatureClass, outputFeatureClassPath, joinOption, joinType, spatialConstraint, matchType);
+            var parameters = Geoprocessing.MakeValueArray(targetFeatureClass, joinFeatureClass, outputFeatureClassPath, joinOption, joinType, fieldMapping, matchType);
             var flags = GeneralGeoprocessingFlags.Default;
             void Callback(string eventName, object o)
             {

@@ -91,10 +91,10 @@ public static class ScratchWorkspaceManager
     {
       // Only top-level folders named *.gdb in the temp path are counted, which matches how the
       // candidate paths are built.
-      var files = Directory.GetDirectories(tempPath, "*.gdb", SearchOption.TopDirectoryOnly);
-      foreach (var file in files)
+      var gdbDirectories = Directory.GetDirectories(tempPath, "*.gdb", SearchOption.TopDirectoryOnly);
+      foreach (var gdbDirectory in gdbDirectories)
       {
-        existingGeodatabases.Add(file);
+        existingGeodatabases.Add(gdbDirectory);
       }
     }
 
