@@ -53,10 +53,10 @@ namespace FogProModule.AssignmentLines {
             while (cursor.MoveNext()) {
                 int id = System.Convert.ToInt32(cursor.Current["Id"]);
                 int endpointId = System.Convert.ToInt32(cursor.Current["IdEndpunkt"]);
-                IZuordnungslinie reistered = _generator.ResisterExistingLine(id, endpointId);
+                IZuordnungslinie registeredLine = _generator.ResisterExistingLine(id, endpointId);
                 // A null result is not registered with the synchronizer.
-                if (reistered != null) {
-                    _layerSynchronizer.RegisterAssignmentLine(reistered);
+                if (registeredLine != null) {
+                    _layerSynchronizer.RegisterAssignmentLine(registeredLine);
                 }
             }
 
@@ -66,8 +66,8 @@ namespace FogProModule.AssignmentLines {
             // all changes are queued.
             await QueuedTask.Run(() => {
                 IEditOperation esriEditOperation = ProxyFactoryHolder.Current.Factory.GetEditOperation();
-                var edit_op = new EditOperationOperator(esriEditOperation);
-                GenerateAll(edit_op);
+                var tableOperator = new EditOperationOperator(esriEditOperation);
+                GenerateAll(tableOperator);
                 _ = esriEditOperation.Execute();
             });
         }

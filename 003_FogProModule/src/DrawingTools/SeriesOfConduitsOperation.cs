@@ -75,27 +75,27 @@ namespace FogProModule.DrawingTools
             {
                 if (position == NodePosition.Start || position == NodePosition.End)
                 {
-                    var strokeOutlet = _project.ExtranSystem.CreateEntity<AuslassDO>();
-                    strokeOutlet.Kopplung2D = true;
+                    var outlet = _project.ExtranSystem.CreateEntity<AuslassDO>();
+                    outlet.Kopplung2D = true;
                     if (invertElevation != null)
                     {
                         if (_viewModel.ProfileHeight != null)
                         {
                             // ProfileHeight is in millimetres, so 0.001 turns it into metres; for
                             // example invert 100.0 with 800 mm gives a ground level of 100.8.
-                            strokeOutlet.Gelaendehoehe = invertElevation.Value + _viewModel.ProfileHeight.Value * 0.001;
+                            outlet.Gelaendehoehe = invertElevation.Value + _viewModel.ProfileHeight.Value * 0.001;
                         }
 
                     }
                     // The start outlet is connected and, when an elevation is known, held at a
                     // constant water level equal to its invert; the end outlet is free.
-                    strokeOutlet.Typ = position == NodePosition.Start ?
+                    outlet.Typ = position == NodePosition.Start ?
                         EAuslasstyp.verbunden : EAuslasstyp.frei;
                     if (position == NodePosition.Start && invertElevation != null)
                     {
-                        strokeOutlet.KonstanterWasserspiegel = (double)invertElevation;
+                        outlet.KonstanterWasserspiegel = (double)invertElevation;
                     }
-                    node = strokeOutlet;
+                    node = outlet;
                 }
                 else
                 {

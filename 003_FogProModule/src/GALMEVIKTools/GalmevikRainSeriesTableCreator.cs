@@ -106,7 +106,7 @@ namespace FogProModule.GALMEVIKTools
 
         private Table CreateRainSeriesTable(Geodatabase gdb, string tableName)
         {
-            SchemaBuilder sb = new SchemaBuilder(gdb);
+            SchemaBuilder schemaBuilder = new SchemaBuilder(gdb);
             List<FieldDescription> colDescriptions = new List<FieldDescription>();
             colDescriptions.Add(new FieldDescription("ID", FieldType.Integer));
             // Twelve columns R0 to R11, one per time step, matching the twelve values per cell in
@@ -118,14 +118,14 @@ namespace FogProModule.GALMEVIKTools
             }
 
             TableDescription description = new TableDescription(tableName, colDescriptions);
-            TableToken tokenTable = sb.Create(description);
+            TableToken tokenTable = schemaBuilder.Create(description);
 
             // The ID index is created in the same schema build as the table.
             AttributeIndexDescription idIndexDescription =
                 new AttributeIndexDescription("IDX", new TableDescription(tokenTable), new List<string> {"ID"});
-            sb.Create(idIndexDescription);
+            schemaBuilder.Create(idIndexDescription);
 
-            bool result = sb.Build();
+            bool result = schemaBuilder.Build();
             if (!result)
             {
                 throw new Exception(string.Format(Properties.Resources.FehlerBeimErstellenVonTabelle, tableName));

@@ -278,16 +278,16 @@ internal class ExtranSystemProvider : IDisposable
         List<Type> typeList = analyzer.GetTypeList();
         List<(string tableName, Type type)> result = new List<(string tableName, Type type)>();
 
-        foreach (Type p in typeList)
+        foreach (Type type in typeList)
         {
-            if (p.IsClass && !p.IsAbstract &&
-                (typeof(BusinessEntity).IsAssignableFrom(p) || _specialTypes.Contains(p)))
+            if (type.IsClass && !type.IsAbstract &&
+                (typeof(BusinessEntity).IsAssignableFrom(type) || _specialTypes.Contains(type)))
             {
                 // The attribute is read with inherit set to false, so only a class that declares
                 // the attribute itself gets a table.
-                if (p.GetCustomAttributes(typeof(DBModelAttribute), false).FirstOrDefault() is DBModelAttribute fogProAttribute)
+                if (type.GetCustomAttributes(typeof(DBModelAttribute), false).FirstOrDefault() is DBModelAttribute fogProAttribute)
                 {
-                    result.Add((fogProAttribute.Hinweis, p));
+                    result.Add((fogProAttribute.Hinweis, type));
                 }
             }
         }
@@ -656,9 +656,9 @@ internal class ExtranSystemProvider : IDisposable
         }
 
         HashSet<Type> result = new();
-        foreach (EImportElementType it in elementTypes)
+        foreach (EImportElementType elementType in elementTypes)
         {
-            result.UnionWith(GetTypes(it));
+            result.UnionWith(GetTypes(elementType));
         }
 
         return result;

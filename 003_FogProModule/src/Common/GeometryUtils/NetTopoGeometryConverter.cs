@@ -266,12 +266,12 @@ namespace FogProModule.Common.GeometryUtils
             List<ArcGIS.Core.Geometry.Polygon> polygonParts = new List<ArcGIS.Core.Geometry.Polygon>();
             foreach (var geometry in multiPolygon)
             {
-                if (geometry is NetTopologySuite.Geometries.Polygon polly)
+                if (geometry is NetTopologySuite.Geometries.Polygon polygon)
                 {
                     // Shells are made clockwise and holes counter-clockwise, the orientation Esri
                     // expects for outer and inner rings.
-                    polygonParts.Add(GetRingFromNetTopoLineString(polly.ExteriorRing, true));
-                    foreach (LineString hole in polly.InteriorRings)
+                    polygonParts.Add(GetRingFromNetTopoLineString(polygon.ExteriorRing, true));
+                    foreach (LineString hole in polygon.InteriorRings)
                     {
                         polygonParts.Add(GetRingFromNetTopoLineString(hole, false));
                     }

@@ -52,8 +52,8 @@ namespace FogProModule.Gdb.TemplateGeneratation
         /// </summary>
         private async Task<IGPResult> CreateNewGeodatabase(string parentDirectory)
         {
-            var out_version = "Current";
-            return await GdbHelper.CreateNewGeodatabase(parentDirectory, geodatabaseName, out_version);
+            var version = "Current";
+            return await GdbHelper.CreateNewGeodatabase(parentDirectory, geodatabaseName, version);
         }
 
         public async Task CreateTablesAsync(string geodatabasePath, IEnumerable<TableInfo> tableDefinitions, IFogProProgressor progressor)
