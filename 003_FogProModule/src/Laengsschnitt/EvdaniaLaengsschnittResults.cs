@@ -93,7 +93,7 @@ namespace FogProModule.Laengsschnitt
             {
                 // Takes the first match per run; any later entry with the same name in that run is
                 // ignored.
-                var res = rlResults.Value.Find(res => res.Name == kante.Name);
+                var res = rlResults.Value.Find(result => result.Name == kante.Name);
                 if (res != null)
                     resList.Add(res);
             }
@@ -114,7 +114,7 @@ namespace FogProModule.Laengsschnitt
 
             foreach (var rlResults in KnotenResults)
             {
-                var res = rlResults.Value.Find(res => res.Name == knoten.Name);
+                var res = rlResults.Value.Find(result => result.Name == knoten.Name);
                 if (res != null)
                     resList.Add(res);
             }
