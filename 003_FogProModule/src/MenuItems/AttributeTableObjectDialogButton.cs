@@ -20,16 +20,16 @@ internal class AttributeTableObjectDialogButton : Button
         {
             if (FrameworkApplication.Panes.ActivePane is ITablePane tablePane)
             {
-                var selection = tablePane.MapMember;
+                var mapMember = tablePane.MapMember;
                 var oid = tablePane.ActiveObjectID;
                 // ActiveObjectID is null or -1 when no row is active, and the dialog only opens
                 // for a real row of a map member.
-                if (oid is not null && oid != -1 && selection is not null)
+                if (oid is not null && oid != -1 && mapMember is not null)
                 {
                     // Errors are shown to the user and logged, because an async void handler would
                     // otherwise lose them.
                     var nonModalObjectDialog = new OperationNonModalObjectDialog(ProjectRepository.Instance.CurrentProject);
-                    await nonModalObjectDialog.ShowObjektdialogForOid(selection, oid.Value);
+                    await nonModalObjectDialog.ShowObjektdialogForOid(mapMember, oid.Value);
                 }
             }
         }

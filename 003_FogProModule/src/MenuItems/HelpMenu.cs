@@ -30,11 +30,11 @@ namespace FogProModule.MenuItems
             if (File.Exists(filepath))
             {
                 // Shell execute lets Windows open the PDF with the associated viewer.
-                var hp = new ProcessStartInfo(filepath) { UseShellExecute = true };
+                var startInfo = new ProcessStartInfo(filepath) { UseShellExecute = true };
 
                 if (!string.IsNullOrEmpty(filepath))
                 {
-                    var process = Process.Start(hp);
+                    var process = Process.Start(startInfo);
                 }
 
             }
