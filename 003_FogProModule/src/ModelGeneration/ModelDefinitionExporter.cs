@@ -111,16 +111,16 @@ internal class ModelDefinitionExporter
     {
         // The definition folder is "<name>.def" inside the project's 2D workspace, for example
         // "Model1.def".
-        var currentDirectory = Path.Combine(ProjectRepository.Instance.CurrentProject.Workspace2D, name + ".def");
+        var modelDefinitionDirectory = Path.Combine(ProjectRepository.Instance.CurrentProject.Workspace2D, name + ".def");
 
-        if (Directory.Exists(currentDirectory))
+        if (Directory.Exists(modelDefinitionDirectory))
         {
-            Directory.Delete(currentDirectory, true);
+            Directory.Delete(modelDefinitionDirectory, true);
         }
 
-        Directory.CreateDirectory(currentDirectory);
+        Directory.CreateDirectory(modelDefinitionDirectory);
 
-        _modelDefinitionPath = currentDirectory;
+        _modelDefinitionPath = modelDefinitionDirectory;
     }
 
     private void ExportTableFile()

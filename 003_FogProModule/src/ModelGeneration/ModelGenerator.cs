@@ -34,7 +34,7 @@ namespace FogProModule.ModelGeneration
         {
             try
             {
-                using var p = new RootProgressor(Resources.ModellgeneratorStarten, true);
+                using var progressor = new RootProgressor(Resources.ModellgeneratorStarten, true);
 
                 // Steps run in order on the queued task: definition export, then control file,
                 // then generator start. If the export throws, no control file is written and no
@@ -50,7 +50,7 @@ namespace FogProModule.ModelGeneration
 
                     //Running Mod Gen
                     StartModelGeneratorProcess(path, parametersatz.NameModellVerzeichnis);
-                }, p);
+                }, progressor);
             }
             catch (Exception ex)
             {
@@ -110,11 +110,11 @@ namespace FogProModule.ModelGeneration
 
         private void StartModelGeneratorProcess(string controlFilePath, string modelOutputName)
         {
-            var server = new ModGenStarter(controlFilePath, modelOutputName);
+            var modGenStarter = new ModGenStarter(controlFilePath, modelOutputName);
             // The process is registered with ProcessManager after Start, and this method does not
             // wait for it to finish.
-            server.Start();
-            ProcessManager.Instance.AddProcess(server);
+            modGenStarter.Start();
+            ProcessManager.Instance.AddProcess(modGenStarter);
         }
     }
 }

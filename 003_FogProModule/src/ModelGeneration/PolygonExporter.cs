@@ -87,10 +87,10 @@ namespace FogProModule.ModelGeneration
             var fileCount = 1;
             var polygonFileName = FilePrefix + "_" + fileCount.ToString();
             polygonFileName = Path.ChangeExtension(polygonFileName, ".xml");
-            var polyonFilePath = Path.Combine(directoryPath, polygonFileName);
+            var polygonFilePath = Path.Combine(directoryPath, polygonFileName);
             var count = 0;
 
-            var document = CreatePolygonXmlDocument(out var rootNode, out var polyonGroupNode);
+            var document = CreatePolygonXmlDocument(out var rootNode, out var polygonGroupNode);
 
             // Ids run on across all files of one export. They are not reset per file, so each
             // polygon id stays unique within the export.
@@ -116,7 +116,7 @@ namespace FogProModule.ModelGeneration
                         {
                             // Each interior ring gets its own id, and all of them carry the
                             // entity's class name and the same gis-oid.
-                            AddPolygonText(polyonGroupNode, subItemLinearRing, null, className, entity.Id, ++polygonId, segmentclass, additionalAttributes, additionalChildNodes);
+                            AddPolygonText(polygonGroupNode, subItemLinearRing, null, className, entity.Id, ++polygonId, segmentclass, additionalAttributes, additionalChildNodes);
                             count++;
                         }
                     }
@@ -128,7 +128,7 @@ namespace FogProModule.ModelGeneration
                         {
                             if (item is Polygon subItemPolygon)
                             {
-                                AddPolygonText(polyonGroupNode, subItemPolygon.ExteriorRing, subItemPolygon.InteriorRings, className, entity.Id, ++polygonId, segmentclass, additionalAttributes, additionalChildNodes);
+                                AddPolygonText(polygonGroupNode, subItemPolygon.ExteriorRing, subItemPolygon.InteriorRings, className, entity.Id, ++polygonId, segmentclass, additionalAttributes, additionalChildNodes);
                                 count++;
                             }
                         }
@@ -137,7 +137,7 @@ namespace FogProModule.ModelGeneration
                 else if (geometry.OgcGeometryType == OgcGeometryType.LineString)
                 {
                     var lineString = (LineString)geometry;
-                    AddPolygonText(polyonGroupNode, lineString , null, className, entity.Id, ++polygonId, segmentclass, additionalAttributes, additionalChildNodes);
+                    AddPolygonText(polygonGroupNode, lineString , null, className, entity.Id, ++polygonId, segmentclass, additionalAttributes, additionalChildNodes);
                     count++;
                 }
                 else
@@ -150,14 +150,14 @@ namespace FogProModule.ModelGeneration
                 // so the test uses >= rather than ==.
                 if (count >= MAX_NUMBER_OF_POLYGONS_IN_ONE_FILE)
                 {
-                    EncodingProvider.SaveToFileWithEnconcoding(document, rootNode, polyonFilePath);
+                    EncodingProvider.SaveToFileWithEnconcoding(document, rootNode, polygonFilePath);
 
                     filenameList?.Add(polygonFileName);
 
                     fileCount++;
                     polygonFileName = $"{FilePrefix}_{fileCount}.xml";
-                    polyonFilePath = Path.Combine(directoryPath, polygonFileName);
-                    document = CreatePolygonXmlDocument(out rootNode, out polyonGroupNode);
+                    polygonFilePath = Path.Combine(directoryPath, polygonFileName);
+                    document = CreatePolygonXmlDocument(out rootNode, out polygonGroupNode);
                     count = 0;
                 }
             }
@@ -166,7 +166,7 @@ namespace FogProModule.ModelGeneration
             // limit, count is 0 here, so no empty file is written.
             if (count > 0)
             {
-                EncodingProvider.SaveToFileWithEnconcoding(document, rootNode, polyonFilePath);
+                EncodingProvider.SaveToFileWithEnconcoding(document, rootNode, polygonFilePath);
                 filenameList?.Add(polygonFileName);
             }
 

@@ -32,10 +32,10 @@ namespace FogProModule.ObjectDialog.ViewModels
 
             // Collects the editor form class names once, so FormExists is a set lookup instead of
             // reflection per type.
-            var tempTypeList = typeof(FrmSchacht).Assembly.GetTypes().Where(t => t.IsClass && t.FullName.StartsWith("Evdania.HE_Editor.Core.Frm"));
-            foreach (var tempType in tempTypeList)
+            var formTypes = typeof(FrmSchacht).Assembly.GetTypes().Where(t => t.IsClass && t.FullName.StartsWith("Evdania.HE_Editor.Core.Frm"));
+            foreach (var formType in formTypes)
             {
-                _formClassNames.Add(tempType.FullName);
+                _formClassNames.Add(formType.FullName);
             }
         }
 
