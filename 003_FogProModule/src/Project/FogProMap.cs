@@ -223,14 +223,14 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
         return _featureLayerByClassName.ContainsKey(className) && _featureLayerByClassName[className].SelectionCount > 0;
     }
 
-    public bool SelectionExistsForTypes(params string[] paramArray)
+    public bool SelectionExistsForTypes(params string[] classNames)
     {
         var result = false;
-        foreach (var str in paramArray)
+        foreach (var className in classNames)
         {
             // True if at least one of the given classes has a selection. An empty argument list
             // gives false.
-            result |= SelectionExistsForType(str);
+            result |= SelectionExistsForType(className);
         }
 
         return result;
@@ -733,12 +733,12 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
     public bool IsSingleLinkSelected<T>()
     {
         long count = 0;
-        var da = GetDataObjectsAssembly();
+        var dataObjectsAssembly = GetDataObjectsAssembly();
 
         foreach (var name in _featureLayerByClassName.Keys)
         {
             // Class names without a matching type in that assembly give null and are not counted.
-            var type = da.GetType($"Evdania.Extran.Data.DataObjects.{name}");
+            var type = dataObjectsAssembly.GetType($"Evdania.Extran.Data.DataObjects.{name}");
             if (type != null && type.IsAssignableTo(typeof(T)))
             {
                 var featureLayer = _featureLayerByClassName[name];
@@ -757,10 +757,10 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
     public async Task<EvdaniaObjektDO?> GetSelectedElement<T>() where T : EvdaniaObjektDO
     {
         var classNames = new List<string>();
-        var da = GetDataObjectsAssembly();
+        var dataObjectsAssembly = GetDataObjectsAssembly();
         foreach (var name in _featureLayerByClassName.Keys)
         {
-            var type = da.GetType($"Evdania.Extran.Data.DataObjects.{name}");
+            var type = dataObjectsAssembly.GetType($"Evdania.Extran.Data.DataObjects.{name}");
             if (type != null && type.IsAssignableTo(typeof(T)))
             {
                 classNames.Add(name);
@@ -1197,8 +1197,8 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
     {
         try
         {
-            var ope = new OperationEinstellungen(_project, EinstellungenViewModel.EinstellungsPage.Netzansicht);
-            await ope.Execute();
+            var operation = new OperationEinstellungen(_project, EinstellungenViewModel.EinstellungsPage.Netzansicht);
+            await operation.Execute();
         }
         catch (Exception e)
         {
@@ -1250,8 +1250,8 @@ internal partial class FogProMap : IFilterTabelle, INetzansichtOwner, IEvdaniaSu
             return;
         }
 
-        var ope = new OperationNonModalObjectDialog(_project);
-        await ope.ShowObjektdialogForOid(featureLayer, oid);
+        var operation = new OperationNonModalObjectDialog(_project);
+        await operation.ShowObjektdialogForOid(featureLayer, oid);
     }
 
     public void SetViewExtent(DotSpatial.Data.Extent extent)

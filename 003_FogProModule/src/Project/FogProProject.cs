@@ -92,7 +92,7 @@ namespace FogProModule.Project
 
         private IGeodatabase _geodatabase;
 
-        private GeodatabaseToExtranSystemSynchronizer _sychronizer;
+        private GeodatabaseToExtranSystemSynchronizer _synchronizer;
 
         private UnsynchronizedEditsWarner _unsynchronizedEditsWarner;
 
@@ -407,7 +407,7 @@ namespace FogProModule.Project
                 ExtranSystem.Convert(oldDbVersion);
             });
 
-            bool hasEdits = _sychronizer.HasUnsynchronizedEdits();
+            bool hasEdits = _synchronizer.HasUnsynchronizedEdits();
             Logger.Log.Message(
                 hasEdits
                 ? "There are unsynchronized edits after ExtranSystem.Convert."
@@ -516,7 +516,7 @@ namespace FogProModule.Project
                 _unsynchronizedEditsWarner?.Dispose();
 
                 _geodatabase?.Dispose();
-                _sychronizer?.Dispose();
+                _synchronizer?.Dispose();
                 AssignmentLinesGenerator?.Dispose();
 
                 ExtranSystem?.Dispose();
@@ -721,12 +721,12 @@ namespace FogProModule.Project
 
         public void SuspendListeningToEditEvents()
         {
-            _sychronizer.UnsubscribeEditEvents();
+            _synchronizer.UnsubscribeEditEvents();
         }
 
         public void ResumeListeningToEditEvents()
         {
-            _sychronizer.SubscribeEditEvents();
+            _synchronizer.SubscribeEditEvents();
         }
 
         /// <summary>
@@ -746,7 +746,7 @@ namespace FogProModule.Project
                 assignmentLinesLayer);
             AssignmentLinesGenerator.Initialize();
 
-            _sychronizer = new GeodatabaseToExtranSystemSynchronizer(
+            _synchronizer = new GeodatabaseToExtranSystemSynchronizer(
                 _geodatabase,
                 ExtranSystem,
                 new NetTopoGeometryConverter2(),
@@ -754,7 +754,7 @@ namespace FogProModule.Project
                 _spatialReference,
                 this);
 
-            _sychronizer.AssignmentLinesGenerator = AssignmentLinesGenerator;
+            _synchronizer.AssignmentLinesGenerator = AssignmentLinesGenerator;
 
 
             _unsynchronizedEditsWarner = new UnsynchronizedEditsWarner(((GeodatabaseProxy)_geodatabase).InternalGeodatabase);
@@ -794,8 +794,8 @@ namespace FogProModule.Project
             await QueuedTask.Run(() =>
             {
                 // Disposing the current ExtranSystem
-                _sychronizer.Dispose();
-                _sychronizer = null;
+                _synchronizer.Dispose();
+                _synchronizer = null;
 
                 _unsynchronizedEditsWarner.Dispose();
                 _unsynchronizedEditsWarner = null;
@@ -890,7 +890,7 @@ namespace FogProModule.Project
                 if (!vm.DialogResult.GetValueOrDefault())
                     return;
 
-                var db = vm.NetzDatei;
+                var databasePath = vm.NetzDatei;
                 var option = vm.SelectedMergeOption.Option;
                 var typesToImport = vm.ElementFilters.Where(f => f.IsSelected).Select(f => f.Type).ToList();
 
@@ -907,7 +907,7 @@ namespace FogProModule.Project
                         {
                             await QueuedTaskProxy.Run(() =>
                             {
-                                ImportHystemExtranModelDatabase(db, new ImportOptions(option, typesToImport), fogProgressor.GetNextChild());
+                                ImportHystemExtranModelDatabase(databasePath, new ImportOptions(option, typesToImport), fogProgressor.GetNextChild());
                             }, fogProgressor);
                         }
                         finally
@@ -1096,7 +1096,7 @@ namespace FogProModule.Project
         {
             await QueuedTask.Run(() =>
             {
-                _sychronizer.BeforeExtranOperation();
+                _synchronizer.BeforeExtranOperation();
             });
         }
 
@@ -1104,7 +1104,7 @@ namespace FogProModule.Project
         {
             await QueuedTask.Run(() =>
             {
-                _sychronizer.HasUnsynchronizedEdits();
+                _synchronizer.HasUnsynchronizedEdits();
             });
         }
 
@@ -1112,7 +1112,7 @@ namespace FogProModule.Project
         {
             await await QueuedTaskProxy.Run(async () =>
            {
-               await _sychronizer.AfterExtranOperation(operationName, progressor);
+               await _synchronizer.AfterExtranOperation(operationName, progressor);
            }, progressor);
         }
 

@@ -20,7 +20,7 @@ namespace FogProModule.Project
 
         public void CalcFull(RohrDO rohr)
         {
-            ExtranSimulationManager exman = new ExtranSimulationManager();
+            ExtranSimulationManager simulationManager = new ExtranSimulationManager();
             // Clears the cross-section rule error first, so only the result of this check remains
             // on the pipe.
             rohr.ClearError(RohrDO.ruleRohrQuerschnitt.HashCodeRule);
@@ -28,14 +28,14 @@ namespace FogProModule.Project
             try
             {
                 // Failures are logged and not rethrown, and the manager is closed either way.
-                exman.CheckRohr(rohr);
+                simulationManager.CheckRohr(rohr);
             }
             catch (Exception ex)
             {
                 Log.Message(ex);
             }
 
-            exman.Close();
+            simulationManager.Close();
         }
         #endregion
     }

@@ -143,13 +143,13 @@ namespace FogProModule.Project.ExtranOperations
                 const int max = 30;
                 int capacity = max - suffix.Length;
                 
-                string tmpName = desiredName;
+                string baseName = desiredName;
                 if (desiredName.Length > capacity)
                 {
-                    tmpName = desiredName[..^(suffix.Length)];
+                    baseName = desiredName[..^(suffix.Length)];
                 }
 
-                result = tmpName + suffix;
+                result = baseName + suffix;
                 counter++;
             }
 

@@ -194,15 +194,15 @@ namespace FogProModule.Project.ObjectDialog
         {
             // The editor may return either a Windows Forms form or a WPF window, so both close
             // events have to be hooked.
-            object form = EditorManager.Manager.ShowObjectDialog(entity);
+            object dialog = EditorManager.Manager.ShowObjectDialog(entity);
 
-            if (form is Form formX)
+            if (dialog is Form form)
             {
-                formX.FormClosing += FormOnFormClosing;
+                form.FormClosing += FormOnFormClosing;
             }
-            else if (form is Window windowX)
+            else if (dialog is Window window)
             {
-                windowX.Closing += WindowOnClosing;
+                window.Closing += WindowOnClosing;
             }
         }
 
