@@ -8,9 +8,9 @@ internal class FeatureProxy : RowProxy, IFeature
 {
     private readonly Feature _feature;
 
-    public FeatureProxy(Feature row) : base(row)
+    public FeatureProxy(Feature feature) : base(feature)
     {
-        _feature = row;
+        _feature = feature;
     }
 
     public Geometry GetShape()

@@ -20,7 +20,7 @@ namespace FogProModule.ResultManager
     {
         readonly TableDataResponse _tableData;
         readonly Geodatabase _gdb;
-        FeatureClassDescription _featureClassDescrition;
+        FeatureClassDescription _featureClassDescription;
         readonly SpatialReference _spatialReference;
 
         internal ProtobufFeatureClassAdapter(TableDataResponse tableData, Geodatabase gdb, SpatialReference spatialReference)
@@ -35,15 +35,15 @@ namespace FogProModule.ResultManager
             // Sanitized before the description is built, so creating and later opening the feature
             // class use the same name.
             featureClassName = ArcGISProDescriptorValidator.MakeDescriptorValid(featureClassName);
-            _featureClassDescrition = GetFeatureClassDescription(featureClassName, geomType);
+            _featureClassDescription = GetFeatureClassDescription(featureClassName, geomType);
 
-            var shapeName = _featureClassDescrition.ShapeDescription.GeometryType;
+            var shapeName = _featureClassDescription.ShapeDescription.GeometryType;
 
             bool success = false;
             await QueuedTask.Run(() =>
             {
                 SchemaBuilder builder = new SchemaBuilder(_gdb.InternalGeodatabase);
-                builder.Create(_featureClassDescrition);
+                builder.Create(_featureClassDescription);
                 success = builder.Build();
 
                 // Rows are inserted only when the schema build succeeded. Otherwise nothing is
@@ -72,7 +72,7 @@ namespace FogProModule.ResultManager
                         if (_tableData.ColumnMetadata[i].Name.ToLower() == "geometry")
                         {
                             // create geometry
-                            rowBuffer[_featureClassDescrition.ShapeDescription.Name] = netTopConverter.GetEsriGeometryFromWkt(row.Values[i].StringValue, geometryType, null);
+                            rowBuffer[_featureClassDescription.ShapeDescription.Name] = netTopConverter.GetEsriGeometryFromWkt(row.Values[i].StringValue, geometryType, null);
                             continue;
                         }
 
@@ -113,45 +113,45 @@ namespace FogProModule.ResultManager
         {
             List<FieldDescription> fieldDescriptions = CreateFieldDescriptions(_tableData);
 
-            ShapeDescription shpDesc = new ShapeDescription(geomType, _spatialReference)
+            ShapeDescription shapeDescription = new ShapeDescription(geomType, _spatialReference)
             {
                 HasM = false,
                 HasZ = false
             };
 
-            return new FeatureClassDescription(featureClassName, fieldDescriptions, shpDesc);
+            return new FeatureClassDescription(featureClassName, fieldDescriptions, shapeDescription);
         }
 
         private List<FieldDescription> CreateFieldDescriptions(TableDataResponse tableDataResponse)
         {
             var fieldDescriptions = new List<FieldDescription>();
-            foreach (var Column in tableDataResponse.ColumnMetadata)
+            foreach (var column in tableDataResponse.ColumnMetadata)
             {
-                if (Column.Name.ToLower() == "geometry") continue;
+                if (column.Name.ToLower() == "geometry") continue;
 
-                FieldType fType;
-                switch (Column.Type)
+                FieldType fieldType;
+                switch (column.Type)
                 {
                     case DataType.String:
-                        fType = FieldType.String;
+                        fieldType = FieldType.String;
                         break;
                     case DataType.Integer:
-                        fType = FieldType.Integer;
+                        fieldType = FieldType.Integer;
                         break;
                     case DataType.Double:
-                        fType = FieldType.Double;
+                        fieldType = FieldType.Double;
                         break;
                     case DataType.Boolean:
                         // Booleans are stored in a small integer field, and unknown types fall
                         // back to string.
-                        fType = FieldType.SmallInteger;
+                        fieldType = FieldType.SmallInteger;
                         break;
                     default:
-                        fType = FieldType.String; break;
+                        fieldType = FieldType.String; break;
                 }
                 // The name is made valid for the geodatabase, and the raw column name is kept as
                 // the alias for display.
-                fieldDescriptions.Add(new FieldDescription(ArcGISProDescriptorValidator.MakeDescriptorValid(Column.Name), fType) { AliasName = Column.Name });
+                fieldDescriptions.Add(new FieldDescription(ArcGISProDescriptorValidator.MakeDescriptorValid(column.Name), fieldType) { AliasName = column.Name });
             }
             return fieldDescriptions;
         }

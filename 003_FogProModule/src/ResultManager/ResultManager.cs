@@ -112,13 +112,13 @@ namespace FogProModule.ResultManager
         /// </summary>
         private void StartServerProcess()
         {
-            string? programPatharguments = "\"" + _tmpFile + "\"";
+            string? serverArguments = "\"" + _tmpFile + "\"";
             // Reset first, so a failed start leaves 0, which StartServerForProject and Show read
             // as "no server".
             ProcessId = 0;
             foreach (string filename in LastResultDatabases.ExistingLastDatabaseFiles.Keys)
             {
-                programPatharguments += " \"" + filename + "\"";
+                serverArguments += " \"" + filename + "\"";
             }
 
             StarterHEViewerSrv? starterViewer = new StarterHEViewerSrv();
@@ -132,7 +132,7 @@ namespace FogProModule.ResultManager
                 Log.Message("HE-ViewerSrv ist nicht startbar.");
             }
 
-            _serverHasStartet = starterViewer.StartWithArguments(programPatharguments);
+            _serverHasStartet = starterViewer.StartWithArguments(serverArguments);
 
             if (_serverHasStartet)
             {

@@ -55,8 +55,8 @@ class EvdaniaSimulationNamedPipeServer
         var buffer = new byte[bufferSize];
         // Reads at most 1024 bytes in one call, so the whole message must arrive in that first
         // read to parse.
-        var bytesAsync = _pipe.BeginRead(buffer, 0, bufferSize, null, null);
-        var bytesInBuffer = _pipe.EndRead(bytesAsync);
+        var readResult = _pipe.BeginRead(buffer, 0, bufferSize, null, null);
+        var bytesInBuffer = _pipe.EndRead(readResult);
         var bytes = new byte[bytesInBuffer];
         Array.Copy(buffer, bytes, bytesInBuffer);
 

@@ -10,9 +10,9 @@ namespace FogProModule.ResultManager.ExtranResultQueryDefinitions
         internal static Task<string> GetQuery(string queryName)
         {
             // Query files are looked up in a fixed folder under the installation path.
-            var absoultepath = Path.Combine(AssemblyHelper.InstallationPath, "ResultManager", "ExtranResultQueryDefinitions", queryName);
+            var absolutePath = Path.Combine(AssemblyHelper.InstallationPath, "ResultManager", "ExtranResultQueryDefinitions", queryName);
 
-            return File.ReadAllTextAsync(absoultepath);
+            return File.ReadAllTextAsync(absolutePath);
         }
 
     }
