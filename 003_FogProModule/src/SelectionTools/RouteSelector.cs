@@ -138,15 +138,15 @@ namespace FogProModule.SelectionTools
         {
             int stepType = 0;
 
-            var otherPossibleNodes = CollectStepSelectionCandidates(center);
+            var selectionCandidates = CollectStepSelectionCandidates(center);
 
             // No usable edge leaves the last node, so nothing changes.
-            if (!otherPossibleNodes.Any())
+            if (!selectionCandidates.Any())
             {
                 return stepType;
             }
 
-            var candidateToSelect = SelectMostApproperiateCandidateForStepSelection(otherPossibleNodes);
+            var candidateToSelect = SelectMostApproperiateCandidateForStepSelection(selectionCandidates);
 
             // Every candidate lies more than 90° away from the pointer direction.
             if (candidateToSelect == null)
@@ -268,19 +268,19 @@ namespace FogProModule.SelectionTools
         private static NewSelectionOption SelectMostApproperiateCandidateForStepSelection(IEnumerable<NewSelectionOption> candidates)
         {
             //der Winkel der am besten ist
-            double fAngle = 2 * Math.PI;
+            double bestAngle = 2 * Math.PI;
             NewSelectionOption candidateToSelect = null;
             var tol = 0.5 * Math.PI;
 
             foreach (var candidate in candidates)
             {
-                double fCurAngle = candidate.Angle;
+                double candidateAngle = candidate.Angle;
 
                 if (
-                    Math.Abs(fCurAngle) <= tol &&
-                    Math.Abs(fAngle) > Math.Abs(fCurAngle))
+                    Math.Abs(candidateAngle) <= tol &&
+                    Math.Abs(bestAngle) > Math.Abs(candidateAngle))
                 {
-                    fAngle = fCurAngle;
+                    bestAngle = candidateAngle;
                     candidateToSelect = candidate;
                 }
             }
@@ -307,7 +307,7 @@ namespace FogProModule.SelectionTools
 
         private KnotenDO SelectFirstNode(Geometry geometry)
         {
-            var nodesInTool = new SpatialQueryFilter()
+            var spatialFilter = new SpatialQueryFilter()
             {
                 FilterGeometry = geometry,
                 SpatialRelationship = SpatialRelationship.Intersects,
@@ -334,16 +334,16 @@ namespace FogProModule.SelectionTools
                 if (geodatabaseProvider.ContainsTable(tableName))
                 {
                     using var table = geodatabaseProvider.GetTable(tableName);
-                    using var searched = table.Search(nodesInTool, false);
+                    using var cursor = table.Search(spatialFilter, false);
 
-                    while (searched.MoveNext())
+                    while (cursor.MoveNext())
                     {
                         // count carries across all tables, so a second hit anywhere makes the
                         // click ambiguous and nothing is selected.
                         if (count >= 1)
                             return null;
                         
-                        var row = searched.Current;
+                        var row = cursor.Current;
                         count += 1;
                         id = Convert.ToInt32(row["ID"]);
                     }
@@ -495,19 +495,19 @@ namespace FogProModule.SelectionTools
         /// </summary>
         public async Task<bool> VadiateSelection()
         {
-            var selectedNodes = await _project.FogProMap.GetSelectedNodeIds();
+            var selectedNodeIds = await _project.FogProMap.GetSelectedNodeIds();
             foreach (var node in _selectedNodes)
             {
-                if (!selectedNodes.Contains(node.Id))
+                if (!selectedNodeIds.Contains(node.Id))
                 {
                     return false;
                 }
             }
 
-            var selecedLinks = await _project.FogProMap.GetSelectedLinkIds();
+            var selectedLinkIds = await _project.FogProMap.GetSelectedLinkIds();
             foreach (var edge in _selectedEdges)
             {
-                if (!selecedLinks.Contains(edge.Id))
+                if (!selectedLinkIds.Contains(edge.Id))
                 {
                     return false;
                 }
