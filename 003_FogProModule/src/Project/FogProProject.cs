@@ -974,7 +974,7 @@ namespace FogProModule.Project
             using (var dialog = new System.Windows.Forms.SaveFileDialog())
             {
                 dialog.ShowHelp = true;
-                dialog.HelpRequest += (sender, e) => FogProHelp.ShowHelp("9704");
+                dialog.HelpRequest += (sender, e) => FogProHelp.ShowHelp(FogProHelpIds.AlsIdbmSpeichern);
 
                 dialog.DefaultExt = "idbm";
                 dialog.Filter = Properties.Resources.DateiHeIdbm + " (*.idbm)|*.idbm";

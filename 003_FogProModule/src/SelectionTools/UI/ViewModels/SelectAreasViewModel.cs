@@ -142,7 +142,7 @@ namespace FogProModule.SelectionTools.UI.ViewModels
         {
             get
             {
-                return new HelpCommand("9717");
+                return new HelpCommand(FogProHelpIds.FlaechengroessenAktualisieren);
             }
         }
     }

@@ -154,7 +154,7 @@ namespace FogProModule.SelectionTools.UI.ViewModels
         {
             get
             {
-                return new HelpCommand("9712");
+                return new HelpCommand(FogProHelpIds.EinzelflaechenAuswaehlen);
             }
         }
     }

@@ -146,7 +146,7 @@ namespace FogProModule.SelectionTools.UI.ViewModels
         
         public ICommand HelpCommand
         { 
-          get => new HelpCommand("9710");
+          get => new HelpCommand(FogProHelpIds.SchaechteAuswaehlen);
         }
     }
 }

@@ -336,6 +336,6 @@ namespace FogProModule.Tools.UI.ViewModels
         /// <summary>
         /// A new HelpCommand with the same fixed topic key is built on every read.
         /// </summary>
-        public ICommand HelpCommand => new HelpCommand("9725");
+        public ICommand HelpCommand => new HelpCommand(FogProHelpIds.AssignEinzugsflaechen);
     }
 }

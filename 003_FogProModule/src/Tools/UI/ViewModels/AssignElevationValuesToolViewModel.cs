@@ -279,5 +279,5 @@ internal class AssignElevationValuesToolViewModel : INotifyPropertyChanged, IDia
 
     public bool? DialogResult { get; set; }
 
-    public ICommand HelpCommand => new HelpCommand("9726");
+    public ICommand HelpCommand => new HelpCommand(FogProHelpIds.HoehenwerteZuweisen);
 }

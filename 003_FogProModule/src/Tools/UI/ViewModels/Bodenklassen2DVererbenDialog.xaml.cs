@@ -70,7 +70,7 @@ namespace FogProModule.Tools.UI.ViewModels
             }
         }
 
-        public ICommand HelpCommand => new HelpCommand("9719");
+        public ICommand HelpCommand => new HelpCommand(FogProHelpIds.Bodenklassen2DVererben);
 
         public RelayCommand CloseCommand => new RelayCommand(param => OnClose());
 

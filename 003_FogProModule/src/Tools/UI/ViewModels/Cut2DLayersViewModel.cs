@@ -198,7 +198,7 @@ public class Cut2DLayersViewModel : INotifyPropertyChanged, IDialogResultViewMod
 
     #region IHelpCommandViewModel Members
 
-    public ICommand HelpCommand => new HelpCommand("9709");
+    public ICommand HelpCommand => new HelpCommand(FogProHelpIds.Objekte2DZuschneiden);
 
     #endregion
 }

@@ -183,7 +183,7 @@ namespace FogProModule.Tools.UI.ViewModels
 
         #region IHelpCommandViewModel Members
 
-        public ICommand HelpCommand => new HelpCommand("9724");
+        public ICommand HelpCommand => new HelpCommand(FogProHelpIds.FlaechenAuffuellenMitEinzelflaechen);
 
         #endregion
     }

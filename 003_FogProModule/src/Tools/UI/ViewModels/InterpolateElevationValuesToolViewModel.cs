@@ -44,7 +44,7 @@ namespace FogProModule.Tools.UI.ViewModels
         /// </summary>
         public Action Close { get; set; } = default!;
 
-        public ICommand HelpCommand => new HelpCommand("9727");
+        public ICommand HelpCommand => new HelpCommand(FogProHelpIds.HoehenwerteInterpolieren);
 
         public bool? DialogResult { get; set; }
 

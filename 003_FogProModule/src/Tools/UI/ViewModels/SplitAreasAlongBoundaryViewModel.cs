@@ -182,6 +182,6 @@ namespace FogProModule.Tools.UI.ViewModels
             return true;
         }
 
-        public ICommand HelpCommand => new HelpCommand("9711");
+        public ICommand HelpCommand => new HelpCommand(FogProHelpIds.EinzelflaechenTeilen);
     }
 }

@@ -208,7 +208,7 @@ internal class TopoAnalysisViewModel : INotifyPropertyChanged, IDialogResultView
     #region Help Button
     public ICommand HelpCommand
     {
-        get => new HelpCommand("9728");
+        get => new HelpCommand(FogProHelpIds.TopographischeAnalyse);
     }
     #endregion
 }

@@ -51,5 +51,5 @@ public class SelectTopologyRulesViewModel : IDialogResultViewModel, IHelpCommand
         CloseAction?.Invoke();
     });
 
-    public ICommand HelpCommand => new HelpCommand("9715");
+    public ICommand HelpCommand => new HelpCommand(FogProHelpIds.Topologiepruefung);
 }

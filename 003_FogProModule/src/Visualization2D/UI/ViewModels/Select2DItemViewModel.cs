@@ -31,7 +31,7 @@ public class Select2DItemViewModel : SelectionViewModel<Item2D>
         _itemType = itemType;
         DialogTitle = itemType == Item2DType.Model ? Resources.Modell2Danzeigen : Resources.Ergebnis2Danzeigen;
         LabelText = itemType == Item2DType.Model ? Resources.Auswahl2DModell : Resources.Auswahl2DErgebnis;
-        HelpCommand = itemType == Item2DType.Model ? new HelpCommand("9707") : new HelpCommand("9708");
+        HelpCommand = itemType == Item2DType.Model ? new HelpCommand(FogProHelpIds.Modell2DAnzeigen) : new HelpCommand(FogProHelpIds.Ergebnis2DAnzeigen);
     }
 
     protected virtual bool AddItemForNone => false;
