@@ -9,16 +9,16 @@ namespace FogProModule.Synchronization
     /// </summary>
     internal class EditOperationOperator : ITableOperator
     {
-        private readonly IEditOperation _edtiOperation;
+        private readonly IEditOperation _editOperation;
 
-        public EditOperationOperator(IEditOperation edtiOperation)
+        public EditOperationOperator(IEditOperation editOperation)
         {
-            _edtiOperation = edtiOperation;
+            _editOperation = editOperation;
         }
 
         public void Delete(ITable table, IEnumerable<long> oids)
         {
-            _edtiOperation.Delete(table, oids);
+            _editOperation.Delete(table, oids);
         }
 
         public void PreparteCreate(ITable table)
@@ -26,7 +26,7 @@ namespace FogProModule.Synchronization
 
         public IObjectID Create(ITable table, Dictionary<string, object?> values)
         {
-            return _edtiOperation.Create(table, values);
+            return _editOperation.Create(table, values);
         }
 
         public void FinalizeCreate()
@@ -34,7 +34,7 @@ namespace FogProModule.Synchronization
 
         public void Modify(IRow row, Dictionary<string, object?> values)
         {
-            _edtiOperation.Modify(row, values);
+            _editOperation.Modify(row, values);
         }
 
         /// <summary>
