@@ -53,7 +53,7 @@ namespace FogProModule.Synchronization
         {
             foreach (var value in values)
             {
-                ((IRowValueAccess)_buffer!)[value.Key] = value.Value;
+                _buffer![value.Key] = value.Value;
             }
             // Each row is written immediately. The buffer is reused, so a field not named in this
             // call keeps the value from the previous Create.
@@ -76,7 +76,7 @@ namespace FogProModule.Synchronization
             _editContext?.Invalidate(row);
             foreach (var value in values)
             {
-                ((IRowValueAccess)row)[value.Key] = value.Value;
+                row[value.Key] = value.Value;
             }
 
             row.Store();

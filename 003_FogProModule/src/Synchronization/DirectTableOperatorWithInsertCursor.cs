@@ -41,7 +41,7 @@ namespace FogProModule.Synchronization
         {
             foreach (var value in values)
             {
-                ((IRowValueAccess)_buffer!)[value.Key] = value.Value;
+                _buffer![value.Key] = value.Value;
             }
 
             // The buffer is shared across inserts, so fields not named here keep the values from

@@ -107,7 +107,7 @@ namespace FogProModule.ObjectDialog.ViewModels
                 {
                     // Each element from GetList is cast to BusinessEntity; any other element type
                     // throws here.
-                    return entities.Select(e => new UiHelper<BusinessEntity>((BusinessEntity)e, e.Name)).ToList();
+                    return entities.Select(e => new UiHelper<BusinessEntity>(e, e.Name)).ToList();
                 }
                 return new List<UiHelper<BusinessEntity>>();
             }
