@@ -447,7 +447,7 @@ namespace FogProModule.Tools
             long currentOidOfCurve = -1;
             // This value is assigned but not used in this method. The distance test below uses
             // _tolerance.
-            double squareXYTolerance = _project.SpatialReference.XYTolerance; 
+            double xyTolerance = _project.SpatialReference.XYTolerance; 
             foreach(var snapTarget in potentialTargets)
             {
                 if(excludedOid >= 0 && snapTarget.Oid == excludedOid)
@@ -469,7 +469,7 @@ namespace FogProModule.Tools
                                 Coordinate end = ls.Coordinates[i + 1];
                                 LineSegment segment = new LineSegment(start, end);
                                 Coordinate current = segment.ClosestPoint(point);
-                                double squareDistance = GetSquareDictanceBetweenTwoPoints(point, current);
+                                double squareDistance = GetSquareDistanceBetweenTwoPoints(point, current);
                                 if (squareDistance < minDistanceSquared)
                                 {
                                     minDistanceSquared = squareDistance;
@@ -546,10 +546,10 @@ namespace FogProModule.Tools
                             insertPosition = -1;
 
                             Coordinate closest = segment.ClosestPoint(coordinate);
-                            double startDistance = GetSquareDictanceBetweenTwoPoints(start, closest);
-                            double endDistance = GetSquareDictanceBetweenTwoPoints(end, closest);
+                            double startSquareDistance = GetSquareDistanceBetweenTwoPoints(start, closest);
+                            double endSquareDistance = GetSquareDistanceBetweenTwoPoints(end, closest);
                             // coordinate is to close to existing coordinate not to insert
-                            if (startDistance >= squareTolerance && endDistance >= squareTolerance)
+                            if (startSquareDistance >= squareTolerance && endSquareDistance >= squareTolerance)
                             {
                                 iteratorPart = idx;
                                 insertPosition = i + 1;
@@ -615,10 +615,10 @@ namespace FogProModule.Tools
                 for (int i = 0; i < snapTarget.Geometry.Coordinates.Length; i++)
                 {
                     Coordinate otherPoint = snapTarget.Geometry.Coordinates[i];
-                    double distance = GetSquareDictanceBetweenTwoPoints(point, otherPoint);
-                    if (distance < minDistanceSquared)
+                    double squareDistance = GetSquareDistanceBetweenTwoPoints(point, otherPoint);
+                    if (squareDistance < minDistanceSquared)
                     {
-                        minDistanceSquared = distance;
+                        minDistanceSquared = squareDistance;
                         idx = i;
                         bestMatchingTarget = snapTarget;
                     }
@@ -651,16 +651,16 @@ namespace FogProModule.Tools
                 Y = 0.5 * (origPoint.Y + snapPoint.Y)
             };
 
-            HashSet<SnapTarget> potentionalStandingPoints = averagePointIndex.GetPotentiallyIntersectingGeometries(meanPoint);
+            HashSet<SnapTarget> potentialStandingPoints = averagePointIndex.GetPotentiallyIntersectingGeometries(meanPoint);
             double xyTolerance = _project.SpatialReference.XYTolerance;
 
             // Square to comper squared values without having to do sqrt…
             double squareTolerance = xyTolerance * xyTolerance;
 
-            foreach(SnapTarget target in potentionalStandingPoints)
+            foreach(SnapTarget target in potentialStandingPoints)
             {
                 Coordinate targetCoordinate = target.Geometry.Coordinates[0];
-                if(GetSquareDictanceBetweenTwoPoints(targetCoordinate, meanPoint) < squareTolerance)
+                if(GetSquareDistanceBetweenTwoPoints(targetCoordinate, meanPoint) < squareTolerance)
                 {
                     // There is another snap target to avoid close to the mean point. Break…
                     target.AddSnappingFeatureOid(oid);
@@ -676,7 +676,7 @@ namespace FogProModule.Tools
             averagePointIndex.AddGeometry(wrapperTargetPoint);
         }
 
-        private double GetSquareDictanceBetweenTwoPoints(Coordinate a, Coordinate b)
+        private double GetSquareDistanceBetweenTwoPoints(Coordinate a, Coordinate b)
         {
             // Squared distance. Points (0,0) and (3,4) give 25, not 5.
             return Math.Pow(a.X - b.X, 2) + Math.Pow(a.Y - b.Y, 2);
