@@ -11,11 +11,11 @@ namespace FogProModule.Tools;
 
 internal class AssignCatchmentAreasByDistance : BaseOperation
 {
-    private readonly IAssigCatchmentAreasProperties _Properties;
+    private readonly IAssigCatchmentAreasProperties _properties;
 
     public AssignCatchmentAreasByDistance(FogProProject project, AssignEinzugsflaechenViewModel viewModel) : base(project)
     {
-        _Properties = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
+        _properties = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
     }
 
     protected override bool ShowProgressBar => true;
@@ -26,10 +26,10 @@ internal class AssignCatchmentAreasByDistance : BaseOperation
     /// </summary>
     protected override void ExecuteInnerOperation()
     {
-        var haltungen = AssignCatchmentAreas.GetHaltungen(_Properties);
-        var einzugsflaechen = AssignCatchmentAreas.GetEinzugsflaechen(_Properties);
+        var haltungen = AssignCatchmentAreas.GetHaltungen(_properties);
+        var einzugsflaechen = AssignCatchmentAreas.GetEinzugsflaechen(_properties);
 
-        var spatialIndex = new SimpleSpatialIndex<HaltungPoint>(_Properties.Distance);
+        var spatialIndex = new SimpleSpatialIndex<HaltungPoint>(_properties.Distance);
         
         // Count() enumerates the sequences; with no catchments or no pipes there is nothing to
         // match.
@@ -67,14 +67,14 @@ internal class AssignCatchmentAreasByDistance : BaseOperation
             // The index query box is the centroid expanded by Distance on each side, e.g. Distance
             // 50 gives a 100 by 100 square; the exact distance check below trims its corners.
             Envelope envelope = new(coordinate);
-            envelope.ExpandBy(_Properties.Distance);
+            envelope.ExpandBy(_properties.Distance);
             var potentiallyIntersectingGeometries = spatialIndex.GetPotentiallyIntersectingGeometries(envelope);
             HaltungPoint nearestLocationOfInterest = null;
             foreach (var haltungPoint in potentiallyIntersectingGeometries)
             {
                 var dist = haltungPoint.Centroid.Distance(coordinate);
                 // Strict less-than keeps the first pipe found when two are equally near.
-                if (dist <= _Properties.Distance && dist < nearest)
+                if (dist <= _properties.Distance && dist < nearest)
                 {
                     nearest = dist;
                     nearestLocationOfInterest = haltungPoint;

@@ -33,7 +33,7 @@ class AssignCatchmentAreasByThiessen
 {
     protected Geodatabase? _scratchWorkspace;
 
-    private readonly IAssigCatchmentAreasProperties _Properties;
+    private readonly IAssigCatchmentAreasProperties _properties;
     private readonly string _progressMessage = Resources.AssignEinzugsflaechen + " (Thiessen)";
     private readonly string _fieldNameIdHaltung = "IdHaltung";
     private readonly string _einzugsflaecheTableName = "GipsEinzugsflaeche";
@@ -42,7 +42,7 @@ class AssignCatchmentAreasByThiessen
 
     public AssignCatchmentAreasByThiessen(IAssigCatchmentAreasProperties viewModel)
     {
-        _Properties = viewModel;
+        _properties = viewModel;
     }
 
     private async Task InitScratchWorkspace()
@@ -61,7 +61,7 @@ class AssignCatchmentAreasByThiessen
         using var mainProgressor = new RootProgressor(_progressMessage, false);
         using (var suspender = new FogProCustomActionSuspend())
         {
-            if (_Properties.AlleFlaechenTeilen)
+            if (_properties.AlleFlaechenTeilen)
             {
                 await InitScratchWorkspace();
                 await await QueuedTaskProxy.Run(async () => { await AssignAllWithinOneStep(mainProgressor); },
@@ -138,9 +138,9 @@ class AssignCatchmentAreasByThiessen
         int nbrOfSteps = 4;
         p.PrepareSimpleTaskSharing(nbrOfSteps);
 
-        List<RohrDO> haltungen = AssignCatchmentAreas.GetHaltungen(_Properties).ToList();
+        List<RohrDO> haltungen = AssignCatchmentAreas.GetHaltungen(_properties).ToList();
         List<GipsEinzugsflaecheDO> einzugsflaechen =
-            AssignCatchmentAreas.GetEinzugsflaechen(_Properties).ToList();
+            AssignCatchmentAreas.GetEinzugsflaechen(_properties).ToList();
         if (!einzugsflaechen.Any())
         {
             throw new InvalidOperationException(Resources.KeineModellierungsflaechenZuVerabreiten);
@@ -161,7 +161,7 @@ class AssignCatchmentAreasByThiessen
 
         var completeEinzugsflaechen = _project.EsriGeodatabase.OpenDataset<FeatureClass>(_einzugsflaecheTableName);
         var einzugsFlaechenFeatureClass =
-            await GetFeatureClassInSratchWorkspaceAsync(completeEinzugsflaechen, p.GetNextChild(), whereClause);
+            await GetFeatureClassInScratchWorkspaceAsync(completeEinzugsflaechen, p.GetNextChild(), whereClause);
 
         // The intersection output keeps the area "Id" and the "IdHaltung" of each Thiessen
         // polygon, which GetAssignments reads back per row.
@@ -230,9 +230,9 @@ class AssignCatchmentAreasByThiessen
     /// </summary>
     private void AssignOnlyIntersected(IFogProProgressor p)
     {
-        List<RohrDO> haltungen = AssignCatchmentAreas.GetHaltungen(_Properties).ToList();
+        List<RohrDO> haltungen = AssignCatchmentAreas.GetHaltungen(_properties).ToList();
         List<GipsEinzugsflaecheDO> einzugsflaechen =
-            AssignCatchmentAreas.GetEinzugsflaechen(_Properties).ToList();
+            AssignCatchmentAreas.GetEinzugsflaechen(_properties).ToList();
 
         var haltungById = haltungen.ToDictionary(ent => ent.Id, ent => ent);
 
@@ -337,13 +337,13 @@ class AssignCatchmentAreasByThiessen
 
         using var rohrFeatureClass = _project.Geodatabase.OpenDataset("Rohr");
         Dictionary<int, RohrDO> haltungenIntersecting = new Dictionary<int, RohrDO>();
-        using var uncastedRowCursor = rohrFeatureClass.Search(spatialQueryFilter, false);
-        while (uncastedRowCursor.MoveNext())
+        using var rowCursor = rohrFeatureClass.Search(spatialQueryFilter, false);
+        while (rowCursor.MoveNext())
         {
-            var id = Convert.ToInt32(uncastedRowCursor.Current["Id"]);
-            if (haltungById.TryGetValue(id, out var hal))
+            var id = Convert.ToInt32(rowCursor.Current["Id"]);
+            if (haltungById.TryGetValue(id, out var haltung))
             {
-                haltungenIntersecting[id] = hal;
+                haltungenIntersecting[id] = haltung;
             }
         }
 
@@ -400,7 +400,7 @@ class AssignCatchmentAreasByThiessen
     }
 
 
-    private async Task<FeatureClass> GetFeatureClassInSratchWorkspaceAsync(FeatureClass completeSourceFeatureClass,
+    private async Task<FeatureClass> GetFeatureClassInScratchWorkspaceAsync(FeatureClass completeSourceFeatureClass,
         IFogProProgressor p,
         string whereClause)
     {
@@ -488,28 +488,28 @@ class AssignCatchmentAreasByThiessen
         foreach (var flaeche in einzugsflaechen)
         {
             p.Step();
-            var envE = flaeche.GetGeometry()?.EnvelopeInternal;
+            var elementEnvelope = flaeche.GetGeometry()?.EnvelopeInternal;
             if (env == null)
             {
-                env = envE;
+                env = elementEnvelope;
             }
-            else if (envE != null)
+            else if (elementEnvelope != null)
             {
-                env.ExpandToInclude(envE);
+                env.ExpandToInclude(elementEnvelope);
             }
         }
 
         foreach (var haltung in haltungen)
         {
             p.Step();
-            var envE = GetSimplifiedLine(haltung)?.EnvelopeInternal;
+            var elementEnvelope = GetSimplifiedLine(haltung)?.EnvelopeInternal;
             if (env == null)
             {
-                env = envE;
+                env = elementEnvelope;
             }
-            else if (envE != null)
+            else if (elementEnvelope != null)
             {
-                env.ExpandToInclude(envE);
+                env.ExpandToInclude(elementEnvelope);
             }
         }
 
