@@ -54,7 +54,7 @@ class AssignElevationValuesTool
         return TargetPropertyType switch
         {
             EAssignValueTargetTypes.Deckelhoehe => AssignDeckelhoehe(p),
-            EAssignValueTargetTypes.Gelaendehoehe => AssignGelaendeheohe(p),
+            EAssignValueTargetTypes.Gelaendehoehe => AssignGelaendehoehe(p),
             EAssignValueTargetTypes.Sohlhoehe => AssignSohlhoehe(p),
             EAssignValueTargetTypes.Haltungssohle => AssignHaltungssohle(p),
             _ => throw new ArgumentOutOfRangeException()
@@ -155,17 +155,17 @@ class AssignElevationValuesTool
         return AssignKnotenHoehe<KnotenDO>(e => e.Sohlhoehe0, (entity, d) => entity.Sohlhoehe = d, p);
     }
 
-    private int AssignGelaendeheohe(IFogProProgressor p)
+    private int AssignGelaendehoehe(IFogProProgressor p)
     {
         return AssignKnotenHoehe<KnotenDO>(e => e.Gelaendehoehe0, (entity, d) => entity.Gelaendehoehe = d, p);
     }
 
     /// <summary>
     /// Shared loop for node targets. Only selected types assignable to T are visited, so for
-    /// Deckelhoehe nodes that are not SchachtDO are never touched. Getter and Setter pick the
+    /// Deckelhoehe nodes that are not SchachtDO are never touched. getter and setter pick the
     /// height that is read and written.
     /// </summary>
-    private int AssignKnotenHoehe<T>(Func<T, double?> Getter, Action<T, double> Setter, IFogProProgressor p) where T : KnotenDO
+    private int AssignKnotenHoehe<T>(Func<T, double?> getter, Action<T, double> setter, IFogProProgressor p) where T : KnotenDO
     {
         int nrChanges = 0;
 
@@ -184,7 +184,7 @@ class AssignElevationValuesTool
                 var knoten = (T)_project.ExtranSystem.GetById(eId)!;
 
                 // A node that already has a value is kept unless overwriting is enabled.
-                if (Getter(knoten) is null || OverwriteExistingValues)
+                if (getter(knoten) is null || OverwriteExistingValues)
                 {
                     double? newValue = null;
 
@@ -203,9 +203,9 @@ class AssignElevationValuesTool
                         newValue = GetConvertedValue(GetMinKanteElevation(knoten));
                     }
                     
-                    if (newValue is not null && newValue != Getter(knoten))
+                    if (newValue is not null && newValue != getter(knoten))
                     {
-                        Setter(knoten, newValue.Value);
+                        setter(knoten, newValue.Value);
                         nrChanges++;
                     }
                 }
@@ -280,13 +280,13 @@ class AssignElevationValuesTool
         // Prepare spatial intex of raster extents in dgm
         var spatialIndex = new SimpleSpatialIndex<RasterExtentProvider>(1000);
 
-        foreach (var fl in files)
+        foreach (var fileName in files)
         {
-            using var ras = RasterDatasetHelper.GetRasterDatasetFromTifFile(dir, fl);
+            using var rasterDataset = RasterDatasetHelper.GetRasterDatasetFromTifFile(dir, fileName);
 
-            var geometryEnvelope = Common.GeometryUtils.NetTopoGeometryConverter.GetNetTopoEnvelopeFromEsriEnvelope(ras.GetExtent());
+            var geometryEnvelope = Common.GeometryUtils.NetTopoGeometryConverter.GetNetTopoEnvelopeFromEsriEnvelope(rasterDataset.GetExtent());
 
-            var rasterExtentProvider = new RasterExtentProvider(fl, geometryEnvelope);
+            var rasterExtentProvider = new RasterExtentProvider(fileName, geometryEnvelope);
 
             spatialIndex.AddGeometry(rasterExtentProvider);
         }
@@ -320,8 +320,8 @@ class AssignElevationValuesTool
             string file = nodes.Key;
             
             // The second pass opens each tile once and samples all of its nodes together.
-            using var ras = RasterDatasetHelper.GetRasterDatasetFromTifFile(dir, file);
-            using var esriRaster = ras.CreateFullRaster();
+            using var rasterDataset = RasterDatasetHelper.GetRasterDatasetFromTifFile(dir, file);
+            using var esriRaster = rasterDataset.CreateFullRaster();
             
             double noDataValue = GetNoDataValue(esriRaster.GetNoDataValue());
             int width = esriRaster.GetWidth();
@@ -377,11 +377,11 @@ class AssignElevationValuesTool
 
         // A node selected directly and also reached through a selected edge is listed twice. It is
         // sampled twice, and the later value is kept.
-        foreach (var typ in SelectedIdsByType)
+        foreach (var idsOfType in SelectedIdsByType)
         {
-            foreach (var item in typ.Value)
+            foreach (var id in idsOfType.Value)
             {
-                var entity = _project.ExtranSystem.GetById(item);
+                var entity = _project.ExtranSystem.GetById(id);
                 if (entity is KnotenDO knoten)
                 {
                     result.Add(knoten);
