@@ -24,7 +24,7 @@ namespace FogProModule.Tools;
 internal class AreasAlongBoundarySplitter
 {
 
-    private readonly ExtranSystem _extranSytem;
+    private readonly ExtranSystem _extranSystem;
 
     protected readonly FogProModule.Project.FogProProject _project;
     protected string _scratchWorkspacePath;
@@ -48,7 +48,7 @@ internal class AreasAlongBoundarySplitter
     /// <param name="minArea">Polygons with an area smaller than this value will be merged with bigger polygons.</param>
     public AreasAlongBoundarySplitter(FogProModule.Project.FogProProject project, bool splitWithModellgrenze, bool useSelection, double minArea, SelectAreaParameters parameters)
     {
-        _extranSytem = project.ExtranSystem;
+        _extranSystem = project.ExtranSystem;
         _project = project;
         _geodatabase = project.EsriGeodatabase;
         _minArea = minArea;
@@ -139,7 +139,7 @@ internal class AreasAlongBoundarySplitter
                             // and areas that stay in one piece are dropped only after merging,
                             // since merging can leave a single part.
                             RemoveDuplicatedParts(siteAreasToBePartitioned, p.GetNextChild());
-                            JoinTooSmallPartsParts(siteAreasToBePartitioned, p.GetNextChild());
+                            JoinTooSmallParts(siteAreasToBePartitioned, p.GetNextChild());
                             siteAreasToBePartitioned.RemoveAreasNotToBeSplitted();
 
                             // Keys are object IDs of the exported scratch copy, which are the FID
@@ -232,7 +232,7 @@ internal class AreasAlongBoundarySplitter
         }
     }
 
-    private void JoinTooSmallPartsParts(DividedSiteAreas dividedSiteAreas, IFogProProgressor p)
+    private void JoinTooSmallParts(DividedSiteAreas dividedSiteAreas, IFogProProgressor p)
     {
         TooSmallAreaJoiner joiner = new()
         {
@@ -260,7 +260,7 @@ internal class AreasAlongBoundarySplitter
             ids.Add(idByOid[dividedSiteArea.Oid]);
         }
 
-        _extranSytem.DeleteAll<FlaecheDO>(f => ids.Contains(f.Id));
+        _extranSystem.DeleteAll<FlaecheDO>(f => ids.Contains(f.Id));
     }
 
     /// <summary>
@@ -272,12 +272,12 @@ internal class AreasAlongBoundarySplitter
         var numParts = dividedSiteAreas.Sum(dividedSiteArea => dividedSiteArea.DevidedParts.Count);
         p.PrepareOwnTask(numParts);
 
-        var multigonConverter = new NetTopoGeometryConverter2();
+        var geometryConverter = new NetTopoGeometryConverter2();
 
         foreach (var dividedSiteArea in dividedSiteAreas)
         {
             var siteAreaId = dividedSiteArea.Oid;
-            var siteArea = (FlaecheDO) _extranSytem.GetById(idByOId[siteAreaId]);
+            var siteArea = (FlaecheDO) _extranSystem.GetById(idByOId[siteAreaId]);
 
             int partCounter = 1;
             foreach (var dividedPart in dividedSiteArea.DevidedParts)
@@ -285,7 +285,7 @@ internal class AreasAlongBoundarySplitter
                 p.Step();
                 var polygon = dividedPart.Geometry;
 
-                var multipolygon = multigonConverter.GetNetTopoMultiPolygonFromEsriPolygon(polygon);
+                var multipolygon = geometryConverter.GetNetTopoMultiPolygonFromEsriPolygon(polygon);
 
                 // Numbering continues from the last free postfix, so parts of one area get
                 // increasing suffixes and skip names already taken.
@@ -309,7 +309,7 @@ internal class AreasAlongBoundarySplitter
                     }
                 }
 
-                _extranSytem.Add(dividedArea);
+                _extranSystem.Add(dividedArea);
             }
         }
     }
@@ -326,7 +326,7 @@ internal class AreasAlongBoundarySplitter
             var name = $"{prefix}_{postfixValue}";
             postfix = postfixValue;
 
-            if (_extranSytem.GetByName<FlaecheDO>(name) == null)
+            if (_extranSystem.GetByName<FlaecheDO>(name) == null)
                 return name;
 
             postfixValue++;

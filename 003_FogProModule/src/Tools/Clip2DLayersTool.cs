@@ -35,7 +35,7 @@ internal class Clip2DLayersTool
     private List<string> _inputLayers = new List<string>();
 
     private Dictionary<int, ClippedObject> _dictClippedObjects;
-    private List<int> _ObjectParts;
+    private List<int> _objectParts;
 
 
     private string OperationName => Properties.Resources.Cut2DLayers_Title;
@@ -135,11 +135,11 @@ internal class Clip2DLayersTool
                 // distance of 5 gives a buffer of -5.
                 double distance = -1 * AbstandZuAusschneidegrenzen.Value;
 
-                string tempName = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
+                string bufferFeatureClassName = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
 
                 featureClassForClipping =
                     await AnalysisProximity.GetBufferAsync(featureClassForClipping, distance, _scratchWorkspace,
-                        tempName);
+                        bufferFeatureClassName);
             }
         }
         return featureClassForClipping;
@@ -174,21 +174,21 @@ internal class Clip2DLayersTool
     /// <summary>
     /// Groups the clipped rows by their Id field. The first row seen for an Id becomes the object's
     /// main shape. Every later row with that Id is stored as an extra part, and its Id is listed in
-    /// _ObjectParts. Both collections are reset per layer.
+    /// _objectParts. Both collections are reset per layer.
     /// </summary>
     private void Analyse(string outputFeatureClassName)
     {
         _dictClippedObjects = new Dictionary<int, ClippedObject>();
-        _ObjectParts = new List<int>();
+        _objectParts = new List<int>();
 
         using FeatureClass clipFeatureClass = _scratchWorkspace.OpenDataset<FeatureClass>(outputFeatureClassName);
         using FeatureClassDefinition clipFeatClsDef = clipFeatureClass.GetDefinition();
 
         GeometryType geometryType = clipFeatClsDef.GetShapeType();
-        bool polyLine_polygon = geometryType == GeometryType.Polygon || geometryType == GeometryType.Polyline;
+        bool isAreaOrPolyline = geometryType == GeometryType.Polygon || geometryType == GeometryType.Polyline;
 
         // For polylines, and also for points, the length field is looked up. For points that value
-        // is never read, because polyLine_polygon is false.
+        // is never read, because isAreaOrPolyline is false.
         int fieldNumAreaOrLength = geometryType == GeometryType.Polygon
             ? clipFeatClsDef.FindField(clipFeatClsDef.GetAreaField())
             : clipFeatClsDef.FindField(clipFeatClsDef.GetLengthField());
@@ -206,8 +206,8 @@ internal class Clip2DLayersTool
             {
                 ClippedObject clippedObject = _dictClippedObjects[idCuttedFeat];
 
-                if (!_ObjectParts.Contains(idCuttedFeat))
-                    _ObjectParts.Add(idCuttedFeat);
+                if (!_objectParts.Contains(idCuttedFeat))
+                    _objectParts.Add(idCuttedFeat);
 
 
                 // Attribute values are copied from the first extra part only, and every new
@@ -220,7 +220,7 @@ internal class Clip2DLayersTool
             }
             else
             {
-                if (polyLine_polygon)
+                if (isAreaOrPolyline)
                     _dictClippedObjects.Add(Convert.ToInt32(rowCursor.Current[fieldNumId]),
                         new ClippedObject()
                         {
@@ -274,7 +274,7 @@ internal class Clip2DLayersTool
 
     private void AddAdditionalParts(EditOperation editOperation, FeatureClass inputFeatureClass)
     {
-        foreach (int objectId in _ObjectParts)
+        foreach (int objectId in _objectParts)
         {
             ClippedObject clippedObject = _dictClippedObjects[objectId];
             for (int i = 0; i < clippedObject.CountParts; i++)
@@ -297,7 +297,7 @@ internal class Clip2DLayersTool
         int inputFieldNumShape = inputFeatureClassDef.FindField(inputFeatureClassDef.GetShapeField());
 
         GeometryType geometryType = inputFeatureClassDef.GetShapeType();
-        bool polyLine_polygon = geometryType == GeometryType.Polygon || geometryType == GeometryType.Polyline;
+        bool isAreaOrPolyline = geometryType == GeometryType.Polygon || geometryType == GeometryType.Polyline;
 
         int inputFieldNumAreaOrLength = geometryType == GeometryType.Polygon
             ? inputFeatureClassDef.FindField(inputFeatureClassDef.GetAreaField())
@@ -310,19 +310,19 @@ internal class Clip2DLayersTool
 
             if (_dictClippedObjects.ContainsKey(idInputFeature))
             {
-                if (polyLine_polygon)
+                if (isAreaOrPolyline)
                     if (_dictClippedObjects[idInputFeature].AreaOrLength !=
                         Convert.ToDouble(inputFeatures.Current[inputFieldNumAreaOrLength]))
                     {
                         using (Feature inputFeature = (Feature)inputFeatures.Current)
                         {
-                            Dictionary<int, object> dictionaryColumntMap = new ()
+                            Dictionary<int, object> valuesByFieldIndex = new ()
                             {
                                 {
                                     inputFieldNumShape, _dictClippedObjects[idInputFeature].Poly
                                 }
                             };
-                            editOperation.Modify(inputFeature, dictionaryColumntMap);
+                            editOperation.Modify(inputFeature, valuesByFieldIndex);
                         }
                     }
             }

@@ -90,18 +90,18 @@ namespace FogProModule.Tools
         {
             var featureClassForClipping = await GetFeatureClassForClipping();
 
-            foreach (var item in _inputLayers)
+            foreach (var featureClassName in _inputLayers)
             {
                 var progressorChild = p.GetNextChild();
                 // Each layer has two progress steps: one before clipping and one before the edits
                 // are applied.
                 progressorChild.PrepareOwnTask(2L);
                 progressorChild.Step();
-                await ClipAndAnalyse(item, featureClassForClipping);
+                await ClipAndAnalyse(featureClassName, featureClassForClipping);
                 progressorChild.Step();
                 await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
                 {
-                    Set(item);
+                    Set(featureClassName);
                 }, TaskCreationOptions.None);
             }
         }
@@ -119,8 +119,8 @@ namespace FogProModule.Tools
                     // example, a distance of 5 becomes a buffer of -5, which clips 5 units inside
                     // the boundary.
                     double bufferDistance = AbstandZuAusschneidegrenzen.HasValue ? -1 * AbstandZuAusschneidegrenzen.Value : 0;
-                    string bufferPathFC = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
-                    featureClassForClipping = await AnalysisProximity.GetBufferAsync(featureClassForClipping, bufferDistance, _scratchWorkspace, bufferPathFC);
+                    string bufferFeatureClassName = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace);
+                    featureClassForClipping = await AnalysisProximity.GetBufferAsync(featureClassForClipping, bufferDistance, _scratchWorkspace, bufferFeatureClassName);
                 }
             }
             return featureClassForClipping;
@@ -155,7 +155,7 @@ namespace FogProModule.Tools
             Analyse(outputFeatureClassName);
         }
 
-        List<int> _ObjectParts;
+        List<int> _objectParts;
         Dictionary<int, ClippedObject> _dictClippedObjects;
 
         private void Analyse(string outputFeatureClassName)
@@ -163,7 +163,7 @@ namespace FogProModule.Tools
             // This state is rebuilt for every layer. Set reads it afterwards, so ClipAndAnalyse
             // must run for a layer before Set runs for that same layer.
             _dictClippedObjects = new Dictionary<int, ClippedObject>();
-            _ObjectParts = new List<int>();
+            _objectParts = new List<int>();
 
             using FeatureClass outputFeatureClass = _scratchWorkspace.OpenDataset<FeatureClass>(outputFeatureClassName);
 
@@ -184,22 +184,22 @@ namespace FogProModule.Tools
                 int id = Convert.ToInt32(cursor.Current[indexId]);
 
                 // The first row for an Id becomes the object's main geometry. Every later row with
-                // the same Id is an extra part, which is recorded in _ObjectParts and added as a
+                // the same Id is an extra part, which is recorded in _objectParts and added as a
                 // new feature later.
                 if (_dictClippedObjects.ContainsKey(id))
                 {
-                    ClippedObject c = _dictClippedObjects[id];
-                    if (!_ObjectParts.Contains(id))
+                    ClippedObject clippedObject = _dictClippedObjects[id];
+                    if (!_objectParts.Contains(id))
                     {
-                        _ObjectParts.Add(id);
+                        _objectParts.Add(id);
                     }
                     // Attribute values are copied only once, from the second row seen for that Id.
                     // All extra parts reuse them.
-                    if (!c.HasDictValues)
+                    if (!clippedObject.HasDictValues)
                     {
-                        c.AddDictValues((Feature)cursor.Current, definition);
+                        clippedObject.AddDictValues((Feature)cursor.Current, definition);
                     }
-                    c.AddPart(Convert.ToDouble(cursor.Current[indexAreaOrLength]), cursor.Current[indexPolygon]);
+                    clippedObject.AddPart(Convert.ToDouble(cursor.Current[indexAreaOrLength]), cursor.Current[indexPolygon]);
                 }
                 else
                 {
@@ -256,9 +256,9 @@ namespace FogProModule.Tools
 
         private void AddAdditionalParts(EditOperation editOperation, FeatureClass inputFeatureClass)
         {
-            foreach (var item in _ObjectParts)
+            foreach (var objectId in _objectParts)
             {
-                var clippedObject = _dictClippedObjects[item];
+                var clippedObject = _dictClippedObjects[objectId];
                 // Each recorded extra part becomes a new feature in the source class, carrying the
                 // copied attributes.
                 for (int i = 0; i < clippedObject.CountParts; i++)

@@ -28,7 +28,7 @@ namespace FogProModule.Tools
     /// </summary>
     class FillTool
     {
-        private readonly ExtranSystem _extranSytem;
+        private readonly ExtranSystem _extranSystem;
         private readonly FogProProject _project;
         private readonly FillBoundariesParameters _parameters;
         private string _scratchWorkspacePath;
@@ -40,7 +40,7 @@ namespace FogProModule.Tools
 
         public FillTool(FogProProject project, FillBoundariesParameters parameters)
         {
-            _extranSytem = project.ExtranSystem;
+            _extranSystem = project.ExtranSystem;
             _project = project;
             _parameters = parameters;
             _geodatabase = project.EsriGeodatabase;
@@ -213,7 +213,7 @@ namespace FogProModule.Tools
             {
                 p.Step();
 
-                var flaeche = _extranSytem.CreateEntity<FlaecheDO>();
+                var flaeche = _extranSystem.CreateEntity<FlaecheDO>();
                 flaeche.Flaechentyp = _parameters.Flaechentyp;
                 flaeche.NewName();
                 flaeche.IstPolygonalflaeche = true;
