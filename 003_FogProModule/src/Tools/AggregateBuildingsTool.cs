@@ -221,8 +221,8 @@ internal class AggregateBuildingsTool
     private async Task<FeatureClass?> GetSelectedSourceFeatureClassAsync(FeatureClass completeSourceFeatureClass,
         IFogProProgressor p)
     {
-        var sfcp = new SelectedFeatureClassProvider(_project.FogProMap, nameof(Abflusshindernis2DDO), _scratchWorkspace);
-        return await sfcp.GetSelectedFeatureClassAsync(completeSourceFeatureClass, p);
+        var selectedFeatureClassProvider = new SelectedFeatureClassProvider(_project.FogProMap, nameof(Abflusshindernis2DDO), _scratchWorkspace);
+        return await selectedFeatureClassProvider.GetSelectedFeatureClassAsync(completeSourceFeatureClass, p);
     }
 
     private async Task<FeatureClass> GetClonedSourceFeatureClassAsync(FeatureClass completeSourceFeatureClass,

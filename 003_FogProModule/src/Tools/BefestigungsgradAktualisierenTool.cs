@@ -133,16 +133,16 @@ namespace FogProModule.Tools
             {
                 p.Step();
 
-                var e = _extranSystem.GetById<GipsEinzugsflaecheDO>(kvp.Key);
+                var einzugsflaeche = _extranSystem.GetById<GipsEinzugsflaecheDO>(kvp.Key);
                 // Without the overwrite option, catchments that already have a value keep it; they
                 // are still counted in the progress.
-                if (!BestehendeBefestigungsgradeUeberschreiben && e.Befestigungsgrad.HasValue)
+                if (!BestehendeBefestigungsgradeUeberschreiben && einzugsflaeche.Befestigungsgrad.HasValue)
                     continue;
                 // Groesse is in hectares and the summed area in square metres, so 10,000 converts;
                 // e.g. 2,500 m² sealed on 0.5 ha gives 2500 / 5000 * 100 = 50.0. The result is
                 // capped at 100 and rounded to one decimal. A Groesse of zero yields infinity or
                 // NaN before the cap.
-                e.Befestigungsgrad = Math.Round(Math.Min((kvp.Value / (e.Groesse * 10_000 /*qm/ha*/)) * 100, 100 /*%*/), 1);
+                einzugsflaeche.Befestigungsgrad = Math.Round(Math.Min((kvp.Value / (einzugsflaeche.Groesse * 10_000 /*qm/ha*/)) * 100, 100 /*%*/), 1);
             }
         }
 
@@ -163,21 +163,21 @@ namespace FogProModule.Tools
                 p.Step();
 
                 // find associated einzugsflaeche
-                var einzug = (int)cursorBefEinzug.Current["Id_GipsEinzugsflaeche"];
+                var einzugsflaecheId = (int)cursorBefEinzug.Current["Id_GipsEinzugsflaeche"];
                 // Every intersected catchment gets an entry even with no sealed share, so it is
                 // written as 0 rather than skipped.
-                if (!dictBefFlaechePerEinzugsflaech.ContainsKey(einzug))
-                    dictBefFlaechePerEinzugsflaech[einzug] = 0;
+                if (!dictBefFlaechePerEinzugsflaech.ContainsKey(einzugsflaecheId))
+                    dictBefFlaechePerEinzugsflaech[einzugsflaecheId] = 0;
 
                 var parRef = cursorBefEinzug.Current["ParametersatzRef"] as int?;
                 if (parRef.HasValue)
                 {
-                    var ap = Project.ProjectRepository.Instance.CurrentProject.ExtranSystem.GetById<AbflussParameterDO>(parRef.Value);
+                    var abflussParameter = Project.ProjectRepository.Instance.CurrentProject.ExtranSystem.GetById<AbflussParameterDO>(parRef.Value);
                     // Only surfaces whose runoff parameter set is typed as sealed add area;
                     // missing references or other types contribute nothing.
-                    if (ap is not null)
-                        if (ap.Typ == Evdania.Extran.Data.DataObjects.ETypFlaechenArt.Befestigt)
-                            dictBefFlaechePerEinzugsflaech[einzug] += conversionFactor * (double)cursorBefEinzug.Current[areaAttrName];
+                    if (abflussParameter is not null)
+                        if (abflussParameter.Typ == Evdania.Extran.Data.DataObjects.ETypFlaechenArt.Befestigt)
+                            dictBefFlaechePerEinzugsflaech[einzugsflaecheId] += conversionFactor * (double)cursorBefEinzug.Current[areaAttrName];
                 }
             }
 
@@ -233,10 +233,10 @@ namespace FogProModule.Tools
             // The copy holds only the shape and a reference to the source Id, so the overlay
             // result carries no other catchment attributes.
             var flaechenRefDescription = new FieldDescription("Id_" + sourceFeatureClass.GetName(), FieldType.Integer);
-            var shape = new ShapeDescription(geometryType, spatialReference) { HasZ = originalDef.HasZ(), HasM = originalDef.HasM() };
-            var areaFc = new FeatureClassDescription(originalDef.GetName(), new List<FieldDescription>() { flaechenRefDescription }, shape);
+            var shapeDescription = new ShapeDescription(geometryType, spatialReference) { HasZ = originalDef.HasZ(), HasM = originalDef.HasM() };
+            var featureClassDescription = new FeatureClassDescription(originalDef.GetName(), new List<FieldDescription>() { flaechenRefDescription }, shapeDescription);
             var schemaBuilder = new SchemaBuilder(_scratchWorkspace);
-            schemaBuilder.Create(areaFc);
+            schemaBuilder.Create(featureClassDescription);
             schemaBuilder.Build();
 
             // Creating a class that already exists in the scratch database makes Build fail.

@@ -17,7 +17,7 @@ public static class DouglasPeucker
         int firstPoint = 0; 
         int lastPoint = points.Length - 1;
 
-        HashSet<int> pointIndexsToKeep = new HashSet<int>()
+        HashSet<int> pointIndexesToKeep = new HashSet<int>()
         {
             firstPoint,
             lastPoint
@@ -29,7 +29,7 @@ public static class DouglasPeucker
             {
                 Coordinate coordinate = points[i];
                 if (pointsToConserve.Contains(coordinate))
-                    pointIndexsToKeep.Add(i);
+                    pointIndexesToKeep.Add(i);
             }
         }
         
@@ -40,18 +40,18 @@ public static class DouglasPeucker
         while (lastPoint >= 0 && points[firstPoint].Equals(points[lastPoint]))
         {
             lastPoint -= 1;
-            pointIndexsToKeep.Add(lastPoint);
+            pointIndexesToKeep.Add(lastPoint);
         }
 
         DouglasPeuckerReduction(points,
-            firstPoint, lastPoint, tolerance * tolerance, ref pointIndexsToKeep);
+            firstPoint, lastPoint, tolerance * tolerance, ref pointIndexesToKeep);
 
 
         List<Coordinate> returnPoints = new List<Coordinate>();
 
         for (int i = 0; i < points.Length; i++)
         {
-            if (pointIndexsToKeep.Contains(i))
+            if (pointIndexesToKeep.Contains(i))
             {
                 returnPoints.Add(points[i]);
             }
@@ -64,7 +64,7 @@ public static class DouglasPeucker
         int firstPoint,
         int lastPoint,
         double squareTolerance,
-        ref HashSet<int> pointIndexsToKeep)
+        ref HashSet<int> pointIndexesToKeep)
     {
         double maxDistanceSquare = 0;
         int indexFarthest = 0;
@@ -90,24 +90,24 @@ public static class DouglasPeucker
         if (maxDistanceSquare > squareTolerance && indexFarthest != 0)
         {
             //Add the largest point that exceeds the tolerance
-            pointIndexsToKeep.Add(indexFarthest);
+            pointIndexesToKeep.Add(indexFarthest);
 
             DouglasPeuckerReduction(points, firstPoint,
-                indexFarthest, squareTolerance, ref pointIndexsToKeep);
+                indexFarthest, squareTolerance, ref pointIndexesToKeep);
             DouglasPeuckerReduction(points, indexFarthest, lastPoint,
-                squareTolerance, ref pointIndexsToKeep);
+                squareTolerance, ref pointIndexesToKeep);
         }
     }
 
-    private static double PerpendicularSquareDistance(Coordinate Point1, Coordinate Point2, Coordinate Point)
+    private static double PerpendicularSquareDistance(Coordinate point1, Coordinate point2, Coordinate point)
     {
         //Area = |(1/2)(x1y2 + x2y3 + x3y1 - x2y1 - x3y2 - x1y3)|   *Area of triangle
         //Base = v((x1-x2)²+(x1-x2)²)                               *Base of Triangle*
         //Area = .5*Base*H                                          *Solve for height
         //Height = Area/.5/Base
 
-        double area = Math.Abs(.5 * (Point1.X * Point2.Y + Point2.X * Point.Y + Point.X * Point1.Y - Point2.X * Point1.Y - Point.X * Point2.Y - Point1.X * Point.Y));
-        double baseLength = Math.Pow(Point1.X - Point2.X, 2) + Math.Pow(Point1.Y - Point2.Y, 2);
+        double area = Math.Abs(.5 * (point1.X * point2.Y + point2.X * point.Y + point.X * point1.Y - point2.X * point1.Y - point.X * point2.Y - point1.X * point.Y));
+        double baseLength = Math.Pow(point1.X - point2.X, 2) + Math.Pow(point1.Y - point2.Y, 2);
 
         // Height² = (2·Area/base)² = 4·Area²/base², and baseLength is already base². For points
         // (0,0), (4,0), (2,3): area 6, baseLength 16, so 6·6/16·4 = 9, which is 3².

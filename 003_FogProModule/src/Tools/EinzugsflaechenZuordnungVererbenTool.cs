@@ -47,7 +47,7 @@ internal class EinzugsflaechenZuordnungVererbenTool
             // The outer await unwraps the task returned from the queued lambda. Without it,
             // ExecuteAsync would finish before the inner work, and the progressor would be
             // disposed too early.
-            await await QueuedTaskProxy.Run<Task>(async () => await ExcecuteInnerAsync(mainProgressor), mainProgressor);
+            await await QueuedTaskProxy.Run<Task>(async () => await ExecuteInnerAsync(mainProgressor), mainProgressor);
         }
         finally
         {
@@ -55,7 +55,7 @@ internal class EinzugsflaechenZuordnungVererbenTool
         }
     }
 
-    private async Task ExcecuteInnerAsync(IFogProProgressor p)
+    private async Task ExecuteInnerAsync(IFogProProgressor p)
     {
         FeatureLayer? layerEinzugsflaechen = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName(nameof(GipsEinzugsflaecheDO));
         if (layerEinzugsflaechen == null)
@@ -204,12 +204,12 @@ internal class EinzugsflaechenZuordnungVererbenTool
             // Polygon overlaps count by their clipped shape area; areas without a shape have no
             // real overlap, so their recorded "Groesse" is scaled by 10000 to match. A Groesse of
             // 0.25 counts as 2500. A missing polygon counts as 0.
-            double flaeche = fiktiv == false ? (feature.GetShape() as Polygon)?.Area ?? 0 : 10000 * (double)feature["Groesse"];
+            double area = fiktiv == false ? (feature.GetShape() as Polygon)?.Area ?? 0 : 10000 * (double)feature["Groesse"];
             // "Id_1" is the Id of the catchment from the intersect output, where the second
             // input's Id field gets the suffix. It is read as a non-null int, so a missing value
             // throws.
             int idEinzugsflaeche = (int)feature["Id_1"];
-            dictionary[idFlaeche].Add(new OverlapResult(idEinzugsflaeche, flaeche));
+            dictionary[idFlaeche].Add(new OverlapResult(idEinzugsflaeche, area));
         }
 
         return dictionary;

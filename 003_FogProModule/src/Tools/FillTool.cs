@@ -250,8 +250,8 @@ namespace FogProModule.Tools
                 additionalWhere = "IsEinzugsflaeche = 1";
             }
 
-            var sfp = new SelectedFeatureClassProvider(_project.FogProMap, _boundaryClassName, _scratchWorkspace);
-            return await sfp.GetSelectedFeatureClassAsync(completeSourceFeatureClass, p, additionalWhere);
+            var selectedFeatureClassProvider = new SelectedFeatureClassProvider(_project.FogProMap, _boundaryClassName, _scratchWorkspace);
+            return await selectedFeatureClassProvider.GetSelectedFeatureClassAsync(completeSourceFeatureClass, p, additionalWhere);
         }
 
         private async Task InitScratchWorkspace()

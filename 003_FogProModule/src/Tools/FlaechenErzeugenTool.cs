@@ -115,7 +115,7 @@ namespace FogProModule.Tools
 
                 // The tolerance is one percent of the catchment area; for 10,000 m² at 40 percent,
                 // the target is 4,000 m² and the accepted band is plus or minus 100 m².
-                var polyBef = buffer_to_target_area(polygon, targetArea, area * 0.01) as Polygon;
+                var polyBef = BufferToTargetArea(polygon, targetArea, area * 0.01) as Polygon;
                 // The unpaved area is the ring left between the catchment outline and the inset
                 // paved polygon.
                 var polyUnbef = GeometryEngine.Instance.Difference(polygon, polyBef) as Polygon;
@@ -210,7 +210,7 @@ namespace FogProModule.Tools
         /// Uses bisection on the inset distance: a larger inset gives a smaller area, so the search
         /// interval shrinks toward the distance that hits targetArea.
         /// </summary>
-        private Geometry buffer_to_target_area(Geometry geometry, double targetArea,double tolerance, int maxIterations = 30)
+        private Geometry BufferToTargetArea(Geometry geometry, double targetArea,double tolerance, int maxIterations = 30)
         {
             double low = 0.0;
             // Width plus height is larger than any inset the shape can take, so the upper end

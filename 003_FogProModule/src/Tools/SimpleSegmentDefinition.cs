@@ -4,7 +4,7 @@ namespace FogProModule.Tools;
 
 public class SimpleSegmentDefinition
 {
-    public SimpleSegmentDefinition(double x1, double y1, double x2, double y2, double resulution)
+    public SimpleSegmentDefinition(double x1, double y1, double x2, double y2, double resolution)
     {
         X1 = x1;
         Y1 = y1;
@@ -12,8 +12,8 @@ public class SimpleSegmentDefinition
         Y2 = y2;
         // A resolution at or below double.Epsilon falls back to 0.0001, which keeps the divisions
         // in the rounded coordinates from blowing up.
-        Resolution = resulution > double.Epsilon
-                         ? resulution
+        Resolution = resolution > double.Epsilon
+                         ? resolution
                          : 0.0001;
 
         //Assures, that a connection between two segments is always the same, regardless of the segment specification.

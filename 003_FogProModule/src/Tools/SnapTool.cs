@@ -158,17 +158,17 @@ namespace FogProModule.Tools
         private bool TrySnapOnPoints(Coordinate coordinate, List<Coordinate> coordinatesToSnapOn,
                                      out Coordinate snappedCoordinate)
         {
-            double distance = double.MaxValue;
+            double minSquareDistance = double.MaxValue;
             snappedCoordinate = null;
             foreach (var otherCoordinate in coordinatesToSnapOn)
             {
                 var squareDistance = GetSquareDistance(coordinate, otherCoordinate);
                 // Strictly less than the squared tolerance: a point exactly at the tolerance
                 // distance does not snap. Among several candidates, the nearest wins.
-                if (squareDistance < distance && squareDistance < _squareTolerance)
+                if (squareDistance < minSquareDistance && squareDistance < _squareTolerance)
                 {
                     snappedCoordinate = otherCoordinate;
-                    distance = squareDistance;
+                    minSquareDistance = squareDistance;
                 }
             }
 
@@ -179,7 +179,7 @@ namespace FogProModule.Tools
         private bool TrySnapOnPoints(Coordinate coordinate, List<Polygon> neighborPolygons,
                                      out Coordinate snappedCoordinate)
         {
-            double distance = double.MaxValue;
+            double minSquareDistance = double.MaxValue;
             snappedCoordinate = null;
             foreach (Polygon polygon in neighborPolygons)
             {
@@ -189,10 +189,10 @@ namespace FogProModule.Tools
                     // snapped coordinate.
                     Coordinate nearbyPolygonCoordinate = new Coordinate(polygonPoint.X, polygonPoint.Y);
                     double squareDistance = GetSquareDistance(coordinate, nearbyPolygonCoordinate);
-                    if (squareDistance < distance && squareDistance < _squareTolerance)
+                    if (squareDistance < minSquareDistance && squareDistance < _squareTolerance)
                     {
                         snappedCoordinate = nearbyPolygonCoordinate;
-                        distance = squareDistance;
+                        minSquareDistance = squareDistance;
                     }
                 }
             }
