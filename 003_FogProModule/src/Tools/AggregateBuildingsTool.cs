@@ -249,7 +249,7 @@ internal class AggregateBuildingsTool
     /// </summary>
     private IReadOnlyList<long> GetSelectedOids()
     {
-        var abflusshindernisLayer = (BasicFeatureLayer)_project.FogProMap.GetFeatureLayerByClassName(nameof(Abflusshindernis2DDO));
+        var abflusshindernisLayer = _project.FogProMap.GetFeatureLayerByClassName(nameof(Abflusshindernis2DDO));
         return abflusshindernisLayer.GetSelection().GetObjectIDs();
     }
 }

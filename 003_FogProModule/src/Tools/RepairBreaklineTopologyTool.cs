@@ -261,7 +261,7 @@ namespace FogProModule.Tools
             // The selection is read from the layer "BruchkanteDO", while the data is read from the
             // class "Bruchkante". Both must share OIDs for the onlySelected filter to pick the
             // intended rows.
-            return ((BasicFeatureLayer)ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("BruchkanteDO")).GetSelection().GetObjectIDs();
+            return ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName("BruchkanteDO").GetSelection().GetObjectIDs();
         }
 
 

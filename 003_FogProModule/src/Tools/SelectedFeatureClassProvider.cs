@@ -67,7 +67,7 @@ internal class SelectedFeatureClassProvider
     {
         // The layer is looked up through the current project's map, not the map passed to the
         // constructor.
-        var basicFeatureLayer = (BasicFeatureLayer)ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName(_className);
+        var basicFeatureLayer = ProjectRepository.Instance.CurrentProject.FogProMap.GetFeatureLayerByClassName(_className);
 
         return basicFeatureLayer.GetSelection().GetObjectIDs();
     }
