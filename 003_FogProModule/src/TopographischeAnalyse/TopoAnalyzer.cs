@@ -453,10 +453,10 @@ namespace FogProModule.TopographischeAnalyse
 
         private IRasterValueProvider RiseBuildingsInRaster(RasterMatrix matrix)
         {
-            string buildingBarriers = "Abflusshindernis2DDO";
+            string barrierClassName = "Abflusshindernis2DDO";
             // Strips the last two characters to get the dataset name of the barrier polygons.
-            string abflusshindernis2DPolygon = buildingBarriers.Substring(0, buildingBarriers.Length - 2);
-            using var barrierFeatureClass = (FogProModule.ProxyInterfaces.IFeatureClass)_project.Geodatabase.OpenDataset(abflusshindernis2DPolygon);
+            string barrierTableName = barrierClassName.Substring(0, barrierClassName.Length - 2);
+            using var barrierFeatureClass = (FogProModule.ProxyInterfaces.IFeatureClass)_project.Geodatabase.OpenDataset(barrierTableName);
             var buildingRiser = new BuildingRiser();
             return buildingRiser.RiseBuildingsInRaster(matrix, _totalRasterProperties, barrierFeatureClass);
         }

@@ -14,7 +14,7 @@ internal class TopologyFixer
 {
     private readonly List<TopologyError> _errors;
     private readonly EGapFixingStrategy _gapFixingStrategy;
-    private readonly EOverlapFixingStrategy _overlapFixingStragety;
+    private readonly EOverlapFixingStrategy _overlapFixingStrategy;
     private readonly Geodatabase _geodatabase;
     private readonly ExtranSystem _extranSystem;
     private readonly Geodatabase _scratchWorkspace;
@@ -29,7 +29,7 @@ internal class TopologyFixer
     {
         _errors = errors;
         _gapFixingStrategy = parameters.GapFixingStrategy;
-        _overlapFixingStragety = parameters.OverlapFixingStrategy;
+        _overlapFixingStrategy = parameters.OverlapFixingStrategy;
         _updateNumericArea = parameters.UpdateNumericArea;
         _geodatabase = geodatabase;
         _extranSystem = extranSystem;
@@ -73,7 +73,7 @@ internal class TopologyFixer
             return;
         }
 
-        if (_overlapFixingStragety == EOverlapFixingStrategy.ByPriority)
+        if (_overlapFixingStrategy == EOverlapFixingStrategy.ByPriority)
         {
             TopologyFixerOverlapByPriority overlapFixerByPriority = new TopologyFixerOverlapByPriority(overlaps, _geodatabase, _updateNumericArea);
             overlapFixerByPriority.Execute();

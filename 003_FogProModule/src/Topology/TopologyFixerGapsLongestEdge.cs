@@ -87,7 +87,7 @@ internal class TopologyFixerGapsLongestEdge
         string className = edgeToUpdate.FeatureClassName;
         // The size field is only rewritten for these three area classes, and only when the area
         // update is enabled.
-        bool isSpatialObject = _updateNumericalArea && (className == "Flaeche" || className == "GipsEinzugsflaeche" || className == "Flurstueck");
+        bool updateAreaSize = _updateNumericalArea && (className == "Flaeche" || className == "GipsEinzugsflaeche" || className == "Flurstueck");
 
         using (FeatureClass actualFeatureClass = _geodatabase.OpenDataset<FeatureClass>(className))
         {
@@ -132,7 +132,7 @@ internal class TopologyFixerGapsLongestEdge
                     _pendingShapes[pendingKey] = mergedGeometry;
                     Dictionary<string, object> attributeUpdate = new Dictionary<string, object> { [shapeField] = mergedGeometry };
 
-                    if (isSpatialObject)
+                    if (updateAreaSize)
                     {
                         if (mergedGeometry is Polygon closedPolygon)
                         {

@@ -58,12 +58,12 @@ internal class TopologyFixerOverlapByPriority
             return;
         }
 
-        var op = new EditOperation() { Name = Properties.Resources.TopologiefehlerBereinigen + $": {_ruleName}" };
-        WriteFeatures(op);
-        DeleteFeatures(op);
-        if (!op.Execute())
+        var editOperation = new EditOperation() { Name = Properties.Resources.TopologiefehlerBereinigen + $": {_ruleName}" };
+        WriteFeatures(editOperation);
+        DeleteFeatures(editOperation);
+        if (!editOperation.Execute())
         {
-            throw new InvalidOperationException(op.ErrorMessage);
+            throw new InvalidOperationException(editOperation.ErrorMessage);
         }
     }
 
@@ -85,7 +85,7 @@ internal class TopologyFixerOverlapByPriority
         var ids = error.IdsGroupedByFeatureClassName[_flaecheFeatureClassName];
         var idsFixed = new HashSet<int>();
         var idsByFlaechenTyp = GetIdsByFlaechenTyp(ids);
-        var cntIds = ids.Count;
+        var idCount = ids.Count;
 
         // Types are cut in list order, so earlier types in PriorityList lose their share of the
         // overlap first.
@@ -100,7 +100,7 @@ internal class TopologyFixerOverlapByPriority
             // If this type would take the last remaining feature, cutting would leave nothing
             // covering the overlap, so the error stays unfixed. Example: with 3 ids, 1 already cut
             // and 2 of this type, 2 + 1 >= 3 stops here.
-            if (idsToCut.Count + idsFixed.Count >= cntIds)
+            if (idsToCut.Count + idsFixed.Count >= idCount)
             {
                 ClearIdsFromError(error, idsFixed);
                 return false;

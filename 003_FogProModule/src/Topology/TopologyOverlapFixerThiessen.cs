@@ -180,7 +180,7 @@ internal class TopologyOverlapFixerThiessen
         using var origFeatureClassDefinition = origFeatureClass.GetDefinition();
         var fieldNameShape = origFeatureClassDefinition.GetShapeField();
 
-        var oidById = GetOidByid(featureClassName);
+        var oidById = GetOidById(featureClassName);
         // Only these area classes carry a "Groesse" field that is recalculated.
         var isFlaechenFeatureClass = _updateNumericalArea && (featureClassName == "Flaeche" || featureClassName == "GipsEinzugsflaeche" || featureClassName == "Flurstueck");
 
@@ -212,7 +212,7 @@ internal class TopologyOverlapFixerThiessen
         }
     }
 
-    private Dictionary<int, long> GetOidByid(string featureClassName)
+    private Dictionary<int, long> GetOidById(string featureClassName)
     {
         var oidById = new Dictionary<int, long>();
         using var fc = _geodatabase.OpenDataset<FeatureClass>(featureClassName);
