@@ -84,8 +84,8 @@ namespace FogProModule.Visualization2D
 
                 // The subgroup carries the feature class prefix as its name, matching the name
                 // given in CreateLayer.
-                var lyr = layerErgebnis.Layers.OfType<GroupLayer>().FirstOrDefault(lay => lay.Name == _resultDbFeatureClassNamePrefix);
-                TryRemoveLayer(layerErgebnis, lyr);
+                var resultDbGroupLayer = layerErgebnis.Layers.OfType<GroupLayer>().FirstOrDefault(lay => lay.Name == _resultDbFeatureClassNamePrefix);
+                TryRemoveLayer(layerErgebnis, resultDbGroupLayer);
 
                 // The shared top-level group is removed once its last result subgroup is gone, so
                 // no empty group is left in the map.

@@ -148,7 +148,7 @@ internal class LayerLoaderZugeordneteFlaechen : LayerLoader
     /// </summary>
     private double GetFlaecheOhneGeometrische(RohrDO rohr, bool bef, bool unbef)
     {
-        double RecursivFunction(FlaecheDO flaeche, bool befestigt, bool unbefestigt, HashSet<FlaecheDO> visited)
+        double SumFlaecheOhneGeometrie(FlaecheDO flaeche, bool befestigt, bool unbefestigt, HashSet<FlaecheDO> visited)
         {
             visited ??= new HashSet<FlaecheDO>();
             // The visited set stops cycles and counts an area reached by several paths only once
@@ -165,7 +165,7 @@ internal class LayerLoaderZugeordneteFlaechen : LayerLoader
             {
                 foreach (var refFlaeche in flaeche.ListRefs.OfType<FlaecheDO>())
                 {
-                    result += RecursivFunction(refFlaeche, befestigt, unbefestigt, visited);
+                    result += SumFlaecheOhneGeometrie(refFlaeche, befestigt, unbefestigt, visited);
                 }
             }
 
@@ -176,7 +176,7 @@ internal class LayerLoaderZugeordneteFlaechen : LayerLoader
         var flaechenFlaeche = 0.0;
         foreach (var flaeche in rohr.ListRefs.OfType<FlaecheDO>())
         {
-            flaechenFlaeche += RecursivFunction(flaeche, bef, unbef, null);
+            flaechenFlaeche += SumFlaecheOhneGeometrie(flaeche, bef, unbef, null);
         }
 
         return flaechenFlaeche;

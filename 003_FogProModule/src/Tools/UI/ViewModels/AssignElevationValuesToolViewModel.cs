@@ -86,7 +86,7 @@ internal class AssignElevationValuesToolViewModel : INotifyPropertyChanged, IDia
 
         var optionDeckelhoeheItem = new UiHelper<EAssignValueSourceTypes>(EAssignValueSourceTypes.Deckelhoehe,
             GetSourceTypeDisplayName(EAssignValueSourceTypes.Deckelhoehe));
-        var optionSohlhoheItem = new UiHelper<EAssignValueSourceTypes>(EAssignValueSourceTypes.Sohlhoehe,
+        var optionSohlhoeheItem = new UiHelper<EAssignValueSourceTypes>(EAssignValueSourceTypes.Sohlhoehe,
             GetSourceTypeDisplayName(EAssignValueSourceTypes.Sohlhoehe));
         var optionGelaendeHoeheItem = new UiHelper<EAssignValueSourceTypes>(EAssignValueSourceTypes.Gelaendehoehe,
             GetSourceTypeDisplayName(EAssignValueSourceTypes.Gelaendehoehe));
@@ -96,19 +96,19 @@ internal class AssignElevationValuesToolViewModel : INotifyPropertyChanged, IDia
         switch (SelectedTargetProperty)
         {
             case EAssignValueTargetTypes.Deckelhoehe:
-                SourceTypes.Add(optionSohlhoheItem);
+                SourceTypes.Add(optionSohlhoeheItem);
                 SourceTypes.Add(optionGelaendeHoeheItem);
                 SourceTypes.Add(optionHaltungssohleItem);
                 AddDgmSourceItems();
-                SelectedSourceItem = optionSohlhoheItem;
+                SelectedSourceItem = optionSohlhoeheItem;
                 SelectedRelationType = EAssignValueRelationTypes.DistanceAbove;
                 break;
             case EAssignValueTargetTypes.Gelaendehoehe:
-                SourceTypes.Add(optionSohlhoheItem);
+                SourceTypes.Add(optionSohlhoeheItem);
                 SourceTypes.Add(optionDeckelhoeheItem);
                 SourceTypes.Add(optionHaltungssohleItem);
                 AddDgmSourceItems();
-                SelectedSourceItem = optionSohlhoheItem;
+                SelectedSourceItem = optionSohlhoeheItem;
                 SelectedRelationType = EAssignValueRelationTypes.DistanceAbove;
                 break;
             case EAssignValueTargetTypes.Sohlhoehe:
@@ -122,9 +122,9 @@ internal class AssignElevationValuesToolViewModel : INotifyPropertyChanged, IDia
             case EAssignValueTargetTypes.Haltungssohle:
                 SourceTypes.Add(optionDeckelhoeheItem);
                 SourceTypes.Add(optionGelaendeHoeheItem);
-                SourceTypes.Add(optionSohlhoheItem);
+                SourceTypes.Add(optionSohlhoeheItem);
                 AddDgmSourceItems();
-                SelectedSourceItem = optionSohlhoheItem;
+                SelectedSourceItem = optionSohlhoeheItem;
                 SelectedRelationType = EAssignValueRelationTypes.Equal;
                 break;
         }

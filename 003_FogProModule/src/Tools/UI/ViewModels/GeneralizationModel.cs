@@ -26,11 +26,11 @@ namespace FogProModule.Tools.UI.ViewModels
         /// </summary>
         private double _abstand = 1;
 
-        public GeneralizationModel(bool bSomeSelected, EGeneralizationType generalizationType)
+        public GeneralizationModel(bool selectionExists, EGeneralizationType generalizationType)
         {
             _generalizationType = generalizationType;
             // The "only selected" option is pre-checked exactly when a selection exists.
-            NurGewaehlteFeature = SelectionVorhanden = bSomeSelected;
+            NurGewaehlteFeature = SelectionVorhanden = selectionExists;
         }
 
         public string Title

@@ -20,7 +20,7 @@ public class ControlSectionResultsViewModel : Select2DItemViewModel
 {
     private readonly string _controlSectionName;
     private List<TimeSeriesValue> _data = [];
-    private EControlSectionResultType _seletedResultType;
+    private EControlSectionResultType _selectedResultType;
     private string _header = $"{Resources.Abfluss} {Resources.UnitCubicMetersPerSecond}";
     private int _dialogHeight = 450;
     private int _tableHeight;
@@ -128,12 +128,12 @@ public class ControlSectionResultsViewModel : Select2DItemViewModel
 
     public EControlSectionResultType SelectedResultType
     {
-        get => _seletedResultType;
+        get => _selectedResultType;
         set
         {
             // Skips equal values so the series is not reloaded without a change.
-            if (value == _seletedResultType) return;
-            _seletedResultType = value;
+            if (value == _selectedResultType) return;
+            _selectedResultType = value;
             OnPropertyChanged("SelectedResultType");
         }
     }
@@ -244,11 +244,11 @@ public class ControlSectionResultsViewModel : Select2DItemViewModel
                     "Result2D.gdb"))));
 
             var tableName = "CS_" + _controlSectionName;
-            using var cs = (ITable)geodatabase.OpenDataset(tableName);
+            using var controlSectionTable = (ITable)geodatabase.OpenDataset(tableName);
             // Runoff reads the Runoff column, any other type the Vol column; the header in
             // UpdateDiagram uses the same split.
             var fieldName = SelectedResultType == EControlSectionResultType.Runoff ? "Runoff" : "Vol";
-            using var rowCursor = cs.Search();
+            using var rowCursor = controlSectionTable.Search();
             while (rowCursor.MoveNext())
             {
                 // Convert throws on values that cannot be converted, which fails the whole load.
