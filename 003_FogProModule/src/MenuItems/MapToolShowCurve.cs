@@ -110,8 +110,7 @@ internal class MapToolShowCurve : MapTool
 
         // Assigned inside the QueuedTask lambda. No hit returns silently, and several hits let the
         // user pick one.
-        var count = selectedEntities.Count;
-        switch (count)
+        switch (selectedEntities.Count)
         {
             case 0:
                 return;

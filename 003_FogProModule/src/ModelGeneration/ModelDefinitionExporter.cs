@@ -66,9 +66,8 @@ internal class ModelDefinitionExporter
     public void Export()
     {
         var modelDefinitionValidator = new ModelDefinitionValidator(_extranSystem, _parametersatz);
-        var isOk = modelDefinitionValidator.Validate();
 
-        if (!isOk)
+        if (!modelDefinitionValidator.Validate())
         {
             throw new ValidationException(Resources.ValidierungNichtErfolgreich);
         }

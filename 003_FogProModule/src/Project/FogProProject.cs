@@ -652,8 +652,7 @@ namespace FogProModule.Project
                 // becomes DBNull.
                 foreach (var propertyInfo in  typeof(EvdaniaLaengsschnittKonfigurationDO).GetProperties().Where(p => columns.Contains(p.Name)))
                 {
-                    var val = propertyInfo.GetValue(konfiguration);
-                    newRow[propertyInfo.Name] = val ?? DBNull.Value;
+                    newRow[propertyInfo.Name] = propertyInfo.GetValue(konfiguration) ?? DBNull.Value;
                 }
                 table.CreateRow(newRow);
             }

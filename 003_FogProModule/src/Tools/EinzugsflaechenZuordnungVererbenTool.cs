@@ -137,8 +137,7 @@ internal class EinzugsflaechenZuordnungVererbenTool
         string nameIntersection = NewTableNameProvider.GetNewScratchFeatureClassName(_scratchWorkspace!, null);
         // The intersect clips each area into pieces per catchment. These clipped shapes give the
         // areas compared in GetOverlapResults.
-        var fcEinzelflaechenPlusEinzugsflaechen = await GeoprocessingMethods.AnalysisOverlay.GetIntersectionAsync(fcRelevanteEinzelflaechen, erweiterteEinzugsflaechen, _scratchWorkspace!, nameIntersection, withAttributeData: true, p.GetNextChild());
-        return fcEinzelflaechenPlusEinzugsflaechen;
+        return await GeoprocessingMethods.AnalysisOverlay.GetIntersectionAsync(fcRelevanteEinzelflaechen, erweiterteEinzugsflaechen, _scratchWorkspace!, nameIntersection, withAttributeData: true, p.GetNextChild());
     }
 
     private void Vererben(Dictionary<int, List<OverlapResult>> dictionary, HashSet<int> einzugsflaechenIds, IFogProProgressor p)

@@ -432,9 +432,7 @@ namespace FogProModule.Tools
             {
                 return 0;
             }
-            int numberOfInsertions = InsertPoints(crossingsToInsert);
-
-            return numberOfInsertions;
+            return InsertPoints(crossingsToInsert);
         }
 
         private Coordinate FindSnapPointOnCurve(Coordinate point, SimpleSpatialIndex<SnapTarget> spatialIndex, long excludedOid, out long oidOfCurve)
