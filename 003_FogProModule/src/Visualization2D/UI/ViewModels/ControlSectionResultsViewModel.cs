@@ -244,7 +244,7 @@ public class ControlSectionResultsViewModel : Select2DItemViewModel
                     "Result2D.gdb"))));
 
             var tableName = "CS_" + _controlSectionName;
-            using var controlSectionTable = (ITable)geodatabase.OpenDataset(tableName);
+            using var controlSectionTable = geodatabase.OpenDataset(tableName);
             // Runoff reads the Runoff column, any other type the Vol column; the header in
             // UpdateDiagram uses the same split.
             var fieldName = SelectedResultType == EControlSectionResultType.Runoff ? "Runoff" : "Vol";
