@@ -10,12 +10,12 @@ namespace FogProModule.AssignmentTools
     /// </summary>
     internal class BuildingToRunoffBarriersAssigner : SpatialJoinAssigner
     {
-        private readonly ExtranSystem _extranSytem;
+        private readonly ExtranSystem _extranSystem;
 
         public BuildingToRunoffBarriersAssigner(FogProProject project, bool useSelection, bool overwriteExisting)
             : base(project, useSelection, overwriteExisting)
         {
-            _extranSytem = project.ExtranSystem;
+            _extranSystem = project.ExtranSystem;
         }
 
         protected override string SourceClassName => "FlaecheDO";
@@ -42,8 +42,8 @@ namespace FogProModule.AssignmentTools
         /// </summary>
         protected override void Assign(int from, int to)
         {
-            var flaecheDO = _extranSytem.GetById<FlaecheDO>(from);
-            var abflusshindernis2DDO = _extranSytem.GetById<Abflusshindernis2DDO>(to);
+            var flaecheDO = _extranSystem.GetById<FlaecheDO>(from);
+            var abflusshindernis2DDO = _extranSystem.GetById<Abflusshindernis2DDO>(to);
 
             flaecheDO.Abfluss_2D_an_Gebaeude = abflusshindernis2DDO.Name;
             flaecheDO.Abfluss_2D_an_GebaeudeRef = abflusshindernis2DDO;
