@@ -310,6 +310,9 @@ public class ElevationAndSectionJobsTests
 
             var pipe = (string name) => project.ExtranSystem.GetByName<KanteDO>(name);
             Assert.Equal(new Dictionary<int, double> { [1] = 0.6, [2] = 0.6 }, results.GetRohrResults(pipe("R1"), EEvdaniaLaengsschnittColumns.Durchfluss));
+            // Dry-weather flow and velocity each come from their own column, also through the table's minimum velocity.
+            Assert.Equal(0.01, results.GetRohrResults(pipe("R1"), EEvdaniaLaengsschnittColumns.DURCHFLUSSTROCKEN)[1]);
+            Assert.Equal(0.5, results.GetRohrResults(pipe("R1"), EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Min)[1]);
             // Flow times add up along the path: 10 m at 2 m/s, then 10 m at 1 m/s (run 2: half as fast).
             Assert.Equal(new Dictionary<int, double> { [1] = 15, [2] = 30 }, results.GetRohrResults(pipe("R2"), EEvdaniaLaengsschnittColumns.FLIESSZEITMAXQVOLL));
             Assert.Empty(results.GetRohrResults(pipe("R3"), EEvdaniaLaengsschnittColumns.Durchfluss));

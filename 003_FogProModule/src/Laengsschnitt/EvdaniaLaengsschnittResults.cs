@@ -168,9 +168,9 @@ namespace FogProModule.Laengsschnitt
                 // Callers rely on this exact mapping of columns to fields; changing a pairing
                 // changes which value is exported under that column.
                 case EEvdaniaLaengsschnittColumns.DURCHFLUSSTROCKEN:
-                    return vTrocken;
-                case EEvdaniaLaengsschnittColumns.GESCHWINDIGKEITTROCKEN:
                     return qTrocken;
+                case EEvdaniaLaengsschnittColumns.GESCHWINDIGKEITTROCKEN:
+                    return vTrocken;
                 case EEvdaniaLaengsschnittColumns.GESCHWINDIGKEITVOLLFUELLUNG:
                     return tVollEinzel;
                 case EEvdaniaLaengsschnittColumns.DURCHFLUSSVOLLFUELLUNG:

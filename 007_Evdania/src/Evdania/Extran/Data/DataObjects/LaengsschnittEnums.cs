@@ -128,8 +128,7 @@ namespace Evdania.Extran.Data.DataObjects
                 case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Max:
                     return EEvdaniaLaengsschnittColumns.Geschwindigkeit;
                 case EEvdaniaLaengsschnittColumns.e_Geschwindigkeit_Min:
-                    // The edge results keep the lowest (dry-weather) velocity under this column.
-                    return EEvdaniaLaengsschnittColumns.DURCHFLUSSTROCKEN;
+                    return EEvdaniaLaengsschnittColumns.GESCHWINDIGKEITTROCKEN;
                 case EEvdaniaLaengsschnittColumns.e_Wasserstand_1D_Maximum:
                 case EEvdaniaLaengsschnittColumns.e_Spiegel_OW_Maximum:
                     return EEvdaniaLaengsschnittColumns.WASSERSTANDOBEN;
