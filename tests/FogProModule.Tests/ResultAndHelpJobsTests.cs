@@ -277,6 +277,12 @@ public class ResultAndHelpJobsTests
             AnswerMessageBoxes([], "OK");
             await new ResultManager.ResultImporter(project, manager.Client).Import(database, "Lauf10");
             AnswerMessageBoxes(null, null);
+            // Tables that cannot be created again are reported like a failed query.
+            var again = new List<string>();
+            AnswerMessageBoxes(again, "OK");
+            await new ResultManager.ResultImporter(project, manager.Client).Import(database, "Lauf10");
+            AnswerMessageBoxes(null, null);
+            Assert.Equal(Enumerable.Repeat(Resources.ErgebnisImportFehler, 4), again);
             await new ResultManager.ResultRemover(project).Remove("Lauf1");
             Assert.DoesNotContain(gdb.GetTableNames(), name => name.StartsWith("Lauf1_"));
             Assert.Contains("Lauf10_Haltung", gdb.GetTableNames());

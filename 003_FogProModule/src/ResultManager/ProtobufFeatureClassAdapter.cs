@@ -30,7 +30,7 @@ namespace FogProModule.ResultManager
             _gdb = gdb;
         }
 
-        internal async Task ToFeatureClass(string featureClassName, GeometryType geomType)
+        internal async Task<bool> ToFeatureClass(string featureClassName, GeometryType geomType)
         {
             // Sanitized before the description is built, so creating and later opening the feature
             // class use the same name.
@@ -47,12 +47,13 @@ namespace FogProModule.ResultManager
                 success = builder.Build();
 
                 // Rows are inserted only when the schema build succeeded. Otherwise nothing is
-                // written and no error is raised.
+                // written and false is returned, so the caller reports the failure.
                 if (success)
                 {
                     PopulateFeatureClass(featureClassName, geomType);
                 }
             },TaskCreationOptions.None);
+            return success;
         }
 
         private void PopulateFeatureClass(string featureClassName, GeometryType geometryType)

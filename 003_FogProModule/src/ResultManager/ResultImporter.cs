@@ -67,14 +67,13 @@ internal class ResultImporter
     {
         var query = await ResultQueryDefinitionManager.GetQuery("Ergebnis_Schacht.sql");
         var tabular = await _client.GetTabularData(dbName, "EXTRAN", query);
-        // A missing reply or one whose status is not successful is reported as false, and no
-        // feature class is written for it.
+        // A missing reply, one whose status is not successful or a feature class that cannot be
+        // created is reported as false.
         if (tabular == null || tabular.Status?.Success != true) return false;
 
         var adapter = new ProtobufFeatureClassAdapter(tabular, gdb, _project.SpatialReference);
         var featureClassName = featureClassPrefix + "_Schacht";
-        await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Point);
-        return true;
+        return await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Point);
     }
 
     private async Task<bool> ImportRwbData(string dbName, string featureClassPrefix, GeodatabaseProxy gdb)
@@ -87,8 +86,7 @@ internal class ResultImporter
 
         var adapter = new ProtobufFeatureClassAdapter(tabular, gdb, _project.SpatialReference);
         var featureClassName = featureClassPrefix + "_RWB";
-        await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Point);
-        return true;
+        return await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Point);
     }
 
     /// <summary>
@@ -102,8 +100,7 @@ internal class ResultImporter
 
         var adapter = new ProtobufFeatureClassAdapter(tabular, gdb, _project.SpatialReference);
         var featureClassName = featureClassPrefix + "_Haltung";
-        await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Polyline);
-        return true;
+        return await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Polyline);
     }
 
     private async Task<bool> ImportStrAblaData(string dbName, string featureClassPrefix, GeodatabaseProxy gdb)
@@ -114,7 +111,6 @@ internal class ResultImporter
 
         var adapter = new ProtobufFeatureClassAdapter(tabular, gdb, _project.SpatialReference);
         var featureClassName = featureClassPrefix + "_StrAbla";
-        await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Point);
-        return true;
+        return await adapter.ToFeatureClass(featureClassName, ArcGIS.Core.Geometry.GeometryType.Point);
     }
 }
