@@ -114,6 +114,8 @@ public class AreaJobsTests
             system.GetList<GipsEinzugsflaecheDO>().Last().Name = "Quer";
             system.CreateEntity<GipsEinzugsflaecheDO>().Geometry = Rect(10, -30, 90, -20);
             system.GetList<GipsEinzugsflaecheDO>().Last().Name = "Unten";
+            system.CreateEntity<GipsEinzugsflaecheDO>().Geometry = Rect(20, -0.001, 20.01, 0.001);
+            system.GetList<GipsEinzugsflaecheDO>().Last().Name = "Splitter";
         });
         var viewModel = new AssignEinzugsflaechenViewModel { AusgewaehlteEinzugsflaechen = null, GeschnitteneFlaechenTeilen = true };
 
@@ -125,6 +127,8 @@ public class AreaJobsTests
         Assert.Equal(new[] { "R1", "R2" }, parts.Select(p => p.Haltung).OrderBy(h => h));
         Assert.All(parts, p => Assert.Equal(800, p.Geometry.Area, 3));
         Assert.Null(Get<GipsEinzugsflaecheDO>(project, "Unten").HaltungRef);
+        // An area whose pieces are all too small to keep stays as it is.
+        Assert.Null(Get<GipsEinzugsflaecheDO>(project, "Splitter").HaltungRef);
     }
 
     [Fact]
@@ -158,6 +162,16 @@ public class AreaJobsTests
 
         var error = await Assert.ThrowsAsync<InvalidOperationException>(() => new AssignCatchmentAreasByThiessen(viewModel).ExecuteAsync());
         Assert.Equal(Properties.Resources.KeineHaltungenZuVerarbeiten, error.Message);
+
+        // Pipes whose manholes have no coordinates give no Thiessen polygons to assign by.
+        await MakeProject(system =>
+        {
+            foreach (var node in system.GetList<SchachtDO>())
+                node.XKoordinate = null;
+        });
+        error = await Assert.ThrowsAsync<InvalidOperationException>(() => new AssignCatchmentAreasByThiessen(
+            new AssignEinzugsflaechenViewModel { AusgewaehlteEinzugsflaechen = null, AlleFlaechenTeilen = true }).ExecuteAsync());
+        Assert.StartsWith("Fehler bei der Thiessen-Generierung", error.Message);
     }
 
     [Fact]

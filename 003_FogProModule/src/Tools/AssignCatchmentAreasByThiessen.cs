@@ -151,9 +151,10 @@ class AssignCatchmentAreasByThiessen
             throw new InvalidOperationException(Resources.KeineHaltungenZuVerarbeiten);
         }
 
-        // A null name here is not caught; the OpenDataset call below then gets a null name.
+        // Without Thiessen polygons there is nothing to intersect, so the run stops with a clear error.
         string thiessenFeatureClassName = GetThiessenFeatureClass(haltungen, einzugsflaechen,
-            p.GetNextChild());
+            p.GetNextChild())
+            ?? throw new InvalidOperationException("Fehler bei der Thiessen-Generierung: keine Thiessen-Polygone erzeugt");
 
         // Only rows flagged as catchment areas are exported, so the intersection carries just
         // those.
@@ -193,8 +194,7 @@ class AssignCatchmentAreasByThiessen
     /// <summary>
     /// One assignment just sets the pipe reference and keeps the area. Several assignments replace
     /// the area by clones, one per pipe piece, with fresh names derived from the original name, and
-    /// then delete the original. With an empty list the loop adds nothing and the original is still
-    /// deleted.
+    /// then delete the original. With an empty list the area is left as it is.
     /// </summary>
     private void ApplyAssignment(GipsEinzugsflaecheDO original, List<Assignment> assignments)
     {
@@ -202,7 +202,7 @@ class AssignCatchmentAreasByThiessen
         {
             original.HaltungRef = assignments[0].Haltung;
         }
-        else
+        else if (assignments.Count > 1)
         {
             // Splitten
             var newNames = _project.ExtranSystem.GetNewNames<GipsEinzugsflaecheDO>(original.Name, assignments.Count);
@@ -354,7 +354,7 @@ class AssignCatchmentAreasByThiessen
     /// <summary>
     /// Groups intersection rows by original area. Rows whose area Id is not in the selection or
     /// whose piece is below 0.0001 square units are skipped. An area can get an empty list when its
-    /// only pieces belong to unknown pipes; ApplyAssignment then deletes it without replacement.
+    /// only pieces belong to unknown pipes; ApplyAssignment then leaves it as it is.
     /// </summary>
     private Dictionary<GipsEinzugsflaecheDO, List<Assignment>> GetAssignments(FeatureClass intersectThiessenEinzugsflaechen,
         List<RohrDO> haltungen, List<GipsEinzugsflaecheDO> einzugsflaechen)
