@@ -27,12 +27,14 @@ namespace FogProModule.Project
 
             try
             {
-                // Failures are logged and not rethrown, and the manager is closed either way.
+                // Failures are logged and recorded as the pipe's cross-section error, not rethrown,
+                // and the manager is closed either way.
                 simulationManager.CheckRohr(rohr);
             }
             catch (Exception ex)
             {
                 Log.Message(ex);
+                rohr.SetError(RohrDO.ruleRohrQuerschnitt.HashCodeRule, ex.Message);
             }
 
             simulationManager.Close();
