@@ -320,6 +320,20 @@ public class MapToolJobsTests
         Assert.Null(areas[0].HaltungRef);
         Assert.Same(Pipe(project, 1), areas[1].HaltungRef);
         Assert.Empty(await SelectedAreas(project));
+
+        // An external area drains to a manhole: the manhole under the rectangle is its target.
+        AussengebietDO external = null;
+        await TestProject.ChangeModelAsync(project, system =>
+        {
+            external = system.CreateEntity<AussengebietDO>();
+            external.Geometry = new GeometryFactory().CreateMultiPolygon(new[] { (NetTopologySuite.Geometries.Polygon)new GeometryFactory().ToGeometry(new NetTopologySuite.Geometries.Envelope(X0 + 50, X0 + 60, Y0 + 30, Y0 + 40)) });
+        });
+        pane.SelectedSourceType = ESourceType.Aussengebiet;
+        pane.SelectedActionType = EActionType.AddOrChangeAssignment;
+        await ClickAsync(Pt(X0 + 55, Y0 + 35));
+        await PressAsync(Key.Space);
+        await MapView.Active.CompleteSketchAsync(EnvelopeBuilderEx.CreateEnvelope(X0 + 9, Y0 - 1, X0 + 11, Y0 + 1, SpatialRef));
+        Assert.Equal(Ids(project, 1).Single(), external.SchachtRef?.Id);
     }
 
     [Fact]

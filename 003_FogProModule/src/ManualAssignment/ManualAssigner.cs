@@ -142,7 +142,7 @@ namespace FogProModule.ManualAssignment
         /// <summary>
         /// Limits which targets can be picked: pipes with Transporthaltung = 0 for area and
         /// treatment sources, manholes with Kopplung2D other than 0 for street inlets. Null means
-        /// no attribute filter, so any intersecting target counts.
+        /// no attribute filter, so any intersecting target counts (the manholes of external areas).
         /// </summary>
         private string? GetTargetWhereClause(ESourceType sourceType)
         {
@@ -150,7 +150,6 @@ namespace FogProModule.ManualAssignment
             {
                 case ESourceType.Einzugsflaeche:
                 case ESourceType.Einzelflaeche:
-                case ESourceType.Aussengebiet:
                 case ESourceType.Regenwasserbehandlung:
                     return $"{nameof(RohrDO.Transporthaltung)} = 0";
                 case ESourceType.Strassenablauf:
