@@ -89,7 +89,15 @@ namespace C1TrueDBGridExcel.Tests
                 grid.Splits[0].DisplayColumns[1].Style.ForeColor = Color.Blue;
 
                 grid.SaveExcel(file);
+
+                grid[3, 0] = "Bern";
+                grid.Caption = "Orte";
+                grid.SaveExcel(PathOf("captioned.xls"), null, null, ExportSettings.IncludeGridCaption);
             }
+
+            // Under a caption a run that reaches the last row is merged as well.
+            ISheet captioned = Open(PathOf("captioned.xls")).GetSheet("Sheet1");
+            Assert.Equal("A3:A6", captioned.GetMergedRegion(1).FormatAsString());
 
             HSSFWorkbook workbook = (HSSFWorkbook)Open(file);
             ISheet sheet = workbook.GetSheet("Sheet1");

@@ -85,6 +85,12 @@ namespace C1TrueDBGridExcel.Tests
                 Assert.InRange(grid.Splits[0].DisplayColumns[1].Width, 138, 142);
                 Assert.True(grid.Splits[0].DisplayColumns[2].Visible);
                 Assert.Equal(ColumnMergeEnum.Free, grid.Splits[0].DisplayColumns[3].Merge);
+
+                // A column whose first data cell is empty is still read, and the frozen heading
+                // row leaves no blank row behind.
+                grid.LoadExcel(WriteSheet(new XSSFWorkbook(), "gap.xlsx", new[] { "Name", "Value" }, new object[] { "A" }, new object[] { "B", 2.0 }));
+                Assert.Equal(2.0, grid[1, 1]);
+                Assert.Equal(2, grid.RowCount);
             }
         }
 
@@ -103,6 +109,9 @@ namespace C1TrueDBGridExcel.Tests
             {
                 grid.SetDataBinding(table, "");
                 grid.LoadExcel(file, "Data");
+
+                // After the import a rejected value is an error again.
+                Assert.ThrowsAny<Exception>(() => grid[1, 1] = "n/a");
             }
 
             Assert.Equal(new[] { "Ann", "Ben" }, table.Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
@@ -175,7 +184,7 @@ namespace C1TrueDBGridExcel.Tests
             {
                 grid.LoadExcel(file);
                 Assert.Equal(new object[] { "North", "4", "South", "7" }, new[] { grid[0, 0], grid[0, 1], grid[1, 0], grid[1, 1] });
-                Assert.Null(grid[2, 0]);
+                Assert.Equal(2, grid.RowCount);
             }
         }
 

@@ -203,7 +203,7 @@ namespace C1.Win.TrueDBGrid.Excel
                         displayColumn.Style = StyleFromExcel(column.Style);
                         dataColumn.NumberFormat = XLStyle.FormatXLToDotNet(column.Style.Format);
                     }
-                    else if (_sheet.GetCell(_sheet.Rows.Frozen, i).Style != null)
+                    else if (_sheet.GetCell(_sheet.Rows.Frozen, i)?.Style != null)
                     {
                         dataColumn.NumberFormat = XLStyle.FormatXLToDotNet(_sheet.GetCell(_sheet.Rows.Frozen, i).Style.Format);
                     }
@@ -220,8 +220,9 @@ namespace C1.Win.TrueDBGrid.Excel
                 {
                     _grid.SetDataBinding();
                     _grid.Rows.Clear();
-                    // Unbound mode gets one row per sheet row, frozen rows included; bound mode
-                    // adds one record per imported row instead.
+                    // Unbound mode gets one row per sheet row, frozen rows included, and the rows
+                    // left unfilled are removed after the import; bound mode adds one record per
+                    // imported row instead.
                     _grid.AddRows(rowsCount);
                 }
                 else
@@ -333,6 +334,11 @@ namespace C1.Win.TrueDBGrid.Excel
                     }
                     gridRow++;
                 }
+                while (!_grid.IsBoundMode && _grid.RowCount > gridRow)
+                {
+                    _grid.Row = gridRow;
+                    _grid.Delete();
+                }
 
                 //process column merging
                 foreach (XLCellRange mergeCells in _sheet.MergedCells)
@@ -345,7 +351,8 @@ namespace C1.Win.TrueDBGrid.Excel
             }
             finally
             {
-                // Runs even when loading fails. The Error handler added above is not removed here.
+                // Runs even when loading fails, and removes the Error handler added above.
+                _grid.Error -= new ErrorEventHandler(_grid_Error);
                 _grid.EndUpdate();
                 if (form != null)
                 {
@@ -635,8 +642,8 @@ namespace C1.Win.TrueDBGrid.Excel
                             }
                         }
 
-                        //check if the merge is unclosed
-                        if ((sheetRow == _split.Rows.Count) && ((sheetRow - _mergeList[c]) >= 1))
+                        //check if the merge is unclosed; data rows start below the frozen heading (and caption) rows
+                        if ((sheetRow - _sheet.Rows.Frozen + 1 == _split.Rows.Count) && ((sheetRow - _mergeList[c]) >= 1))
                         {
                             _sheet.MergedCells.Add(new XLCellRange(_mergeList[c], sheetRow, c, c));
                         }
